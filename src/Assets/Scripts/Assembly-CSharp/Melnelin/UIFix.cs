@@ -1,0 +1,697 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+
+namespace Melnelin
+{
+  public class UIFix : MonoBehaviour
+  {
+    private string currentFaceAnimation;
+    private const string TokenClosingFixTrigger = "closingFixTrigger";
+    public GameObject Content;
+    public List<GameObject> Effects;
+    public FixPart PartsContainer;
+    public FaceBuilder FixableFace;
+    public Animation FixableFaceAnimation;
+    public GameObject ItemBreakEffect;
+    public Animation FixDotTemplate;
+    public TMP_Text ToolGradeLabel;
+    [SerializeField]
+    private GameObject FixHelpEffect;
+    [SerializeField]
+    private GameObject FixHelpContainer;
+    [SerializeField]
+    private List<GameObject> FixHelpAnimations;
+    [SerializeField]
+    private GameObject FixTouchBlocker;
+    public List<FixPart> parts;
+    private FixPart powerPart;
+    private List<UIFix.Breakable> broken;
+    private Dictionary<string, string> SaveDict;
+    private bool visible;
+    private int seedmod;
+    private bool debugInstaFix;
+    private PoolGameObjects<Animation> fixDotClips;
+    private int brokenPartCount;
+    private float blockedInputTimer;
+    private bool _orderHelp;
+    private bool _fixHelpInProgress;
+    private string _fixTouchTrigger;
+    private int _brokenPartCountDefault;
+    private TextStrings.CachedText _callrepairHint;
+    private TextStrings.CachedText _unequipHint;
+    private TextStrings.CachedText _toolbagHint;
+
+    public FixDatabaseContainer Database { get; set; }
+
+    public List<FixPart> PartsDatabase
+    {
+      get
+      {
+        return this.Database.PartsDatabase;
+      }
+    }
+
+    public List<string> partTags { get; set; }
+
+    public List<string> currentPartNames { get; set; }
+
+    public List<string> PredefinedParts { get; set; }
+
+    public Fixable Fixable { get; private set; }
+
+    private void Awake()
+    {
+      this.Content.SetActive(false);
+      this.partTags = new List<string>();
+      this.parts = new List<FixPart>();
+      this.broken = new List<UIFix.Breakable>();
+      this.PredefinedParts = new List<string>();
+      this.currentPartNames = new List<string>();
+      this.fixDotClips = new PoolGameObjects<Animation>(this.FixDotTemplate);
+      Debug.Log((object) "LOAD FIX DB");
+      Utils.loadSceneAdditive("DatabaseFix");
+    }
+
+    public bool Visible
+    {
+      get
+      {
+        return this.visible;
+      }
+    }
+
+    private bool IsContentVisible
+    {
+      get
+      {
+        return this.Content.activeSelf;
+      }
+    }
+
+    public bool IsVisibleFullscreen
+    {
+      get
+      {
+        return this.Visible && this.IsContentVisible;
+      }
+    }
+
+    public void Show(Fixable fixable)
+    {
+      this.Fixable = fixable;
+      this.visible = true;
+      this.brokenPartCount = 0;
+      this.debugInstaFix = false;
+      Game.UI.Inventory.HoldingItem = (Item) null;
+      this.seedmod = 0;
+      this.blockedInputTimer = 0.0f;
+      this._orderHelp = Game.State.HasToken("orderHelp");
+      this._fixTouchTrigger = Game.State.GetToken("fixTouchTrigger");
+      this.FixTouchBlocker.SetActive(!string.IsNullOrEmpty(this._fixTouchTrigger));
+      Game.UI.Tooltips.ShowTransition(new Action(this.ShowContent), (Action) null, true);
+    }
+
+    private void ShowContent()
+    {
+      this.Content.SetActive(true);
+      this.Generate();
+      this.ToolGradeLabel.text = string.Format("T{0}", (object) this.Fixable.Level);
+      if ((UnityEngine.Object) this.Fixable != (UnityEngine.Object) null)
+      {
+        this.SaveDict = this.Fixable.SaveDataDict;
+        this.LoadState();
+        this.FixableFace.gameObject.SetActive(true);
+        TextType.CharacterAudio audio = (TextType.CharacterAudio) null;
+        this.FixableFace.buildFace(this.Fixable.GetNick(), out audio, new List<string>()
+        {
+          "fixable"
+        });
+      }
+      this.UpdatePartStatusCount(true);
+      Game.Trigger("fix_" + this.Fixable.name + "_open", (List<List<string>>) null, false, (Action) null, (Action) null);
+    }
+
+    public void Hide()
+    {
+      Game.UI.Tooltips.ShowTransition(new Action(this.HideContent), (Action) null, false);
+    }
+
+    private void HideContent()
+    {
+      Game.UI.Cursor.ClearHoldingItem();
+      this.PartsContainer.Clear();
+      this.Content.SetActive(false);
+      this.visible = false;
+    }
+
+    public int Level
+    {
+      get
+      {
+        return this.Fixable.Level;
+      }
+    }
+
+    private void Generate()
+    {
+      this.brokenPartCount = 0;
+      for (int index = 0; index < 20; ++index)
+      {
+        this.PartsContainer.Clear();
+        this.partTags.Clear();
+        this.currentPartNames.Clear();
+        if (!string.IsNullOrEmpty(this.Fixable.Tags))
+          this.partTags.AddRange((IEnumerable<string>) this.Fixable.Tags.Split(','));
+        string seed = "";
+        if (!string.IsNullOrEmpty(this.Fixable.Seed))
+          seed = this.Fixable.Seed;
+        string str = seed + this.seedmod.ToString();
+        Utils.setRandomSeed(str);
+        Debug.Log((object) string.Format("FIX GENERATE ----- Fixable {0} level {1} GEN ROUND {2} seedmod {3} SEED {4}", (object) this.Fixable.name, (object) this.Level, (object) index, (object) this.seedmod, (object) str));
+        this.PredefinedParts.Clear();
+        bool flag = !string.IsNullOrEmpty(this.Fixable.PredefinedParts);
+        if (flag)
+          this.PredefinedParts.AddRange((IEnumerable<string>) new List<string>((IEnumerable<string>) this.Fixable.PredefinedParts.Split('|')));
+        this.PartsContainer.Generate(0, 0);
+        this.parts.Clear();
+        this.parts.AddRange((IEnumerable<FixPart>) this.PartsContainer.GetComponentsInChildren<FixPart>());
+        this.parts = this.parts.FindAll((Predicate<FixPart>) (x =>
+        {
+          if ((UnityEngine.Object) x != (UnityEngine.Object) null)
+            return (UnityEngine.Object) x.gameObject != (UnityEngine.Object) null;
+          return false;
+        }));
+        this.parts.Remove(this.PartsContainer);
+        bool flag2 = false;
+        UIFix.SolutionStats stats = new UIFix.SolutionStats();
+        this.BreakParts(stats);
+        this.powerPart = this.parts.Find((Predicate<FixPart>) (p => p.name.Contains("power")));
+        if (!flag && stats.HighestBrokenTier < this.Fixable.Level)
+        {
+          flag2 = true;
+        }
+        if (flag2)
+        {
+          Debug.Log((object) ("REQUIRED " + this.Fixable.Level.ToString() + " GOT " + stats.HighestBrokenTier.ToString() + " REGEN *******************"));
+          ++this.seedmod;
+        }
+        else
+        {
+          Debug.Log((object) ("REQUIRED " + this.Fixable.Level.ToString() + " GOT " + stats.HighestBrokenTier.ToString() + " OK *******************"));
+          return;
+        }
+      }
+    }
+
+    private void BreakParts(UIFix.SolutionStats stats)
+    {
+      stats.HighestBrokenTier = -1;
+      this._brokenPartCountDefault = 0;
+      bool flag1 = !string.IsNullOrEmpty(this.Fixable.PredefinedParts);
+      List<UIFix.Breakable> breakableList1 = new List<UIFix.Breakable>();
+      for (int index = 0; index < this.parts.Count; ++index)
+      {
+        FixPart part = this.parts[index];
+        for (int m = 0; m < part.m_Breakables.Count; ++m)
+          breakableList1.Add(new UIFix.Breakable()
+          {
+            part = part,
+            commands = part.m_Breakables[m],
+            requiresItem = part.RequireItem
+          });
+        FixBit[] componentsInChildren = part.GetComponentsInChildren<FixBit>();
+        for (int index1 = 0; index1 < componentsInChildren.Length; ++index1)
+          breakableList1.AddRange((IEnumerable<UIFix.Breakable>) componentsInChildren[index1].m_Breakables.ConvertAll<UIFix.Breakable>((Converter<string, UIFix.Breakable>) (x => new UIFix.Breakable()
+          {
+            part = part,
+            bit = componentsInChildren[index1],
+            commands = x,
+            requiresItem = componentsInChildren[index1].RequireItem
+          })));
+      }
+      List<UIFix.Breakable> breakableList2 = breakableList1.FindAll((Predicate<UIFix.Breakable>) (x => this.isBreakableAllowed(x.commands)));
+      float num1 = 0.5f;
+      int num2 = Mathf.CeilToInt(UnityEngine.Random.Range(0.8f, 1f) * num1 * (float) breakableList2.Count);
+      if (flag1)
+        num2 = breakableList2.Count;
+      Debug.Log((object) (this.name + " BREAK COUNT ====== " + num2.ToString() + " of " + breakableList2.Count.ToString()));
+      UIFix.Breakable breakable1 = (UIFix.Breakable) null;
+      FixPart fixPart = (FixPart) null;
+      List<UIFix.Breakable> breakableList3 = breakableList2.FindAll((Predicate<UIFix.Breakable>) (x => this.IsTrueBreakable(x)));
+      if (!flag1 && breakableList3.Count == 0)
+        return;
+      if (breakableList3.Count > 0)
+        breakable1 = Utils.randomItem<UIFix.Breakable>(breakableList3);
+      for (int index = 0; index < num2 - 1; ++index)
+      {
+        if (breakable1 == null)
+          breakable1 = Utils.randomItem<UIFix.Breakable>(breakableList2);
+        breakableList2.Remove(breakable1);
+        breakable1.part.ApplyBreakable(breakable1);
+        this.broken.Add(breakable1);
+        if (breakable1.part.m_Level > stats.HighestBrokenTier && this.IsTrueBreakable(breakable1))
+        {
+          stats.HighestBrokenTier = breakable1.part.m_Level;
+          fixPart = breakable1.part;
+        }
+        breakable1 = (UIFix.Breakable) null;
+      }
+      this._brokenPartCountDefault = num2;
+      Debug.Log((object) ("HIGHEST BROKEN TIER " + stats.HighestBrokenTier.ToString() + " part " + (object) fixPart));
+    }
+
+    private bool IsTrueBreakable(UIFix.Breakable breakable)
+    {
+      if (breakable.requiresItem)
+        return (UnityEngine.Object) breakable.bit == (UnityEngine.Object) null || breakable.bit.HasAnyNonWorkingState();
+      return false;
+    }
+
+    private bool isBreakableAllowed(string breakable)
+    {
+      if (!breakable.Contains("#"))
+        return true;
+      return this.Level >= Game.Data.GetTagTier(breakable.Split('#')[0]);
+    }
+
+    public bool AllWorks()
+    {
+      if (this.parts.TrueForAll((Predicate<FixPart>) (p =>
+      {
+        if (p.IsLeaf())
+          return p.GetBrokenCount(true) == 0;
+        return true;
+      })))
+        return true;
+      return false;
+    }
+
+    public void HoldItem(string itemID)
+    {
+      Item holdingItem = Game.Player.AddItem(itemID, false);
+      this.HoldItem(holdingItem);
+    }
+
+    public void HoldItem(Item item)
+    {
+      Game.UI.Inventory.HoldingItem = item;
+      ItemUI itemUi = Game.UI.Inventory.CreateItem(item, this.transform);
+      Game.UI.Cursor.SetHoldingItem(itemUi.gameObject, true);
+      itemUi.SetSpriteOffset();
+      itemUi.SetInteractive(false, 0.0f);
+      itemUi.SetForcedHighlight(true, false);
+    }
+
+    private void UpdatePartStatusCount(bool forceRedraw = false)
+    {
+      bool flag1 = this.brokenPartCount == 0;
+      int brokenPartCount = this.brokenPartCount;
+      this.brokenPartCount = this.PartsContainer.GetBrokenCount(true);
+      bool flag2 = this.brokenPartCount < brokenPartCount;
+      if (this.brokenPartCount != brokenPartCount && (UnityEngine.Object) this.Fixable != (UnityEngine.Object) null)
+      {
+        int fix_start_broken_count = this._brokenPartCountDefault - this.brokenPartCount;
+        this.Fixable.SetPartsFixed(fix_start_broken_count);
+      }
+      if (flag2)
+      {
+        int num = Mathf.Clamp(this.brokenPartCount, 0, 7);
+        Game.Audio.PlaySound("event:/ui/fix_part", new Dictionary<string, float>()
+        {
+          {
+            "parts_left",
+            (float) num
+          }
+        });
+      }
+      bool flag3 = this.brokenPartCount == 0;
+      if (flag1 != flag3 && flag3)
+        this.JustFinished(true);
+      if (brokenPartCount == this.brokenPartCount && !forceRedraw)
+        return;
+      this.UpdateFixMeter();
+    }
+
+    private void UpdateFixMeter()
+    {
+      int brokenPartCount = this.brokenPartCount;
+      for (int index = 0; index < brokenPartCount; ++index)
+      {
+        Animation item = this.fixDotClips.getItem(index);
+        item.gameObject.SetActive(true);
+        GuiSelectable componentInChildren = item.GetComponentInChildren<GuiSelectable>();
+        componentInChildren.dataIndex = index;
+        componentInChildren.m_Caption = "fn_fix_meter_hint";
+        item.Play("fixDotBroken");
+        componentInChildren.onClicked = new GuiSelectable.DelegateOnAction(this.OnFixDotBrokenClicked);
+      }
+      this.fixDotClips.hideAll(brokenPartCount);
+    }
+
+    private void OnFixDotBrokenClicked(GuiSelectable selectable)
+    {
+      Game.Trigger("inspect_fix_point_broken", (List<List<string>>) null, false, (Action) null, (Action) null);
+    }
+
+    public void RemoveItem(string itemID)
+    {
+      if (this.HoldingItem != null && this.HoldingItem.id == itemID)
+      {
+        Game.UI.Inventory.HoldingItem = (Item) null;
+        Game.UI.Cursor.ClearHoldingItem();
+      }
+      Game.Player.RemoveItem(itemID);
+    }
+
+    public void RemoveItem(Item item)
+    {
+      if (this.HoldingItem != null && (object) this.HoldingItem == (object) item)
+      {
+        Game.UI.Inventory.HoldingItem = (Item) null;
+        Game.UI.Cursor.ClearHoldingItem();
+      }
+      Game.Player.RemoveItem(item);
+    }
+
+    public Item HoldingItem
+    {
+      get
+      {
+        return Game.UI.Inventory.HoldingItem;
+      }
+    }
+
+    public void BlockInput(float delay)
+    {
+      this.blockedInputTimer = delay;
+    }
+
+    public bool IsInputActive
+    {
+      get
+      {
+        if (!Game.UI.Inventory.Visible && !Game.UI.Message.Visible && !Game.Director.IsSequenceRunning && Game.Player.ControlsEnabled && !this._fixHelpInProgress)
+          return (double) this.blockedInputTimer <= 0.0;
+        return false;
+      }
+    }
+
+    public void StatusClicked()
+    {
+      bool flag = this.brokenPartCount == 0;
+      string str = "mindstatus_fixed";
+      if (this.Fixable.WasMindcartMissing())
+        str = "missing_mindcart";
+      else if (!flag)
+        str = "mindstatus_broken";
+      string key = str;
+      List<List<string>> vars = new List<List<string>>()
+      {
+        new List<string>()
+        {
+          "A",
+          this.Fixable.GetNick()
+        }
+      };
+      Game.Trigger(key, vars, false, (Action) null, (Action) null);
+    }
+
+    public void ToolgradeClicked()
+    {
+      Game.Trigger("toolgrade_mark_" + this.Fixable.Level.ToString(), (List<List<string>>) null, false, (Action) null, (Action) null);
+      if (this.Fixable.Level <= 2)
+        return;
+      string str = "region_R3";
+      if (Game.State.HasToken(str))
+        return;
+      Game.Trigger("region_not_yet_visited", (List<List<string>>) null, true, (Action) null, (Action) null);
+    }
+
+    public void ExitClicked()
+    {
+      if (Game.Director.IsSequenceRunning)
+        return;
+      string token = Game.State.GetToken(TokenClosingFixTrigger);
+      if (!string.IsNullOrEmpty(token))
+      {
+        Game.Trigger(token, (List<List<string>>) null, false, (Action) null, (Action) null);
+        return;
+      }
+      this.Fixable.SaveState();
+      this.Hide();
+    }
+
+    private void Update()
+    {
+      if (!this.IsContentVisible || Game.UI.Tooltips.IsTransitionRunning)
+        return;
+      if ((double) this.blockedInputTimer > 0.0)
+        this.blockedInputTimer = Mathf.MoveTowards(this.blockedInputTimer, 0.0f, Time.deltaTime);
+      if (DebugMenu.DEBUG_KEYS && Input.GetKeyDown(KeyCode.R) && !Input.GetKey(KeyCode.RightShift))
+      {
+        ++this.seedmod;
+        this.Generate();
+      }
+      if (DebugMenu.DEBUG_KEYS && Input.GetKeyDown(KeyCode.R))
+      {
+        ++this.seedmod;
+        this.Generate();
+      }
+      if (DebugMenu.DEBUG_KEYS && Input.GetKeyDown(KeyCode.K))
+      {
+        Transform broken = this.PartsContainer.GetBroken();
+        if ((UnityEngine.Object) broken != (UnityEngine.Object) null)
+        {
+          FixBit component = broken.GetComponent<FixBit>();
+          if ((UnityEngine.Object) component != (UnityEngine.Object) null)
+          {
+            string name = component.m_States.Find((Predicate<FixBit.State>) (x => x.working)).name;
+            component.setState(name, true);
+            Debug.Log((object) ("AUTOFIXING " + (object) component + " TO " + name));
+          }
+        }
+      }
+      if (DebugMenu.DEBUG_KEYS && Input.GetKeyDown(KeyCode.G))
+        this.debugInstaFix = true;
+      if (this.IsInputActive)
+      {
+        if (this._orderHelp)
+        {
+          Game.UI.Captions.AddControlHint(T.Fn("fn_fix_callrepairhint", "Repair", ref this._callrepairHint));
+          if (this.IsInputActive && GameInput.GetButtonDown("Repair"))
+            this.CallRepair();
+        }
+        if (this.HoldingItem != null)
+          Game.UI.Captions.AddControlHint(T.Fn("fn_fix_unequiphint", "Cancel", ref this._unequipHint));
+        Game.UI.Captions.AddControlHint(T.Fn("fn_fix_toolbaghint", "Inventory", ref this._toolbagHint));
+      }
+      if (this.IsInputActive && !Game.UI.Inventory.Visible && GameInput.GetButtonDown("Inventory"))
+        Game.UI.Inventory.Show((Item) null, (Item) null, false, (Action) null);
+      this.UpdatePartStatusCount(false);
+      bool flag1 = this.brokenPartCount == 0;
+      string anim = "statusFaceFixed";
+      if (!flag1)
+        anim = "statusFaceBroken";
+      if (this.currentFaceAnimation != anim)
+      {
+        this.currentFaceAnimation = anim;
+        this.FixableFaceAnimation.Stop();
+        this.FixableFaceAnimation.Play(anim);
+      }
+      if (this.debugInstaFix)
+      {
+        this.debugInstaFix = false;
+        this.JustFinished(true);
+      }
+      if (this.IsInputActive)
+        Game.UI.Cursor.HandOrItem = true;
+      if (this.HoldingItem != null && this.IsInputActive && GameInput.GetButtonDown("Cancel"))
+      {
+        if (!Game.Player.HasItem(this.HoldingItem))
+          Game.Player.AddItem(this.HoldingItem, false, false);
+        Game.UI.Inventory.HoldingItem = (Item) null;
+        Game.UI.Cursor.ClearHoldingItem();
+        Game.Audio.PlaySound("items/put_down", (string) null);
+      }
+      if (this.HoldingItem != null && this.IsInputActive)
+      {
+        Game.UI.Cursor.Crosshair = true;
+        if (this.HoldingItem.IsCompletelyBroken)
+        {
+          Item holdingItem = this.HoldingItem;
+          Debug.Log((object) ("BROKEN " + holdingItem.id));
+          Game.UI.Inventory.HoldingItem = (Item) null;
+          Game.UI.Cursor.ClearHoldingItem();
+          Game.Player.RemoveItem(holdingItem);
+          string message = T.Fn("fn_fix_itembroken").Replace("_ITEM_", holdingItem.data.Caption);
+          Game.UI.Status.Show(message, UIStatus.StatusType.Warning, false);
+          this.PlayItemBreak();
+          Game.Trigger("item_destroyed", (List<List<string>>) null, false, (Action) null, (Action) null);
+        }
+      }
+    }
+
+    private void JustFinished(bool manual = true)
+    {
+      Game.Trigger("fix_" + this.Fixable.name + "_finished", (List<List<string>>) null, false, (Action) null, (Action) null);
+      this.Fixable.OnJustFixed(manual);
+    }
+
+    public void PlayItemBreak()
+    {
+      GameObject gameObject = Utils.duplicate(this.ItemBreakEffect, (Transform) null, false);
+      gameObject.transform.position = Game.UI.Cursor.Cursor.transform.position;
+      Game.Audio.PlaySound("items/item_destroyed", (string) null);
+      UnityEngine.Object.Destroy((UnityEngine.Object) gameObject, 3f);
+    }
+
+    private void CallRepair()
+    {
+      bool joined = Game.State.HasToken("factionsJoined");
+      Game.Director.music(joined ? "order_pirates" : "order");
+      List<UIMessage.Option> options = new List<UIMessage.Option>();
+      options.Add(new UIMessage.Option()
+      {
+        text = T.Fn("fn_fix_repairmenu_fixit"),
+        action = (Action) (() =>
+        {
+          if (joined)
+            Game.Trigger("repair_start_joined", (List<List<string>>) null, false, (Action) (() => this.StartCoroutine(this.FixHelp(true))), (Action) null);
+          else
+            Game.Trigger("repair_start", (List<List<string>>) null, false, (Action) (() => this.StartCoroutine(this.FixHelp(false))), (Action) null);
+        })
+      });
+      options.Add(new UIMessage.Option()
+      {
+        text = T.Fn("fn_fix_repairmenu_nevermind"),
+        action = (Action) (() => Game.Director.music(""))
+      });
+      Game.UI.Message.Show("Abbot bot: " + T.Fn("fn_fix_repairmenu_prompt"), (string) null, (List<string>) null, (Action) null, false, options, true);
+    }
+
+    private IEnumerator FixHelp(bool factionsJoined = false)
+    {
+      this._fixHelpInProgress = true;
+      GameObject fixEffect = Utils.duplicate(this.FixHelpEffect, this.FixHelpContainer.transform, true);
+      float timer = 0.0f;
+      while ((double) timer < 3.0)
+      {
+        float num1 = UnityEngine.Random.Range(0.2f, 0.5f);
+        timer += num1;
+        GameObject go = Utils.duplicate(Utils.randomItem<GameObject>(this.FixHelpAnimations), fixEffect.transform, true);
+        go.transform.eulerAngles = Vector3.forward * (float) UnityEngine.Random.Range(0, 360);
+        Vector2 vector2 = new Vector2((float) UnityEngine.Random.Range(-1, 1), (float) UnityEngine.Random.Range(-1, 1)) * 60f;
+        ((RectTransform) go.transform).anchoredPosition += vector2;
+        UnityEngine.Object.Destroy((UnityEngine.Object) go, 1.2f);
+        yield return (object) new WaitForSeconds(num1);
+      }
+      Game.Director.music("");
+      UnityEngine.Object.Destroy((UnityEngine.Object) fixEffect);
+      this.JustFinished(false);
+      this._fixHelpInProgress = false;
+    }
+
+    public void SetState(Transform parent, string state)
+    {
+      for (int index = 0; index < parent.childCount; ++index)
+      {
+        string name = parent.GetChild(index).name;
+        if (!name.StartsWith("_"))
+          parent.GetChild(index).gameObject.SetActive(name == state);
+      }
+    }
+
+    private void LoadState()
+    {
+      foreach (KeyValuePair<string, string> keyValuePair in this.SaveDict)
+      {
+        try
+        {
+          this.LoadElementState(keyValuePair.Key, keyValuePair.Value);
+        }
+        catch (Exception ex)
+        {
+          Debug.Log((object) ("Fixable load exception: " + ex.ToString()));
+        }
+      }
+    }
+
+    private void LoadElementState(string path, string state)
+    {
+      Debug.Log((object) ("LOAD " + path + " " + state));
+      string[] names = path.Split('/');
+      Transform byPath = Utils.GetByPath(names, this.PartsContainer.transform);
+      FixBit component1 = byPath.GetComponent<FixBit>();
+      if ((UnityEngine.Object) component1 != (UnityEngine.Object) null)
+      {
+        component1.loadState(state);
+      }
+      else
+      {
+        FixTurningSlots component2 = byPath.GetComponent<FixTurningSlots>();
+        if (!((UnityEngine.Object) component2 != (UnityEngine.Object) null))
+          return;
+        component2.LoadState(state);
+      }
+    }
+
+    public void SaveBitState(GameObject element, string state)
+    {
+      string path = Utils.GetPath(element.transform, this.PartsContainer.transform);
+      if (this.SaveDict == null)
+        return;
+      if (this.SaveDict.ContainsKey(path))
+        this.SaveDict[path] = state;
+      else
+        this.SaveDict.Add(path, state);
+    }
+
+    public bool IsPowerOn()
+    {
+      if ((UnityEngine.Object) this.powerPart != (UnityEngine.Object) null)
+        return this.powerPart.GetBrokenCount(false) == 0;
+      return false;
+    }
+
+    public void ShowParticles(FixBit fixBit, string effectName)
+    {
+      GameObject go = Utils.duplicate(this.Effects.Find((Predicate<GameObject>) (x => x.name == effectName)), this.transform, false);
+      go.transform.position = fixBit.transform.position;
+      go.SetActive(true);
+      UnityEngine.Object.Destroy((UnityEngine.Object) go, 6f);
+    }
+
+    public void OnFixBlockerTouched()
+    {
+      Game.Trigger(this._fixTouchTrigger, (List<List<string>>) null, false, (Action) null, (Action) null);
+    }
+
+    private IEnumerator RegenCoroutine()
+    {
+      do
+      {
+        ++this.seedmod;
+        this.Generate();
+        yield return (object) new WaitForSeconds(0.12f);
+      }
+      while (this.brokenPartCount != 0);
+      Debug.LogError((object) "ERROR !!!! NO BROKEN");
+    }
+
+    [Serializable]
+    public class Breakable {
+      public FixPart part;
+      public FixBit bit;
+      public string commands;
+      public bool requiresItem;
+    }
+
+    private class SolutionStats
+    {
+      public int HighestBrokenTier;
+    }
+  }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Melnelin {
+	public class ResetRotation : MonoBehaviour {
+
+		private void Start() {
+			transform.rotation = Quaternion.identity;
+		}
+	}
+}

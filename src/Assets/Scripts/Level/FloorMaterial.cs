@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Melnelin
+{
+	public class FloorMaterial : MonoBehaviour
+	{
+		public AudioManager.FloorType Material;
+	}
+}

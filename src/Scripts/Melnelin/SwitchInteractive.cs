@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Melnelin
+{
+    [RequireComponent(typeof(Switch))]
+    public class SwitchInteractive : MonoBehaviour
+    {
+        public Interactive interactive;
+    }
+}

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Melnelin {
+	public class ContentSelector: MonoBehaviour {
+		public GameObject[] m_Content;
+
+		public int m_Min;
+		public int m_Max = 1000;
+
+
+		void Start() {
+			ProceduralSeed.Apply(this.gameObject);
+
+			int max = m_Max;
+			if (m_Max > m_Min) {
+				max++;
+			}
+
+			int num = UnityEngine.Random.Range(m_Min, max);
+			List<int> list = new List<int>();
+			for (int i = 0; i < m_Content.Length; i++) {
+				list.Add(i);
+			}
+			List<int> list2 = new List<int>();
+			for (int j = 0; j < num; j++) {
+				int num2 = Utils.randomItem(list);
+				list.Remove(num2);
+				list2.Add(num2);
+			}
+			for (int k = 0; k < m_Content.Length; k++) {
+				if (m_Content[k] != null) {
+					bool active = list2.Contains(k);
+					m_Content[k].gameObject.SetActive(active);
+					if (!active)
+						GameObject.Destroy(m_Content[k].gameObject);
+				}
+			}
+		}
+	}
+}

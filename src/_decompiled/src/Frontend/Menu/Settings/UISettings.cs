@@ -1,0 +1,528 @@
+using System;
+using System.Collections.Generic;
+using Rewired;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Melnelin
+{
+	public class UISettings : MonoBehaviour
+	{
+		public UITabHeader CategoryHeaderInstance;
+
+		public UISettingsItem ItemInstance;
+
+		public RectTransform GroupHeaderInstance;
+
+		public UIInputItem InputItemInstance;
+
+		public RectTransform ControllerWarning;
+
+		public SettingsPanelSO SettingsData;
+
+		public GameObject[] CategoryDecors;
+
+		[SerializeField]
+		private InputRemapper InputRemapper;
+
+		[SerializeField]
+		private ScrollRect ScrollRect;
+
+		[SerializeField]
+		private Scrollbar Scrollbar;
+
+		private PoolGameObjects<UITabHeader> _categoryHeaders;
+
+		private List<SettingsPanelSO.SettingsCategory> _categories;
+
+		private int _currentTabIndex;
+
+		private PoolGameObjects<UISettingsItem> _settingItems;
+
+		private PoolGameObjects<RectTransform> _groupHeaders;
+
+		private PoolGameObjects<UIInputItem> _inputItems;
+
+		private List<UISettingsItemBase> _items;
+
+		private int _currentItemIndex;
+
+		private float _pressTimeHorizontal;
+
+		private float _pressTimeVertical;
+
+		private string _inputResetHint;
+
+		[SerializeField]
+		private float FocusScrollMargin = 15f;
+
+		[SerializeField]
+		private float ScrollSpeed = 0.5f;
+
+		public Action OnHideEvent;
+
+		private TextStrings.CachedText _scrollHint;
+
+		public bool Visible => base.gameObject.activeSelf;
+
+		private void Awake()
+		{
+			_categoryHeaders = new PoolGameObjects<UITabHeader>(CategoryHeaderInstance);
+			_settingItems = new PoolGameObjects<UISettingsItem>(ItemInstance);
+			_groupHeaders = new PoolGameObjects<RectTransform>(GroupHeaderInstance);
+			_inputItems = new PoolGameObjects<UIInputItem>(InputItemInstance);
+			_categories = new List<SettingsPanelSO.SettingsCategory>();
+			_items = new List<UISettingsItemBase>();
+			for (int i = 0; i < SettingsData.Items.Count; i++)
+			{
+				SettingsPanelSO.SettingsItem settingsItem = SettingsData.Items[i];
+				if (!_categories.Contains(settingsItem.category))
+				{
+					_categories.Add(settingsItem.category);
+				}
+			}
+		}
+
+		private void Start()
+		{
+			ReInput.ControllerConnectedEvent += OnControllerConnected;
+			ReInput.ControllerDisconnectedEvent += OnControllerDisconnected;
+		}
+
+		private void OnDestroy()
+		{
+			ReInput.ControllerConnectedEvent -= OnControllerConnected;
+			ReInput.ControllerDisconnectedEvent -= OnControllerDisconnected;
+		}
+
+		private void OnControllerConnected(ControllerStatusChangedEventArgs args)
+		{
+			RefreshGamepadTab();
+		}
+
+		private void OnControllerDisconnected(ControllerStatusChangedEventArgs args)
+		{
+			RefreshGamepadTab();
+		}
+
+		private void RefreshGamepadTab()
+		{
+			if (_categories[_currentTabIndex] == SettingsPanelSO.SettingsCategory.Controls && Game.Settings.GetSettingInt(Settings.Id.PreferredInput) == 1)
+			{
+				ShowCategory(_currentTabIndex);
+			}
+		}
+
+		public void Show()
+		{
+			base.gameObject.SetActive(true);
+			UpdateTabs();
+		}
+
+		private void UpdateTabs()
+		{
+			_categoryHeaders.hideAll();
+			UITabHeader uITabHeader = null;
+			int siblingIndex = CategoryHeaderInstance.transform.GetSiblingIndex();
+			for (int i = 0; i < _categories.Count; i++)
+			{
+				uITabHeader = _categoryHeaders.getItem(i);
+				uITabHeader.transform.SetSiblingIndex(siblingIndex + i + 1);
+				uITabHeader.gameObject.SetActive(true);
+				string text = "ui_settings_category_" + _categories[i].ToString().ToLower();
+				string text2 = T.UI(text);
+				uITabHeader.label.GetComponent<UITooltip>().action = text;
+				uITabHeader.labelInactive.GetComponent<UITooltip>().action = text;
+				uITabHeader.label.SetText(text2);
+				uITabHeader.labelInactive.SetText(text2);
+				uITabHeader.Index = i;
+				uITabHeader.Button.onClick.RemoveAllListeners();
+				int tabIndex = i;
+				uITabHeader.Button.onClick.AddListener(delegate
+				{
+					OnTabClicked(tabIndex);
+				});
+				uITabHeader.Notification.gameObject.SetActive(false);
+			}
+			LayoutRebuilder.ForceRebuildLayoutImmediate((RectTransform)uITabHeader.transform.parent);
+			ShowTab(0);
+		}
+
+		public void OnTabClicked(int index)
+		{
+			Game.Audio.PlayUIHover();
+			ShowTab(index);
+		}
+
+		private void ShowTab(int index)
+		{
+			_currentTabIndex = index;
+			for (int i = 0; i < _categories.Count; i++)
+			{
+				bool flag = index == i;
+				UITabHeader item = _categoryHeaders.getItem(i);
+				item.TabActive.gameObject.SetActive(flag);
+				item.TabInactive.gameObject.SetActive(!flag);
+			}
+			_currentItemIndex = 0;
+			ShowCategory(index, autofocus: false);
+		}
+
+		public void Hide()
+		{
+			base.gameObject.SetActive(false);
+			OnHideEvent?.Invoke();
+		}
+
+		public void OnBackClicked()
+		{
+			Hide();
+		}
+
+		private void Update()
+		{
+			Game.UI.Cursor.SetNoSnap();
+			Game.UI.Cursor.HandOrItem = true;
+			bool flag = Time.unscaledTime - InputRemapper.TimeHidden < 0.3f;
+			if (!Game.UI.ModalWindow.Visible && !flag)
+			{
+				if (GameInput.GetButtonDown("UI Screen Close"))
+				{
+					Hide();
+				}
+				int num = 0;
+				if (GameInput.GetButtonRepeating("TabPrevious"))
+				{
+					num = -1;
+				}
+				if (GameInput.GetButtonRepeating("TabNext"))
+				{
+					num = 1;
+				}
+				if (num != 0)
+				{
+					StepTabs(num);
+				}
+				int num2 = 0;
+				if (GameInput.GetAxisRepeating("UIHorizontal", inverse: false, ref _pressTimeHorizontal))
+				{
+					num2 = -1;
+				}
+				if (GameInput.GetAxisRepeating("UIHorizontal", inverse: true, ref _pressTimeHorizontal))
+				{
+					num2 = 1;
+				}
+				if (num2 != 0)
+				{
+					StepValue(num2);
+				}
+				if (GameInput.GetButtonDown("UISubmit") && _items != null && _currentItemIndex < _items.Count)
+				{
+					_items[_currentItemIndex].OnSubmitPressed();
+				}
+				int num3 = 0;
+				if (GameInput.GetAxisRepeating("UIVertical", inverse: true, ref _pressTimeVertical))
+				{
+					num3 = -1;
+				}
+				if (GameInput.GetAxisRepeating("UIVertical", inverse: false, ref _pressTimeVertical))
+				{
+					num3 = 1;
+				}
+				if (num3 != 0)
+				{
+					StepItem(num3);
+				}
+				if (_categories != null && _currentTabIndex < _categories.Count && _categories[_currentTabIndex] == SettingsPanelSO.SettingsCategory.Controls)
+				{
+					bool keyboardMouse = Game.Settings.GetSettingInt(Settings.Id.PreferredInput) == 0;
+					if (Game.Settings.HasControlMaps(keyboardMouse))
+					{
+						Game.UI.Captions.AddControlHint(_inputResetHint);
+						if (GameInput.GetButtonDown("ResetDefaults"))
+						{
+							string text = "ui_input_reset_keyboardmouse";
+							if (!keyboardMouse)
+							{
+								text = "ui_input_reset_gamepad";
+							}
+							Game.UI.ModalWindow.Show(T.UI(text), T.UI("ui_settings_input_reset"), T.UI("ui_settings_input_reset_no"), delegate
+							{
+								ResetControls(keyboardMouse);
+							});
+						}
+					}
+				}
+				UpdateScrolling();
+			}
+			Game.UI.Cursor.UpdateSelection();
+		}
+
+		private void ResetControls(bool keyboardMouse)
+		{
+			InputRemapper.ResetControls(keyboardMouse);
+			ShowCategory(_currentTabIndex);
+		}
+
+		private void StepTabs(int step)
+		{
+			Game.Audio.PlayUIHover();
+			int num = _currentTabIndex + step;
+			num = Mathf.Clamp(num, 0, _categories.Count - 1);
+			if (num != _currentTabIndex)
+			{
+				ShowTab(num);
+			}
+		}
+
+		private void StepValue(int step)
+		{
+			_items[_currentItemIndex].OnStepClicked(step);
+		}
+
+		private void StepItem(int step)
+		{
+			int num = Mathf.Clamp(_currentItemIndex + step, 0, _items.Count - 1);
+			if (num != _currentItemIndex)
+			{
+				FocusItem(num);
+			}
+		}
+
+		private void FocusItem(int index, bool sound = true, bool autofocus = true)
+		{
+			if (sound && _currentItemIndex != index)
+			{
+				Game.Audio.PlayUIHover();
+			}
+			_currentItemIndex = index;
+			for (int i = 0; i < _items.Count; i++)
+			{
+				bool flag = index == i;
+				_items[i].SetFocusActive(flag);
+				if (flag)
+				{
+					Vector2 vector = Utils.ScrollContentToView(ScrollRect, (RectTransform)_items[i].transform, FocusScrollMargin);
+					ScrollRect.content.anchoredPosition += vector;
+					if (autofocus)
+					{
+						if (vector.magnitude > Mathf.Epsilon)
+						{
+							Canvas.ForceUpdateCanvases();
+						}
+						Vector2 screenPosition = Utils.UItoScreen(Vector2.zero, (RectTransform)_items[i].FocusPoint);
+						Game.UI.Cursor.SetScreenPosition(screenPosition);
+					}
+				}
+			}
+		}
+
+		private void ShowCategory(int index, bool autofocus = true)
+		{
+			_items.Clear();
+			_settingItems.hideAll();
+			_groupHeaders.hideAll();
+			_inputItems.hideAll();
+			for (int i = 0; i < CategoryDecors.Length; i++)
+			{
+				CategoryDecors[i].SetActive(i == index);
+			}
+			List<SettingsPanelSO.SettingsItem> list = SettingsData.Items.FindAll((SettingsPanelSO.SettingsItem x) => x.category == _categories[index]);
+			ControllerWarning.gameObject.SetActive(false);
+			if (_categories[index] == SettingsPanelSO.SettingsCategory.Controls && Game.Settings.GetSettingInt(Settings.Id.PreferredInput) == 0)
+			{
+				list.RemoveAll((SettingsPanelSO.SettingsItem x) => x.id == Settings.Id.Vibration);
+			}
+			int num = 0;
+			for (int j = 0; j < list.Count; j++)
+			{
+				SettingsPanelSO.SettingsItem item = list[j];
+				if (!IsItemVisible(item))
+				{
+					continue;
+				}
+				UISettingsItem settingItem = null;
+				try
+				{
+					settingItem = _settingItems.GetNextItem();
+					settingItem.gameObject.SetActive(true);
+					string text = "ui_settings_" + item.id.ToString().ToLower();
+					settingItem.Label.GetComponent<UITooltip>().action = text;
+					settingItem.Label.SetText(T.UI(text));
+					int currentItemIndex = num;
+					settingItem.SetKind(item);
+					settingItem.OnHoverListener = delegate
+					{
+						FocusItem(currentItemIndex, sound: true, autofocus: false);
+					};
+					settingItem.OnStepListener = delegate
+					{
+						FocusItem(currentItemIndex, sound: true, autofocus: false);
+					};
+					if (item.refreshCategory)
+					{
+						settingItem.OnRefreshCategory = delegate
+						{
+							ShowCategory(index);
+						};
+					}
+					else
+					{
+						settingItem.OnRefreshCategory = null;
+					}
+					settingItem.transform.SetAsLastSibling();
+					_items.Add(settingItem);
+					num++;
+				}
+				catch (Exception ex)
+				{
+					Debug.Log("Error: UI Setting item skipped " + ex);
+					if (settingItem != null)
+					{
+						settingItem.gameObject.SetActive(false);
+					}
+				}
+			}
+			if (_categories[index] == SettingsPanelSO.SettingsCategory.Controls)
+			{
+				_inputResetHint = T.UI("ui_input_reset");
+				_inputResetHint += " _INPUT_ResetDefaults_";
+				bool flag = Game.Settings.GetSettingInt(Settings.Id.PreferredInput) == 0;
+				ShowInputItems(flag);
+			}
+			FocusItem(_currentItemIndex, sound: false, autofocus && GameInput.IsUsingGamepad);
+		}
+
+		private bool IsItemVisible(SettingsPanelSO.SettingsItem item)
+		{
+			switch (item.kind)
+			{
+			case SettingsPanelSO.SettingsItemKind.Resolution:
+			{
+				Resolution[] screenResolutions = Settings.GetScreenResolutions();
+				if (screenResolutions == null || screenResolutions.Length == 0)
+				{
+					return false;
+				}
+				break;
+			}
+			case SettingsPanelSO.SettingsItemKind.Languages:
+				return DebugMenu.LOCALIZATION_ENABLED;
+			}
+			return true;
+		}
+
+		private void ShowInputItems(bool keyboardMouse)
+		{
+			Debug.Log(string.Format("inputs keyboard {0}", keyboardMouse));
+			if (!keyboardMouse && ReInput.controllers.joystickCount == 0)
+			{
+				ControllerWarning.gameObject.SetActive(true);
+				ControllerWarning.transform.SetAsLastSibling();
+				return;
+			}
+			Player player = GameInput.Instance.rewiredPlayer;
+			ReInput.players.GetPlayer(0);
+			List<ControllerMap> list = new List<ControllerMap>();
+			if (keyboardMouse)
+			{
+				list.Add(player.controllers.maps.GetFirstMapInCategory(ControllerType.Mouse, 0, "Default"));
+				list.Add(player.controllers.maps.GetFirstMapInCategory(ControllerType.Keyboard, 0, "Default"));
+			}
+			else
+			{
+				list.Add(player.controllers.maps.GetFirstMapInCategory(ControllerType.Joystick, 0, "Default"));
+			}
+			List<ActionElementMap> list2 = new List<ActionElementMap>();
+			for (int i = 0; i < list.Count; i++)
+			{
+				list2.AddRange(list[i].AllMaps);
+			}
+			list2.Sort((ActionElementMap x, ActionElementMap y) => x.actionId.CompareTo(y.actionId));
+			foreach (InputCategory userAssignableActionCategory in ReInput.mapping.UserAssignableActionCategories)
+			{
+				if (userAssignableActionCategory.name.Equals("Debug"))
+				{
+					continue;
+				}
+				RectTransform nextItem = _groupHeaders.GetNextItem();
+				nextItem.gameObject.SetActive(true);
+				string text = T.UI("ui_input_" + userAssignableActionCategory.name.ToLowerInvariant());
+				nextItem.GetComponentInChildren<TMP_Text>().SetText(text);
+				nextItem.transform.SetAsLastSibling();
+				List<InputAction> categoryActions = new List<InputAction>(ReInput.mapping.UserAssignableActionsInCategory(userAssignableActionCategory.id));
+				List<ActionElementMap> list3 = list2.FindAll((ActionElementMap x) => categoryActions.Exists((InputAction a) => a.id == x.actionId));
+				for (int j = 0; j < list3.Count; j++)
+				{
+					ActionElementMap aem = list3[j];
+					InputAction action = categoryActions.Find((InputAction x) => x.id == aem.actionId);
+					if (!action.userAssignable)
+					{
+						continue;
+					}
+					AxisRange range;
+					string text2;
+					string text3;
+					if (action.type == InputActionType.Axis)
+					{
+						if (aem.axisContribution == Pole.Positive)
+						{
+							range = AxisRange.Positive;
+							text2 = action.positiveDescriptiveName;
+						}
+						else
+						{
+							range = AxisRange.Negative;
+							text2 = action.negativeDescriptiveName;
+						}
+						text3 = text2;
+					}
+					else
+					{
+						range = AxisRange.Positive;
+						text2 = action.descriptiveName;
+						text3 = action.name;
+					}
+					text3 = "ui_input_" + text3.ToLowerInvariant().Replace(" ", "");
+					string label = T.UI(text3);
+					CreateInputItem(action, range, label, keyboardMouse);
+				}
+			}
+		}
+
+		private void CreateInputItem(InputAction action, AxisRange range, string label, bool keyboardMouse)
+		{
+			UIInputItem nextItem = _inputItems.GetNextItem();
+			nextItem.gameObject.SetActive(true);
+			UIInputItem.InputRow binding = new UIInputItem.InputRow
+			{
+				action = action,
+				keyboardMouse = keyboardMouse,
+				label = label,
+				range = range,
+				onRemapped = nextItem.UpdateValue
+			};
+			nextItem.SetBinding(binding);
+			nextItem.transform.SetAsLastSibling();
+			int itemIndex = _items.Count;
+			_items.Add(nextItem);
+			nextItem.OnHoverListener = delegate
+			{
+				FocusItem(itemIndex, sound: true, autofocus: false);
+			};
+			nextItem.OnShowListener = InputRemapper.ShowInputListener;
+		}
+
+		private void UpdateScrolling()
+		{
+			if (Scrollbar.gameObject.activeSelf)
+			{
+				Game.UI.Captions.AddControlHint(T.UI("ui_scroll", "UI Scroll", ref _scrollHint));
+				float num = GameInput.GetScroll() * ScrollSpeed * Time.unscaledDeltaTime;
+				float num2 = Scrollbar.value + num * 1f * Scrollbar.size;
+				Scrollbar.value = Mathf.Clamp01(num2);
+			}
+		}
+	}
+}

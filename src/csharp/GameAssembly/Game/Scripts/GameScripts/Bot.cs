@@ -1,0 +1,857 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using DG.Tweening;
+using UnityEngine;
+
+namespace Melnelin
+{
+public class Bot : Interactive
+{
+private static Bot.EffectData GlowData;
+private static Bot.EffectData DipData;
+private static Bot.EffectData ScentData;
+public Color ScreenColor = Color.white;
+public Color BodyColor = Color.white;
+public Color HeadColor = Color.white;
+public string[] m_IdleAnimations;
+public Animator HandFeetAnimator;
+public SpriteRenderer m_SpriteBody;
+public SpriteRenderer m_SpriteScreen;
+public SpriteRenderer m_SpriteHead;
+private Regex TopicBodyRe = new Regex("([^_]+)(_.+)?");
+private Regex TopicTriggerRe = new Regex("([^_]+(_(loc|key)[^_]+)?)");
+private Regex TopicLocRe = new Regex("_loc[0-9]+");
+private Regex TopicQuantityRe = new Regex("_q([0-9]+)");
+private Regex TopicGroupRe = new Regex("_g([0-9]+)");
+private Regex TopicKeyRe = new Regex("_key([a-zA-Z]+)");
+public bool m_Randomized;
+[SerializeField]
+private bool Backer;
+[SerializeField]
+private bool Help;
+private Bot.Config m_Config;
+private GameObject _talkMarker;
+private float _preTalkAngle;
+private bool _talking;
+public bool IsTalking
+{
+get
+{
+return this._talking;
+}
+}
+private float timerIdle;
+private int _botIndex;
+private int _chatVariantBase;
+private int _chatVariantCurrent;
+private Location _location;
+private string _tokenTalked;
+private string _tokenMark;
+private BotWalk _walk;
+private string _backerToken;
+public string TopicKey { get; set; }
+public BotWalk Walk
+{
+get
+{
+return this._walk;
+}
+}
+private void Awake()
+{
+this._walk = base.GetComponent<BotWalk>();
+if (Bot.GlowData == null)
+{
+Bot.GlowData = new Bot.EffectData
+{
+region = 1,
+effectName = "fn_bot_gloweffect",
+targetName = "fn_bot_glowtarget",
+options = new List<List<string>>
+{
+new List<string>
+{
+"fn_bot_blueglow",
+"glowblue",
+"fn_bot_blueglowdesc"
+},
+new List<string>
+{
+"fn_bot_purpleglow",
+"glowpurple",
+"fn_bot_purpleglowdesc"
+},
+new List<string>
+{
+"fn_bot_greenglow",
+"glowgreen",
+"fn_bot_greenglowdesc"
+}
+}
+};
+Bot.DipData = new Bot.EffectData
+{
+region = 2,
+effectName = "fn_bot_dipeffect",
+targetName = "fn_bot_diptarget",
+options = new List<List<string>>
+{
+new List<string>
+{
+"fn_bot_honeydip",
+"diphoney",
+"fn_bot_honeydipdesc"
+},
+new List<string>
+{
+"fn_bot_chocolatedip",
+"dipchocolate",
+"fn_bot_chocolatedipdesc"
+},
+new List<string>
+{
+"fn_bot_ketchupdip",
+"dipketchup",
+"fn_bot_ketchupdipdesc"
+}
+}
+};
+Bot.ScentData = new Bot.EffectData
+{
+region = 3,
+effectName = "fn_bot_scenteffect",
+targetName = "fn_bot_scenttarget",
+options = new List<List<string>>
+{
+new List<string>
+{
+"fn_bot_rosescent",
+"scentrose",
+"fn_bot_rosescentdesc"
+},
+new List<string>
+{
+"fn_bot_violetscent",
+"scentviolet",
+"fn_bot_violetscentdesc"
+},
+new List<string>
+{
+"fn_bot_jasminescent",
+"scentjasmine",
+"fn_bot_jasminescentdesc"
+}
+}
+};
+}
+}
+private void Start()
+{
+Utils.setRandomSeed(string.Format("{0}_{1}", Mathf.RoundToInt(base.transform.position.x), Mathf.RoundToInt(base.transform.position.y)));
+this.timerIdle = (float)UnityEngine.Random.Range(1, 12);
+this._chatVariantBase = UnityEngine.Random.Range(0, 1000);
+if (this.Backer)
+{
+this._backerToken = "met_" + base.name;
+base.name = this.Label;
+if (Game.State.HasToken(this._backerToken))
+{
+base.gameObject.SetActive(false);
+return;
+}
+}
+if (this.m_Randomized)
+{
+if (!this.Backer)
+{
+base.name = TextStrings.CurrentLanguageData.NickGenerator.BuildNick();
+}
+this.m_Config = Game.FaceBuilderLibrary.getFace(base.name);
+this.ScreenColor = this.m_Config.faceColor;
+this.BodyColor = this.m_Config.faceColor;
+this.HeadColor = this.m_Config.headColor;
+this.m_SpriteHead.sprite = Game.FaceBuilderLibrary.Heads[this.m_Config.headSprite % Game.FaceBuilderLibrary.Heads.Length];
+}
+this.UpdateColors();
+this._location = base.GetComponentInParent<Location>();
+if (this._location != null)
+{
+this._botIndex = this._location.Bots.Count;
+this._location.Bots.Add(this);
+}
+else
+{
+this._botIndex = UnityEngine.Random.Range(0, 100);
+}
+this._tokenTalked = "talked" + base.name;
+this._tokenMark = "mark" + base.name;
+Shadow componentInChildren = base.GetComponentInChildren<Shadow>();
+if (base.GetComponentInParent<Floor>() != null && componentInChildren != null)
+{
+componentInChildren.gameObject.SetActive(false);
+}
+string characterNameKey = TextData.GetCharacterNameKey(base.name);
+this._nameEntry = T.NaE(characterNameKey);
+}
+public void UpdateColors()
+{
+this.m_SpriteScreen.color = this.ScreenColor;
+this.m_SpriteBody.color = this.BodyColor;
+this.m_SpriteHead.color = this.HeadColor;
+}
+private void Update()
+{
+if (this.HandFeetAnimator != null && this.timerIdle >= 0f)
+{
+this.timerIdle = Mathf.MoveTowards(this.timerIdle, 0f, Time.deltaTime);
+if (this.timerIdle == 0f && this.HandFeetAnimator.GetCurrentAnimatorStateInfo(0).IsName("idle"))
+{
+this.timerIdle = UnityEngine.Random.Range(6f, 14f);
+this.HandFeetAnimator.Play(Utils.randomItem<string>(this.m_IdleAnimations));
+}
+}
+bool flag = false;
+if (this.Backer)
+{
+flag = true;
+}
+else if (!this.m_Randomized)
+{
+bool flag2 = Game.State.HasToken(this._tokenTalked);
+bool flag3 = Game.State.HasToken(this._tokenMark);
+flag = (!flag2 || flag3);
+}
+if (flag && this._talkMarker == null)
+{
+GameObject original = (!this.Backer) ? Game.IconData.TalkMarkerPrefab : Game.IconData.TalkMarkerBackerPrefab;
+this._talkMarker = Utils.duplicate(original, base.transform, true);
+}
+else if (!flag && this._talkMarker != null)
+{
+UnityEngine.Object.Destroy(this._talkMarker);
+this._talkMarker = null;
+}
+if (this._talking && Game.Player.ControlsMovementEnabled)
+{
+this.StopTalk();
+}
+}
+private void BackerLeaving()
+{
+Game.Player.AddItem("dropReward", true);
+Game.State.SetToken(this._backerToken);
+base.gameObject.SetActive(false);
+}
+public override void Interact()
+{
+if (this.Backer)
+{
+Game.Trigger("talk_backer_bot", new List<List<string>>
+{
+new List<string>
+{
+"A",
+base.name
+}
+}, false, new Action(this.BackerLeaving), null);
+return;
+}
+if (!string.IsNullOrEmpty(this.Trigger))
+{
+this._talking = Game.Trigger(this.Trigger, new List<List<string>>
+{
+new List<string>
+{
+"A",
+base.name
+},
+new List<string>
+{
+"i_VARIANT",
+this._botIndex.ToString()
+}
+}, false, null, null);
+if (this._talking)
+{
+this.StartTalkToPlayer();
+}
+return;
+}
+base.Interact();
+Game.State.SetToken("talked" + base.name);
+if (Game.Director.IsSequenceRunning)
+{
+this.StartTalkToPlayer();
+return;
+}
+if (this.OnInteractCallback != null)
+{
+return;
+}
+this.StartTalkToPlayer();
+this.ShowMenu();
+}
+private void StartTalkToPlayer()
+{
+this._talking = true;
+this._preTalkAngle = base.transform.eulerAngles.z;
+float d = -Utils.Vector2Angle(Game.Player.transform.position - base.transform.position);
+base.transform.DORotate(new Vector3(0f, 0f, d), 0.6f, RotateMode.Fast);
+}
+private void StopTalk()
+{
+this._talking = false;
+base.transform.DORotate(new Vector3(0f, 0f, this._preTalkAngle), 1f, RotateMode.Fast);
+}
+private void ShowMenu()
+{
+if (this._walk != null)
+{
+if (!Game.Camera.TalkCamera.gameObject.activeSelf)
+{
+Vector3 position = Game.Player.transform.position;
+position.z = Game.Camera.TalkCamera.transform.position.z;
+Game.Camera.TalkCamera.transform.position = position;
+}
+Game.Camera.TalkCamera.gameObject.SetActive(true);
+}
+Utils.setRandomSeed(base.name);
+this._chatVariantCurrent = this._chatVariantBase + Game.Time.Day;
+List<UIMessage.Option> list = new List<UIMessage.Option>();
+List<string> list2 = Game.Text.GetAll("fn_bot_greeting", TextStrings.Category.Fn).ConvertAll<string>((TextStrings.Entry x) => x.Get(TextStrings.Language.UNDEFINED, false));
+string prompt = list2[this._chatVariantCurrent % list2.Count];
+list.AddRange(this.GetTopicOptions());
+if (Game.CurrentRoom.IsOutdoors())
+{
+list.Add(new UIMessage.Option
+{
+text = T.Fn("fn_bot_where_is"),
+action = new Action(this.DirectionsMenu)
+});
+}
+if (this.Help)
+{
+list.Add(new UIMessage.Option
+{
+text = T.Fn("fn_bot_help"),
+action = new Action(this.HelpMenu)
+});
+}
+this.AddRumours(list);
+list.Add(new UIMessage.Option
+{
+text = T.Fn("fn_bot_bye")
+});
+Game.UI.Message.Show(base.name + ": " + prompt, null, null, null, false, list, true);
+}
+private void DirectionsMenu()
+{
+this.DirectionsMenu(0);
+}
+private void DirectionsMenu(int page)
+{
+List<UIMessage.Option> list = new List<UIMessage.Option>();
+list.AddRange(this.GetLocationOptions());
+if (Game.State.HasToken("glowFix"))
+{
+list.Add(new UIMessage.Option
+{
+text = T.Fn("fn_bot_glow"),
+action = delegate()
+{
+this.EffectMenu(Bot.GlowData);
+}
+});
+}
+if (Game.State.HasToken("dipFix"))
+{
+list.Add(new UIMessage.Option
+{
+text = T.Fn("fn_bot_dip"),
+action = delegate()
+{
+this.EffectMenu(Bot.DipData);
+}
+});
+}
+if (Game.State.HasToken("scentFix"))
+{
+list.Add(new UIMessage.Option
+{
+text = T.Fn("fn_bot_scent"),
+action = delegate()
+{
+this.EffectMenu(Bot.ScentData);
+}
+});
+}
+list.Add(new UIMessage.Option
+{
+text = Utils.Capitalize(T.Fn("fn_bot_jobboard")),
+action = delegate()
+{
+this.PointNearest<NoticeBoard>(T.Fn("fn_bot_jobboard"));
+}
+});
+list.Add(new UIMessage.Option
+{
+text = Utils.Capitalize(T.Fn("fn_bot_oracle")),
+action = delegate()
+{
+this.PointNearest<Oracle>(T.Fn("fn_bot_oracle"));
+}
+});
+list.Add(new UIMessage.Option
+{
+text = Utils.Capitalize(T.Fn("fn_bot_radio")),
+action = delegate()
+{
+this.PointNearest<Radio>(T.Fn("fn_bot_radio"));
+}
+});
+list.Add(new UIMessage.Option
+{
+text = Utils.Capitalize(T.Fn("fn_bot_trader")),
+action = delegate()
+{
+this.PointNearest<Trader>(T.Fn("fn_bot_trader"));
+}
+});
+if (Game.Player.HasItem("coathanger"))
+{
+list.Add(new UIMessage.Option
+{
+text = Utils.Capitalize(T.Fn("fn_bot_zip")),
+action = delegate()
+{
+this.PointNearest<ZipStation>(T.Fn("fn_bot_zip"));
+}
+});
+}
+List<UIMessage.Option> list2 = new List<UIMessage.Option>();
+int num = 5;
+if (Game.Settings.GetSettingInt(Settings.Id.TextSize) == 2)
+{
+num = 3;
+}
+list2.AddRange(UIOptPaging.ShowPagedOptions(list, page, new Action<int>(this.DirectionsMenu), num, false));
+list2.Add(new UIMessage.Option
+{
+text = T.Fn("fn_bot_back"),
+action = new Action(this.ShowMenu)
+});
+Game.UI.Message.Show(base.name + ": " + T.Fn("fn_bot_directions"), null, null, null, false, list2, false);
+}
+private void PointNearest<TT>(string targetName) where TT : MonoBehaviour
+{
+List<TT> list = new List<TT>(UnityEngine.Object.FindObjectsOfType<TT>());
+TT target = Utils.GetNearest<TT>(base.transform.position, list);
+if (target == null)
+{
+string prompt = T.Fn("fn_bot_notarget").Replace("_TARGET_", targetName);
+Game.UI.Message.Show(base.name + ": " + prompt, null, null, new Action(this.DirectionsMenu), false, null, true);
+return;
+}
+Location componentInParent = target.GetComponentInParent<Location>();
+Location componentInParent2 = base.transform.GetComponentInParent<Location>();
+if (componentInParent == null)
+{
+return;
+}
+string cardinalDirection = Directions.GetCardinalDirection(base.transform, target.transform);
+string b = T.Fn((componentInParent == componentInParent2) ? "fn_bot_directionslocal" : "fn_bot_directionsremote");
+b = b.Replace("_DIRECTION_", cardinalDirection);
+b = b.Replace("_TARGET_", targetName);
+b = b.Replace("_LOCATION_", componentInParent.DisplayName);
+string a = string.Format("loc{0}", componentInParent.ID);
+Game.UI.Message.Show(base.name + ": " + b, null, new List<string>
+{
+a
+}, delegate()
+{
+if (target != null)
+{
+Game.UI.Pointer.Point(target.transform, 0.5f, 1f);
+}
+}, false, null, true);
+}
+private void EffectMenu(Bot.EffectData data)
+{
+if (Game.RoomList.RegionID != data.region)
+{
+string a = T.Fn(data.targetName);
+string prompt = T.Fn("fn_bot_notarget").Replace("_TARGET_", a);
+Game.UI.Message.Show(base.name + ": " + prompt, null, null, null, false, null, true);
+return;
+}
+List<UIMessage.Option> list = new List<UIMessage.Option>();
+for (int i = 0; i < data.options.Count; i++)
+{
+List<string> option = data.options[i];
+list.Add(new UIMessage.Option
+{
+text = T.Fn(option[0]),
+action = delegate()
+{
+this.ShowItemEffectTag(option[1], T.Fn(option[2]));
+}
+});
+}
+list.Add(new UIMessage.Option
+{
+text = T.Fn("fn_bot_back"),
+action = new Action(this.DirectionsMenu)
+});
+string message = T.Fn("fn_bot_effectdirections").Replace("_EFFECT_", T.Fn(data.effectName));
+Game.UI.Message.Show(message, null, null, null, false, list, false);
+}
+private void AddRumours(List<UIMessage.Option> options)
+{
+List<string> rumorLines = new List<string>();
+Location componentInParent = base.GetComponentInParent<Location>();
+if (componentInParent != null)
+{
+List<string> locationRumours = this.GetLocationRumours(componentInParent.ID);
+if (locationRumours.Count > 0)
+{
+int num = this._chatVariantCurrent % locationRumours.Count;
+string arg = locationRumours[num];
+rumorLines.Add(base.name + ": " + arg);
+}
+}
+List<string> regionRumours = this.GetRegionRumours(Game.RoomList.RegionID);
+if (regionRumours.Count > 0)
+{
+int num2 = this._chatVariantCurrent % regionRumours.Count;
+string arg2 = regionRumours[num2];
+rumorLines.Add(base.name + ": " + arg2);
+}
+if (rumorLines.Count > 0)
+{
+options.Add(new UIMessage.Option
+{
+text = T.Fn("fn_bot_rumours"),
+action = delegate()
+{
+Game.UI.Message.Show(rumorLines, new Action(this.ShowMenu));
+}
+});
+}
+}
+private List<string> GetRegionRumours(int regionID)
+{
+return Game.Text.GetTable(TextStrings.Category.Locations).lines.FindAll((TextStrings.Entry x) => x.key.StartsWith(string.Format("region_R{0}_rumour", regionID))).ConvertAll<string>((TextStrings.Entry x) => x.Get(TextStrings.Language.UNDEFINED, false));
+}
+private List<string> GetLocationRumours(int locationID)
+{
+return Game.Text.GetTable(TextStrings.Category.Locations).lines.FindAll((TextStrings.Entry x) => x.key.StartsWith(string.Format("loc_{0}_rumour", locationID))).ConvertAll<string>((TextStrings.Entry x) => x.Get(TextStrings.Language.UNDEFINED, false));
+}
+private void HelpMenu()
+{
+List<UIMessage.Option> list = new List<UIMessage.Option>();
+list.Add(new UIMessage.Option
+{
+text = Utils.Capitalize(T.Fn("fn_bot_items")),
+action = delegate()
+{
+this.SayTip("tip_items");
+}
+});
+list.Add(new UIMessage.Option
+{
+text = Utils.Capitalize(T.Fn("fn_bot_night")),
+action = delegate()
+{
+this.SayTip("tip_night");
+}
+});
+list.Add(new UIMessage.Option
+{
+text = Utils.Capitalize(T.Fn("fn_bot_radio")),
+action = delegate()
+{
+this.SayTip("tip_radio");
+}
+});
+list.Add(new UIMessage.Option
+{
+text = Utils.Capitalize(T.Fn("fn_bot_stashes")),
+action = delegate()
+{
+this.SayTip("tip_stashes");
+}
+});
+list.Add(new UIMessage.Option
+{
+text = Utils.Capitalize(T.Fn("fn_bot_rewards")),
+action = delegate()
+{
+this.SayTip("tip_rewards");
+}
+});
+list.Add(new UIMessage.Option
+{
+text = Utils.Capitalize(T.Fn("fn_bot_traders")),
+action = delegate()
+{
+this.SayTip("tip_traders");
+}
+});
+list.Add(new UIMessage.Option
+{
+text = Utils.Capitalize(T.Fn("fn_bot_oracles")),
+action = delegate()
+{
+this.SayTip("tip_oracles");
+}
+});
+list.Add(new UIMessage.Option
+{
+text = T.Fn("fn_bot_back"),
+action = new Action(this.ShowMenu)
+});
+Game.UI.Message.Show(base.name + ": " + T.Fn("fn_bot_helpprompt"), null, null, null, false, list, false);
+}
+private void SayTip(string topic)
+{
+string trigger = topic;
+List<List<string>> argv = new List<List<string>>
+{
+new List<string>
+{
+"A",
+base.name
+}
+};
+Game.Trigger(trigger, argv, false, null, null);
+}
+private void ShowItemEffectTag(string itemEffectTag, string targetName)
+{
+Location location = null;
+ItemEffectSource itemEffectSource;
+string directionToItemEffectSource = Directions.GetDirectionToItemEffectSource(base.name, itemEffectTag, targetName, base.transform, out location, out itemEffectSource);
+string text = null;
+if (location != null)
+{
+text = string.Format("loc{0}", location.ID);
+Game.UI.Message.Show(base.name + ": " + directionToItemEffectSource, null, new List<string>
+{
+text
+}, delegate()
+{
+Game.UI.Pointer.Point(itemEffectSource.transform, 0.5f, 1f);
+}, false, null, true);
+return;
+}
+Game.UI.Message.Show(base.name + ": " + directionToItemEffectSource, null, null, null, false, null, true);
+}
+private bool SayTrigger(string trigger, Action onRead = null)
+{
+string argv = trigger;
+List<List<string>> argv2 = new List<List<string>>
+{
+new List<string>
+{
+"A",
+base.name
+},
+new List<string>
+{
+"i_VARIANT",
+this._botIndex.ToString()
+}
+};
+return Game.Trigger(argv, argv2, false, null, null);
+}
+private void ReferBot(Bot bot)
+{
+string text = T.Fn("fn_topic_refer", this._botIndex);
+text = text.Replace("_NAME_", bot.name);
+Game.UI.Message.Show(base.name + ": " + text, null, null, delegate()
+{
+Game.UI.Pointer.Point(bot.transform, 0.5f, 1f);
+}, false, null, true);
+}
+public bool IsTopicAskable(string topic)
+{
+bool result = true;
+if (this.TopicLocRe.Match(topic).Success && (this._location == null || !topic.Contains(string.Format("_loc{0}", this._location.ID))))
+{
+result = false;
+}
+Match match = this.TopicKeyRe.Match(topic);
+if (match.Success && (string.IsNullOrEmpty(this.TopicKey) || !this.TopicKey.Equals(match.Groups[1].Value, StringComparison.OrdinalIgnoreCase)))
+{
+result = false;
+}
+return result;
+}
+public bool KnowsTopic(string topic)
+{
+Match match = this.TopicKeyRe.Match(topic);
+if (match.Success && (string.IsNullOrEmpty(this.TopicKey) || !this.TopicKey.Equals(match.Groups[1].Value, StringComparison.OrdinalIgnoreCase)))
+{
+return false;
+}
+int num = 2;
+Match match2 = this.TopicQuantityRe.Match(topic);
+if (match2.Success)
+{
+num = int.Parse(match2.Groups[1].Value);
+}
+int num2 = 0;
+Match match3 = this.TopicGroupRe.Match(topic);
+if (match3.Success)
+{
+num2 = int.Parse(match3.Groups[1].Value);
+}
+else
+{
+Match match4 = this.TopicBodyRe.Match(topic);
+Utils.setRandomSeed(match4.Groups[1].Value ?? "");
+num2 = UnityEngine.Random.Range(0, num);
+}
+return this._botIndex % num == num2;
+}
+public bool CanTalkTopics()
+{
+return base.gameObject.activeInHierarchy && this.OnInteractCallback == null;
+}
+public Bot FindBot(Predicate<Bot> predicate, string hash)
+{
+if (this._location != null)
+{
+this._location.Bots.RemoveAll((Bot x) => x == null || x.gameObject == null || x == this);
+List<Bot> list = this._location.Bots.FindAll((Bot x) => x.CanTalkTopics() && predicate(x));
+list.Remove(this);
+if (list.Count > 0)
+{
+Utils.setRandomSeed(hash);
+int index = UnityEngine.Random.Range(0, list.Count);
+return list[index];
+}
+}
+return null;
+}
+private void SayTopic(string topic)
+{
+string argv = this.TopicTriggerRe.Match(topic).Groups[1].Value;
+if (!this.SayTrigger("topic_" + argv + "_" + base.name, null))
+{
+this.SayTrigger("topic_" + argv, null);
+}
+}
+private List<UIMessage.Option> GetTopicOptions()
+{
+List<UIMessage.Option> list = new List<UIMessage.Option>();
+foreach (string topic in Game.State.tokens.FindAll("topic").ConvertAll<string>((string x) => x.Replace("topic", "")).FindAll((string x) => this.IsTopicAskable(x)))
+{
+string text = Game.State.GetToken("topic" + topic);
+TextStrings.Entry entry = T.FnE("fn_topic_" + text.ToLower().Replace(" ", "_"));
+if (entry != null)
+{
+text = entry.Get(TextStrings.Language.UNDEFINED, false);
+}
+string topicString = topic;
+list.Add(new UIMessage.Option
+{
+text = "*" + text + "* ?",
+action = delegate()
+{
+this.RespondTopic(topicString);
+}
+});
+}
+return list;
+}
+private void SayLocation(Location location)
+{
+string directionLine = Directions.GetDirectionLine(base.name, base.transform, location);
+Game.UI.Message.Show(base.name + ": " + directionLine, null, new List<string>
+{
+string.Format("loc{0}", location.ID)
+}, delegate()
+{
+Game.UI.Pointer.Point(location.transform, 0.5f, 1f);
+}, false, null, true);
+}
+private List<UIMessage.Option> GetLocationOptions()
+{
+List<UIMessage.Option> list = new List<UIMessage.Option>();
+if (Game.CurrentRoom.Grid == null)
+{
+return list;
+}
+List<Location> locations = Game.CurrentRoom.Grid.Locations;
+using (List<string>.Enumerator enumerator = Game.State.tokens.FindAll("loc").GetEnumerator())
+{
+while (enumerator.MoveNext())
+{
+string loc = enumerator.Current;
+Location location = locations.Find((Location x) => loc == string.Format("loc{0}", x.ID));
+if (!(location == null) && !Game.State.HasToken("visited" + loc))
+{
+string locString = loc;
+list.Add(new UIMessage.Option
+{
+text = "*" + location.DisplayName + "*",
+action = delegate()
+{
+this.RespondLocTopic(locString, location);
+}
+});
+}
+}
+}
+return list;
+}
+private void RespondLocTopic(string loc, Location location)
+{
+if (this.KnowsTopic(loc))
+{
+this.SayLocation(location);
+return;
+}
+string hash = base.name + loc;
+Bot bot = this.FindBot((Bot x) => x.KnowsTopic(loc) && x.m_Randomized, hash);
+if (bot != null)
+{
+this.ReferBot(bot);
+return;
+}
+this.SayTrigger("topic_refer_none", null);
+}
+private void RespondTopic(string topic)
+{
+if (this.KnowsTopic(topic))
+{
+this.SayTopic(topic);
+return;
+}
+string hash = base.name + topic;
+Bot bot = this.FindBot((Bot x) => x.KnowsTopic(topic) && x.m_Randomized, hash);
+if (bot != null)
+{
+this.ReferBot(bot);
+return;
+}
+this.SayTrigger("topic_refer_none", null);
+}
+public class Config
+{
+public FaceBuilder.FaceLayerConfig[] faceLayers;
+public Color faceColor;
+public Color headColor;
+public int bodySprite;
+public int headSprite;
+}
+private class EffectData
+{
+public int region;
+public string effectName;
+public string targetName;
+public List<List<string>> options;
+}
+}
+}

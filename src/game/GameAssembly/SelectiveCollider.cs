@@ -1,0 +1,52 @@
+using UnityEngine;
+
+namespace Melnelin
+{
+	public class SelectiveCollider : MonoBehaviour
+	{
+		[SerializeField]
+		private bool SpaceOnly;
+
+		[SerializeField]
+		private string[] PlayerDriving;
+
+		[SerializeField]
+		private bool Inverted;
+
+		private Collider2D _collider;
+
+		private void Start()
+		{
+			if (SpaceOnly && !Game.CurrentRoom.Space)
+			{
+				base.gameObject.SetActive(value: false);
+			}
+			_collider = GetComponent<Collider2D>();
+		}
+
+		private void Update()
+		{
+			bool flag = false;
+			if (PlayerDriving != null && PlayerDriving.Length != 0 && Game.Player.IsDriving)
+			{
+				string name = Game.Player.Controlled.name;
+				for (int i = 0; i < PlayerDriving.Length; i++)
+				{
+					if (name.Equals(PlayerDriving[i]))
+					{
+						flag = true;
+						break;
+					}
+				}
+			}
+			if (Inverted)
+			{
+				flag = !flag;
+			}
+			if (flag != _collider.enabled)
+			{
+				_collider.enabled = flag;
+			}
+		}
+	}
+}
