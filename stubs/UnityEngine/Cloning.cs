@@ -83,7 +83,7 @@ namespace UnityEngine
 					copy.Add(CopyValue(item, element, map));
 				return copy;
 			}
-			if (!type.IsValueType && type.IsDefined(typeof(SerializableAttribute), false) && !type.IsGenericType && type.Namespace != "System")
+			if (!type.IsValueType && type.IsDefined(typeof(SerializableAttribute), false) && type.Namespace?.StartsWith("System") != true)
 			{
 				object copy = Activator.CreateInstance(type, true);
 				CopyObject(value, copy, map);
