@@ -13,6 +13,7 @@ namespace UnityEngine
 		internal readonly List<Component> m_Components = new List<Component>();
 		private Transform m_Transform;
 		private bool m_ActiveSelf = true;
+		private bool m_IsAsset;
 		private Scene m_Scene;
 
 		public string tag { get; set; } = "Untagged";
@@ -50,7 +51,17 @@ namespace UnityEngine
 		public GameObject gameObject => this;
 		public Scene scene => m_Scene;
 		public bool activeSelf => m_ActiveSelf;
-		public bool activeInHierarchy => m_ActiveSelf && (m_Transform.parent == null || m_Transform.parent.gameObject.activeInHierarchy);
+		public bool activeInHierarchy => m_ActiveSelf && (m_Transform.parent == null ? !m_IsAsset : m_Transform.parent.gameObject.activeInHierarchy);
+
+		/// <summary>Stand-in only: makes this object a prefab asset, outside the scene (never active in the
+		/// hierarchy, kept across scene loads); Instantiate makes scene objects of it.</summary>
+		public GameObject AsPrefab()
+		{
+			m_IsAsset = true;
+			return this;
+		}
+
+		internal bool IsAsset => m_IsAsset;
 		public bool isStatic { get; set; }
 
 		internal void MarkDontDestroyOnLoad()

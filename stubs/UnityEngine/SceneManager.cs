@@ -68,7 +68,7 @@ namespace UnityEngine.SceneManagement
 			if (mode == LoadSceneMode.Single)
 			{
 				foreach (GameObject go in GameObject.s_All.ToArray())
-					if (go.transform.parent == null && go.scene.name != "DontDestroyOnLoad")
+					if (go.transform.parent == null && !go.IsAsset && go.scene.name != "DontDestroyOnLoad")
 						go.DestroyNow();
 				s_Active = scene;
 			}

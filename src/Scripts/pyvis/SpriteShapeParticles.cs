@@ -26,11 +26,11 @@ namespace Melnelin
         {
             _particles = GetComponent<ParticleSystem>();
             SpriteShapeRenderer ssr = GetComponentInParent<SpriteShapeRenderer>();
-            bool wasEnabled = (ssr != null);
             if (PolyCollider == null)
             {
                 PolyCollider = ssr.GetComponent<PolygonCollider2D>();
             }
+            bool wasEnabled = PolyCollider.enabled;
 
             transform.position = PolyCollider.transform.position;
             if (!PolyCollider.enabled)
