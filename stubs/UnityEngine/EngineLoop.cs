@@ -115,6 +115,7 @@ namespace UnityEngine
 			foreach (Action hook in s_UpdateHooks.ToArray())
 				hook();
 			Each("LateUpdate");
+			Each("OnGUI");
 			s_InEndOfFrame = true;
 			StepCoroutines(true);
 			s_InEndOfFrame = false;

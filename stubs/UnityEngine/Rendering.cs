@@ -191,3 +191,8 @@ namespace UnityEngine
 		public static void DrawLine(Vector3 from, Vector3 to) { }
 	}
 }
+
+namespace UnityEngine
+{
+	public sealed class LineRenderer : Renderer { }
+}

@@ -1,0 +1,99 @@
+// Stand-in for UnityEngine.Application, Resources, QualitySettings, Cursor, CrashReportHandler and the
+// Analytics service: the data path comes from the environment variable MELNELIN_DATA_PATH (else a folder
+// under the user's local data folder); Resources.Load reads files under src/Assets/Resources/ by relative
+// path; what the game sends to the crash reporter, to analytics and to OpenURL is recorded in memory.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public static class Application
+	{
+		public static string persistentDataPath
+		{
+			get
+			{
+				string path = Environment.GetEnvironmentVariable("MELNELIN_DATA_PATH");
+				if (string.IsNullOrEmpty(path))
+					path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Melnelin");
+				Directory.CreateDirectory(path);
+				return path;
+			}
+		}
+
+		public static bool isPlaying => true;
+		public static int targetFrameRate { get; set; } = -1;
+
+		/// <summary>Stand-in only: the addresses the game asked to open, newest last.</summary>
+		public static List<string> OpenedURLs { get; } = new List<string>();
+
+		/// <summary>Stand-in only: set once the game has asked to quit.</summary>
+		public static bool QuitRequested { get; private set; }
+
+		public static void OpenURL(string url) => OpenedURLs.Add(url);
+		public static void Quit() => QuitRequested = true;
+	}
+
+	public static class Resources
+	{
+		/// <summary>Stand-in only: the folder Load reads (src/Assets/Resources, found upward from the working directory unless set).</summary>
+		public static string Root { get; set; } = FindRoot();
+
+		private static string FindRoot()
+		{
+			for (string dir = Directory.GetCurrentDirectory(); dir != null; dir = Path.GetDirectoryName(dir))
+			{
+				string candidate = Path.Combine(dir, "src", "Assets", "Resources");
+				if (Directory.Exists(candidate))
+					return candidate;
+			}
+			return Path.Combine(AppContext.BaseDirectory, "Resources");
+		}
+
+		/// <summary>A text asset or a placeholder sprite for a file under the root (any extension), or null.</summary>
+		public static T Load<T>(string path) where T : Object
+		{
+			string dir = Path.Combine(Root, Path.GetDirectoryName(path) ?? "");
+			string file = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(path) + ".*").FirstOrDefault() : null;
+			if (file == null)
+				return null;
+			Object asset = typeof(T) == typeof(Sprite) ? Sprite.Placeholder(Path.GetFileName(path)) : new TextAsset(File.ReadAllBytes(file));
+			asset.name = Path.GetFileName(path);
+			return asset as T;
+		}
+	}
+
+	public static class QualitySettings
+	{
+		public static int vSyncCount { get; set; }
+	}
+
+	public static class Cursor
+	{
+		public static bool visible { get; set; } = true;
+	}
+}
+
+namespace UnityEngine.CrashReportHandler
+{
+	public static class CrashReportHandler
+	{
+		/// <summary>Stand-in only: the metadata the game has set.</summary>
+		public static Dictionary<string, string> Metadata { get; } = new Dictionary<string, string>();
+
+		public static void SetUserMetadata(string key, string value) => Metadata[key] = value;
+	}
+}
+
+namespace UnityEngine.Analytics
+{
+	public static class Analytics
+	{
+		/// <summary>Stand-in only: the custom events the game has sent.</summary>
+		public static List<(string name, IDictionary<string, object> data)> Sent { get; } = new List<(string, IDictionary<string, object>)>();
+
+		public static void CustomEvent(string customEventName, IDictionary<string, object> eventData) => Sent.Add((customEventName, eventData));
+	}
+}
