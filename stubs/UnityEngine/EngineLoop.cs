@@ -17,7 +17,7 @@ namespace UnityEngine
 		public static float unscaledTime { get; internal set; }
 		public static float timeScale { get; set; } = 1f;
 		internal static float fixedDeltaTime = 0.02f;
-		internal static int frameCount;
+		public static int frameCount { get; internal set; }
 	}
 
 	public class YieldInstruction { }

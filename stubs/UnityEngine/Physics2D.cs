@@ -68,6 +68,8 @@ namespace UnityEngine
 
 		public bool OverlapPoint(Vector2 point) => Physics2D.Contains(this, Center, point);
 
+		public Vector2 ClosestPoint(Vector2 position) => Physics2D.ClosestPoint(this, position);
+
 		internal override void OnAttached() => Physics2D.s_Colliders.Add(this);
 		internal override void OnDetached() => Physics2D.s_Colliders.Remove(this);
 
@@ -273,6 +275,16 @@ namespace UnityEngine
 			return Queryable(queriesHitTriggers).FirstOrDefault(c => CircleOverlaps(point, radius, c));
 		}
 
+		/// <summary>The first collider overlapping the box (its angle is ignored).</summary>
+		public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle)
+		{
+			return Queryable(queriesHitTriggers).FirstOrDefault(c =>
+			{
+				Vector2 d = c.Center - point, h = c.HalfExtents;
+				return Mathf.Abs(d.x) <= size.x / 2f + h.x && Mathf.Abs(d.y) <= size.y / 2f + h.y;
+			});
+		}
+
 		public static Collider2D[] OverlapPointAll(Vector2 point) => Queryable(queriesHitTriggers).Where(c => c.OverlapPoint(point)).ToArray();
 
 		/// <summary>Colliders overlapping <paramref name="collider"/>, itself and its own body's left out.</summary>
@@ -346,7 +358,7 @@ namespace UnityEngine
 			return n;
 		}
 
-		private static Vector2 ClosestPoint(Collider2D c, Vector2 p)
+		internal static Vector2 ClosestPoint(Collider2D c, Vector2 p)
 		{
 			Vector2 oc = c.Center, h = c.HalfExtents;
 			if (c.IsCircle)

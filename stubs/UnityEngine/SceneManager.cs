@@ -49,6 +49,13 @@ namespace UnityEngine.SceneManagement
 			return op;
 		}
 
+		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+		{
+			var op = new AsyncOperation();
+			Request(sceneName, mode, op);
+			return op;
+		}
+
 		private static void Request(string sceneName, LoadSceneMode mode, AsyncOperation op)
 		{
 			Action load = null;
