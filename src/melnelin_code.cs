@@ -450,7 +450,7 @@ namespace Melnelin {
                         switch (settingTokens[0]) {
                             case "LeftHanded":
                                 bool leftHanded = settingTokens[1] == "1";
-                                Game.Settings.SetSettingInt(Settings.Id.Handedness, leftHanded ? 0 : 1);
+                                Game.Settings.SetSettingInt(Settings.Id.DominantHand, leftHanded ? 0 : 1);
                                 break;
                             case "Pronoun":
                                 Game.Settings.SetSettingInt(Settings.Id.Pronoun, int.Parse(settingTokens[1]));

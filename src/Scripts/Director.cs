@@ -258,7 +258,7 @@ namespace Melnelin
 	        story.BindExternalFunction<string, string>("goto", (roomName, entryName) => { gotoRoom(roomName, entryName); });
 	        story.BindExternalFunction<string,string,string>("walk", (entity, target, anims ) => { walk(entity,target, anims); });
 	        story.BindExternalFunction<string,string>("look", (entity, target) => { look(entity,target); });
-	        story.BindExternalFunction<string,object>("set", (token, value) => { setToken(token, value); });
+	        story.BindExternalFunction<string,object>("set", (token, value) => { setToken(token, value); OnTokenSet?.Invoke(token); });
 	        story.BindExternalFunction<string>("get", (token) => { return getToken(token); });
 	        story.BindExternalFunction<float, string>("shake", (strength, param) => { shake(strength, param); });
 	        story.BindExternalFunction<string>("hasItem", (item) => hasItem(item));

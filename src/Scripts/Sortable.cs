@@ -28,7 +28,7 @@ public void Sort() {
 	Game.Trigger(TriggerSorted + "_" + name);
 	bool reward = Reward && UnityEngine.Random.value < SortableRewardChance;
 	if (Game.CurrentRoom.IsOutdoors() && reward) {
-		Game.Trigger("receive_sortable_reward", global: true);
+		Game.Trigger("receive_sortable_reward");
 	}
 }
 

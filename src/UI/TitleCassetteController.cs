@@ -3,7 +3,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
-using static Melnelin.Stat;
+using static Melnelin.Stats.Stat;
 
 namespace Melnelin
 {

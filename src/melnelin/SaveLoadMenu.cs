@@ -168,7 +168,7 @@ namespace Melnelin
                 Cassette cassette = holdingTape.GetComponent<Cassette>();
                 if (putbackAnimate)
                 {
-                    Sequence seq = DOTween.Sequence();
+                    DG.Tweening.Sequence seq = DOTween.Sequence();
                     System.Action callback = updateAfterPutback ? new System.Action(UpdateSlots) : null;
                     cassette.ReturnToSlot(holdingSlot, true, callback);
                 }

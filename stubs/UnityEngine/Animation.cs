@@ -165,6 +165,8 @@ namespace UnityEngine
 		public IEnumerator GetEnumerator() => States.ToArray().GetEnumerator();
 	}
 
+	public class RuntimeAnimatorController : Object { }
+
 	public struct AnimatorStateInfo
 	{
 		internal string m_Name;
@@ -186,6 +188,9 @@ namespace UnityEngine
 		[NonSerialized] private string m_State;
 		[NonSerialized] private float m_Time;
 		[NonSerialized] private bool m_Stopped;
+
+		/// <summary>The controller asset whose states Play switches between (the host gives one).</summary>
+		public RuntimeAnimatorController runtimeAnimatorController;
 
 		static Animator()
 		{
@@ -223,6 +228,8 @@ namespace UnityEngine
 				Play(stateName, -1, 0f);
 			m_Stopped = false;
 		}
+
+		public void Play(string stateName, int layer) => Play(stateName);
 
 		public void Play(string stateName, int layer, float normalizedTime)
 		{

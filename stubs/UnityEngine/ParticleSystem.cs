@@ -102,6 +102,7 @@ namespace UnityEngine
 		internal Vector3 m_ShapeScale = Vector3.one;
 		internal MinMaxCurve m_VelocityY = 1f;
 		[NonSerialized] private bool m_Playing = true;
+		[NonSerialized] private bool m_Paused;
 
 		public MainModule main => new MainModule { m_System = this };
 		public EmissionModule emission => new EmissionModule { m_System = this };
@@ -109,9 +110,11 @@ namespace UnityEngine
 		public VelocityOverLifetimeModule velocityOverLifetime => new VelocityOverLifetimeModule { m_System = this };
 
 		public bool isPlaying => m_Playing;
+		public bool isPaused => m_Paused;
 
-		public void Play() => m_Playing = true;
-		public void Stop() => m_Playing = false;
+		public void Play() => (m_Playing, m_Paused) = (true, false);
+		public void Stop() => (m_Playing, m_Paused) = (false, false);
+		public void Pause() => (m_Playing, m_Paused) = (false, true);
 		public void Clear() { }
 	}
 }

@@ -45,6 +45,7 @@ namespace UnityEngine
 		public Vector2 relativeVelocity { get; internal set; }
 		public ContactPoint2D[] contacts { get; internal set; }
 		public GameObject gameObject => collider.gameObject;
+		public ContactPoint2D GetContact(int index) => contacts[index];
 	}
 
 	public abstract class Collider2D : Behaviour
@@ -174,6 +175,7 @@ namespace UnityEngine
 		public Vector2 velocity;
 		public float angularVelocity;
 		public float drag;
+		public float angularDrag = 0.05f;
 		public float mass = 1f;
 		public bool simulated = true;
 		public RigidbodyType2D bodyType;

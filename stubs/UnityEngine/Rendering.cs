@@ -52,15 +52,34 @@ namespace UnityEngine
 		}
 	}
 
+	public enum FilterMode
+	{
+		Point,
+		Bilinear,
+		Trilinear
+	}
+
+	public enum TextureFormat
+	{
+		RGBA32 = 4,
+		ARGB32 = 5
+	}
+
+	public enum RenderTextureFormat
+	{
+		ARGB32
+	}
+
 	public class Texture : Object
 	{
 		public int width { get; protected set; }
 		public int height { get; protected set; }
+		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 	}
 
 	public sealed class Texture2D : Texture
 	{
-		private readonly Color[] m_Pixels;
+		private Color[] m_Pixels;
 
 		public Texture2D(int width, int height)
 		{
@@ -78,15 +97,25 @@ namespace UnityEngine
 		}
 
 		public void Apply() { }
+
+		public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
+		{
+			this.width = width;
+			this.height = height;
+			m_Pixels = Enumerable.Repeat(Color.white, width * height).ToArray();
+			return true;
+		}
 	}
 
 	public sealed class RenderTexture : Texture
 	{
-		public RenderTexture(int width, int height, int depth)
+		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
 			this.width = width;
 			this.height = height;
 		}
+
+		public void Release() { }
 	}
 
 	public sealed class Shader : Object
@@ -195,4 +224,23 @@ namespace UnityEngine
 namespace UnityEngine
 {
 	public sealed class LineRenderer : Renderer { }
+
+	public sealed class MeshRenderer : Renderer { }
+
+	public sealed class TrailRenderer : Renderer
+	{
+		public void Clear() { }
+	}
+
+	/// <summary>A 3D collider: the game only switches them off.</summary>
+	public class Collider : Behaviour { }
+
+	public static class ColorUtility
+	{
+		public static string ToHtmlStringRGBA(Color color)
+		{
+			Color32 c = color;
+			return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}";
+		}
+	}
 }

@@ -3,16 +3,16 @@
 using System;
 using System.Collections.Generic;
 
+public enum UserReportingState
+{
+	None = 0,
+	CreatingUserReport,
+	ShowingForm,
+	SubmittingForm
+}
+
 namespace Unity.Cloud.UserReporting
 {
-	public enum UserReportingState
-	{
-		None = 0,
-		CreatingUserReport,
-		ShowingForm,
-		SubmittingForm
-	}
-
 	public struct UserReportAttachment
 	{
 		public string Name;

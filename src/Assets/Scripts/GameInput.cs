@@ -69,7 +69,7 @@ namespace Melnelin
         public const string DebugCamToggle = "Debug Cam Toggle";
         public const string DebugFastForward = "Debug Fast Forward";
 
-        public Player rewiredPlayer;
+        public Rewired.Player rewiredPlayer;
         public PlayerMouse PlayerMouse;
 
         public TMP_SpriteAsset InputSpriteAsset;

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using UI;
 using UnityEngine;
 
 namespace Melnelin {
@@ -37,17 +36,17 @@ namespace Melnelin {
 
 			switch (Game.Time.currentPeriod) {
 				case GameTime.Period.MORNING:
-				case GameTime.Period.AFTERNOON:
+				case GameTime.Period.DAY:
 					options.Add(new UIMessage.Option {
 						text = T.Fn("fn_camp_sleep_evening"),
-						action = () => Bedroll.SleepUntil(GameTime.Period.EVENING, interrupt: true)
+						action = () => Bedroll.SleepUntil(GameTime.Period.EVENING)
 					});
 					break;
 				case GameTime.Period.EVENING:
 				case GameTime.Period.NIGHT:
 					options.Add(new UIMessage.Option {
 						text = T.Fn("fn_camp_sleep_morning"),
-						action = () => Bedroll.SleepUntil(GameTime.Period.MORNING, interrupt: true)
+						action = () => Bedroll.SleepUntil(GameTime.Period.MORNING)
 					});
 					break;
 			}
@@ -61,7 +60,7 @@ namespace Melnelin {
 				text = T.Fn("fn_camp_nevermind")
 			});
 
-			Game.UI.Message.Show(T.Fn("fn_camp_prompt"), options: options, usePlayerSpeaker: true);
+			Game.UI.Message.Show(T.Fn("fn_camp_prompt"), options: options);
 		}
 
 		void OnSleepFinished() {

@@ -64,7 +64,7 @@ namespace Melnelin
                 // Acronym tags are for filtering data, shouldn't be displayed.
                 // Strip <acro ...>acronym</acro>, but keep the actual text.
                 lineText = StripTagsRe.Replace(lineText, "");
-                lineText = UITooltips.ParseInputs(lineText, color: UITooltips.InputColor);
+                lineText = UITooltips.ParseInputs(lineText, inputColor: UITooltips.InputColor);
                 lineText = TextType.GetRichText(lineText);
                 item.text.SetText(lineText);
 

@@ -162,7 +162,7 @@ namespace Melnelin
 
                     hintText = T.Fn("fn_map_hint_zoomout").ToUpperInvariant() + " _INPUT_ZoomMap_";
                 }
-                hintText = UITooltips.ParseInputs(hintText, color: UITooltips.InputColor);
+                hintText = UITooltips.ParseInputs(hintText, inputColor: UITooltips.InputColor);
                 ZoomHint.SetText(hintText);
                 FrameCaption.SetText(caption);
             }
@@ -238,7 +238,7 @@ namespace Melnelin
 
             // Location description from text resources
             var descLocation = Game.Text.GetText("loc_" + location.ID + "_description",
-                category: TextStrings.Category.Locations);
+                tableId: TextStrings.Category.Locations);
             if (!string.IsNullOrEmpty(descLocation))
                 paragraphs.Insert(0, descLocation);
 

@@ -187,7 +187,7 @@ namespace Melnelin
 		private void Awake()
 		{
 			CultureInfo.CurrentCulture = new CultureInfo("en-us");
-			if (TextStrings.CurrentLanguage == TextStrings.Language.Default)
+			if (TextStrings.CurrentLanguage == TextStrings.Language.UNDEFINED)
 			{
 				_TextStrings.SetCurrentLanguage(TextStrings.Language.English);
 			}

@@ -116,7 +116,7 @@ namespace Melnelin
 
 		private void addItem(int dropTier)
 		{
-			GameData.Item dropByTier = Game.Data.GetDropByTier(dropTier, null, require_id: true);
+			GameData.Item dropByTier = Game.Data.GetDropByTier(dropTier, null);
 			if (dropByTier != null)
 			{
 				Items.Add(dropByTier.id);

@@ -53,7 +53,7 @@ namespace Melnelin
 
 		public void UpdateValue()
 		{
-			GameInput.ControllerFamily family = _row.keyboardMouse ? GameInput.ControllerFamily.Keyboard_Mouse : GameInput.ControllerFamily.Controller;
+			GameInput.ControllerFamily family = _row.keyboardMouse ? GameInput.ControllerFamily.KeyboardMouse : GameInput.ControllerFamily.Gamepad;
 			string label = GameInput.Instance.GetInputDisplayName(
 				_row.action.name, _row.range, family, _row
 			);

@@ -61,7 +61,7 @@ namespace Melnelin
             Game.Player.ControlsEnabled = false;
             yield return new WaitForSeconds(1);
             Game.Player.RemoveItem(item);
-            Game.Player.AddItem(item, makeHistory: true, activateTrigger: true);
+            Game.Player.AddItem(item, true, true);
             Game.Player.ControlsEnabled = true;
         }
     }

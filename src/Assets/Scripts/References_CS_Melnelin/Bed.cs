@@ -242,7 +242,7 @@ namespace Melnelin
             {
                 var tapeId = Game.State.GetToken(TokenJustPlayedTape);
 
-                Game.Trigger(TriggerPrefixExitTape + tapeId, asImmediate: true);
+                Game.Trigger(TriggerPrefixExitTape + tapeId);
                 Game.State.SetToken(TokenJustPlayedTape, null);
             }
         }

@@ -71,7 +71,7 @@ namespace Melnelin
 
         private void Start()
         {
-            Game.Camera.Shake();
+            Game.Camera.Shake(3, 10);
             Director director = Game.Director;
             director.OnTokenSet = (Action<string>)Delegate.Combine(director.OnTokenSet, new Action<string>(OnTokenSet));
             _navigationTutorial = Game.State.HasToken("_movedShip");

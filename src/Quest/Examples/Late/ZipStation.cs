@@ -61,13 +61,13 @@ namespace Melnelin
 		{
 			_rotateGear.enabled = IsWorking();
 
-			bool showUsePoint = _fixable.State != PlaceableFixable.State.NOT_FIXED && !_activated;
+			bool showUsePoint = _fixable.State != Fixable.FixableState.Broken && !_activated;
 			_activationPanel.gameObject.SetActive(showUsePoint);
 		}
 
 		public bool IsWorking()
 		{
-			return _fixable.State != PlaceableFixable.State.NOT_FIXED && _activated;
+			return _fixable.State != Fixable.FixableState.Broken && _activated;
 		}
 
 		public void InstaBreak()

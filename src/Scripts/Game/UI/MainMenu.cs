@@ -113,7 +113,7 @@ public class MainMenu : MonoBehaviour
 
     public void OnContinueClicked()
     {
-        Game.UI.SaveLoad.Show();
+        Game.UI.SaveLoad.Show(false);
     }
 
     public void OnNewGameClicked()

@@ -186,7 +186,7 @@ namespace Melnelin {
 				distributor.Create(0, 0);
 			}
 
-			if (m_MapDrawer != null && m_MapDrawer.m_DrawMapTiles != Map.DrawType.NO_DRAW && Game.CurrentRoom.Map != null) {
+			if (m_MapDrawer != null && m_MapDrawer.m_DrawMapTiles != RegionMap.TileKind.Unknown && Game.CurrentRoom.Map != null) {
 				Game.CurrentRoom.Map.DrawWorldTile(content.transform.position, m_MapDrawer.m_DrawMapTiles);
 			}
 		}

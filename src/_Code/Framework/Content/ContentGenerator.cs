@@ -166,7 +166,7 @@ namespace Melnelin {
 					obj.transform.position = pos;
 
 					// add map tile
-					if (mapDrawer != null && mapDrawer.m_DrawMapTiles != Map.DrawType.NO_DRAW && Game.CurrentRoom.Map != null) {
+					if (mapDrawer != null && mapDrawer.m_DrawMapTiles != RegionMap.TileKind.Unknown && Game.CurrentRoom.Map != null) {
 						Game.CurrentRoom.Map.DrawWorldTile(obj.transform.position, mapDrawer.m_DrawMapTiles);
 					}
 				}

@@ -10,6 +10,8 @@ namespace Melnelin
 {
 	public class UIData : UIGameMenuTab
 	{
+		public enum TextSize { Small, Medium, Large }
+
 		public class Point
 		{
 			public Sprite Icon;

@@ -20,7 +20,7 @@ namespace Melnelin
 
             if (other.gameObject == Game.Player.Controlled &&
                 Game.Player.Controlled == Game.Player.gameObject &&
-                Game.Player.CurrentState == PlayerInput.State.WALKING)
+                Game.Player.CurrentState == Player.State.WALK)
             {
                 Enter();
             }

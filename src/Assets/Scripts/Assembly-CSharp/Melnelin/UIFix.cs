@@ -131,7 +131,7 @@ namespace Melnelin
         });
       }
       this.UpdatePartStatusCount(true);
-      Game.Trigger("fix_" + this.Fixable.name + "_open", (List<List<string>>) null, false, (Action) null, (Action) null);
+      Game.Trigger("fix_" + this.Fixable.name + "_open", (List<List<string>>) null, false, (Action) null);
     }
 
     public void Hide()
@@ -353,7 +353,7 @@ namespace Melnelin
 
     private void OnFixDotBrokenClicked(GuiSelectable selectable)
     {
-      Game.Trigger("inspect_fix_point_broken", (List<List<string>>) null, false, (Action) null, (Action) null);
+      Game.Trigger("inspect_fix_point_broken", (List<List<string>>) null, false, (Action) null);
     }
 
     public void RemoveItem(string itemID)
@@ -416,18 +416,18 @@ namespace Melnelin
           this.Fixable.GetNick()
         }
       };
-      Game.Trigger(key, vars, false, (Action) null, (Action) null);
+      Game.Trigger(key, vars, false, (Action) null);
     }
 
     public void ToolgradeClicked()
     {
-      Game.Trigger("toolgrade_mark_" + this.Fixable.Level.ToString(), (List<List<string>>) null, false, (Action) null, (Action) null);
+      Game.Trigger("toolgrade_mark_" + this.Fixable.Level.ToString(), (List<List<string>>) null, false, (Action) null);
       if (this.Fixable.Level <= 2)
         return;
       string str = "region_R3";
       if (Game.State.HasToken(str))
         return;
-      Game.Trigger("region_not_yet_visited", (List<List<string>>) null, true, (Action) null, (Action) null);
+      Game.Trigger("region_not_yet_visited", (List<List<string>>) null, true, (Action) null);
     }
 
     public void ExitClicked()
@@ -437,7 +437,7 @@ namespace Melnelin
       string token = Game.State.GetToken(TokenClosingFixTrigger);
       if (!string.IsNullOrEmpty(token))
       {
-        Game.Trigger(token, (List<List<string>>) null, false, (Action) null, (Action) null);
+        Game.Trigger(token, (List<List<string>>) null, false, (Action) null);
         return;
       }
       this.Fixable.SaveState();
@@ -489,7 +489,7 @@ namespace Melnelin
         Game.UI.Captions.AddControlHint(T.Fn("fn_fix_toolbaghint", "Inventory", ref this._toolbagHint));
       }
       if (this.IsInputActive && !Game.UI.Inventory.Visible && GameInput.GetButtonDown("Inventory"))
-        Game.UI.Inventory.Show((Item) null, (Item) null, false, (Action) null);
+        Game.UI.Inventory.Show();
       this.UpdatePartStatusCount(false);
       bool flag1 = this.brokenPartCount == 0;
       string anim = "statusFaceFixed";
@@ -514,7 +514,7 @@ namespace Melnelin
           Game.Player.AddItem(this.HoldingItem, false, false);
         Game.UI.Inventory.HoldingItem = (Item) null;
         Game.UI.Cursor.ClearHoldingItem();
-        Game.Audio.PlaySound("items/put_down", (string) null);
+        Game.Audio.PlaySound("items/put_down");
       }
       if (this.HoldingItem != null && this.IsInputActive)
       {
@@ -529,14 +529,14 @@ namespace Melnelin
           string message = T.Fn("fn_fix_itembroken").Replace("_ITEM_", holdingItem.data.Caption);
           Game.UI.Status.Show(message, UIStatus.StatusType.Warning, false);
           this.PlayItemBreak();
-          Game.Trigger("item_destroyed", (List<List<string>>) null, false, (Action) null, (Action) null);
+          Game.Trigger("item_destroyed", (List<List<string>>) null, false, (Action) null);
         }
       }
     }
 
     private void JustFinished(bool manual = true)
     {
-      Game.Trigger("fix_" + this.Fixable.name + "_finished", (List<List<string>>) null, false, (Action) null, (Action) null);
+      Game.Trigger("fix_" + this.Fixable.name + "_finished", (List<List<string>>) null, false, (Action) null);
       this.Fixable.OnJustFixed(manual);
     }
 
@@ -544,7 +544,7 @@ namespace Melnelin
     {
       GameObject gameObject = Utils.duplicate(this.ItemBreakEffect, (Transform) null, false);
       gameObject.transform.position = Game.UI.Cursor.Cursor.transform.position;
-      Game.Audio.PlaySound("items/item_destroyed", (string) null);
+      Game.Audio.PlaySound("items/item_destroyed");
       UnityEngine.Object.Destroy((UnityEngine.Object) gameObject, 3f);
     }
 
@@ -559,9 +559,9 @@ namespace Melnelin
         action = (Action) (() =>
         {
           if (joined)
-            Game.Trigger("repair_start_joined", (List<List<string>>) null, false, (Action) (() => this.StartCoroutine(this.FixHelp(true))), (Action) null);
+            Game.Trigger("repair_start_joined", (List<List<string>>) null, false, (Action) (() => this.StartCoroutine(this.FixHelp(true))));
           else
-            Game.Trigger("repair_start", (List<List<string>>) null, false, (Action) (() => this.StartCoroutine(this.FixHelp(false))), (Action) null);
+            Game.Trigger("repair_start", (List<List<string>>) null, false, (Action) (() => this.StartCoroutine(this.FixHelp(false))));
         })
       });
       options.Add(new UIMessage.Option()
@@ -666,7 +666,7 @@ namespace Melnelin
 
     public void OnFixBlockerTouched()
     {
-      Game.Trigger(this._fixTouchTrigger, (List<List<string>>) null, false, (Action) null, (Action) null);
+      Game.Trigger(this._fixTouchTrigger, (List<List<string>>) null, false, (Action) null);
     }
 
     private IEnumerator RegenCoroutine()

@@ -88,7 +88,7 @@ namespace Melnelin
         public string GetSecretLine()
         {
             if (SecretTemplates == null)
-                SecretTemplates = Game.Text.GetAll("fn_food_secret");
+                SecretTemplates = Game.Text.GetAll("fn_food_secret", TextStrings.Category.Fn);
         
             var template = SecretTemplates.RandomItem().Get();
 

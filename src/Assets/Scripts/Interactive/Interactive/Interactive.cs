@@ -21,7 +21,8 @@ namespace Melnelin
             None,
             Interact,
             Face,
-            Touch
+            Touch,
+            Instant
         }
 
         public string GetLabel()

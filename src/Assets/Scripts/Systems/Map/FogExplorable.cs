@@ -55,7 +55,7 @@ namespace Melnelin
 				if (!explored)
 				{
 					Game.Audio.PlaySound("ui/reveal");
-					Game.State.Save(this, _id, immediate: false);
+					Game.State.Save(this, _id);
 				}
 			}
 		}

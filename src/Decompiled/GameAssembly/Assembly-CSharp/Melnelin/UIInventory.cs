@@ -9,7 +9,7 @@ namespace Melnelin
 {
 	public class UIInventory : MonoBehaviour
 	{
-		public bool TransitionInProgress { get; private set; }
+		public bool TransitionInProgress => this._transitionInProgress;
 
 		public bool Visible { get; private set; }
 

@@ -205,11 +205,11 @@ namespace Melnelin
 					StepTabs(num);
 				}
 				int num2 = 0;
-				if (GameInput.GetAxisRepeating("UIHorizontal", inverse: false, ref _pressTimeHorizontal))
+				if (GameInput.GetAxisRepeating("UIHorizontal", positive: false, ref _pressTimeHorizontal))
 				{
 					num2 = -1;
 				}
-				if (GameInput.GetAxisRepeating("UIHorizontal", inverse: true, ref _pressTimeHorizontal))
+				if (GameInput.GetAxisRepeating("UIHorizontal", positive: true, ref _pressTimeHorizontal))
 				{
 					num2 = 1;
 				}
@@ -222,11 +222,11 @@ namespace Melnelin
 					_items[_currentItemIndex].OnSubmitPressed();
 				}
 				int num3 = 0;
-				if (GameInput.GetAxisRepeating("UIVertical", inverse: true, ref _pressTimeVertical))
+				if (GameInput.GetAxisRepeating("UIVertical", positive: true, ref _pressTimeVertical))
 				{
 					num3 = -1;
 				}
-				if (GameInput.GetAxisRepeating("UIVertical", inverse: false, ref _pressTimeVertical))
+				if (GameInput.GetAxisRepeating("UIVertical", positive: false, ref _pressTimeVertical))
 				{
 					num3 = 1;
 				}
@@ -422,7 +422,7 @@ namespace Melnelin
 				ControllerWarning.transform.SetAsLastSibling();
 				return;
 			}
-			Player player = GameInput.Instance.rewiredPlayer;
+			Rewired.Player player = GameInput.Instance.rewiredPlayer;
 			ReInput.players.GetPlayer(0);
 			List<ControllerMap> list = new List<ControllerMap>();
 			if (keyboardMouse)
