@@ -32,6 +32,32 @@ namespace UnityEngine
 			return clone;
 		}
 
+		/// <summary>What Unity's serializer does to a new script: serialized strings, lists, arrays and
+		/// [Serializable] objects that are null start empty (references to engine objects stay null).</summary>
+		internal static void InitSerialized(object target, int depth = 0)
+		{
+			if (IsEngineType(target.GetType()) || depth > 7)
+				return;
+			foreach (FieldInfo f in SerializedFields(target.GetType()))
+			{
+				if (f.GetValue(target) != null)
+					continue;
+				Type t = f.FieldType;
+				if (t == typeof(string))
+					f.SetValue(target, "");
+				else if (t.IsArray && t.GetArrayRank() == 1)
+					f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
+				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+					f.SetValue(target, Activator.CreateInstance(t));
+				else if (t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false) && t.Namespace?.StartsWith("System") != true && t.GetConstructor(Type.EmptyTypes) != null)
+				{
+					object value = Activator.CreateInstance(t);
+					InitSerialized(value, depth + 1);
+					f.SetValue(target, value);
+				}
+			}
+		}
+
 		internal static void CopyFields(Dictionary<Object, Object> map)
 		{
 			foreach (KeyValuePair<Object, Object> pair in map)

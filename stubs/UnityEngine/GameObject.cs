@@ -132,6 +132,7 @@ namespace UnityEngine
 		internal Component AddComponentSilently(Type type)
 		{
 			var c = (Component)Activator.CreateInstance(type, true);
+			Cloning.InitSerialized(c);
 			c.m_GameObject = this;
 			m_Components.Add(c);
 			c.OnAttached();

@@ -11,6 +11,7 @@ namespace UnityEngine
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			var so = (ScriptableObject)Activator.CreateInstance(type, true);
+			Cloning.InitSerialized(so);
 			so.name = "";
 			Messages.Send(so, "Awake");
 			Messages.Send(so, "OnEnable");

@@ -1,4 +1,9 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -6,13 +11,61 @@ using Xunit;
 
 namespace Melnelin.Tests
 {
-	/// <summary>Base of the tests: an empty world before and after each test, script exceptions rethrown.</summary>
+	/// <summary>
+	/// Base of the tests: each starts as the program would, with an empty world and the game's static
+	/// fields as they were before any test ran; script exceptions are rethrown.
+	/// </summary>
 	public abstract class EngineTest : IDisposable
 	{
+		private static readonly List<(FieldInfo field, object value, object[] items)> Statics = Snapshot();
+
 		protected EngineTest()
 		{
 			Clear();
+			foreach ((FieldInfo field, object value, object[] items) in Statics)
+			{
+				if (!field.IsInitOnly)
+					field.SetValue(null, value);
+				if (value is IList list && items != null)
+				{
+					if (!list.IsFixedSize)
+						list.Clear();
+					for (int i = 0; i < items.Length; i++)
+						if (list.IsFixedSize)
+							list[i] = items[i];
+						else
+							list.Add(items[i]);
+				}
+				if (value is IDictionary dict && items != null)
+				{
+					dict.Clear();
+					foreach (DictionaryEntry e in items)
+						dict[e.Key] = e.Value;
+				}
+			}
+			Rewired.ReInput.Reset();
+			FMODUnity.RuntimeManager.Reset();
+			DG.Tweening.DOTween.KillAll();
+			Time.timeScale = 1f;
 			EngineLoop.ThrowExceptions = true;
+		}
+
+		private static List<(FieldInfo, object, object[])> Snapshot()
+		{
+			var statics = new List<(FieldInfo, object, object[])>();
+			foreach (Type type in typeof(Game).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+			{
+				RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+				foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsLiteral)
+						continue;
+					object value = f.GetValue(null);
+					object[] items = value is IList list ? list.Cast<object>().ToArray() : value is IDictionary dict ? dict.Cast<DictionaryEntry>().Cast<object>().ToArray() : null;
+					statics.Add((f, value, items));
+				}
+			}
+			return statics;
 		}
 
 		public virtual void Dispose() => Clear();
@@ -33,18 +86,6 @@ namespace Melnelin.Tests
 		}
 
 		/// <summary>Sets a field that the inspector would set, private ones too.</summary>
-		protected static void Set(object target, string field, object value)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-				if (f != null)
-				{
-					f.SetValue(target, value);
-					return;
-				}
-			}
-			throw new MissingFieldException(target.GetType().Name, field);
-		}
+		protected static void Set(object target, string field, object value) => Example.GameScene.Set(target, field, value);
 	}
 }
