@@ -15,6 +15,14 @@ namespace Melnelin.Tests
 			Example.GameScene.Build();
 		}
 
+		/// <summary>Loads an ink story (the stand-in's format, see stubs/Ink/Story.cs) as one of the scene's sequences, so Game.Trigger finds its knots.</summary>
+		protected static Sequence Story(string ink, string name = "test")
+		{
+			Sequence sequence = Sequence.CreateFromInk(new TextAsset(ink) { name = name }, Game.RoomList.transform);
+			Game.RoomList.Sequences.Add(sequence);
+			return sequence;
+		}
+
 		/// <summary>Runs frames of 1/30 s.</summary>
 		protected static void Frames(int count = 1) => EngineLoop.Run(count, 1f / 30f);
 
