@@ -29,11 +29,13 @@ namespace UnityEngine
 		/// <summary>Stand-in only: the addresses the game asked to open, newest last.</summary>
 		public static List<string> OpenedURLs { get; } = new List<string>();
 
-		/// <summary>Stand-in only: set once the game has asked to quit.</summary>
-		public static bool QuitRequested { get; private set; }
-
 		public static void OpenURL(string url) => OpenedURLs.Add(url);
-		public static void Quit() => QuitRequested = true;
+		/// <summary>Sends OnApplicationQuit to the scripts, as the player does before it closes.</summary>
+		public static void Quit()
+		{
+			foreach (MonoBehaviour mb in Object.FindObjectsOfType<MonoBehaviour>())
+				Messages.Send(mb, "OnApplicationQuit");
+		}
 	}
 
 	public static class Resources

@@ -1,5 +1,6 @@
 using System.IO;
 using UnityEngine;
+using UnityEngine.CrashReportHandler;
 using Xunit;
 
 namespace Melnelin.Tests
@@ -18,6 +19,57 @@ namespace Melnelin.Tests
 			Assert.Equal(70, Game.Settings.GetSettingInt(Settings.Id.MusicVolume));
 			Assert.Equal(2, Game.Settings.GetSettingInt(Settings.Id.Pronoun));
 			Assert.True(Directory.Exists(Path.Combine(DataPath, "Vix")));
+			Assert.Equal("3", Game.State.SaveVersion);
+		}
+
+		[Fact]
+		public void ASecondGameDestroysItselfAndKeepsTheState()
+		{
+			Game first = Game.Instance;
+			SaveState state = Game.State;
+			var second = new GameObject("Game2").AddComponent<Game>();
+			Frames(1);
+			Assert.True(second == null);
+			Assert.Same(first, Game.Instance);
+			Assert.Same(state, Game.State);
+		}
+
+		[Fact]
+		public void EachFrameSetsVsyncFrameRateAndPausesTime()
+		{
+			Game.HiFrameRate = true;
+			Game.Vsync = false;
+			Frames(1);
+			Assert.Equal(60, Application.targetFrameRate);
+			Assert.Equal(0, QualitySettings.vSyncCount);
+
+			Rewired.ReInput.players.GetPlayer(0).SetButton("Pause", true);
+			Frames(2);
+			Assert.True(Game.Paused);
+			Assert.Equal(0f, Time.timeScale);
+			Assert.Equal(0f, Game.deltaTime);
+			float played = Game.State.Playtime;
+			Frames(3);
+			Assert.Equal(played, Game.State.Playtime);
+
+			Application.Quit();
+			Assert.True(Game.IsApplicationQuitting);
+		}
+
+		[Fact]
+		public void StaticHelpersReachTheirTargets()
+		{
+			Assert.Equal(2.5f, Game.FloatParse("2,5"));
+			Game.State.SetToken(Game.TokenPreviousScene, "Village");
+			Assert.Equal("Village", Game.PreviousScene);
+			Game.SetCrashReportTimes(1.26f, 75.9f);
+			Assert.Equal("1.3", CrashReportHandler.Metadata["game_days"]);
+			Assert.Equal("75", CrashReportHandler.Metadata["play_time"]);
+			Game.OnWishlistClicked();
+			Assert.Contains(Game.WishlistLink, Application.OpenedURLs);
+			Assert.False(Game.Trigger("no_such_knot"));
+			Story("=== hello ===\nHi\n-> END\n");
+			Assert.True(Game.Trigger("hello"));
 		}
 	}
 }
