@@ -87,7 +87,7 @@ namespace Melnelin
                 int buttonIndex = i;
 
                 b.gameObject.SetActive(true);
-                b.GetComponentInChildren<TMP_Text>().SetText(data.label);
+                b.GetComponentInChildren<TMP_Text>(true).SetText(data.label);
 
                 b.onClick.AddListener(new UnityEngine.Events.UnityAction(() =>
                 {

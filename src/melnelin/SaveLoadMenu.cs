@@ -186,7 +186,7 @@ namespace Melnelin
                 _holdingTape = slot.transform.GetChild(0).gameObject;
                 _holdingTape.GetComponentInChildren<Cassette>().ShowFull();
             }
-            Game.UI.Cursor.SetHoldingItem(_holdingTape);
+            Game.UI.Cursor.SetHoldingItem(_holdingTape, _holdingTape == null);
         }
 
         void UpdateScrollTooltips()
