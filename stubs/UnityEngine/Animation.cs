@@ -2,6 +2,7 @@
 // name with a length, plays, queues and stops them, and a state ends once it has run its clip's length;
 // the Animator keeps a parameter table and the current state, whose normalized time advances with the
 // frames (each state is one second long unless the host or a test sets its length). Both advance after Update.
+// A legacy clip's events call the named method on the scripts of the Animation's object when its time passes them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,6 +21,16 @@ namespace UnityEngine
 	{
 		public float length = 1f;
 		public WrapMode wrapMode;
+		internal readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
+
+		public void AddEvent(AnimationEvent evt) => m_Events.Add(evt);
+	}
+
+	public sealed class AnimationEvent
+	{
+		public float time;
+		public string functionName;
+		public string stringParameter;
 	}
 
 	public sealed class AnimationState
@@ -139,7 +150,11 @@ namespace UnityEngine
 				return;
 			foreach (AnimationState s in States.Where(s => s.enabled))
 			{
+				float from = s.time;
 				s.time += dt * s.speed;
+				foreach (AnimationEvent e in s.clip.m_Events.Where(e => e.time >= from && e.time < s.time).ToArray())
+					foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
+						Messages.Send(mb, e.functionName, e.stringParameter);
 				if (s.time < s.length)
 					continue;
 				if (s.clip.wrapMode == WrapMode.Loop)

@@ -1,9 +1,11 @@
-// Stand-in for UnityEngine's vector types (Vector2, Vector3, Vector4, Vector2Int): real vector maths.
+// Stand-in for UnityEngine's vector types (Vector2, Vector3, Vector4, Vector2Int): real vector maths. Json.NET
+// writes a Vector2 as its fields, as the Unity converters of Json.NET do.
 using System;
 
 namespace UnityEngine
 {
 	[Serializable]
+	[Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
 	public struct Vector2 : IEquatable<Vector2>
 	{
 		public float x;

@@ -80,7 +80,7 @@ namespace Melnelin {
 		}
 
 		public void FinishTransition() {
-			CurrentPeriod = Game.Time.currentPeriod;
+			CurrentPeriod = FixedHours >= 0 ? Game.Time.GetPeriodFromTime(FixedHours) : Game.Time.currentPeriod;
 			TransitionProgress = 1;
 			UpdateAmbientColor();
 			UpdateColorGrading();

@@ -73,7 +73,7 @@ namespace Melnelin
 		{
 			float num = Mathf.FloorToInt(time / 24f) * 24f;
 			Period period = currentPeriod;
-			if (targetPeriod < period)
+			if (num + 4f + (float)targetPeriod * 6f <= time)
 			{
 				SetTime(num + 24f + 4f + (float)targetPeriod * 6f);
 			}
@@ -103,7 +103,7 @@ namespace Melnelin
 			if (Time.time - _lastCrashReportGameTimeUpdate > 3f)
 			{
 				_lastCrashReportGameTimeUpdate = Time.time;
-				Game.SetCrashReportTimes(time, Game.State.Playtime);
+				Game.SetCrashReportTimes(time / 24f, Game.State.Playtime);
 			}
 		}
 

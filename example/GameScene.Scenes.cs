@@ -1,0 +1,150 @@
+// The host's part for scene loads, sleep, dream tapes and camps. Scene loads come back here through the
+// SceneManager hook: the Loading scene holds the Loading script alone (it runs while Game.Instance is cleared);
+// any other scene loaded alone is a room scene (scenes loaded additively are not built here), built as the first one with, beside its first room, a Hall with two portals.
+// The prefabs and data that these jobs instantiate (camp, tape animation, camp encounters, glow particles, the
+// tape scenes) and the level objects they run on (a bed, a room's daylight) are built here as the scene holds them.
+using System.Collections.Generic;
+using Melnelin;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Example
+{
+	public static partial class GameScene
+	{
+		/// <summary>Sets the scene hook and the prefabs of the game's assets.</summary>
+		private static void Prefabs(Game game)
+		{
+			SceneManager.SceneBuilder = Scene;
+			game.m_Assets.TapeSceneData = Asset<TapeSceneSO>("TapeSceneData");
+			game.m_Assets.m_Camp = CampPrefab();
+			game.m_Assets.TapeLoadingAnimationPrefab = TapePrefab();
+			game.m_IconData.CampEncounters = new List<GameObject> { new GameObject("Stranger").AsPrefab(), new GameObject("Trader").AsPrefab() };
+			game.m_IconData.m_GlowplantParticles = new GameObject("GlowplantParticles").AsPrefab();
+			game.m_Director.TapeInkRefs = ScriptableObject.CreateInstance<InkRefsSO>();
+			game.m_Director.TapeInkRefs.Inks = new List<TextAsset> { new TextAsset("=== stop_dream ===\n~ play(\"stopDream\", \"\")") { name = "tape_dream" } };
+		}
+
+		private static void Scene(string name)
+		{
+			if (SceneManager.GetActiveScene().name != name)
+				return;
+			if (name == nameof(Loading))
+				new GameObject(name).AddComponent<Loading>();
+			else
+				Build();
+		}
+
+		/// <summary>The parts of the message's option template that its options are made of, and a loaded room scene's
+		/// rooms beyond the first: a Hall entered by HallEntry or HallBack.</summary>
+		private static void SceneParts(Game game, RoomList rooms)
+		{
+			UIMessage message = game.ui.m_Message;
+			message.OptionsPanel.gameObject.AddComponent<CanvasGroup>();
+			Wiring.Child(message.OptionsItem.transform, "Text").AddComponent<TextMeshProUGUI>();
+			message.OptionsItem.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+			Wiring.Child(message.OptionsItem.transform, "highlight");
+			if (SceneManager.GetActiveScene().name == "")
+				return;
+			Room hall = Add<Room>(rooms.transform, "Hall");
+			hall.Portals.Add(Wiring.Child(hall.transform, "HallEntry").transform);
+			hall.Portals.Add(Wiring.Child(hall.transform, "HallBack").transform);
+			hall.Portals[1].position = new Vector3(5f, 3f, 0f);
+			rooms.Rooms.Add(hall);
+		}
+
+		/// <summary>A bed in <paramref name="room"/> with the sprites that its sleep and tapes show.</summary>
+		public static Bed Bed(Transform room, bool tapes = false, bool daySleep = false)
+		{
+			GameObject go = Wiring.Child(room, "Bed");
+			go.SetActive(false);
+			Bed bed = go.AddComponent<Bed>();
+			bed.PlayTapes = tapes;
+			bed.DaySleep = daySleep;
+			Wiring.Fill(go);
+			bed.PlayerSleepingSprite.SetActive(false);
+			bed.PlayerTapingSprite.SetActive(false);
+			go.SetActive(true);
+			return bed;
+		}
+
+		/// <summary>A room's daylight: a grade for each period and each period's transition (midtones 0.1 to 0.4 and
+		/// 0.6 to 0.9), the sun's containers, the lighting sprite, the ambient curve (0.2 at midnight, 1 at noon), the
+		/// zenith curve (0 to 1 over the day) and the shadow colour (black to blue).</summary>
+		public static Daylight Daylight(Room room)
+		{
+			GameObject go = Wiring.Child(room.transform, "Daylight");
+			go.SetActive(false);
+			Daylight daylight = go.AddComponent<Daylight>();
+			ColorGradeConfig[] Grades(string name, float v)
+			{
+				var grades = new ColorGradeConfig[4];
+				for (int i = 0; i < 4; i++)
+				{
+					grades[i] = Wiring.Child(go.transform, name + i).AddComponent<ColorGradeConfig>();
+					grades[i]._Midtones = new Color(v + i * 0.1f, v + i * 0.1f, v + i * 0.1f, 0.5f);
+				}
+				return grades;
+			}
+			daylight.m_PeriodColors = Grades("Period", 0.1f);
+			daylight.m_TransitionColors = Grades("Transition", 0.6f);
+			daylight.AmbientIntensityCurve = new AnimationCurve(new Keyframe(0f, 0.2f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0.2f));
+			daylight.SunZenithCurve = new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
+			daylight.ShadowColorCurve = new Gradient { colorKeys = new[] { new GradientColorKey(Color.black, 0f), new GradientColorKey(Color.blue, 1f) } };
+			Wiring.Fill(go);
+			room.Daylight = daylight;
+			go.SetActive(true);
+			return daylight;
+		}
+
+		/// <summary>A floor in <paramref name="room"/>: its box collider, a sprite shown while the player is outside
+		/// (Closed) and an object shown while inside (Open).</summary>
+		public static Floor Floor(Transform room, Vector2 position, Vector2 size)
+		{
+			GameObject go = Wiring.Child(room, "Floor");
+			go.SetActive(false);
+			go.transform.position = position;
+			go.AddComponent<BoxCollider2D>().size = size;
+			Floor floor = go.AddComponent<Floor>();
+			floor.ContentClosed = new List<GameObject> { Wiring.Child(go.transform, "Closed") };
+			floor.ContentClosed[0].AddComponent<SpriteRenderer>();
+			floor.ContentOpen = new List<GameObject> { Wiring.Child(go.transform, "Open") };
+			go.SetActive(true);
+			return floor;
+		}
+
+		/// <summary>The camp: a bedroll and two encounter points.</summary>
+		private static GameObject CampPrefab()
+		{
+			var go = new GameObject("Camp").AsPrefab();
+			Camp camp = go.AddComponent<Camp>();
+			camp.Bedroll = Wiring.Child(go.transform, "Bedroll").AddComponent<Bed>();
+			camp.EncounterPoints = new List<Transform> { Wiring.Child(go.transform, "Point1").transform, Wiring.Child(go.transform, "Point2").transform };
+			Wiring.Fill(go);
+			camp.Bedroll.PlayerSleepingSprite.SetActive(false);
+			camp.Bedroll.PlayerTapingSprite.SetActive(false);
+			return go;
+		}
+
+		/// <summary>The tape animation: its clips call the listener's events (insert at 1 s, loaded at 3 s, done at 4 s).</summary>
+		private static GameObject TapePrefab()
+		{
+			var go = new GameObject("TapeAnimation", typeof(RectTransform)).AsPrefab();
+			TapeAnimation tape = go.AddComponent<TapeAnimation>();
+			tape.Anim = Wiring.Child(go.transform, "Anim").AddComponent<Animation>();
+			tape.AnimationEventListener = tape.Anim.gameObject.AddComponent<AnimationEventListener>();
+			foreach ((string clip, string first) in new[] { ("tapeLoading", "OnTapeInserted"), ("tapeUnloading", "OnTapeRemoved") })
+			{
+				var c = new AnimationClip { name = clip, length = 5f };
+				c.AddEvent(new AnimationEvent { time = 1f, functionName = "OnEvent", stringParameter = first });
+				c.AddEvent(new AnimationEvent { time = 3f, functionName = "OnEvent", stringParameter = "OnTapeLoadFinished" });
+				c.AddEvent(new AnimationEvent { time = 4f, functionName = "OnEvent", stringParameter = "OnAnimationDone" });
+				tape.Anim.AddClip(c, clip);
+			}
+			tape.DreamTapeCases = new List<Sprite> { Sprite.Placeholder("tape_dream_case") };
+			Wiring.Fill(go);
+			return go;
+		}
+	}
+}
