@@ -32,11 +32,28 @@ namespace Example
 				return;
 			if (name == nameof(Loading))
 				new GameObject(name).AddComponent<Loading>();
+			else if (name == Loading.Menu)
+				Menu(Build());
 			else
 				Build();
 		}
 
-		/// <summary>The parts of the message's option template that its options are made of, and a loaded room scene's
+		/// <summary>The main menu scene: the game's scene with the menu over its UI.</summary>
+		private static void Menu(Game game)
+		{
+			var go = new GameObject(Loading.Menu, typeof(RectTransform));
+			go.SetActive(false);
+			go.transform.SetParent(game.ui.transform, false);
+			MainMenu menu = go.AddComponent<MainMenu>();
+			menu.player = game._player;
+			menu.Settings = game.m_Settings;
+			Wiring.Fill(go);
+			Templates(go);
+			menu.StartClickedAnimation.AddClip(new AnimationClip { name = "start" }, "start");
+			go.SetActive(true);
+		}
+
+		/// <summary>The parts of the message's option template and of the status notification prefab, and a loaded room scene's
 		/// rooms beyond the first: a Hall entered by HallEntry or HallBack.</summary>
 		private static void SceneParts(Game game, RoomList rooms)
 		{
@@ -45,6 +62,7 @@ namespace Example
 			Wiring.Child(message.OptionsItem.transform, "Text").AddComponent<TextMeshProUGUI>();
 			message.OptionsItem.AddComponent<UnityEngine.EventSystems.EventTrigger>();
 			Wiring.Child(message.OptionsItem.transform, "highlight");
+			Wiring.Child(game.ui.m_Status.NotificationPrefab.transform, "Text").AddComponent<TextMeshProUGUI>();
 			if (SceneManager.GetActiveScene().name == "")
 				return;
 			Room hall = Add<Room>(rooms.transform, "Hall");

@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Example;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Melnelin.Tests
+{
+	/// <summary>A6: scenes, rooms and menus, run on the engine loop.</summary>
+	public class A6SceneTests : GameTest
+	{
+		private static void Knots(params string[] names)
+		{
+			foreach (string n in names)
+				Story($"=== {n} ===\n~ set(\"did_{n}\", 1)", n);
+		}
+
+		private static bool Did(string knot) => Game.State.HasToken("did_" + knot);
+
+		private static void Seconds(float s) => Frames((int)Math.Ceiling(s * 30f));
+
+		private static void Press(string action)
+		{
+			Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
+			input.SetButton(action, true);
+			Frames();
+			input.SetButton(action, false);
+			Frames();
+		}
+
+		/// <summary>Starts in the room scene <paramref name="scene"/> (Room, and Hall with HallEntry and HallBack at 5,3).</summary>
+		private static void Enter(string scene = "Start")
+		{
+			SceneManager.Load(scene);
+			Frames();
+		}
+
+		private static Room Hall => Game.RoomList.Rooms.Find(r => r.name == "Hall");
+
+		private static string Scene => SceneManager.GetActiveScene().name;
+
+		private static bool AutoSaved => File.Exists(Path.Combine(Game.SavePath, "autosave.sav"));
+
+		[Fact]
+		public void RemoteLoadGoesThroughLoadingWithAnAutosaveToTheTargetPortal()
+		{
+			Enter();
+			Loading.LoadRemote("Station", "HallBack");
+			Assert.Equal("Start", Game.State.GetToken("previousScene"));
+			Assert.Equal("Station", Game.State.NextScene);
+			Assert.Equal("HallBack", Game.State.NextScenePortal);
+			Seconds(1.1f);
+			Assert.Equal("Loading", Scene);
+			Assert.True(AutoSaved);
+			Seconds(2.1f);
+			Assert.Equal("Station", Scene);
+			Assert.Equal("Hall", Game.CurrentRoom.name);
+			Assert.Equal(new Vector3(5f, 3f, 0f), Game.Player.transform.position);
+			Assert.True(Game.State.HasToken("visitedStation"));
+		}
+
+		[Fact]
+		public void NewGameFromAPointAndLoadFromASlot()
+		{
+			Enter();
+			Game.State.SetToken("old");
+			var point = new StorySettings.StoryPoint { sceneRoom = "Station/HallBack", questKnot = "", items = new List<string> { "tape_dream" }, tokens = new List<string> { "chapter=2", "started" } };
+			Loading.LoadFromPoint(point);
+			Seconds(3.2f);
+			Assert.Equal("Station", Scene);
+			Assert.Equal("Hall", Game.CurrentRoom.name);
+			Assert.False(Game.State.HasToken("old"));
+			Assert.Equal("2", Game.State.GetToken("chapter"));
+			Assert.True(Game.State.HasToken("started"));
+			Assert.Contains(Game.State.inventory, i => i.id == "tape_dream");
+
+			var state = new SaveState { NextScene = "Depot", NextScenePortal = "Hall", PlayerPosition = new SaveState.CharacterPosition { X = 1f, Y = 2f } };
+			Loading.LoadFromSlot(state);
+			Seconds(3.2f);
+			Assert.Equal("Depot", Scene);
+			Assert.Same(state, Game.State);
+			Assert.Equal("Hall", Game.CurrentRoom.name);
+			Assert.Equal(new Vector3(1f, 2f, 0f), Game.Player.transform.position);
+		}
+
+		[Fact]
+		public void LocalLoadEntersThePortalAndReloadKeepsTheExactPosition()
+		{
+			Enter();
+			Loading.LoadLocal(Hall.Portals[1]);
+			Seconds(0.6f);
+			Assert.Same(Hall, Game.CurrentRoom);
+			Assert.False(Game.RoomList.Rooms[0].gameObject.activeSelf);
+			Assert.Equal(new Vector3(5f, 3f, 0f), Game.Player.transform.position);
+
+			Game.Player.Teleport(new Vector2(6f, 1f));
+			Loading.ReloadCurrentRoom();
+			Seconds(3.2f);
+			Assert.Equal("Start", Scene);
+			Assert.Equal("Hall", Game.CurrentRoom.name);
+			Assert.Equal(new Vector3(6f, 1f, 0f), Game.Player.transform.position);
+		}
+
+		[Fact]
+		public void NoAutosaveOnTheWayToTheMenuOrCredits()
+		{
+			Enter();
+			Loading.LoadRemote(Loading.Menu);
+			Seconds(3.2f);
+			Assert.Equal(Loading.Menu, Scene);
+			Assert.False(AutoSaved);
+			Assert.NotNull(UnityEngine.Object.FindObjectOfType<MainMenu>());
+
+			Enter();
+			Loading.LoadRemote(Loading.Credits);
+			Seconds(1.1f);
+			Assert.Equal("Loading", Scene);
+			Assert.False(AutoSaved);
+		}
+
+		[Theory]
+		[InlineData("Hall", "Hall", 0f)]
+		[InlineData("HallBack", "Hall", 5f)]
+		[InlineData("Nowhere", "Room", 0f)]
+		[InlineData(null, "Room", 0f)]
+		public void SceneEntryByRoomNamePortalNameOrTheActiveRoom(string entry, string room, float x)
+		{
+			Loading.TargetScene = "Station";
+			Loading.TargetEntry = entry;
+			Enter("Station");
+			Assert.Equal(room, Game.CurrentRoom.name);
+			Assert.Equal(x, Game.Player.transform.position.x);
+			Assert.True(Game.State.HasToken("visitedStation"));
+		}
+
+		[Fact]
+		public void RoomSwitchActivatesTheRoomPlacesThePlayerAndTriggersTheEntry()
+		{
+			Enter();
+			Knots("enter_Start_Hall");
+			Game.RoomList.SwitchRoom(Hall);
+			Assert.True(Hall.gameObject.activeSelf);
+			Assert.False(Game.RoomList.Rooms[0].gameObject.activeSelf);
+			Assert.Equal(Vector3.zero, Game.Player.transform.position);
+			Assert.Same(Hall.transform, Game.Player.transform.parent);
+			Frames(2);
+			Assert.True(Did("enter_Start_Hall"));
+			Game.RoomList.EnterPortal(Hall.Portals[1]);
+			Assert.Equal(new Vector3(5f, 3f, 0f), Game.Player.transform.position);
+		}
+
+		[Fact]
+		public void RoomTickFiresThePendingTriggerOnceAndDropsExpiredJobsDaily()
+		{
+			Knots("pending");
+			Frames();
+			Game.State.fixjobs.AddRange(new[] { new SaveState.FixJob { id = "a", ExpireDay = 1 }, new SaveState.FixJob { id = "b", ExpireDay = 2 }, new SaveState.FixJob { id = "c" } });
+			Game.RoomList.SetPendingTrigger("pending");
+			Frames(2);
+			Assert.True(Did("pending"));
+			Game.State.RemoveToken("did_pending");
+			Frames(2);
+			Assert.False(Did("pending"));
+			Assert.Equal(3, Game.State.fixjobs.Count);
+			Game.State.Time = 25f;
+			Frames();
+			Assert.Equal(new[] { "b", "c" }, Game.State.fixjobs.Select(j => j.id));
+			float t = Game.RoomList.RoomTime;
+			Frames(3);
+			Assert.Equal(t + 0.1f, Game.RoomList.RoomTime, 3);
+		}
+
+		[Theory]
+		[InlineData(2, "fn_region_2", 3)]
+		[InlineData(0, null, 1)]
+		public void RegionNameAndRewardTier(int region, string name, int tier)
+		{
+			Game.RoomList.RegionID = region;
+			Assert.Equal(name, Game.RoomList.GetRegionName());
+			Assert.Equal(tier, Game.RoomList.GetRewardTier());
+		}
+
+		[Fact]
+		public void RoomPicksTheMusicByPriorityAndRemakesSavedPersistents()
+		{
+			Enter();
+			Game.CurrentRoom.Music = "event:/music/room";
+			Frames();
+			Assert.Equal("event:/music/room", Game.Audio.MusicEmitter.Event);
+			Game.State.CutsceneMusic = "event:/music/cutscene";
+			Frames();
+			Assert.Equal("event:/music/cutscene", Game.Audio.MusicEmitter.Event);
+
+			var prefab = new GameObject("Crate").AsPrefab();
+			prefab.AddComponent<Persistent>().Global = true;
+			Game.Assets.PersistentPrefabs = new List<GameObject> { prefab };
+			Game.RoomList.SwitchRoom(Hall);
+			GameObject crate = UnityEngine.Object.Instantiate(prefab, Hall.transform);
+			crate.name = "Crate";
+			crate.transform.position = new Vector3(2f, 3f, 0f);
+			Frames();
+			Persistent.OnTransformUpdated(crate.transform);
+			Assert.Equal("2,3,0,Start/Hall", Game.State.GetPersistentData("Crate"));
+
+			Enter();
+			Game.Assets.PersistentPrefabs = new List<GameObject> { prefab };
+			Frames();
+			Assert.Empty(Game.CurrentRoom.Persistents);
+			Game.RoomList.SwitchRoom(Hall);
+			Frames(2);
+			Persistent made = Hall.Persistents.Single();
+			Assert.Equal("Crate", made.name);
+			Assert.Equal(new Vector3(2f, 3f, 0f), made.transform.position);
+		}
+	}
+}
