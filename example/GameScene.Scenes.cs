@@ -1,8 +1,9 @@
 // The host's part for scene loads, sleep, dream tapes and camps. Scene loads come back here through the
-// SceneManager hook: the Loading scene holds the Loading script alone (it runs while Game.Instance is cleared);
-// any other scene loaded alone is a room scene (scenes loaded additively are not built here), built as the first one with, beside its first room, a Hall with two portals.
+// SceneManager hook (the build's scenes: Splash, MainMenu, Loading): the Loading scene holds the Loading script
+// alone (it runs while Game.Instance is cleared); Splash holds the logo title; MainMenu is the game's scene with the menu, loaded alone or over
+// the splash; any other scene loaded alone is a room scene (other additive scenes are not built here), built as the first one with, beside its first room, a Hall with two portals.
 // The prefabs and data that these jobs instantiate (camp, tape animation, camp encounters, glow particles, the
-// tape scenes) and the level objects they run on (a bed, a room's daylight) are built here as the scene holds them.
+// tape scenes, the first story point's quest and a tape's story) and the level objects they run on (a bed, a room's daylight) are built here as the scene holds them.
 using System.Collections.Generic;
 using Melnelin;
 using TMPro;
@@ -17,25 +18,43 @@ namespace Example
 		private static void Prefabs(Game game)
 		{
 			SceneManager.SceneBuilder = Scene;
+			if (SceneManager.BuildScenes.Count == 0)
+				SceneManager.BuildScenes.AddRange(new[] { Loading.Splash, Loading.Menu, nameof(Loading) });
 			game.m_Assets.TapeSceneData = Asset<TapeSceneSO>("TapeSceneData");
 			game.m_Assets.m_Camp = CampPrefab();
 			game.m_Assets.TapeLoadingAnimationPrefab = TapePrefab();
 			game.m_IconData.CampEncounters = new List<GameObject> { new GameObject("Stranger").AsPrefab(), new GameObject("Trader").AsPrefab() };
 			game.m_IconData.m_GlowplantParticles = new GameObject("GlowplantParticles").AsPrefab();
+			game.m_Director.QuestInkRefs = ScriptableObject.CreateInstance<InkRefsSO>();
+			game.m_Director.QuestInkRefs.Inks = new List<TextAsset> { new TextAsset("~ set(\"questIntro\", 1)") { name = "intro" } };
 			game.m_Director.TapeInkRefs = ScriptableObject.CreateInstance<InkRefsSO>();
 			game.m_Director.TapeInkRefs.Inks = new List<TextAsset> { new TextAsset("=== stop_dream ===\n~ play(\"stopDream\", \"\")") { name = "tape_dream" } };
 		}
 
 		private static void Scene(string name)
 		{
-			if (SceneManager.GetActiveScene().name != name)
-				return;
-			if (name == nameof(Loading))
-				new GameObject(name).AddComponent<Loading>();
-			else if (name == Loading.Menu)
+			if (name == Loading.Menu)
 				Menu(Build());
+			else if (SceneManager.GetActiveScene().name != name)
+				return;
+			else if (name == nameof(Loading))
+				new GameObject(name).AddComponent<Loading>();
+			else if (name == Loading.Splash)
+				Splash();
 			else
 				Build();
+		}
+
+		/// <summary>The splash scene: the logo title with its two logos hidden.</summary>
+		private static void Splash()
+		{
+			var go = new GameObject("LogoTitle");
+			go.SetActive(false);
+			LogoTitleScene logos = go.AddComponent<LogoTitleScene>();
+			Wiring.Fill(go);
+			logos.LogoJV.SetActive(false);
+			logos.LogoZalvarix.SetActive(false);
+			go.SetActive(true);
 		}
 
 		/// <summary>The main menu scene: the game's scene with the menu over its UI.</summary>
@@ -62,6 +81,7 @@ namespace Example
 			Wiring.Child(message.OptionsItem.transform, "Text").AddComponent<TextMeshProUGUI>();
 			message.OptionsItem.AddComponent<UnityEngine.EventSystems.EventTrigger>();
 			Wiring.Child(message.OptionsItem.transform, "highlight");
+			game.ui.m_Status.NotificationPrefab = new GameObject("Notification", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(CanvasGroup)).AsPrefab();
 			Wiring.Child(game.ui.m_Status.NotificationPrefab.transform, "Text").AddComponent<TextMeshProUGUI>();
 			if (SceneManager.GetActiveScene().name == "")
 				return;

@@ -215,5 +215,216 @@ namespace Melnelin.Tests
 			Assert.Equal("Crate", made.name);
 			Assert.Equal(new Vector3(2f, 3f, 0f), made.transform.position);
 		}
+
+		[Fact]
+		public void WalkingIntoARoomTriggerLoadsItsTargetAndAPortalWaitsForInteraction()
+		{
+			Enter();
+			var door = new GameObject("Door");
+			door.transform.SetParent(Game.CurrentRoom.transform);
+			door.transform.position = new Vector3(8f, 0f, 0f);
+			door.AddComponent<BoxCollider2D>().isTrigger = true;
+			door.AddComponent<RoomTrigger>().Target = Hall.Portals[1];
+			var gate = new GameObject("Gate");
+			gate.transform.SetParent(Game.CurrentRoom.transform);
+			gate.transform.position = new Vector3(-8f, 0f, 0f);
+			gate.AddComponent<BoxCollider2D>().isTrigger = true;
+			RoomTrigger remote = gate.AddComponent<RoomTrigger>();
+			remote.Scene = "Station";
+			remote.Portal = "HallBack";
+			Portal portal = gate.AddComponent<Portal>();
+			Frames();
+			Game.Player.Teleport(new Vector2(-8f, 0f));
+			Seconds(1.2f);
+			Assert.Equal("Start", Scene);
+			Assert.True(Game.Player.ControlsEnabled);
+
+			Game.Player.Teleport(new Vector2(8f, 0f));
+			Frames();
+			Assert.False(Game.Player.ControlsEnabled);
+			Seconds(0.6f);
+			Assert.Same(Hall, Game.CurrentRoom);
+
+			portal.Interact();
+			Seconds(3.2f);
+			Assert.Equal("Station", Scene);
+			Assert.Equal(new Vector3(5f, 3f, 0f), Game.Player.transform.position);
+		}
+
+		[Theory]
+		[InlineData(true, "OnTapeInserted")]
+		[InlineData(false, "OnTapeRemoved")]
+		public void TapeAnimationShowsThePlayingTapeAndCallsBack(bool load, string callback)
+		{
+			Game.State.SetToken("playingTape", "tape_dream");
+			var called = new List<string>();
+			TapeAnimation.Play(load, () => called.Add("OnTapeRemoved"), () => called.Add("OnTapeInserted"));
+			Frames();
+			TapeAnimation tape = UnityEngine.Object.FindObjectOfType<TapeAnimation>();
+			Assert.Equal("DontDestroyOnLoad", tape.gameObject.scene.name);
+			Assert.Equal("tape_dream_case", tape.TapeCase.sprite.name);
+			Assert.False(TapeAnimation.Done);
+			Seconds(1.1f);
+			Assert.Equal(new[] { callback }, called);
+			Seconds(2f);
+			Assert.True(TapeAnimation.Done);
+			Seconds(1f);
+			Assert.Null(UnityEngine.Object.FindObjectOfType<TapeAnimation>());
+		}
+
+		[Fact]
+		public void ModalWindowAnswersYesOrNoAndCancelMeansNo()
+		{
+			string answer = null;
+			Game.UI.ModalWindow.Show("Sure?", "Yes!", "No!", () => answer = "yes", () => answer = "no");
+			ButtonGroup buttons = GameScene.Get<ButtonGroup>(Game.UI.ModalWindow, "Buttons");
+			Assert.True(Game.UI.ModalWindow.Visible);
+			Assert.Equal("Sure?", Game.UI.ModalWindow.QuestionText.text);
+			Assert.Equal("No!", buttons.Buttons[0].buttonRoot.GetComponentInChildren<TMPro.TMP_Text>().text);
+			Assert.Equal("Yes!", buttons.Buttons[1].buttonRoot.GetComponentInChildren<TMPro.TMP_Text>().text);
+			Assert.True(buttons.Buttons[0].focus.activeSelf);
+			Press("UICancel");
+			Assert.Equal("no", answer);
+			Assert.False(Game.UI.ModalWindow.Visible);
+
+			Game.UI.ModalWindow.Show("Sure?", "Yes!", "No!", () => answer = "yes");
+			Frames();
+			buttons.Buttons[1].onClicked();
+			Assert.Equal("yes", answer);
+		}
+
+		[Fact]
+		public void ButtonListNavigatesAndSubmitsButIdlesUnderTheModal()
+		{
+			Frames();
+			ButtonGroup group = GameScene.Get<ButtonGroup>(Game.UI.PauseMenu, "Buttons");
+			var clicked = new List<int>();
+			group.CreateButtons(Enumerable.Range(0, 3).Select(i => new ButtonGroup.ButtonData { label = "b" + i, onClicked = () => clicked.Add(i) }).ToArray());
+			Assert.Equal(3, group.Buttons.Count(b => b.buttonRoot.activeSelf));
+			Assert.Equal("b2", group.Buttons[2].buttonRoot.GetComponentInChildren<TMPro.TMP_Text>().text);
+			Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
+			input.SetAxis("UIVertical", -1f);
+			Frames();
+			input.SetAxis("UIVertical", 0f);
+			Frames();
+			Assert.True(group.Buttons[1].focus.activeSelf);
+			Press("UISubmit");
+			Assert.Equal(new[] { 1 }, clicked);
+
+			Game.UI.ModalWindow.Show("?", "y", "n", null);
+			Press("UISubmit");
+			Assert.Equal(new[] { 1 }, clicked);
+		}
+
+		[Fact]
+		public void PauseMenuOpensWarnsOfTheSaveBlockerAndQuitsToTheMenu()
+		{
+			Enter();
+			Press("Pause");
+			Assert.True(Game.UI.PauseMenu.Visible);
+			Assert.Equal(0f, Time.timeScale);
+			Game.State.SetToken("camping");
+			Seconds(0.5f);
+			Press("Pause");
+			Assert.False(Game.UI.PauseMenu.Visible);
+			Press("Pause");
+			Assert.Equal("ui_nosave_camp", Game.UI.PauseMenu.SaveBlockerMessage.text);
+			Game.UI.PauseMenu.OnSaveClicked();
+			Assert.False(Game.UI.SaveLoad.Visible);
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshProUGUI>(), t => t.text == "ui_nosave_camp" && t.transform.parent.name.StartsWith("Notification"));
+
+			Game.UI.PauseMenu.OnQuitClicked();
+			Assert.True(Game.UI.ModalWindow.Visible);
+			Game.UI.ModalWindow.OnYesClicked();
+			Game.UI.PauseMenu.OnContinueClicked();
+			Seconds(3.5f);
+			Assert.Equal(Loading.Menu, Scene);
+		}
+
+		[Theory]
+		[InlineData(false, "New game,Settings,Quit")]
+		[InlineData(true, "Continue,New game,Settings,Quit")]
+		public void MainMenuOffersContinueOnlyWithASaveAndStartsANewGame(bool saved, string buttons)
+		{
+			if (saved)
+			{
+				Enter();
+				Game.SaveGame.SaveAuto();
+			}
+			Enter(Loading.Menu);
+			MainMenu menu = UnityEngine.Object.FindObjectOfType<MainMenu>();
+			ButtonGroup group = GameScene.Get<ButtonGroup>(menu, "Buttons");
+			Assert.Equal(buttons, string.Join(",", group.Buttons.Select(b => b.buttonRoot.GetComponentInChildren<TMPro.TMP_Text>().text)));
+			menu.OnNewGameClicked();
+			Assert.Equal(saved, Game.UI.ModalWindow.Visible);
+			if (saved)
+				Game.UI.ModalWindow.OnYesClicked();
+			Seconds(4.3f);
+			Assert.Equal("Camp", Scene);
+			Assert.Equal("Room", Game.CurrentRoom.name);
+			Frames(2);
+			Assert.True(Game.State.HasToken("questIntro"));
+		}
+
+		[Fact]
+		public void CreditsRollThenGoToTheMenuOnce()
+		{
+			Enter();
+			var credits = new GameObject("Credits", typeof(RectTransform)).AddComponent<Credits>();
+			GameScene.Set(credits, "CreditsData", new TextAsset("Made by"));
+			Wiring.Fill(credits.gameObject);
+			Game.State.SetToken("_roll");
+			Frames();
+			RectTransform container = GameScene.Get<RectTransform>(credits, "CreditsContainer");
+			Seconds(1f);
+			Assert.Equal(46.5f, container.anchoredPosition.y, 1);
+			Press("Cancel");
+			Assert.Equal("Start", Scene);
+			Seconds(1.5f);
+			Press("Cancel");
+			Press("Cancel");
+			Seconds(3.2f);
+			Assert.Equal(Loading.Menu, Scene);
+		}
+
+		[Fact]
+		public void LogoSplashShowsTheLogosThenAddsTheMenuAndAKeySkips()
+		{
+			SceneManager.Load(Loading.Splash);
+			LogoTitleScene logo = UnityEngine.Object.FindObjectOfType<LogoTitleScene>();
+			Seconds(1.1f);
+			Assert.True(logo.LogoZalvarix.activeSelf);
+			Assert.True(MainMenu.NeedBoot);
+			Input.SetKey(KeyCode.Space, true);
+			Frames();
+			Input.SetKey(KeyCode.Space, false);
+			Frames();
+			Assert.False(logo.gameObject.activeSelf);
+			Assert.Equal(Loading.Splash, Scene);
+			Assert.NotNull(UnityEngine.Object.FindObjectOfType<MainMenu>());
+		}
+
+		[Fact]
+		public void FloorOpensWhileThePlayerIsInsideAndTakesWhatStandsOnIt()
+		{
+			Floor floor = GameScene.Floor(Game.CurrentRoom.transform, new Vector2(10f, 0f), new Vector2(4f, 4f));
+			var crate = new GameObject("Crate");
+			crate.transform.position = new Vector3(11f, 1f, 0f);
+			crate.AddComponent<FloorAttachable>();
+			Frames(5);
+			Assert.Same(floor.transform, crate.transform.parent);
+			Assert.False(floor.Open);
+			Assert.False(floor.ContentOpen[0].activeSelf);
+			Game.Player.Teleport(new Vector2(10f, 0f));
+			Seconds(1f);
+			Assert.True(floor.Open);
+			Assert.True(floor.ContentOpen[0].activeSelf);
+			Assert.False(floor.ContentClosed[0].activeSelf);
+			Assert.Same(floor, Game.Player.CurrentFloor);
+			floor.IsDockingNow = true;
+			Game.Player.Teleport(Vector2.zero);
+			Frames(5);
+			Assert.Same(floor, Game.Player.CurrentFloor);
+		}
 	}
 }

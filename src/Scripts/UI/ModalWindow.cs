@@ -18,6 +18,7 @@ namespace Melnelin
 
         public void Show(string question, string yes, string no, Action onYes, Action onNo = null)
         {
+            this.gameObject.SetActive(true);
             if (!this._buttonsCreated)
             {
                 this._buttonsCreated = true;
@@ -29,7 +30,6 @@ namespace Melnelin
 
             this.Buttons.UpdateButtonsContent();
             
-            this.gameObject.SetActive(true);
             this.QuestionText.SetText(question.Replace("\\n", "\n"));
             this.Buttons.Buttons[1].buttonRoot.GetComponentInChildren<TMP_Text>().SetText(yes);
             this.Buttons.Buttons[0].buttonRoot.GetComponentInChildren<TMP_Text>().SetText(no);
