@@ -426,5 +426,74 @@ namespace Melnelin.Tests
 			Frames(5);
 			Assert.Same(floor, Game.Player.CurrentFloor);
 		}
+
+		private static Lift MakeLift(Room room, Vector3 at)
+		{
+			var go = new GameObject("Lift");
+			go.transform.SetParent(room.transform);
+			go.transform.position = at;
+			go.AddComponent<BoxCollider2D>().isTrigger = true;
+			var anim = go.AddComponent<Animation>();
+			foreach (string clip in new[] { "liftOpen", "liftClosed", "liftClosing", "liftOpening" })
+				anim.AddClip(new AnimationClip { name = clip, length = 3f }, clip);
+			Lift lift = go.AddComponent<Lift>();
+			lift.PersistentID = "lift";
+			return lift;
+		}
+
+		[Fact]
+		public void LiftClosesCarriesThePlayerAndOpensWhereItArrived()
+		{
+			Enter();
+			Lift down = MakeLift(Game.CurrentRoom, new Vector3(8f, 0f, 0f)), up = MakeLift(Hall, new Vector3(-4f, 0f, 0f));
+			down.Target = up.transform;
+			up.Target = down.transform;
+			Game.Player.Teleport(new Vector2(8f, 0f));
+			Frames(2);
+			Assert.True(Game.Player.ControlsEnabled);
+			Game.Player.Teleport(Vector2.zero);
+			Seconds(1f);
+			Game.Player.Teleport(new Vector2(8f, 0f));
+			Frames(2);
+			Assert.False(Game.Player.ControlsEnabled);
+			Assert.True(down.GetComponent<Animation>()["liftClosing"].enabled);
+			Seconds(3.6f);
+			Assert.Same(Hall, Game.CurrentRoom);
+			Assert.Equal(new Vector3(-4f, 0f, 0f), Game.Player.transform.position);
+			Assert.True(up.GetComponent<Animation>()["liftOpening"].enabled);
+			Seconds(3.1f);
+			Assert.True(Game.Player.ControlsEnabled);
+			Assert.True(up.Present);
+			Assert.False(down.Present);
+			Assert.Equal("Hall", Game.State.GetPersistentData("lift"));
+		}
+
+		[Fact]
+		public void PersistentGlobalsHideElsewhereAndByTokenAndOnlyOnce()
+		{
+			Enter();
+			Floor floor = GameScene.Floor(Game.CurrentRoom.transform, new Vector2(10f, 0f), new Vector2(4f, 4f));
+			Persistent Make(string name)
+			{
+				var go = new GameObject(name);
+				go.transform.SetParent(Game.CurrentRoom.transform);
+				var p = go.AddComponent<Persistent>();
+				p.Global = true;
+				return p;
+			}
+			Persistent first = Make("Cart"), twin = Make("Cart"), away = Make("Buggy"), flagged = Make("Drone");
+			Frames(2);
+			Assert.True(first.gameObject.activeSelf);
+			Assert.False(twin.gameObject.activeSelf);
+			away.LoadData("1,1,0,Start/Hall", Game.CurrentRoom.transform);
+			Assert.False(away.gameObject.activeSelf);
+			first.LoadData("1,2,90,Floor", Game.CurrentRoom.transform);
+			Assert.Same(floor.transform, first.transform.parent);
+			Assert.Equal(new Vector3(11f, 2f, 0f), first.transform.position);
+			Assert.Null(Persistent.FetchFloorFromData("1,2,0"));
+			Game.State.SetToken("NO_Drone");
+			Frames();
+			Assert.False(flagged.gameObject.activeSelf);
+		}
 	}
 }
