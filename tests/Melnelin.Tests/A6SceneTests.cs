@@ -1,0 +1,499 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Example;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Melnelin.Tests
+{
+	/// <summary>A6: scenes, rooms and menus, run on the engine loop.</summary>
+	public class A6SceneTests : GameTest
+	{
+		private static void Knots(params string[] names)
+		{
+			foreach (string n in names)
+				Story($"=== {n} ===\n~ set(\"did_{n}\", 1)", n);
+		}
+
+		private static bool Did(string knot) => Game.State.HasToken("did_" + knot);
+
+		private static void Seconds(float s) => Frames((int)Math.Ceiling(s * 30f));
+
+		private static void Press(string action)
+		{
+			Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
+			input.SetButton(action, true);
+			Frames();
+			input.SetButton(action, false);
+			Frames();
+		}
+
+		/// <summary>Starts in the room scene <paramref name="scene"/> (Room, and Hall with HallEntry and HallBack at 5,3).</summary>
+		private static void Enter(string scene = "Start")
+		{
+			SceneManager.Load(scene);
+			Frames();
+		}
+
+		private static Room Hall => Game.RoomList.Rooms.Find(r => r.name == "Hall");
+
+		private static string Scene => SceneManager.GetActiveScene().name;
+
+		private static bool AutoSaved => File.Exists(Path.Combine(Game.SavePath, "autosave.sav"));
+
+		[Fact]
+		public void RemoteLoadGoesThroughLoadingWithAnAutosaveToTheTargetPortal()
+		{
+			Enter();
+			Loading.LoadRemote("Station", "HallBack");
+			Assert.Equal("Start", Game.State.GetToken("previousScene"));
+			Assert.Equal("Station", Game.State.NextScene);
+			Assert.Equal("HallBack", Game.State.NextScenePortal);
+			Seconds(1.1f);
+			Assert.Equal("Loading", Scene);
+			Assert.True(AutoSaved);
+			Seconds(2.1f);
+			Assert.Equal("Station", Scene);
+			Assert.Equal("Hall", Game.CurrentRoom.name);
+			Assert.Equal(new Vector3(5f, 3f, 0f), Game.Player.transform.position);
+			Assert.True(Game.State.HasToken("visitedStation"));
+		}
+
+		[Fact]
+		public void NewGameFromAPointAndLoadFromASlot()
+		{
+			Enter();
+			Game.State.SetToken("old");
+			var point = new StorySettings.StoryPoint { sceneRoom = "Station/HallBack", questKnot = "", items = new List<string> { "tape_dream" }, tokens = new List<string> { "chapter=2", "started" } };
+			Loading.LoadFromPoint(point);
+			Seconds(3.2f);
+			Assert.Equal("Station", Scene);
+			Assert.Equal("Hall", Game.CurrentRoom.name);
+			Assert.False(Game.State.HasToken("old"));
+			Assert.Equal("2", Game.State.GetToken("chapter"));
+			Assert.True(Game.State.HasToken("started"));
+			Assert.Contains(Game.State.inventory, i => i.id == "tape_dream");
+
+			var state = new SaveState { NextScene = "Depot", NextScenePortal = "Hall", PlayerPosition = new SaveState.CharacterPosition { X = 1f, Y = 2f } };
+			Loading.LoadFromSlot(state);
+			Seconds(3.2f);
+			Assert.Equal("Depot", Scene);
+			Assert.Same(state, Game.State);
+			Assert.Equal("Hall", Game.CurrentRoom.name);
+			Assert.Equal(new Vector3(1f, 2f, 0f), Game.Player.transform.position);
+		}
+
+		[Fact]
+		public void LocalLoadEntersThePortalAndReloadKeepsTheExactPosition()
+		{
+			Enter();
+			Loading.LoadLocal(Hall.Portals[1]);
+			Seconds(0.6f);
+			Assert.Same(Hall, Game.CurrentRoom);
+			Assert.False(Game.RoomList.Rooms[0].gameObject.activeSelf);
+			Assert.Equal(new Vector3(5f, 3f, 0f), Game.Player.transform.position);
+
+			Game.Player.Teleport(new Vector2(6f, 1f));
+			Loading.ReloadCurrentRoom();
+			Seconds(3.2f);
+			Assert.Equal("Start", Scene);
+			Assert.Equal("Hall", Game.CurrentRoom.name);
+			Assert.Equal(new Vector3(6f, 1f, 0f), Game.Player.transform.position);
+		}
+
+		[Fact]
+		public void NoAutosaveOnTheWayToTheMenuOrCredits()
+		{
+			Enter();
+			Loading.LoadRemote(Loading.Menu);
+			Seconds(3.2f);
+			Assert.Equal(Loading.Menu, Scene);
+			Assert.False(AutoSaved);
+			Assert.NotNull(UnityEngine.Object.FindObjectOfType<MainMenu>());
+
+			Enter();
+			Loading.LoadRemote(Loading.Credits);
+			Seconds(1.1f);
+			Assert.Equal("Loading", Scene);
+			Assert.False(AutoSaved);
+		}
+
+		[Theory]
+		[InlineData("Hall", "Hall", 0f)]
+		[InlineData("HallBack", "Hall", 5f)]
+		[InlineData("Nowhere", "Room", 0f)]
+		[InlineData(null, "Room", 0f)]
+		public void SceneEntryByRoomNamePortalNameOrTheActiveRoom(string entry, string room, float x)
+		{
+			Loading.TargetScene = "Station";
+			Loading.TargetEntry = entry;
+			Enter("Station");
+			Assert.Equal(room, Game.CurrentRoom.name);
+			Assert.Equal(x, Game.Player.transform.position.x);
+			Assert.True(Game.State.HasToken("visitedStation"));
+		}
+
+		[Fact]
+		public void RoomSwitchActivatesTheRoomPlacesThePlayerAndTriggersTheEntry()
+		{
+			Enter();
+			Knots("enter_Start_Hall");
+			Game.RoomList.SwitchRoom(Hall);
+			Assert.True(Hall.gameObject.activeSelf);
+			Assert.False(Game.RoomList.Rooms[0].gameObject.activeSelf);
+			Assert.Equal(Vector3.zero, Game.Player.transform.position);
+			Assert.Same(Hall.transform, Game.Player.transform.parent);
+			Frames(2);
+			Assert.True(Did("enter_Start_Hall"));
+			Game.RoomList.EnterPortal(Hall.Portals[1]);
+			Assert.Equal(new Vector3(5f, 3f, 0f), Game.Player.transform.position);
+		}
+
+		[Fact]
+		public void RoomTickFiresThePendingTriggerOnceAndDropsExpiredJobsDaily()
+		{
+			Knots("pending");
+			Frames();
+			Game.State.fixjobs.AddRange(new[] { new SaveState.FixJob { id = "a", ExpireDay = 1 }, new SaveState.FixJob { id = "b", ExpireDay = 2 }, new SaveState.FixJob { id = "c" } });
+			Game.RoomList.SetPendingTrigger("pending");
+			Frames(2);
+			Assert.True(Did("pending"));
+			Game.State.RemoveToken("did_pending");
+			Frames(2);
+			Assert.False(Did("pending"));
+			Assert.Equal(3, Game.State.fixjobs.Count);
+			Game.State.Time = 25f;
+			Frames();
+			Assert.Equal(new[] { "b", "c" }, Game.State.fixjobs.Select(j => j.id));
+			float t = Game.RoomList.RoomTime;
+			Frames(3);
+			Assert.Equal(t + 0.1f, Game.RoomList.RoomTime, 3);
+		}
+
+		[Theory]
+		[InlineData(2, "fn_region_2", 3)]
+		[InlineData(0, null, 1)]
+		public void RegionNameAndRewardTier(int region, string name, int tier)
+		{
+			Game.RoomList.RegionID = region;
+			Assert.Equal(name, Game.RoomList.GetRegionName());
+			Assert.Equal(tier, Game.RoomList.GetRewardTier());
+		}
+
+		[Fact]
+		public void RoomPicksTheMusicByPriorityAndRemakesSavedPersistents()
+		{
+			Enter();
+			Game.CurrentRoom.Music = "event:/music/room";
+			Frames();
+			Assert.Equal("event:/music/room", Game.Audio.MusicEmitter.Event);
+			Game.State.CutsceneMusic = "event:/music/cutscene";
+			Frames();
+			Assert.Equal("event:/music/cutscene", Game.Audio.MusicEmitter.Event);
+
+			var prefab = new GameObject("Crate").AsPrefab();
+			prefab.AddComponent<Persistent>().Global = true;
+			Game.Assets.PersistentPrefabs = new List<GameObject> { prefab };
+			Game.RoomList.SwitchRoom(Hall);
+			GameObject crate = UnityEngine.Object.Instantiate(prefab, Hall.transform);
+			crate.name = "Crate";
+			crate.transform.position = new Vector3(2f, 3f, 0f);
+			Frames();
+			Persistent.OnTransformUpdated(crate.transform);
+			Assert.Equal("2,3,0,Start/Hall", Game.State.GetPersistentData("Crate"));
+
+			Enter();
+			Game.Assets.PersistentPrefabs = new List<GameObject> { prefab };
+			Frames();
+			Assert.Empty(Game.CurrentRoom.Persistents);
+			Game.RoomList.SwitchRoom(Hall);
+			Frames(2);
+			Persistent made = Hall.Persistents.Single();
+			Assert.Equal("Crate", made.name);
+			Assert.Equal(new Vector3(2f, 3f, 0f), made.transform.position);
+		}
+
+		[Fact]
+		public void WalkingIntoARoomTriggerLoadsItsTargetAndAPortalWaitsForInteraction()
+		{
+			Enter();
+			var door = new GameObject("Door");
+			door.transform.SetParent(Game.CurrentRoom.transform);
+			door.transform.position = new Vector3(8f, 0f, 0f);
+			door.AddComponent<BoxCollider2D>().isTrigger = true;
+			door.AddComponent<RoomTrigger>().Target = Hall.Portals[1];
+			var gate = new GameObject("Gate");
+			gate.transform.SetParent(Game.CurrentRoom.transform);
+			gate.transform.position = new Vector3(-8f, 0f, 0f);
+			gate.AddComponent<BoxCollider2D>().isTrigger = true;
+			RoomTrigger remote = gate.AddComponent<RoomTrigger>();
+			remote.Scene = "Station";
+			remote.Portal = "HallBack";
+			Portal portal = gate.AddComponent<Portal>();
+			Frames();
+			Game.Player.Teleport(new Vector2(-8f, 0f));
+			Seconds(1.2f);
+			Assert.Equal("Start", Scene);
+			Assert.True(Game.Player.ControlsEnabled);
+
+			Game.Player.Teleport(new Vector2(8f, 0f));
+			Frames();
+			Assert.False(Game.Player.ControlsEnabled);
+			Seconds(0.6f);
+			Assert.Same(Hall, Game.CurrentRoom);
+
+			portal.Interact();
+			Seconds(3.2f);
+			Assert.Equal("Station", Scene);
+			Assert.Equal(new Vector3(5f, 3f, 0f), Game.Player.transform.position);
+		}
+
+		[Theory]
+		[InlineData(true, "OnTapeInserted")]
+		[InlineData(false, "OnTapeRemoved")]
+		public void TapeAnimationShowsThePlayingTapeAndCallsBack(bool load, string callback)
+		{
+			Game.State.SetToken("playingTape", "tape_dream");
+			var called = new List<string>();
+			TapeAnimation.Play(load, () => called.Add("OnTapeRemoved"), () => called.Add("OnTapeInserted"));
+			Frames();
+			TapeAnimation tape = UnityEngine.Object.FindObjectOfType<TapeAnimation>();
+			Assert.Equal("DontDestroyOnLoad", tape.gameObject.scene.name);
+			Assert.Equal("tape_dream_case", tape.TapeCase.sprite.name);
+			Assert.False(TapeAnimation.Done);
+			Seconds(1.1f);
+			Assert.Equal(new[] { callback }, called);
+			Seconds(2f);
+			Assert.True(TapeAnimation.Done);
+			Seconds(1f);
+			Assert.Null(UnityEngine.Object.FindObjectOfType<TapeAnimation>());
+		}
+
+		[Fact]
+		public void ModalWindowAnswersYesOrNoAndCancelMeansNo()
+		{
+			string answer = null;
+			Game.UI.ModalWindow.Show("Sure?", "Yes!", "No!", () => answer = "yes", () => answer = "no");
+			ButtonGroup buttons = GameScene.Get<ButtonGroup>(Game.UI.ModalWindow, "Buttons");
+			Assert.True(Game.UI.ModalWindow.Visible);
+			Assert.Equal("Sure?", Game.UI.ModalWindow.QuestionText.text);
+			Assert.Equal("No!", buttons.Buttons[0].buttonRoot.GetComponentInChildren<TMPro.TMP_Text>().text);
+			Assert.Equal("Yes!", buttons.Buttons[1].buttonRoot.GetComponentInChildren<TMPro.TMP_Text>().text);
+			Assert.True(buttons.Buttons[0].focus.activeSelf);
+			Press("UICancel");
+			Assert.Equal("no", answer);
+			Assert.False(Game.UI.ModalWindow.Visible);
+
+			Game.UI.ModalWindow.Show("Sure?", "Yes!", "No!", () => answer = "yes");
+			Frames();
+			buttons.Buttons[1].onClicked();
+			Assert.Equal("yes", answer);
+		}
+
+		[Fact]
+		public void ButtonListNavigatesAndSubmitsButIdlesUnderTheModal()
+		{
+			Frames();
+			ButtonGroup group = GameScene.Get<ButtonGroup>(Game.UI.PauseMenu, "Buttons");
+			var clicked = new List<int>();
+			group.CreateButtons(Enumerable.Range(0, 3).Select(i => new ButtonGroup.ButtonData { label = "b" + i, onClicked = () => clicked.Add(i) }).ToArray());
+			Assert.Equal(3, group.Buttons.Count(b => b.buttonRoot.activeSelf));
+			Assert.Equal("b2", group.Buttons[2].buttonRoot.GetComponentInChildren<TMPro.TMP_Text>().text);
+			Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
+			input.SetAxis("UIVertical", -1f);
+			Frames();
+			input.SetAxis("UIVertical", 0f);
+			Frames();
+			Assert.True(group.Buttons[1].focus.activeSelf);
+			Press("UISubmit");
+			Assert.Equal(new[] { 1 }, clicked);
+
+			Game.UI.ModalWindow.Show("?", "y", "n", null);
+			Press("UISubmit");
+			Assert.Equal(new[] { 1 }, clicked);
+		}
+
+		[Fact]
+		public void PauseMenuOpensWarnsOfTheSaveBlockerAndQuitsToTheMenu()
+		{
+			Enter();
+			Press("Pause");
+			Assert.True(Game.UI.PauseMenu.Visible);
+			Assert.Equal(0f, Time.timeScale);
+			Game.State.SetToken("camping");
+			Seconds(0.5f);
+			Press("Pause");
+			Assert.False(Game.UI.PauseMenu.Visible);
+			Press("Pause");
+			Assert.Equal("ui_nosave_camp", Game.UI.PauseMenu.SaveBlockerMessage.text);
+			Game.UI.PauseMenu.OnSaveClicked();
+			Assert.False(Game.UI.SaveLoad.Visible);
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshProUGUI>(), t => t.text == "ui_nosave_camp" && t.transform.parent.name.StartsWith("Notification"));
+
+			Game.UI.PauseMenu.OnQuitClicked();
+			Assert.True(Game.UI.ModalWindow.Visible);
+			Game.UI.ModalWindow.OnYesClicked();
+			Game.UI.PauseMenu.OnContinueClicked();
+			Seconds(3.5f);
+			Assert.Equal(Loading.Menu, Scene);
+		}
+
+		[Theory]
+		[InlineData(false, "New game,Settings,Quit")]
+		[InlineData(true, "Continue,New game,Settings,Quit")]
+		public void MainMenuOffersContinueOnlyWithASaveAndStartsANewGame(bool saved, string buttons)
+		{
+			if (saved)
+			{
+				Enter();
+				Game.SaveGame.SaveAuto();
+			}
+			Enter(Loading.Menu);
+			MainMenu menu = UnityEngine.Object.FindObjectOfType<MainMenu>();
+			ButtonGroup group = GameScene.Get<ButtonGroup>(menu, "Buttons");
+			Assert.Equal(buttons, string.Join(",", group.Buttons.Select(b => b.buttonRoot.GetComponentInChildren<TMPro.TMP_Text>().text)));
+			menu.OnNewGameClicked();
+			Assert.Equal(saved, Game.UI.ModalWindow.Visible);
+			if (saved)
+				Game.UI.ModalWindow.OnYesClicked();
+			Seconds(4.3f);
+			Assert.Equal("Camp", Scene);
+			Assert.Equal("Room", Game.CurrentRoom.name);
+			Frames(2);
+			Assert.True(Game.State.HasToken("questIntro"));
+		}
+
+		[Fact]
+		public void CreditsRollThenGoToTheMenuOnce()
+		{
+			Enter();
+			var credits = new GameObject("Credits", typeof(RectTransform)).AddComponent<Credits>();
+			GameScene.Set(credits, "CreditsData", new TextAsset("Made by"));
+			Wiring.Fill(credits.gameObject);
+			Game.State.SetToken("_roll");
+			Frames();
+			RectTransform container = GameScene.Get<RectTransform>(credits, "CreditsContainer");
+			Seconds(1f);
+			Assert.Equal(46.5f, container.anchoredPosition.y, 1);
+			Press("Cancel");
+			Assert.Equal("Start", Scene);
+			Seconds(1.5f);
+			Press("Cancel");
+			Press("Cancel");
+			Seconds(3.2f);
+			Assert.Equal(Loading.Menu, Scene);
+		}
+
+		[Fact]
+		public void LogoSplashShowsTheLogosThenAddsTheMenuAndAKeySkips()
+		{
+			SceneManager.Load(Loading.Splash);
+			LogoTitleScene logo = UnityEngine.Object.FindObjectOfType<LogoTitleScene>();
+			Seconds(1.1f);
+			Assert.True(logo.LogoZalvarix.activeSelf);
+			Assert.True(MainMenu.NeedBoot);
+			Input.SetKey(KeyCode.Space, true);
+			Frames();
+			Input.SetKey(KeyCode.Space, false);
+			Frames();
+			Assert.False(logo.gameObject.activeSelf);
+			Assert.Equal(Loading.Splash, Scene);
+			Assert.NotNull(UnityEngine.Object.FindObjectOfType<MainMenu>());
+		}
+
+		[Fact]
+		public void FloorOpensWhileThePlayerIsInsideAndTakesWhatStandsOnIt()
+		{
+			Floor floor = GameScene.Floor(Game.CurrentRoom.transform, new Vector2(10f, 0f), new Vector2(4f, 4f));
+			var crate = new GameObject("Crate");
+			crate.transform.position = new Vector3(11f, 1f, 0f);
+			crate.AddComponent<FloorAttachable>();
+			Frames(5);
+			Assert.Same(floor.transform, crate.transform.parent);
+			Assert.False(floor.Open);
+			Assert.False(floor.ContentOpen[0].activeSelf);
+			Game.Player.Teleport(new Vector2(10f, 0f));
+			Seconds(1f);
+			Assert.True(floor.Open);
+			Assert.True(floor.ContentOpen[0].activeSelf);
+			Assert.False(floor.ContentClosed[0].activeSelf);
+			Assert.Same(floor, Game.Player.CurrentFloor);
+			floor.IsDockingNow = true;
+			Game.Player.Teleport(Vector2.zero);
+			Frames(5);
+			Assert.Same(floor, Game.Player.CurrentFloor);
+		}
+
+		private static Lift MakeLift(Room room, Vector3 at)
+		{
+			var go = new GameObject("Lift");
+			go.transform.SetParent(room.transform);
+			go.transform.position = at;
+			go.AddComponent<BoxCollider2D>().isTrigger = true;
+			var anim = go.AddComponent<Animation>();
+			foreach (string clip in new[] { "liftOpen", "liftClosed", "liftClosing", "liftOpening" })
+				anim.AddClip(new AnimationClip { name = clip, length = 3f }, clip);
+			Lift lift = go.AddComponent<Lift>();
+			lift.PersistentID = "lift";
+			return lift;
+		}
+
+		[Fact]
+		public void LiftClosesCarriesThePlayerAndOpensWhereItArrived()
+		{
+			Enter();
+			Lift down = MakeLift(Game.CurrentRoom, new Vector3(8f, 0f, 0f)), up = MakeLift(Hall, new Vector3(-4f, 0f, 0f));
+			down.Target = up.transform;
+			up.Target = down.transform;
+			Game.Player.Teleport(new Vector2(8f, 0f));
+			Frames(2);
+			Assert.True(Game.Player.ControlsEnabled);
+			Game.Player.Teleport(Vector2.zero);
+			Seconds(1f);
+			Game.Player.Teleport(new Vector2(8f, 0f));
+			Frames(2);
+			Assert.False(Game.Player.ControlsEnabled);
+			Assert.True(down.GetComponent<Animation>()["liftClosing"].enabled);
+			Seconds(3.6f);
+			Assert.Same(Hall, Game.CurrentRoom);
+			Assert.Equal(new Vector3(-4f, 0f, 0f), Game.Player.transform.position);
+			Assert.True(up.GetComponent<Animation>()["liftOpening"].enabled);
+			Seconds(3.1f);
+			Assert.True(Game.Player.ControlsEnabled);
+			Assert.True(up.Present);
+			Assert.False(down.Present);
+			Assert.Equal("Hall", Game.State.GetPersistentData("lift"));
+		}
+
+		[Fact]
+		public void PersistentGlobalsHideElsewhereAndByTokenAndOnlyOnce()
+		{
+			Enter();
+			Floor floor = GameScene.Floor(Game.CurrentRoom.transform, new Vector2(10f, 0f), new Vector2(4f, 4f));
+			Persistent Make(string name)
+			{
+				var go = new GameObject(name);
+				go.transform.SetParent(Game.CurrentRoom.transform);
+				var p = go.AddComponent<Persistent>();
+				p.Global = true;
+				return p;
+			}
+			Persistent first = Make("Cart"), twin = Make("Cart"), away = Make("Buggy"), flagged = Make("Drone");
+			Frames(2);
+			Assert.True(first.gameObject.activeSelf);
+			Assert.False(twin.gameObject.activeSelf);
+			away.LoadData("1,1,0,Start/Hall", Game.CurrentRoom.transform);
+			Assert.False(away.gameObject.activeSelf);
+			first.LoadData("1,2,90,Floor", Game.CurrentRoom.transform);
+			Assert.Same(floor.transform, first.transform.parent);
+			Assert.Equal(new Vector3(11f, 2f, 0f), first.transform.position);
+			Assert.Null(Persistent.FetchFloorFromData("1,2,0"));
+			Game.State.SetToken("NO_Drone");
+			Frames();
+			Assert.False(flagged.gameObject.activeSelf);
+		}
+	}
+}
