@@ -225,7 +225,7 @@ namespace Melnelin
 		{
 			bool flag = !Game.Director.IsSequenceRunning && Game.Player.ControlsEnabled && !Game.UI.Message.Visible;
 			bool state = flag && this._currentDeckIndex > this._leftmostDeckIndex;
-			bool state2 = flag && this._currentDeckIndex < -this._leftmostDeckIndex;
+			bool state2 = flag && this._currentDeckIndex < this._leftmostDeckIndex + this._decks.Count - 1;
 			this.scrollTooltipLeft.SetActive(state);
 			this.scrollTooltipRight.SetActive(state2);
 		}
@@ -526,7 +526,7 @@ namespace Melnelin
 		public void StepDeck(int step = 0)
 		{
 			this._currentDeckIndex += step;
-			this._currentDeckIndex = Mathf.Clamp(this._currentDeckIndex, this._leftmostDeckIndex, -this._leftmostDeckIndex);
+			this._currentDeckIndex = Mathf.Clamp(this._currentDeckIndex, this._leftmostDeckIndex, this._leftmostDeckIndex + this._decks.Count - 1);
 			if (Game.UI.Cursor.HoldingItemUI == null)
 			{
 				Game.UI.Inventory.SetAllItemsInteractive(true, false);
