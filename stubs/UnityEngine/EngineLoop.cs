@@ -164,9 +164,8 @@ namespace UnityEngine
 				c.m_Done = true;
 				return c;
 			}
+			s_Coroutines.Add(c);
 			Advance(c);
-			if (!c.m_Done)
-				s_Coroutines.Add(c);
 			return c;
 		}
 
@@ -225,6 +224,8 @@ namespace UnityEngine
 					Report(e);
 					return;
 				}
+				if (c.m_Done)
+					return;
 				if (!more)
 				{
 					c.m_Stack.Pop();

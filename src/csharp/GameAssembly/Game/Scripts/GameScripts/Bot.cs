@@ -722,7 +722,7 @@ public Bot FindBot(Predicate<Bot> predicate, string hash)
 {
 if (this._location != null)
 {
-this._location.Bots.RemoveAll((Bot x) => x == null || x.gameObject == null || x == this);
+this._location.Bots.RemoveAll((Bot x) => x == null || x.gameObject == null);
 List<Bot> list = this._location.Bots.FindAll((Bot x) => x.CanTalkTopics() && predicate(x));
 list.Remove(this);
 if (list.Count > 0)
