@@ -67,7 +67,7 @@ namespace Example
 
 		/// <summary>Makes the current room a region's outdoors: a map grid placing the named locations ("id_Name"),
 		/// each with its zone (a trigger area 200 wide) and taxi drop point.</summary>
-		public static MapGrid Outdoors(params string[] locations)
+		public static MapGrid OutdoorsNamed(params string[] locations)
 		{
 			return Place<MapGrid>("Grid", Vector2.zero, grid =>
 			{

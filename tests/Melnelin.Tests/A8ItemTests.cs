@@ -615,7 +615,7 @@ namespace Melnelin.Tests
 		public void LocatorPointsAtTheNearestBeaconOrNamesItsRegion()
 		{
 			Knots("located_Beacon", "used_locator_locator", "Beacon_not_this_region");
-			Outdoors();
+			OutdoorsNamed();
 			Give("locator");
 			Game.Player.EquipItem(Game.Player.GetItem("locator"));
 			Frames(2);
@@ -639,7 +639,7 @@ namespace Melnelin.Tests
 		public void MindcartOpensTheJunkyardGate()
 		{
 			Knots("open_junkyard_gate");
-			Outdoors("1_Junkyard");
+			OutdoorsNamed("1_Junkyard");
 			Location yard = Game.CurrentRoom.Grid.RandomLocations[0];
 			var point = Place<UsePoint>("gatePoint", Vector2.zero);
 			var gate = Place<Switch>("gateDoor", Vector2.zero, x => { x.Tokens.Add("x"); new GameObject("door").transform.SetParent(x.transform); });
