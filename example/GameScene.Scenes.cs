@@ -17,9 +17,6 @@ namespace Example
 		/// <summary>Sets the scene hook and the prefabs of the game's assets.</summary>
 		private static void Prefabs(Game game)
 		{
-			SceneManager.SceneBuilder = Scene;
-			if (SceneManager.BuildScenes.Count == 0)
-				SceneManager.BuildScenes.AddRange(new[] { Loading.Splash, Loading.Menu, nameof(Loading) });
 			game.m_Assets.TapeSceneData = Asset<TapeSceneSO>("TapeSceneData");
 			game.m_Assets.m_Camp = CampPrefab();
 			game.m_Assets.TapeLoadingAnimationPrefab = TapePrefab();
@@ -83,7 +80,7 @@ namespace Example
 			Wiring.Child(message.OptionsItem.transform, "highlight");
 			game.ui.m_Status.NotificationPrefab = new GameObject("Notification", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(CanvasGroup)).AsPrefab();
 			Wiring.Child(game.ui.m_Status.NotificationPrefab.transform, "Text").AddComponent<TextMeshProUGUI>();
-			if (SceneManager.GetActiveScene().name == "")
+			if (SceneManager.GetActiveScene().name == FirstScene)
 				return;
 			Room hall = Add<Room>(rooms.transform, "Hall");
 			hall.Portals.Add(Wiring.Child(hall.transform, "HallEntry").transform);

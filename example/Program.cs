@@ -9,7 +9,7 @@ if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("MELNELIN_DATA_PATH"
 	Environment.SetEnvironmentVariable("MELNELIN_DATA_PATH", Path.Combine(Path.GetTempPath(), "Melnelin"));
 Console.WriteLine("Data path: " + Application.persistentDataPath);
 
-GameScene.Build();
+GameScene.Start();
 EngineLoop.Run(600, 1f / 30f);
 
 Console.WriteLine($"Ran 600 frames: {Melnelin.Game.State.Playtime:0.0} s played, game clock {Melnelin.Game.Time.GetTimeFormatted()} on day {Melnelin.Game.Time.Day}.");

@@ -43,6 +43,8 @@ namespace Melnelin.Tests
 						dict[e.Key] = e.Value;
 				}
 			}
+			UnityEngine.SceneManagement.SceneManager.SceneBuilder = null;
+			UnityEngine.SceneManagement.SceneManager.Load("");
 			Rewired.ReInput.Reset();
 			FMODUnity.RuntimeManager.Reset();
 			DG.Tweening.DOTween.KillAll();

@@ -12,7 +12,7 @@ namespace Melnelin.Tests
 		protected GameTest()
 		{
 			Environment.SetEnvironmentVariable("MELNELIN_DATA_PATH", DataPath);
-			Example.GameScene.Build();
+			Example.GameScene.Start();
 		}
 
 		/// <summary>Loads an ink story (the stand-in's format, see stubs/Ink/Story.cs) as one of the scene's sequences, so Game.Trigger finds its knots.</summary>
