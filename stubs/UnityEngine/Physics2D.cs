@@ -1,6 +1,7 @@
 // Stand-in for Unity's 2D physics: colliders as shapes (Box, Circle, Polygon by its bounds; position and
 // lossy scale, rotation ignored), overlap queries and casts along a line, Rigidbody2D integration of
-// velocity, and the trigger and collision messages for pairs in which one side has a Rigidbody2D.
+// velocity, and the trigger and collision messages for pairs in which one side has a Rigidbody2D (sent to the
+// scripts of the objects, disabled ones too, as Unity does).
 // Bodies are not pushed apart: there is no collision response.
 using System;
 using System.Collections.Generic;
@@ -418,7 +419,7 @@ namespace UnityEngine
 			Rigidbody2D body = c.attachedRigidbody;
 			if (body != null && body.gameObject != c.gameObject)
 				scripts = scripts.Concat(body.gameObject.GetComponents<MonoBehaviour>());
-			return scripts.Where(s => s.isActiveAndEnabled).ToArray();
+			return scripts.Where(s => s.gameObject.activeInHierarchy).ToArray();
 		}
 
 		private static bool IsAliveObject(Object o) => o;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -7,6 +8,183 @@ namespace Melnelin.Tests
 	/// <summary>A18: visual and sound components, run on the engine loop from their Unity messages.</summary>
 	public class A18VisualTests : EngineTest
 	{
+		private static LightBlink Blink(Transform parent = null)
+		{
+			var sprite = Make<SpriteRenderer>(parent);
+			sprite.gameObject.SetActive(false);
+			var blink = sprite.gameObject.AddComponent<LightBlink>();
+			blink.m_RandomStartDelay = -0.5f;
+			return blink;
+		}
+
+		private static Color Colour(Component c) => c.GetComponent<SpriteRenderer>().color;
+
+		[Fact]
+		public void LightBlinkSwitchesOnItsTimerAndAChildCopiesIt()
+		{
+			LightBlink blink = Blink(), copy = Blink(blink.transform);
+			blink.gameObject.SetActive(true);
+			copy.gameObject.SetActive(true);
+			copy.copyParent = blink;
+			var seen = new List<Color>();
+			foreach (int frames in new[] { 4, 10, 2, 8, 2 })
+			{
+				EngineLoop.Run(frames, 0.1f);
+				seen.Add(Colour(blink));
+				if (seen.Count > 2)
+					Assert.Equal(Colour(blink), Colour(copy));
+			}
+			// At 0.4, 1.4, 1.6, 2.4 and 2.6 s; the timer starts at -0.5 s: on for 1 s of it, off for 1 s, then anew.
+			Assert.Equal(new[] { Color.white, Color.white, Color.black, Color.black, Color.white }, seen);
+		}
+
+		[Fact]
+		public void LightBlinkTogglesOnTheMusicBeat()
+		{
+			LightBlink blink = Blink();
+			var profile = ScriptableObject.CreateInstance<AudioSyncProfileSO>();
+			profile.BeatsPerMinute = 60f;
+			Set(blink, "_audioSyncProfile", profile);
+			blink.gameObject.SetActive(true);
+			var seen = new List<Color>();
+			for (int i = 0; i < 4; i++)
+			{
+				EngineLoop.Run(i == 0 ? 5 : 10, 0.1f);
+				seen.Add(Colour(blink));
+			}
+			Assert.Equal(new[] { Color.white, Color.black, Color.white, Color.black }, seen);
+		}
+
+		[Fact]
+		public void LightSwayJittersAroundItsOriginAndDipsItsAlpha()
+		{
+			var sway = Make<SpriteRenderer>().gameObject.AddComponent<LightSway>();
+			sway.transform.localPosition = new Vector3(2f, 1f, 0f);
+			float minAlpha = 1f;
+			bool moved = false;
+			for (int i = 0; i < 300; i++)
+			{
+				EngineLoop.Frame(0.05f);
+				Vector3 p = sway.transform.localPosition;
+				Assert.InRange(p.x, 1.7f, 2.3f);
+				Assert.InRange(p.y, 0.7f, 1.3f);
+				moved |= p != new Vector3(2f, 1f, 0f);
+				minAlpha = Mathf.Min(minAlpha, Colour(sway).a);
+			}
+			Assert.True(moved);
+			Assert.InRange(minAlpha, 0.85f, 0.999f);
+		}
+
+		[Fact]
+		public void AnimatedSpritePlaysItsFramesOnceOrLoops()
+		{
+			var go = new GameObject("fire");
+			go.SetActive(false);
+			var renderer = go.AddComponent<SpriteRenderer>();
+			var anim = go.AddComponent<AnimatedSprite>();
+			Sprite[] f = { Sprite.Placeholder("f0"), Sprite.Placeholder("f1"), Sprite.Placeholder("f2") };
+			anim.m_Animations = new[]
+			{
+				new AnimatedSprite.AnimatedSpriteAnimation { m_Name = "burst", m_Frames = f, m_FPS = 10f },
+				new AnimatedSprite.AnimatedSpriteAnimation { m_Name = "burn", m_Frames = f, m_FPS = 10f, m_Loop = true, m_LoopFrom = 1 }
+			};
+			go.SetActive(true);
+			Assert.False(anim.isPlaying);
+			var seen = new List<string>();
+			anim.Play("burst");
+			for (int i = 0; i < 4; i++)
+			{
+				seen.Add(renderer.sprite.name);
+				EngineLoop.Frame(0.101f);
+			}
+			Assert.False(anim.isPlaying);
+			anim.Play("burn");
+			for (int i = 0; i < 5; i++)
+			{
+				seen.Add(renderer.sprite.name);
+				EngineLoop.Frame(0.101f);
+			}
+			Assert.Equal(new[] { "f0", "f1", "f2", "f2", "f0", "f1", "f2", "f1", "f2" }, seen);
+			anim.Stop();
+			EngineLoop.Frame(0.101f);
+			Assert.False(anim.isPlaying);
+			Assert.Equal("f1", renderer.sprite.name);
+		}
+
+		[Fact]
+		public void StalkSwaysWhenBumpedThenSettlesBack()
+		{
+			var stalk = new GameObject("stalk");
+			stalk.SetActive(false);
+			stalk.AddComponent<BoxCollider2D>().isTrigger = true;
+			var s = stalk.AddComponent<Stalk>();
+			s.m_High = Make<SpriteRenderer>(stalk.transform).gameObject;
+			s.m_Mid = new GameObject("mid");
+			s.m_Mid.transform.SetParent(stalk.transform, false);
+			s.BumpEffect = new GameObject("bump").AsPrefab();
+			stalk.SetActive(true);
+			var body = Make<Rigidbody2D>();
+			body.gameObject.AddComponent<CircleCollider2D>();
+			body.transform.position = new Vector3(-3f, 0f, 0f);
+			body.velocity = new Vector2(10f, 0f);
+			EngineLoop.Run(10, 0.05f);
+			Assert.NotEqual(Vector3.zero, s.m_High.transform.localPosition);
+			Assert.NotNull(stalk.transform.Find("bump(Clone)"));
+			body.gameObject.SetActive(false);
+			EngineLoop.Run(240, 0.05f);
+			Assert.Equal(Vector3.zero, s.m_High.transform.localPosition);
+			Assert.Equal(Vector3.zero, s.m_Mid.transform.localPosition);
+			Assert.Null(stalk.transform.Find("bump(Clone)"));
+		}
+
+		[Fact]
+		public void PhysicsListenerRelaysContactsToItsDelegates()
+		{
+			var listener = Make<PhysicsListener>();
+			listener.gameObject.AddComponent<BoxCollider2D>();
+			var body = Make<Rigidbody2D>();
+			body.gameObject.AddComponent<BoxCollider2D>();
+			var trigger = Make<BoxCollider2D>();
+			trigger.isTrigger = true;
+			trigger.gameObject.AddComponent<Rigidbody2D>().isKinematic = true;
+			trigger.transform.position = new Vector3(10f, 0f, 0f);
+			Collider2D touched = null, entered = null;
+			listener.OnCollisionEnter = c => touched = c.collider;
+			EngineLoop.Frame(0.05f);
+			Assert.Same(body.GetComponent<Collider2D>(), touched);
+			listener.OnTriggerEnter = c => entered = c;
+			listener.transform.position = trigger.transform.position;
+			EngineLoop.Frame(0.05f);
+			Assert.Same(trigger, entered);
+		}
+
+		[Fact]
+		public void ColoredElementTakesItsPaletteColourUnlessTheIdIsUnknown()
+		{
+			var palette = ScriptableObject.CreateInstance<ColorPaletteSO>();
+			palette.Colors = new List<NamedColor> { new NamedColor { Id = 3, Color = new Color(1f, 0f, 0f, 1f) } };
+			var image = Make<UnityEngine.UI.Image>();
+			image.color = new Color(1f, 1f, 1f, 0.5f);
+			var element = image.gameObject.AddComponent<ColoredElement>();
+			element.Palette = palette;
+			element.Color = 3;
+			element.KeepAlpha = true;
+			EngineLoop.Frame(0.05f);
+			Assert.Equal(new Color(1f, 0f, 0f, 0.5f), image.color);
+			element.Color = 7;
+			element.OnColorUpdated();
+			Assert.Equal(new Color(1f, 0f, 0f, 0.5f), image.color);
+		}
+
+		[Fact]
+		public void AnimationEventSoundWithoutAGamePlaysTheEventItself()
+		{
+			var listener = Make<AnimationEventListener>();
+			listener.Sound("fx/spark");
+			listener.Sound("event:/fx/pop");
+			Assert.Equal(new[] { "event:/fx/spark", "event:/fx/pop" }, FMODUnity.RuntimeManager.Played.Select(p => p.Path));
+		}
+
 		[Fact]
 		public void RotateSpinsTowardItsTargetSpeed()
 		{
@@ -180,6 +358,258 @@ namespace Melnelin.Tests
 			Set(ssp, "PolyCollider", poly);
 			EngineLoop.Frame(0.02f);
 			Assert.True(poly.enabled);
+		}
+	}
+
+	/// <summary>A18: the visual and sound components that reach the game (camera, player, audio, director, assets).</summary>
+	public class A18VisualGameTests : GameTest
+	{
+		private static Vector3 Cam => Game.Camera.SceneCamera.transform.position;
+
+		private static string Said => Game.State.log[0].Name + ": " + Game.State.log[0].Text;
+
+		/// <summary>Moves the player, which the camera follows, and runs a frame.</summary>
+		private static void Go(float x, float y)
+		{
+			Game.Player.transform.position = new Vector3(x, y, 0f);
+			Frames(1);
+		}
+
+		[Fact]
+		public void OrbitCommandSendsAnOrbiterCirclingItsTarget()
+		{
+			Story("=== orbit ===\n>>> ORBIT Moth,Lamp,90,5");
+			new GameObject("Lamp").transform.position = new Vector3(10f, 0f, 0f);
+			var orbit = Make<Orbiting>(new GameObject("Moth").transform);
+			Set(orbit, "WobbleDistance", 0f);
+			Set(orbit, "LerpToTarget", false);
+			Frames(1);
+			Game.Trigger("orbit");
+			Frames(2);
+			Vector2 a = orbit.transform.position - new Vector3(10f, 0f, 0f);
+			Frames(30);
+			Vector2 b = orbit.transform.position - new Vector3(10f, 0f, 0f);
+			Assert.Equal(5f, a.magnitude, 3);
+			Assert.Equal(5f, b.magnitude, 3);
+			Assert.Equal(-90f, Vector2.SignedAngle(a, b), 1);
+		}
+
+		[Fact]
+		public void RustleBumpedByThePlayerSpringsBackToItsPlace()
+		{
+			var bush = new GameObject("bush");
+			bush.SetActive(false);
+			bush.transform.position = new Vector3(30f, 0f, 0f);
+			bush.AddComponent<BoxCollider2D>().isTrigger = true;
+			bush.AddComponent<Rustle>().m_Spring = 100f;
+			bush.SetActive(true);
+			Frames(1);
+			Game.Player.GetComponent<Rigidbody2D>().velocity = new Vector2(8f, 0f);
+			Go(30f, 0f);
+			Frames(8);
+			Assert.InRange(bush.transform.position.x, 30.15f, 31f);
+			Game.Player.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
+			Go(0f, 0f);
+			Frames(300);
+			Assert.InRange(bush.transform.position.x, 29.99f, 30.01f);
+			Assert.Equal(0f, bush.transform.position.y, 3);
+		}
+
+		private static LegIK Leg(Transform body, float x)
+		{
+			var leg = Make<LegIK>(body);
+			leg.TipDefault = new GameObject("rest").transform;
+			leg.TipDefault.SetParent(body, false);
+			leg.TipDefault.localPosition = new Vector3(x, -1f, 0f);
+			leg.TipIKTarget = new GameObject("tip").transform;
+			leg.AudioStep = "event:/walker/step";
+			Set(leg, "_impactEffect", new GameObject("dust").AsPrefab());
+			return leg;
+		}
+
+		[Fact]
+		public void LegStepsWhenItsPartnerStandsAndStampsWithASound()
+		{
+			var body = new GameObject("walker").transform;
+			LegIK a = Leg(body, -1f), b = Leg(body, 1f);
+			a.MoveIfGrounded = b;
+			b.MoveIfGrounded = a;
+			Frames(1);
+			Assert.Equal(2, FMODUnity.RuntimeManager.Played.Count);
+			body.position = new Vector3(3f, 0f, 0f);
+			Frames(3);
+			Assert.InRange(a.TipIKTarget.position.x, -0.9f, 1.9f);
+			Assert.Equal(1f, b.TipIKTarget.position.x);
+			Frames(6);
+			Assert.Equal(new Vector3(2f, -1f, 0f), a.TipIKTarget.position);
+			Assert.Equal(3, FMODUnity.RuntimeManager.Played.Count(p => p.Path == "event:/walker/step"));
+			Frames(10);
+			Assert.Equal(new Vector3(4f, -1f, 0f), b.TipIKTarget.position);
+			Assert.Equal(4, FMODUnity.RuntimeManager.Played.Count);
+			Assert.Equal(4, Game.CurrentRoom.transform.Cast<Transform>().Count(t => t.name == "dust(Clone)" && t.position.y == -1f));
+			Frames(60);
+			Assert.Null(Game.CurrentRoom.transform.Find("dust(Clone)"));
+		}
+
+		[Fact]
+		public void ParallaxLayersAndSunRaysFollowTheCamera()
+		{
+			Game.Camera.WalkCamera.m_Lens.OrthographicSize = 20f;
+			var layer = Make<WorldParallax>();
+			layer.transform.position = new Vector3(0f, 0f, 5f);
+			layer.m_MovementRatio = 0.5f;
+			Set(layer, "_DefaultCamSize", 10f);
+			Set(layer, "_ScaleRatio", 0.5f);
+			var dust = Make<ParticleSystem>();
+			dust.gameObject.AddComponent<ParallaxParticles>();
+			var sun = Make<SunEffect>();
+			sun.m_Rays = new GameObject("rays").transform;
+			sun.m_Particles = dust;
+			Go(0f, 0f);
+			Go(10f, 4f);
+			sun.alpha = 0.5f;
+			Frames(1);
+			Assert.Equal(new Vector2(10f, 4f), (Vector2)Cam);
+			Assert.Equal(new Vector3(5f, 2f, 5f), layer.transform.position);
+			Assert.Equal(1.5f, layer.transform.localScale.x, 4);
+			Assert.True(Vector3.Distance(new Vector3(356f, 10f, 0f), dust.transform.eulerAngles) < 1e-3f);
+			Assert.Equal(new Vector2(10f, 24f), (Vector2)sun.m_Rays.position);
+			Assert.Equal(0.5f, dust.main.startColor.colorMax.a);
+		}
+
+		private static RectTransform Rect(string name, Transform parent = null)
+		{
+			var go = new GameObject(name, typeof(RectTransform));
+			go.transform.SetParent(parent, false);
+			return (RectTransform)go.transform;
+		}
+
+		[Fact]
+		public void TitleItemsOrbitEvenlyAndSpin()
+		{
+			RectTransform canvas = Rect("Title");
+			canvas.gameObject.SetActive(false);
+			var orbit = canvas.gameObject.AddComponent<TitleItemOrbit>();
+			Set(orbit, "CircleOrbit", Rect("circle", canvas));
+			Set(orbit, "ItemContainer", Rect("items", canvas));
+			var template = Rect("item", canvas).gameObject.AddComponent<UnityEngine.UI.Image>();
+			Set(orbit, "ItemTemplate", template);
+			Set(orbit, "ItemCount", 4);
+			Set(orbit, "ItemSprites", new List<Sprite> { Sprite.Placeholder("cup"), Sprite.Placeholder("key") });
+			canvas.gameObject.SetActive(true);
+			Frames(10);
+			var items = canvas.GetComponentsInChildren<UnityEngine.UI.Image>().Where(i => i != template).ToArray();
+			Assert.Equal(new[] { "cup", "key", "cup", "key" }, items.Select(i => i.sprite.name));
+			Vector2[] p = items.Select(i => i.rectTransform.anchoredPosition).ToArray();
+			Assert.True(Vector2.Distance(p[0] + p[2], p[1] + p[3]) < 0.1f);
+			Assert.True(Vector2.Distance(p[0], p[2]) > 1f);
+			Assert.NotEqual(0f, items[0].rectTransform.eulerAngles.z);
+			Frames(5);
+			Assert.NotEqual(p[0], items[0].rectTransform.anchoredPosition);
+		}
+
+		[Fact]
+		public void WorldFixtureUIPinsItselfToAWorldPoint()
+		{
+			Game.Camera.WalkCamera.m_Lens.OrthographicSize = 20f;
+			RectTransform panel = Rect("panel");
+			panel.position = new Vector3(960f, 540f, 0f);
+			RectTransform marker = Rect("marker", panel);
+			var fixture = marker.gameObject.AddComponent<WorldFixtureUI>();
+			fixture.MaintainScale = 0.5f;
+			Go(0f, 0f);
+			fixture.WorldPosition = Cam + new Vector3(20f * 16f / 9f, 10f, 0f);
+			Frames(1);
+			Assert.Equal(new Vector2(960f, 270f), marker.anchoredPosition);
+			Assert.Equal(12f, marker.localScale.x, 4);
+		}
+
+		[Fact]
+		public void CollisionSpawnerSparksAndTriggersWhenThePlayerHitsIt()
+		{
+			Story("=== bump ===\nTin: Ouch.");
+			var wall = new GameObject("wall");
+			wall.SetActive(false);
+			wall.transform.SetParent(Game.CurrentRoom.transform, false);
+			wall.transform.position = new Vector3(40f, 0f, 0f);
+			wall.AddComponent<BoxCollider2D>();
+			var spawner = wall.AddComponent<CollisionSpawner>();
+			spawner.CollisionPrefab = new GameObject("sparks").AsPrefab();
+			spawner.TriggerBump = "bump";
+			wall.SetActive(true);
+			Go(39.5f, 0f);
+			Frames(2);
+			Transform sparks = Game.CurrentRoom.transform.Find("sparks(Clone)");
+			Assert.NotNull(sparks);
+			Assert.InRange(sparks.position.x, 39f, 40.5f);
+			Assert.Equal("Tin: Ouch.", Said);
+			Frames(100);
+			Assert.Null(Game.CurrentRoom.transform.Find("sparks(Clone)"));
+		}
+
+		[Fact]
+		public void DreamObjectWrapsItselfAndPlaysAClipWhenThePlayerEnters()
+		{
+			var cup = new GameObject("Cup");
+			cup.transform.SetParent(Game.CurrentRoom.transform, false);
+			cup.transform.position = new Vector3(50f, 0f, 0f);
+			cup.AddComponent<BoxCollider2D>().isTrigger = true;
+			var dream = cup.AddComponent<DreamObject>();
+			Frames(2);
+			Transform wrap = cup.transform.parent;
+			Assert.Equal("DreamObject_Cup", wrap.name);
+			Assert.Same(Game.CurrentRoom.transform, wrap.parent);
+			Assert.Equal(new Vector3(50f, 0f, 0f), wrap.position);
+			Assert.False(dream.enabled);
+			Animation clips = wrap.GetComponent<Animation>();
+			Assert.False(clips.isPlaying);
+			Go(50f, 0f);
+			Frames(1);
+			Assert.True(clips.isPlaying);
+		}
+
+		[Fact]
+		public void DespawnerDestroysAfterItsDelayOffScreenOnly()
+		{
+			Go(0f, 0f);
+			var despawner = Make<Despawner>(Game.CurrentRoom.transform);
+			despawner.m_DespawnDelay = 2f;
+			Frames(90);
+			Assert.True(despawner != null);
+			despawner.transform.position = new Vector3(500f, 0f, 0f);
+			Frames(55);
+			Assert.True(despawner != null);
+			Frames(10);
+			Assert.True(despawner == null);
+		}
+
+		[Fact]
+		public void AnimationEventsPlaySoundsTriggerVibrateAndPause()
+		{
+			Story("=== hatch ===\nTin: It hatched.");
+			var emitter = Make<FMODUnity.StudioEventEmitter>();
+			var clips = Make<Animation>(emitter.transform);
+			clips.AddClip(new AnimationClip { length = 2f }, "crack");
+			var egg = clips.gameObject.AddComponent<AnimationEventListener>();
+			string seen = null;
+			egg.onEvent = e => seen = e;
+			Rewired.ReInput.controllers.AddJoystick("pad");
+			Rewired.ReInput.players.GetPlayer(0).SetButton(GameInput.Action, true, Rewired.ControllerType.Joystick);
+			Frames(2);
+			egg.Sound("fx/crack");
+			egg.SoundLocal("fx/hum");
+			egg.OnEvent("hatched");
+			egg.Trigger("hatch");
+			egg.Vibrate(0.3f);
+			clips.Play("crack");
+			egg.Pause();
+			Frames(2);
+			Assert.Equal(new[] { "event:/fx/crack", "event:/fx/hum" }, FMODUnity.RuntimeManager.Played.Take(2).Select(p => p.Path));
+			Assert.True(emitter.IsPlaying());
+			Assert.Equal("hatched", seen);
+			Assert.Equal("Tin: It hatched.", Said);
+			Assert.Equal((0, 0.5f, 0.3f), Rewired.ReInput.players.GetPlayer(0).lastVibration);
+			Assert.Equal(0f, clips["crack"].speed);
 		}
 	}
 }
