@@ -1,8 +1,8 @@
 // The host's part for the NPCs: what the scene and its data assets hold for the bots (the talk markers, the
 // bot heads, the English nick generator; the parts of the UI templates that their talks pass through: the
-// message options, the status notification, the world pointer, the item picture) and the level objects that
-// place them: a bot as its prefab is made (body, screen and head sprites, the hands-and-feet animator, a
-// shadow), a location, an outdoor room's grid. Template parts are added only where the template lacks them.
+// message options, the status notification, the world pointer) and the level objects that place them: a bot
+// as its prefab is made (body, screen and head sprites, the hands-and-feet animator, a shadow), a location,
+// an outdoor room's grid. Template parts are added only where the template lacks them.
 using System.Collections.Generic;
 using Melnelin;
 using UnityEngine;
@@ -39,25 +39,11 @@ namespace Example
 				Wiring.Child(note.transform, "Text").AddComponent<TMPro.TextMeshProUGUI>();
 				status.NotificationPrefab = note.AsPrefab();
 			}
-			if (game.m_Assets.ItemBase == null)
-				game.m_Assets.ItemBase = ItemBase();
 			game.m_IconData.TalkMarkerPrefab = new GameObject("TalkMarker").AsPrefab();
 			game.m_IconData.TalkMarkerBackerPrefab = new GameObject("TalkMarkerBacker").AsPrefab();
 			game.m_FaceBuilderLibrary.Heads = new[] { Sprite.Placeholder("head0"), Sprite.Placeholder("head1"), Sprite.Placeholder("head2") };
 			LanguageData english = Get<LanguageList>(game._TextStrings, "_languages").languages[0];
 			Set(english, "_nickGenerator", Asset<NickGeneratorEnglish>("NickGeneratorEnglish"));
-		}
-
-		/// <summary>The prefab of an item's picture (the rewards and trades show it).</summary>
-		private static GameObject ItemBase()
-		{
-			var go = new GameObject("ItemBase", typeof(RectTransform));
-			go.AddComponent<ItemUI>();
-			go.AddComponent<GuiSelectable>();
-			go.AddComponent<UnityEngine.UI.Button>();
-			go.AddComponent<UnityEngine.EventSystems.EventTrigger>();
-			Wiring.Fill(go);
-			return go.AsPrefab();
 		}
 
 		/// <summary>A bot as its prefab is made, inactive: set its fields, then place and activate it.</summary>
