@@ -171,9 +171,10 @@ namespace Melnelin.Tests
 			element.KeepAlpha = true;
 			EngineLoop.Frame(0.05f);
 			Assert.Equal(new Color(1f, 0f, 0f, 0.5f), image.color);
+			image.color = Color.blue;
 			element.Color = 7;
 			element.OnColorUpdated();
-			Assert.Equal(new Color(1f, 0f, 0f, 0.5f), image.color);
+			Assert.Equal(Color.blue, image.color);
 		}
 
 		[Fact]

@@ -23,6 +23,7 @@ namespace Melnelin.Tests
 			SteamUserStats.Stats.Clear();
 			SteamUserStats.StoreCount = 0;
 			UnityEngine.Analytics.Analytics.Sent.Clear();
+			Input.mousePosition = Vector3.zero;
 			base.Dispose();
 		}
 
