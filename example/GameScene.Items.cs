@@ -40,6 +40,7 @@ namespace Example
 			UIEquipSlots slots = Get<UIEquipSlots>(game.ui.EquipDock, "SlotsKeyboard");
 			Set(slots, "EquipItemContainer", Wiring.Child(game.ui.EquipDock.transform, "EquipItemContainer"));
 			game.m_IconData.m_ItemSparklePrefab = new GameObject("ItemSparkle").AsPrefab();
+			game.m_IconData.TalkMarkerPrefab ??= new GameObject("TalkMarker").AsPrefab();
 			GameData.Item locator = game.m_Data.Data.Items.Find(x => x.id == "locator");
 			locator.Prefab = ItemIcon("Locator");
 			locator.Prefab.AddComponent<LocatorItem>();
@@ -49,6 +50,7 @@ namespace Example
 				new LocatorItem.SceneCondition { Token = "regionTwoHint", RegionID = 2 },
 				new LocatorItem.SceneCondition { RegionID = 0 }
 			});
+			Food(game.ui);
 		}
 
 		/// <summary>A level object in the current room, as a scene holds it: <paramref name="setup"/> sets its serialized

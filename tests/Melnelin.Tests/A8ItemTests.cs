@@ -189,6 +189,17 @@ namespace Melnelin.Tests
 		}
 
 		[Fact]
+		public void UnidentifiedItemIsRefusedOverTheFoodScreen()
+		{
+			Knots("try_use_unidentified");
+			Give("spring");
+			Game.UI.Food.Show("noodles");
+			Frames(30);
+			DragToTop("spring");
+			Assert.True(Ran("try_use_unidentified") && Game.UI.Inventory.Visible);
+		}
+
+		[Fact]
 		public void EdibleNeedsABedrollAndIsEaten()
 		{
 			Knots("edibles_not_allowed", "use_cookie");

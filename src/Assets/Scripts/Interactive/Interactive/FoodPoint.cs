@@ -94,7 +94,7 @@ namespace Melnelin
 
             var secret = FixedSecrets.RandomItem();
             Game.State.SetToken(secret, "1");
-            var s = GetSecret();
+            var s = T.Fn("fn_foodsecret_" + secret.ToLower());
             return Bot.name + ": " + template.Replace("_SECRET_", "*" + s + "*");
         }
     }
