@@ -51,6 +51,7 @@ namespace Example
 				new LocatorItem.SceneCondition { RegionID = 0 }
 			});
 			Food(game.ui);
+			Drones(game);
 		}
 
 		/// <summary>A level object in the current room, as a scene holds it: <paramref name="setup"/> sets its serialized

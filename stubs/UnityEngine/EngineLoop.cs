@@ -164,9 +164,10 @@ namespace UnityEngine
 				c.m_Done = true;
 				return c;
 			}
+			s_Coroutines.Add(c);
 			Advance(c);
-			if (!c.m_Done)
-				s_Coroutines.Add(c);
+			if (c.m_Done)
+				s_Coroutines.Remove(c);
 			return c;
 		}
 
