@@ -35,7 +35,6 @@ namespace Melnelin.Tests
 
 		private static void Point(float x, float y) => GameInput.Instance.PlayerMouse.screenPosition = new Vector2(x, y);
 
-		/// <summary>Knots that set the token ran_&lt;knot&gt; when triggered.</summary>
 		private static void Knots(params string[] knots)
 		{
 			foreach (string k in knots)
@@ -48,7 +47,21 @@ namespace Melnelin.Tests
 
 		private static string Status => Game.State.log[0].Text;
 
-		private static ItemUI Icon(string id) => Game.UI.Inventory.GetComponentsInChildren<ItemUI>().First(x => x.Data.id == id);
+		private static UIInventory Inv => Game.UI.Inventory;
+
+		private static List<Item> Bag => Game.State.inventory;
+
+		private static void Walk(float x)
+		{
+			Game.Player.transform.position = new Vector2(x, 0f);
+			Frames(2);
+		}
+
+		private static bool Has(string id) => Game.Player.HasItem(id);
+
+		private static Item Mine(string id) => Game.Player.GetItem(id);
+
+		private static ItemUI Icon(string id) => Inv.GetComponentsInChildren<ItemUI>().First(x => x.Data.id == id);
 
 		private static void Give(params string[] ids)
 		{
@@ -59,8 +72,8 @@ namespace Melnelin.Tests
 		/// <summary>Opens the inventory (unless open), picks up the item and drags it to the top of the screen.</summary>
 		private static void DragToTop(string id, string filter = null, System.Action<Item> onSelected = null)
 		{
-			if (!Game.UI.Inventory.Visible)
-				Game.UI.Inventory.Show(filter, onSelected);
+			if (!Inv.Visible)
+				Inv.Show(filter, onSelected);
 			Frames(15);
 			Click(Icon(id).gameObject);
 			Point(960, 1080);
@@ -69,7 +82,6 @@ namespace Melnelin.Tests
 			Frames(12);
 		}
 
-		/// <summary>Picks the option of the shown message.</summary>
 		private static void Choose(int option)
 		{
 			Frames(30);
@@ -168,24 +180,13 @@ namespace Melnelin.Tests
 		}
 
 		[Fact]
-		public void RemovingTheEquippedItemUnequipsIt()
-		{
-			Give("locator");
-			Game.Player.EquipItem(Game.Player.GetItem("locator"));
-			Assert.Equal("locator", Game.State.EquippedItem);
-			Game.Player.RemoveItem("locator");
-			Assert.Null(Game.State.EquippedItem);
-			Assert.Null(Game.UI.EquipDock.EquippedItem);
-		}
-
-		[Fact]
 		public void InventoryPicksAnItemDraggedToTheTop()
 		{
 			Give("spring", "cube");
 			Item picked = null;
 			DragToTop("spring", "Insert:#metal", x => picked = x);
-			Assert.Same(Game.Player.GetItem("spring"), picked);
-			Assert.False(Game.UI.Inventory.Visible);
+			Assert.Same(Mine("spring"), picked);
+			Assert.False(Inv.Visible);
 		}
 
 		[Fact]
@@ -196,7 +197,7 @@ namespace Melnelin.Tests
 			Game.UI.Food.Show("noodles");
 			Frames(30);
 			DragToTop("spring");
-			Assert.True(Ran("try_use_unidentified") && Game.UI.Inventory.Visible);
+			Assert.True(Ran("try_use_unidentified") && Inv.Visible);
 		}
 
 		[Fact]
@@ -205,15 +206,15 @@ namespace Melnelin.Tests
 			Knots("edibles_not_allowed", "use_cookie");
 			Give("cookie");
 			DragToTop("cookie");
-			Assert.True(Ran("edibles_not_allowed") && Game.Player.HasItem("cookie"));
+			Assert.True(Ran("edibles_not_allowed") && Has("cookie"));
 			Give("bedroll");
 			DragToTop("cookie");
-			Assert.True(Ran("use_cookie") && !Game.Player.HasItem("cookie"));
+			Assert.True(Ran("use_cookie") && !Has("cookie"));
 			Assert.True(Played("food/chewGulp"));
 		}
 
 		[Fact]
-		public void EquipDraggedItemFillsTheDock()
+		public void EquipDraggedItemFillsTheDockUntilRemoved()
 		{
 			Knots("equipped");
 			Game.State.SetToken("triggerEquippedItem", "equipped");
@@ -222,7 +223,9 @@ namespace Melnelin.Tests
 			Assert.Equal("locator", Game.State.EquippedItem);
 			Assert.True(Ran("equipped"));
 			Frames(2);
-			Assert.Same(Game.Player.GetItem("locator"), Game.UI.EquipDock.EquippedItem);
+			Assert.Same(Mine("locator"), Game.UI.EquipDock.EquippedItem);
+			Game.Player.RemoveItem("locator");
+			Assert.True(Game.State.EquippedItem == null && Game.UI.EquipDock.EquippedItem == null);
 		}
 
 		[Theory]
@@ -234,7 +237,7 @@ namespace Melnelin.Tests
 			if (token != "")
 				Game.State.SetToken(token);
 			Give(id);
-			Game.Player.UseItem(Game.Player.GetItem(id));
+			Game.Player.UseItem(Mine(id));
 			Frames(3);
 			Assert.True(Ran("use_" + id) && Ran(knot));
 		}
@@ -254,9 +257,9 @@ namespace Melnelin.Tests
 			Game.State.SetToken("idefspring");
 			if (token != "")
 				Game.State.SetToken(token);
-			Game.UI.Inventory.Show(filter);
+			Inv.Show(filter);
 			Frames(15);
-			var icons = Game.UI.Inventory.GetComponentsInChildren<ItemUI>();
+			var icons = Inv.GetComponentsInChildren<ItemUI>();
 			Assert.Equal(touchable, string.Join(",", icons.Where(x => x.Selectable.enabled).Select(x => x.Data.id).OrderBy(x => x)));
 			Assert.All(icons, x => Assert.Equal(!x.Selectable.enabled, x.GrayscaleEffect.enabled));
 		}
@@ -266,17 +269,17 @@ namespace Melnelin.Tests
 		{
 			Game.State.SetToken("inventoryDecks", "2");
 			Give("spring");
-			Game.UI.Inventory.Show();
+			Inv.Show();
 			Frames(15);
-			Assert.Equal(2, Game.UI.Inventory.GetComponentsInChildren<UIItemDeck>().Length);
+			Assert.Equal(2, Inv.GetComponentsInChildren<UIItemDeck>().Length);
 			Press("TabNext");
 			Press("TabNext");
-			Assert.False(Get<GameObject>(Game.UI.Inventory, "scrollTooltipRight").activeSelf);
+			Assert.False(Get<GameObject>(Inv, "scrollTooltipRight").activeSelf);
 			Click(Icon("spring").gameObject);
 			Point(0, 540);
 			Frames(30);
-			Game.UI.Inventory.DropArea.onClick.Invoke();
-			Assert.Equal(-1, Game.Player.GetItem("spring").deck);
+			Inv.DropArea.onClick.Invoke();
+			Assert.Equal(-1, Mine("spring").deck);
 			Assert.Equal("Deck_-1", Icon("spring").transform.parent.name);
 		}
 
@@ -286,16 +289,16 @@ namespace Melnelin.Tests
 			Knots("got_supplied_battery");
 			Game.State.SetToken("piratesHelp");
 			Give("spring");
-			Game.UI.Inventory.Show();
+			Inv.Show();
 			Frames(15);
 			Click(Icon("spring").gameObject);
 			Press("Supply");
 			Assert.False(Game.UI.Message.Visible);
-			Game.UI.Inventory.DropArea.onClick.Invoke();
+			Inv.DropArea.onClick.Invoke();
 			Press("Supply");
 			Choose(1);
 			Frames(90);
-			Assert.False(Game.UI.Inventory.Visible);
+			Assert.False(Inv.Visible);
 			Assert.True(Ran("got_supplied_battery"));
 		}
 
@@ -305,7 +308,7 @@ namespace Melnelin.Tests
 			var sticker = new Item("sticker") { variant = 1, uses = 2 };
 			sticker.tags.Add("glowpurple");
 			Game.Player.AddItem(sticker);
-			Game.UI.Inventory.Show();
+			Inv.Show();
 			Frames(15);
 			ItemUI icon = Icon("sticker");
 			var skin = Get<UnityEngine.UI.Image>(icon, "skin");
@@ -320,13 +323,13 @@ namespace Melnelin.Tests
 		{
 			var slots = Get<UIEquipSlots>(Game.UI.EquipDock, "SlotsKeyboard");
 			Give("spring", "locator");
-			Game.Player.EquipItem(Game.Player.GetItem("spring"));
+			Game.Player.EquipItem(Mine("spring"));
 			Frames(2);
 			Assert.True(slots.gameObject.activeSelf && slots.SlotEquip.activeSelf && !slots.SlotDrones.activeSelf);
 			Assert.Equal("spring", slots.ItemUI.Data.id);
 			Press("UseEquip");
 			Assert.True(slots.ItemUI.RectTransform.localPosition.x > 0);
-			Game.Player.EquipItem(Game.Player.GetItem("locator"));
+			Game.Player.EquipItem(Mine("locator"));
 			Frames(2);
 			Press("UseEquip");
 			Assert.True(slots.ItemUI.RectTransform.localPosition.x < 0);
@@ -340,11 +343,11 @@ namespace Melnelin.Tests
 			var box = Place<Container>("box", Vector2.zero, c => c.Items = new List<string> { "#metal" });
 			box.Interact();
 			Frames(20);
-			Assert.Single(Game.State.inventory);
+			Assert.Single(Bag);
 			Assert.False(Game.Player.ControlsEnabled);
 			Frames(120);
-			Assert.Equal(2, Game.State.inventory.Count);
-			Assert.All(Game.State.inventory, x => Assert.True(x.HasTag("metal")));
+			Assert.Equal(2, Bag.Count);
+			Assert.All(Bag, x => Assert.True(x.HasTag("metal")));
 			Assert.True(Game.Player.ControlsEnabled && !box.enabled);
 			box.Interact();
 			Frames(2);
@@ -367,8 +370,8 @@ namespace Melnelin.Tests
 			Assert.NotNull(stash.GetComponentInChildren<Despawner>());
 			stash.Interact();
 			Frames(150);
-			Assert.InRange(Game.State.inventory.Count, 1, 2);
-			Assert.All(Game.State.inventory, x => Assert.Equal(2, x.data.DropTier));
+			Assert.InRange(Bag.Count, 1, 2);
+			Assert.All(Bag, x => Assert.Equal(2, x.data.DropTier));
 			Assert.Equal(0.3f, stash.GetComponent<SpriteRenderer>().color.a, 3);
 			stash = Place("stash", new Vector2(3f, 0f), setup);
 			Frames();
@@ -387,7 +390,7 @@ namespace Melnelin.Tests
 			stash.Interact();
 			Frames(90);
 			Assert.True(Ran("loot_knot"));
-			Assert.Empty(Game.State.inventory);
+			Assert.Empty(Bag);
 			Assert.True(beam.IsFull && stash.IsFull);
 		}
 
@@ -402,13 +405,13 @@ namespace Melnelin.Tests
 			Assert.True(Ran("interact_vending_introduce"));
 			vending.Interact();
 			DragToTop("mindcartPullbot");
-			Assert.True(Ran("interact_vending_reject") && Game.Player.HasItem("mindcartPullbot"));
+			Assert.True(Ran("interact_vending_reject") && Has("mindcartPullbot"));
 			vending.Interact();
 			DragToTop("spring");
 			Frames(60);
-			Assert.False(Game.Player.HasItem("spring"));
-			Assert.Equal(1, Game.State.inventory.Last().data.DropTier);
-			Assert.Equal(2, Game.State.inventory.Count);
+			Assert.False(Has("spring"));
+			Assert.Equal(1, Bag.Last().data.DropTier);
+			Assert.Equal(2, Bag.Count);
 			vending.Interact();
 			Frames(2);
 			Assert.True(Ran("interact_vending_empty"));
@@ -422,7 +425,7 @@ namespace Melnelin.Tests
 			Assert.Equal("ItemSparkle(Clone)", pickable.transform.GetChild(0).name);
 			Assert.NotNull(pickable.GetComponent<MapPoint>());
 			pickable.Interact();
-			Assert.True(Game.Player.HasItem("cube") && !pickable.gameObject.activeSelf);
+			Assert.True(Has("cube") && !pickable.gameObject.activeSelf);
 		}
 
 		[Fact]
@@ -438,7 +441,7 @@ namespace Melnelin.Tests
 			source.Interact();
 			DragToTop("spring");
 			Frames(30);
-			Assert.Equal(new[] { "glowpurple" }, Game.Player.GetItem("spring").tags);
+			Assert.Equal(new[] { "glowpurple" }, Mine("spring").tags);
 		}
 
 		[Theory]
@@ -457,7 +460,7 @@ namespace Melnelin.Tests
 			DragToTop("spring");
 			Assert.Equal("spring", used);
 			Assert.Equal((specific, !specific), (Ran("use_spring_on_socket"), Ran("use_item_on_socket")));
-			Assert.False(Game.Player.HasItem("spring"));
+			Assert.False(Has("spring"));
 		}
 
 		[Fact]
@@ -490,7 +493,7 @@ namespace Melnelin.Tests
 			door.Interact();
 			Frames(3);
 			Assert.Equal(Game.Data.GetItemData(id).Caption, Game.State.GetToken("ran_lock"));
-			Assert.True(Game.UI.Inventory.Visible);
+			Assert.True(Inv.Visible);
 		}
 
 		[Fact]
@@ -502,7 +505,7 @@ namespace Melnelin.Tests
 			Frames();
 			door.Interact();
 			DragToTop("cube");
-			Assert.True(Ran("use_item_on_shed") && !door.Open && Game.Player.HasItem("cube"));
+			Assert.True(Ran("use_item_on_shed") && !door.Open && Has("cube"));
 		}
 
 		[Fact]
@@ -511,18 +514,14 @@ namespace Melnelin.Tests
 			Story("=== open_auto ===\n~ play(\"auto\", \"door_open\")\n-> END");
 			var door = Place<Door>("auto", new Vector2(10f, 0f), d => { d.Automatic = true; d.gameObject.AddComponent<BoxCollider2D>().isTrigger = true; });
 			Frames();
-			Game.Player.transform.position = new Vector2(10f, 0f);
-			Frames(2);
+			Walk(10f);
 			Assert.True(door.Open);
-			Game.Player.transform.position = Vector2.zero;
-			Frames(2);
+			Walk(0f);
 			Assert.False(door.Open);
 			Game.Trigger("open_auto");
 			Frames(2);
-			Game.Player.transform.position = new Vector2(10f, 0f);
-			Frames(2);
-			Game.Player.transform.position = Vector2.zero;
-			Frames(2);
+			Walk(10f);
+			Walk(0f);
 			Assert.True(door.Open && !door.Automatic);
 		}
 
@@ -628,7 +627,7 @@ namespace Melnelin.Tests
 			Knots("located_Beacon", "used_locator_locator", "Beacon_not_this_region");
 			Outdoors();
 			Give("locator");
-			Game.Player.EquipItem(Game.Player.GetItem("locator"));
+			Game.Player.EquipItem(Mine("locator"));
 			Frames(2);
 			Press("UseEquip");
 			Assert.Contains("fn_locator_allcollected", Status);
