@@ -166,6 +166,8 @@ namespace UnityEngine
 			}
 			s_Coroutines.Add(c);
 			Advance(c);
+			if (c.m_Done)
+				s_Coroutines.Remove(c);
 			return c;
 		}
 
@@ -224,8 +226,6 @@ namespace UnityEngine
 					Report(e);
 					return;
 				}
-				if (c.m_Done)
-					return;
 				if (!more)
 				{
 					c.m_Stack.Pop();
