@@ -175,7 +175,7 @@ namespace Melnelin
 				    {
 					    point.ClearNotificationHandler = delegate()
 					    {
-						    Game.State.SetToken(notificationToken);
+						    Game.State.SetToken("!" + notificationToken);
 						    this.AfterNotificationCleared();
 					    };
 				    }
@@ -326,7 +326,7 @@ namespace Melnelin
 					{
 						clearNotification = delegate
 						{
-							Game.State.SetToken($"*item{item.id}");
+							Game.State.SetToken($"!*item{item.id}");
 							this.AfterNotificationCleared();
 						};
 					}
