@@ -398,7 +398,8 @@ namespace Melnelin.Tests
 		public void RichTextTakesThePronounFormAndColoursMarkedWords(int pronoun, string start)
 		{
 			Game.Settings.SetSettingInt(Settings.Id.Pronoun, pronoun);
-			Assert.Equal(start + " <color=#ff9900ff>lab</color>, <color=#008080ff>sea</color>, <color=#33CCFFFF>glow</color>",
+			string tier2 = ColorUtility.ToHtmlStringRGBA(Game.Assets.TierTagColors[2]);
+			Assert.Equal(start + $" <color=#ff9900ff>lab</color>, <color=#008080ff>sea</color>, <color=#{tier2}>glow</color>",
 				TextType.GetRichText("s/she/he/they/ saw the *lab*, *teal:sea*(), *glow*"));
 		}
 
@@ -576,7 +577,7 @@ namespace Melnelin.Tests
 		}
 
 		[Fact]
-		public void HudShowsItemPopupsAndTheCutsceneLetterboxAndHidesWithTheGui()
+		public void HudShowsItemPopupsAndTheLetterboxAndHidesUnderTheMenuOrWithoutGui()
 		{
 			Frames(1);
 			UITooltips tips = Game.UI.Tooltips;
@@ -593,13 +594,24 @@ namespace Melnelin.Tests
 			Assert.True(tips.ItemReceivedAnimation["itemReceivedPopup"].enabled);
 			Frames(95);
 			Assert.Null(tips.ItemReceivedContainer.GetComponentInChildren<ItemUI>());
+			tips.ShowItemIdentified(new Item("cog"));
+			Assert.True(tips.ItemReceivedAnimation["itemIdentifiedPopup"].enabled);
+			Frames(95);
+			Assert.Equal("cog", tips.ItemReceivedContainer.GetComponentInChildren<ItemUI>().Data.id);
+			Game.UI.Menu.Show(UIGameMenu.Tab.Log);
+			Frames(1);
+			Assert.Equal(0f, tips.GetComponent<CanvasGroup>().alpha);
+			Assert.False(Get<TMPro.TMP_Text>(Game.UI.SceneHUD, "ZoneLabel").enabled);
+			Game.UI.Menu.Hide();
+			Frames(10);
+			Assert.Equal(1f, tips.GetComponent<CanvasGroup>().alpha);
 			Game.SHOW_GUI = false;
 			Frames(1);
 			Assert.Equal(0f, tips.GetComponent<CanvasGroup>().alpha);
 		}
 
 		[Fact]
-		public void SceneHudShowsTheZoneThePortraitPopupOnceAndTheMarkedObject()
+		public void SceneHudShowsZonePopupStaminaDeliverablesAndTheMarkedObject()
 		{
 			Frames(1);
 			SceneHUD hud = Game.UI.SceneHUD;
@@ -621,6 +633,20 @@ namespace Melnelin.Tests
 			hud.ShowPopup("vix");
 			Frames(1);
 			Assert.False(hud.IsPopupVisible);
+			Game.RoomList.SceneName = "Moon";
+			Game.State.SetToken("staminaLimit");
+			Game.Player.Stamina = 40f;
+			Frames(35);
+			Assert.Equal((1f, 0.4f), (Get<CanvasGroup>(hud, "StaminaCanvasGroup").alpha, Get<UnityEngine.UI.Image>(hud, "StaminaFill").fillAmount));
+			Game.Assets.DroneData = ScriptableObject.CreateInstance<DroneDataSO>();
+			Game.Assets.DroneData.Deliverables = new List<DeliverableData> { new DeliverableData { Id = "crate", Droppable = true } };
+			var crate = new GameObject("Crate").AddComponent<Deliverable>();
+			crate.DeliverableId = "crate";
+			crate.transform.position = new Vector3(4f, 5f, 0f);
+			Frames(1);
+			hud.ShowDeliverables(new List<Deliverable> { crate });
+			UIDeliverableMarker marker = Get<UIDeliverableMarker>(hud, "DeliverableMarkerTemplate").transform.parent.GetComponentsInChildren<UIDeliverableMarker>().Single();
+			Assert.Equal(("Crate", crate.transform.position), (marker.Label.text, marker.Fixture.WorldPosition));
 			var lever = new GameObject("Lever");
 			hud.MarkObject = lever;
 			hud.MarkObjectLabel = "Pull...";
