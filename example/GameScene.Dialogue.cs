@@ -1,7 +1,9 @@
 // The host's part for the dialogue box and the HUD panels: the parts their prefabs hold in the editor. A
-// typewriter sits on the text field it writes into, the options panel fades as a group and its item
-// template carries a label, a pointer trigger and a highlight; a status toast is a template in its panel; the legacy animations hold their clips, and
-// the icon data holds the machine portrait, the item icon is a button prefab, the screen transition's clip calls its event listener at its middle and at its end.
+// typewriter sits on the text field it writes into; the options panel fades as a group and its item template
+// carries a label, a pointer trigger and a highlight; a status toast is a template in its panel; the legacy
+// animations hold their clips, the screen transition's clip calling its event listener at its middle and end.
+// The data assets get their art: the machine portrait, a blank sprite for items without one, the item icon
+// prefab (a button). Parts that are already there are kept.
 using Febucci.UI;
 using Melnelin;
 using TMPro;
@@ -12,8 +14,12 @@ namespace Example
 {
 	public static partial class GameScene
 	{
+		private static T Part<T>(GameObject go) where T : Component => go.GetComponent<T>() ? go.GetComponent<T>() : go.AddComponent<T>();
+
 		private static AnimationClip Clip(Animation animation, string name, float length = 0.3f)
 		{
+			if (animation[name])
+				return animation[name].clip;
 			var clip = new AnimationClip { name = name, length = length };
 			animation.AddClip(clip, name);
 			return clip;
@@ -29,6 +35,8 @@ namespace Example
 		{
 			Game game = root.GetComponent<Game>();
 			game.m_IconData.Machine = Sprite.Placeholder("Machine");
+			foreach (GameData.Item item in game.m_Data.Data.Items)
+				item.SpriteVariants ??= new System.Collections.Generic.List<Sprite> { Sprite.Placeholder(item.id) };
 			if (game.m_Assets.ItemBase == null)
 			{
 				var icon = new GameObject("ItemBase", typeof(RectTransform));
@@ -40,23 +48,27 @@ namespace Example
 				game.m_Assets.ItemBase = icon.AsPrefab();
 			}
 			foreach (TextType text in root.GetComponentsInChildren<TextType>(true))
-				Set(text, "_textAnimatorPlayer", text.m_TMTextField.gameObject.AddComponent<TextAnimatorPlayer>());
+				Set(text, "_textAnimatorPlayer", Part<TextAnimatorPlayer>(text.m_TMTextField.gameObject));
 			foreach (UIMessage message in root.GetComponentsInChildren<UIMessage>(true))
 			{
-				message.OptionsPanel.gameObject.AddComponent<CanvasGroup>();
+				Part<CanvasGroup>(message.OptionsPanel.gameObject);
 				GameObject item = message.OptionsItem;
-				Wiring.Child(item.transform, "Label").AddComponent<TextMeshProUGUI>();
-				item.AddComponent<EventTrigger>();
-				Wiring.Child(item.transform, "highlight");
+				if (!item.GetComponentInChildren<TextMeshProUGUI>(true))
+					Wiring.Child(item.transform, "Label").AddComponent<TextMeshProUGUI>();
+				Part<EventTrigger>(item);
+				if (!item.transform.Find("highlight"))
+					Wiring.Child(item.transform, "highlight");
 				Clips(message.WindowPopupAnimation, "chatTextPopup", "chatFoodTextDrop");
 				Clips(message.FaceAnimation, "normal");
 			}
 			foreach (UITooltips tips in root.GetComponentsInChildren<UITooltips>(true))
 			{
 				Clips(tips.ItemReceivedAnimation, "itemReceivedPopup", "itemIdentifiedPopup", "itemHidePopup");
-				tips.TransitionEventListener = tips.Transition.gameObject.AddComponent<AnimationEventListener>();
+				tips.TransitionEventListener = Part<AnimationEventListener>(tips.Transition.gameObject);
 				foreach (string name in new[] { "transitionExpand", "transitionShrink" })
 				{
+					if (tips.Transition[name])
+						continue;
 					AnimationClip clip = Clip(tips.Transition, name, 1f);
 					clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = "OnEvent", stringParameter = "mid" });
 					clip.AddEvent(new AnimationEvent { time = 1f, functionName = "OnEvent", stringParameter = "end" });

@@ -123,7 +123,7 @@ namespace Melnelin.Tests
 			Assert.Equal("Data Log", Headers());
 			Assert.Equal(3, Tab);
 		}
-		private static string Points(DataCategoryView view) => Get<TMP_Text>(view, "NameLabel").text + "|" + string.Join("|", view.Points.Select(p => Get<TMP_Text>(p, "Text").text));
+		private static string Points(DataCategoryView view) => Get<TMP_Text>(view, "NameLabel").text + "|" + string.Join("|", view.Points.Select(p => p.Data.Name));
 
 		private static string Rows(Component tab) => string.Join("|", tab.GetComponentsInChildren<UITask>().Select(t => t.name.Replace("Template(Clone)", "") + ":" + t.label.text));
 
