@@ -114,6 +114,7 @@ namespace Melnelin.Tests
 			Frames(2);
 			Assert.Equal(runs + " line", Shown);
 		}
+
 		[Fact]
 		public void TriggerRefusesAnEmptyIdOrAnUnknownKnotAndRunsQueuedIdsWhenIdle()
 		{
