@@ -79,7 +79,7 @@ namespace UnityEngine
 			Exceptions.Add(e);
 			Debug.LogError(e.ToString());
 			if (ThrowExceptions)
-				throw e;
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e).Throw();
 		}
 
 		internal static void Register(MonoBehaviour mb)

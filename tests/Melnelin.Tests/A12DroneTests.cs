@@ -128,7 +128,7 @@ namespace Melnelin.Tests
 		public void PumpGoesToItsSocketOnceThePathIsClear()
 		{
 			Knots("drone_no_drop_point", "drone_drop_point_invalid", "drone_delivered_pump", "drone_delivered_to_2_Camp");
-			Location camp = Outdoors("2_Camp").RandomLocations[0];
+			Location camp = OutdoorsNamed("2_Camp").RandomLocations[0];
 			Frames();
 			Game.Player.transform.position = camp.transform.position;
 			Game.State.SetToken("storedpump");
@@ -226,7 +226,7 @@ namespace Melnelin.Tests
 		public void TaxiFliesToAVisitedPlaceOnceEnoughAreVisited()
 		{
 			Knots("drone_taxi_locked", "after_taxi", "drone_taxi_interior");
-			MapGrid grid = Outdoors("1_Yard", "2_Camp", "3_Well");
+			MapGrid grid = OutdoorsNamed("1_Yard", "2_Camp", "3_Well");
 			Place<MelnelinShip>("Ship", new Vector2(5f, 5f), s => { s.Door = Place<Door>("shipDoor", Vector2.zero); s.NavInteractive = Place<Interactive>("nav", Vector2.zero); });
 			Game.State.SetToken("taxi");
 			Game.State.SetToken("visitedloc1");

@@ -31,7 +31,8 @@ namespace Melnelin.Tests
 			Frames(1);
 			TMP_Text[] lines = crypt.GetComponentsInChildren<TMP_Text>().Where(t => !t.GetComponent<CryptWord>()).ToArray();
 			Assert.Equal(30, lines.Length);
-			Assert.All(lines, l => Assert.Contains(l.text, new[] { "An old rover.", "Its log.", "Hello there", "Find the key" }));
+			string[] sources = Game.Data.Data.Points.Select(p => p.GetContent()).Concat(new[] { "Hello there", "Find the key" }).ToArray();
+			Assert.All(lines, l => Assert.Contains(l.text, sources));
 			Assert.Equal("Voices", Game.UI.Message.TextType.m_TMTextField.text);
 			Frames(16);
 			SpriteRenderer[] sprites = crypt.GetComponentsInChildren<SpriteRenderer>();
