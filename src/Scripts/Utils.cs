@@ -115,12 +115,12 @@ namespace Melnelin
 
 		public static Collider2D OverlapBox(Vector3 position, Vector2 size) => Physics2D.OverlapBox(position, size, 0f);
 
-		/// <summary>Whether a solid collider blocks the circle; <paramref name="point"/> is the nearest blocking point.</summary>
+		/// <summary>Whether a solid collider other than the player's own blocks the circle; <paramref name="point"/> is the nearest blocking point.</summary>
 		public static bool FindCircleCollision(Vector2 center, float radius, out Vector3 point)
 		{
 			bool hitTriggers = Physics2D.queriesHitTriggers;
 			Physics2D.queriesHitTriggers = false;
-			Collider2D hit = Physics2D.OverlapCircle(center, radius);
+			Collider2D hit = Physics2D.OverlapCircleAll(center, radius).FirstOrDefault(c => !c.transform.IsChildOf(Game.Player.transform));
 			Physics2D.queriesHitTriggers = hitTriggers;
 			point = hit != null ? (Vector3)hit.ClosestPoint(center) : Vector3.zero;
 			return hit != null;

@@ -277,6 +277,8 @@ namespace UnityEngine
 			return Queryable(queriesHitTriggers).FirstOrDefault(c => CircleOverlaps(point, radius, c));
 		}
 
+		public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) => Queryable(queriesHitTriggers).Where(c => CircleOverlaps(point, radius, c)).ToArray();
+
 		/// <summary>The first collider overlapping the box (its angle is ignored).</summary>
 		public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle)
 		{

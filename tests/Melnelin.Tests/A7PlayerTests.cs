@@ -25,14 +25,12 @@ namespace Melnelin.Tests
 			Pad.SetButton(action, false);
 		}
 
-		/// <summary>Knots that set the token ran_&lt;knot&gt; when triggered.</summary>
 		private static void Knots(params string[] knots) => Story(string.Concat(knots.Select(k => $"=== {k} ===\n>>> SET ran_{k}\n-> END\n")));
 
 		private static bool Ran(string knot) => S.HasToken("ran_" + knot);
 
 		private static bool Played(string path) => FMODUnity.RuntimeManager.Played.Exists(e => e.Path == "event:/" + path);
 
-		/// <summary>A level object with a trigger box, placed in the room.</summary>
 		private static T Place<T>(string name, Vector2 at, float size = 1f, bool active = true) where T : Component
 		{
 			var go = new GameObject(name);
@@ -45,7 +43,6 @@ namespace Melnelin.Tests
 			return go.AddComponent<T>();
 		}
 
-		/// <summary>A remap row as the settings screen makes it, with the element map it shows.</summary>
 		private static UIInputItem.InputRow Row(string action, bool keyboard = true)
 		{
 			var row = new UIInputItem.InputRow { action = ReInput.mapping.UserAssignableActionsInCategory(0).First(a => a.name == action), keyboardMouse = keyboard, label = action + ":", range = AxisRange.Positive };
@@ -64,7 +61,6 @@ namespace Melnelin.Tests
 			return Get<InputRemapper>(Game.UI.Settings, "InputRemapper");
 		}
 
-		/// <summary>A UI selectable under the pointer, the cursor shown over it.</summary>
 		private static GuiSelectable Hovered(int frames, bool hold = false)
 		{
 			var sel = Example.Wiring.Child(Game.UI.transform, "Open").AddComponent<GuiSelectable>();
@@ -85,7 +81,6 @@ namespace Melnelin.Tests
 			}
 		}
 
-		/// <summary>A zone of 10 units in the location "7_Oasis", both at <paramref name="at"/>.</summary>
 		private static Zone ZoneAt(Vector2 at)
 		{
 			var loc = new GameObject("7_Oasis").AddComponent<Location>();
