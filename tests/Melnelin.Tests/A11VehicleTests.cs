@@ -784,6 +784,12 @@ namespace Melnelin.Tests
 
 		private static float Z(Component c, string part) => Get<Turnable>(c, part).transform.eulerAngles.z;
 
+		private static float Arm(Sat2 sat, int i) => Get<List<Turnable>>(sat, "ArmTurnables")[i].transform.eulerAngles.z;
+
+		private static void Use(Sat2 sat, string handle) => Get<Interactive>(sat, handle).Interact();
+
+		private static bool Open(Sat2 sat, string door) => Get<Door>(sat, door).Open;
+
 		[Fact]
 		public void SatelliteHandlesRunTheElevatorTurnTheHubAndArmsAndSave()
 		{
@@ -794,14 +800,14 @@ namespace Melnelin.Tests
 			Frames(1);
 			Transform movable = Get<Transform>(sat, "Movable");
 			Assert.Equal(20f, movable.localPosition.y);
-			Assert.True(Get<Door>(sat, "MovableDoorOuter").Open && !Get<Door>(sat, "DoorHub").Open);
-			Get<Interactive>(sat, "MovableControls").Interact();
-			Assert.False(P.ControlsEnabled || Get<Door>(sat, "MovableDoorOuter").Open);
+			Assert.True(Open(sat, "MovableDoorOuter") && !Open(sat, "DoorHub"));
+			Use(sat, "MovableControls");
+			Assert.False(P.ControlsEnabled || Open(sat, "MovableDoorOuter"));
 			Frames(30);
 			Assert.Equal(0f, movable.localPosition.y, 1);
-			Assert.True(Get<Door>(sat, "DoorHub").Open && Get<Door>(sat, "MovableDoorHub").Open && P.ControlsEnabled);
-			Get<Interactive>(sat, "HubTurnControls").Interact();
-			Get<Interactive>(sat, "ArmTurnControls").Interact();
+			Assert.True(Open(sat, "DoorHub") && Open(sat, "MovableDoorHub") && P.ControlsEnabled);
+			Use(sat, "HubTurnControls");
+			Use(sat, "ArmTurnControls");
 			Frames(90);
 			Assert.Equal(90f, Z(sat, "HubTurnable"), 0);
 			Assert.True(Ran("arms_turned") && P.ControlsEnabled);
@@ -811,7 +817,7 @@ namespace Melnelin.Tests
 			Frames(1);
 			Assert.Equal(0f, Get<Transform>(again, "Movable").localPosition.y, 1);
 			Assert.Equal(90f, Z(again, "HubTurnable"), 0);
-			Assert.Equal(270f, Get<List<Turnable>>(again, "ArmTurnables")[1].transform.eulerAngles.z, 0);
+			Assert.Equal(270f, Arm(again, 1), 0);
 		}
 
 		[Theory]
@@ -826,11 +832,11 @@ namespace Melnelin.Tests
 			if (token)
 				S.SetToken("armStory", "arm_story");
 			Frames(1);
-			Get<Interactive>(sat, "ArmTurnControls").Interact();
+			Use(sat, "ArmTurnControls");
 			Frames(90);
 			Assert.Equal(docked, Ran("sat_turn_arm_blocked"));
 			Assert.Equal(token, Ran("arm_story"));
-			Assert.Equal(0f, Get<List<Turnable>>(sat, "ArmTurnables")[0].transform.eulerAngles.z);
+			Assert.Equal(0f, Arm(sat, 0));
 		}
 
 		[Theory]
@@ -840,7 +846,7 @@ namespace Melnelin.Tests
 		{
 			Sat2 sat = Satellite(V(50f, 0f));
 			Frames(1);
-			Get<Interactive>(sat, "MovableControls").Interact();
+			Use(sat, "MovableControls");
 			Frames(30);
 			if (aboard)
 				P.transform.SetParent(sat.transform, true);

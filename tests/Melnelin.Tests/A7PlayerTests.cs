@@ -142,13 +142,20 @@ namespace Melnelin.Tests
 		[Theory]
 		[InlineData(false)]
 		[InlineData(true)]
-		public void InventoryButtonOpensTheBagUnlessInventoryOff(bool off)
+		public void WalkButtonsOpenTheBagUnlessInventoryOffAndAskToQuitADream(bool off)
 		{
 			if (off)
 				S.SetToken("inventoryOff");
+			Set(Game.RoomList, "_isDreamTape", true);
+			Set(Game.RoomList, "_isDreamExitable", true);
 			Frames(2);
 			Press("Inventory");
 			Assert.Equal(!off, Game.UI.Inventory.Visible);
+			Frames(12);
+			Game.UI.Inventory.Hide();
+			Frames(12);
+			Press("QuitDream");
+			Assert.True(Game.UI.Message.Visible);
 		}
 
 		[Theory]
