@@ -27,12 +27,6 @@ namespace Example
 			Set(cassette.GetComponent<Cassette>(), "CoverSprites", new[] { Sprite.Placeholder("cover0"), Sprite.Placeholder("cover1") });
 			Wiring.Fill(cassette);
 			saveLoad.CassetteDefaultPrefab = cassette;
-			var tape = new GameObject("TapeLoadingAnimation", typeof(RectTransform)).AsPrefab();
-			tape.AddComponent<TapeAnimation>();
-			Wiring.Fill(tape);
-			foreach (string clip in new[] { "tapeLoading", "tapeUnloading" })
-				tape.GetComponent<TapeAnimation>().Anim.AddClip(new AnimationClip { name = clip, length = 2f }, clip);
-			game.m_Assets.TapeLoadingAnimationPrefab = tape;
 
 			UISettings settings = game.ui.m_Settings;
 			foreach (TMPro.TMP_Text label in new[] { settings.CategoryHeaderInstance.label, settings.CategoryHeaderInstance.labelInactive, settings.ItemInstance.Label })

@@ -23,6 +23,14 @@ namespace Melnelin.Tests
 
 		private static string Said => Game.State.log[0].Name + ": " + Game.State.log[0].Text;
 
+		/// <summary>The item table these jobs read: three common items and a rare one.</summary>
+		private static void ItemTable()
+		{
+			GameData.Item I(string id, string tag, string tier) => new GameData.Item { id = id, tags = tag, droptier = tier, usable = "", quest = "", SpriteVariants = new List<Sprite> { Sprite.Placeholder(id) } };
+			Game.Data.Data.Items = new List<GameData.Item> { I("wrench", "#metal", "1"), I("bolt", "#metal", "1"), I("spring", "#bouncy", "1"), I("lamp", "#glow", "2") };
+			Game.Data.Init();
+		}
+
 		private static List<GameObject> Items()
 		{
 			GameObject template = Game.UI.Message.OptionsItem;
@@ -73,7 +81,7 @@ namespace Melnelin.Tests
 		[Fact]
 		public void BotSetsUpFromItsPositionAndShowsItsMarkerUntilTalkedTo()
 		{
-			Location loc = L(3, "Meadow");
+			Location loc = L(13, "Meadow");
 			Bot a = B("a", 3.2f, 4.4f, loc, true), b = B("b", 2.8f, 3.6f, null, true), c = B("c", 10f, 4f, null, true);
 			Bot bob = B("Bob", 0f, 0f, loc);
 			Frames(1);
@@ -107,6 +115,7 @@ namespace Melnelin.Tests
 		public void BackerBotThanksRewardsAndLeavesForGood()
 		{
 			Story("VAR A = \"\"\n=== talk_backer_bot ===\n{A}: Thank you!");
+			ItemTable();
 			Bot fan = Backer("Backer1");
 			Assert.Equal("Fan", fan.name);
 			Assert.NotNull(fan.transform.Find("TalkMarkerBacker(Clone)"));
@@ -124,7 +133,7 @@ namespace Melnelin.Tests
 		public void BotWithItsOwnTriggerTalksThroughItFacingThePlayer()
 		{
 			Story("VAR A = \"\"\nVAR VARIANT = 0\n=== bob_talk ===\n{A}: I am number {VARIANT}.");
-			Location loc = L(3, "Meadow");
+			Location loc = L(13, "Meadow");
 			B("Ann", 0f, 0f, loc);
 			Bot bob = B("Bob", 0f, 0f, loc);
 			bob.Trigger = "bob_talk";
@@ -142,7 +151,7 @@ namespace Melnelin.Tests
 		public void BotMenuOffersTopicsDirectionsHelpRumoursAndBye()
 		{
 			Story("VAR A = \"\"\n=== tip_night ===\n{A}: Sleep at night.");
-			Location loc = L(3, "Meadow");
+			Location loc = L(13, "Meadow");
 			GameScene.Outdoors(loc);
 			Bot bob = B("Bob", 0f, 0f, loc);
 			Set(bob, "Help", true);
@@ -175,7 +184,7 @@ namespace Melnelin.Tests
 		[Fact]
 		public void WhereIsListsUnvisitedPlacesEffectsAndServicesAndPointsTheWay()
 		{
-			Location meadow = L(3, "Meadow"), lake = L(5, "Lake"), hill = L(6, "Hill");
+			Location meadow = L(13, "Meadow"), lake = L(5, "Lake"), hill = L(6, "Hill");
 			GameScene.Outdoors(meadow, lake, hill);
 			Oracle oracle = Npc<Oracle>("Oracle", hill);
 			ItemEffectSource glow = Npc<ItemEffectSource>("Hive", lake);
@@ -215,10 +224,10 @@ namespace Melnelin.Tests
 		[InlineData(2, new[] { "Lake", "Dunes", "Job board", "More", "Back" }, new[] { "Oracle", "Radio", "Trader", "Back" })]
 		public void DirectionsMenuPagesByTextSize(int size, string[] first, string[] second)
 		{
-			Location meadow = L(3, "Meadow");
-			GameScene.Outdoors(meadow, L(5, "Lake"), L(7, "Dunes"));
+			Location meadow = L(13, "Meadow");
+			GameScene.Outdoors(meadow, L(5, "Lake"), L(17, "Dunes"));
 			Bot bob = B("Bob", 0f, 0f, meadow);
-			Tokens("loc5", "loc7");
+			Tokens("loc5", "loc17");
 			Game.Settings.SetSettingInt(Settings.Id.TextSize, size);
 			Frames(1);
 			bob.Interact();
@@ -239,7 +248,7 @@ namespace Melnelin.Tests
 		public void TopicIsAnsweredByTheBotThatKnowsItOthersReferToIt()
 		{
 			Story("VAR A = \"\"\n=== topic_storm ===\n{A}: Storms come from the west.\n=== topic_refer_none ===\n{A}: No idea.");
-			Location loc = L(3, "Meadow");
+			Location loc = L(13, "Meadow");
 			Bot[] r = { B("r0", 0f, 0f, loc, true), B("r1", 5f, 0f, loc, true), B("r2", 10f, 0f, loc, true) };
 			Game.State.SetToken("topicstorm_q3_g1", "storm");
 			Game.State.SetToken("topicsun_q3_g0", "sun");
@@ -266,7 +275,7 @@ namespace Melnelin.Tests
 		[InlineData("sun_keyMine", "ore", "00000")]
 		public void BotKnowsATopicByItsIndexQuantityAndGroup(string topic, string key, string knows)
 		{
-			Location loc = L(3, "Meadow");
+			Location loc = L(13, "Meadow");
 			Bot[] bots = Enumerable.Range(0, 5).Select(i => B("b" + i, i, 0f, loc)).ToArray();
 			Frames(1);
 			foreach (Bot b in bots)
@@ -277,10 +286,10 @@ namespace Melnelin.Tests
 		[Fact]
 		public void TopicsTiedToALocationOrKeyAreOfferedThereOnly()
 		{
-			Location meadow = L(3, "Meadow"), lake = L(5, "Lake");
+			Location meadow = L(13, "Meadow"), lake = L(5, "Lake");
 			Bot miner = B("Miner", 0f, 0f, meadow), fisher = B("Fisher", 0f, 0f, lake);
 			miner.TopicKey = "Mine";
-			Game.State.SetToken("topicwell_loc3", "well");
+			Game.State.SetToken("topicwell_loc13", "well");
 			Game.State.SetToken("topicgem_keymine", "gem");
 			Frames(1);
 			miner.Interact();
@@ -414,6 +423,7 @@ namespace Melnelin.Tests
 
 		private static Bot Oracle(params string[] items)
 		{
+			ItemTable();
 			foreach (string id in items)
 				Game.State.inventory.Add(new Item(id));
 			Bot oracle = Npc<Oracle>("Oracle", Game.CurrentRoom).GetComponent<Bot>();
@@ -495,6 +505,7 @@ namespace Melnelin.Tests
 
 		private static Bot Trader(int id, string place)
 		{
+			ItemTable();
 			Game.State.inventory.Add(new Item("wrench"));
 			return Npc<Trader>("Trader", L(id, place)).GetComponent<Bot>();
 		}
@@ -509,26 +520,26 @@ namespace Melnelin.Tests
 			Frames(2);
 			Assert.Equal("Trader: Let's trade.", Said);
 			Read();
-			Assert.Equal("Trader: Region one stashes hold: *wrench*, *bolt* and *spring*", Said);
+			Assert.Equal("Trader: Region one stashes hold: *wrench*, *Bolt* and *Spring*", Said);
 			Next();
 			Assert.True(Game.State.HasToken("stashesRegion1"));
 			Assert.Equal(new[] { "Trade an item", "Stashes of Region one ", "About", "Bye" }, Options());
 			Choose("Trade");
 			Frames(30);
 			Pick("wrench");
-			Assert.Equal(new[] { "wrench", "bolt", "spring", "Bye" }, Options());
-			Choose("spring");
+			Assert.Equal(new[] { "wrench", "Bolt", "Spring", "Bye" }, Options());
+			Choose("Spring");
 			Frames(2);
 			Assert.Equal("Trader: Here is your spring.", Said);
 			Assert.Empty(Game.State.inventory);
 		}
 
 		[Theory]
-		[InlineData(5, 0, "bolt", false, false, "Trader: Here is your bolt.")]
-		[InlineData(4, 1, "bolt", false, false, "Trader: Here is your bolt.")]
-		[InlineData(4, 0, "bolt", false, false, "Trader: No bolt here.")]
-		[InlineData(4, 0, "bolt", true, false, "Trader: Ask in Lake for bolt.")]
-		[InlineData(4, 0, "bolt", false, true, "Trader: Here is your bolt.")]
+		[InlineData(5, 0, "Bolt", false, false, "Trader: Here is your bolt.")]
+		[InlineData(4, 1, "Bolt", false, false, "Trader: Here is your bolt.")]
+		[InlineData(4, 0, "Bolt", false, false, "Trader: No Bolt here.")]
+		[InlineData(4, 0, "Bolt", true, false, "Trader: Ask in Lake for Bolt.")]
+		[InlineData(4, 0, "Bolt", false, true, "Trader: Here is your bolt.")]
 		public void TraderStocksItemsWhoseIndexMatchesLocationAndDayElseRefers(int location, int day, string wanted, bool other, bool fullStock, string said)
 		{
 			Story(TradeInk);

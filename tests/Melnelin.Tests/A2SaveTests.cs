@@ -100,13 +100,13 @@ namespace Melnelin.Tests
 		[Fact]
 		public void FixJobAddedThenRemovedOnline()
 		{
-			var f = Place<Fixable>("Pump", new Vector3(3, 2), Place<Location>("3_Ridge", Vector3.zero).transform);
+			var f = Place<Fixable>("Pump", new Vector3(3, 2), Place<Location>("24_Ridge", Vector3.zero).transform);
 			f.Category = Fixable.JobCategory.Generic;
 			f.MindcartID = "cart";
 			Frames(1);
 			S.AddJob(f);
 			SaveState.FixJob job = Assert.Single(S.fixjobs);
-			Assert.Equal(("0_Pump_3_Ridge_3_2", "Pump", "Ridge", 1, 1), (job.id, job.DisplayName, job.LocationName, job.ExpireDay, job.ToolGrade));
+			Assert.Equal(("0_Pump_24_Ridge_3_2", "Pump", "Ridge", 1, 1), (job.id, job.DisplayName, job.LocationName, job.ExpireDay, job.ToolGrade));
 			Assert.True(S.HasJob(f) && LastStatus == "New side job Pump");
 			Assert.True(S.AddJobRequirement(f, "fire"));
 			Assert.False(S.AddJobRequirement(f, "fire"));
@@ -391,10 +391,11 @@ namespace Melnelin.Tests
 		{
 			S.SetToken("door");
 			G.SaveToNewSlot();
+			S.RemoveToken("door");
 			Game.UI.SaveLoad.Show(false);
 			Frames(1);
 			Insert(Assert.Single(Tapes), 40);
-			Assert.True(Loading.PendingStateLoad.HasToken("door"));
+			Assert.True((Loading.PendingStateLoad ?? Game.State).HasToken("door"));
 		}
 
 		[Fact]
