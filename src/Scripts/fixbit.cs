@@ -596,9 +596,9 @@ namespace Melnelin
                 itemPad.Init();
             }
 
+            if (!m_States.Exists(x => x.name.TrimEnd('_') == state)) { Debug.LogWarning("State " + state + " not found on " + name); return; }
             Fix.SetState(transform, state);
             m_CurrentState = m_States.Find(x => x.name.TrimEnd('_') == state);
-            if (m_CurrentState == null) Debug.LogWarning("State " + state + " not found on " + name);
             m_Interactions.Clear();
             for(int i = 0; i < m_CurrentState.interactions.Length; i++)
             {

@@ -1,5 +1,6 @@
 // Stand-in for Unity's animation components. Nothing is drawn: the legacy Animation keeps its clips by
 // name with a length, plays, queues and stops them, and a state ends once it has run its clip's length;
+// a clip's events call their function on the scripts of the animated object as the state passes their time;
 // the Animator keeps a parameter table and the current state, whose normalized time advances with the
 // frames (each state is one second long unless the host or a test sets its length). Both advance after Update.
 using System;
@@ -20,6 +21,16 @@ namespace UnityEngine
 	{
 		public float length = 1f;
 		public WrapMode wrapMode;
+		internal readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
+
+		public void AddEvent(AnimationEvent evt) => m_Events.Add(evt);
+	}
+
+	public sealed class AnimationEvent
+	{
+		public float time;
+		public string functionName;
+		public string stringParameter;
 	}
 
 	public sealed class AnimationState
@@ -137,10 +148,14 @@ namespace UnityEngine
 			}
 			if (!isActiveAndEnabled)
 				return;
-			foreach (AnimationState s in States.Where(s => s.enabled))
+			foreach (AnimationState s in States.Where(s => s.enabled).ToArray())
 			{
+				float before = s.time;
 				s.time += dt * s.speed;
-				if (s.time < s.length)
+				foreach (AnimationEvent e in s.clip.m_Events.Where(e => (e.time > before || e.time == 0f && before == 0f) && e.time <= s.time).ToArray())
+					foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
+						Messages.Send(mb, e.functionName, e.stringParameter);
+				if (!s.enabled || s.time < s.length)
 					continue;
 				if (s.clip.wrapMode == WrapMode.Loop)
 				{

@@ -164,9 +164,8 @@ namespace UnityEngine
 				c.m_Done = true;
 				return c;
 			}
+			s_Coroutines.Add(c);
 			Advance(c);
-			if (!c.m_Done)
-				s_Coroutines.Add(c);
 			return c;
 		}
 

@@ -376,13 +376,12 @@ namespace UnityEngine
 
 			var now = new Dictionary<(Collider2D, Collider2D), bool>();
 			Collider2D[] live = s_Colliders.Where(c => c.IsLive).ToArray();
+			Rigidbody2D[] bodies = live.Select(c => c.attachedRigidbody).Select(r => r != null && r.simulated ? r : null).ToArray();
 			for (int i = 0; i < live.Length; i++)
 				for (int j = i + 1; j < live.Length; j++)
 				{
 					Collider2D a = live[i], b = live[j];
-					Rigidbody2D ra = a.attachedRigidbody, rb = b.attachedRigidbody;
-					if (ra != null && !ra.simulated) ra = null;
-					if (rb != null && !rb.simulated) rb = null;
+					Rigidbody2D ra = bodies[i], rb = bodies[j];
 					if (ra == null && rb == null || ra == rb || Ignored(a, b) || !Overlaps(a, a.Center, b))
 						continue;
 					bool trigger = a.isTrigger || b.isTrigger;

@@ -99,7 +99,7 @@ namespace Melnelin
                         string[] predefParameters = Game.UI.Fix.PredefinedParts[0].Split(':');
                         if (predefParameters.Length > 1) randomSeed = int.Parse(predefParameters[1]);
                         chosenPart = found.Find(x => x.name == predefParameters[0]);
-                        if (chosenPart == null) Debug.LogError("Missing fixpart " + predefParameters[0]);
+                        if (chosenPart == null) { Debug.LogError("Missing fixpart " + predefParameters[0]); chosenPart = Utils.randomItem(found); }
                         Game.UI.Fix.PredefinedParts.RemoveAt(0);
                         Debug.Log("pick PREDEFINED " + chosenPart.name);
                     }
@@ -201,7 +201,7 @@ namespace Melnelin
             }
 
             // 2. filter parts having negative tags
-            parts = parts.FindAll(p => p.tags.FindAll(t => t.StartsWith("!")).TrueForAll(pt => tags.Contains(pt.Substring(1))));
+            parts = parts.FindAll(p => p.tags.FindAll(t => t.StartsWith("!")).TrueForAll(pt => !tags.Contains(pt.Substring(1))));
             return parts;
         }
 

@@ -51,8 +51,8 @@ namespace Melnelin
                 // compute default knobs position for all broken combinations, compute default knobs position for a no broken combination
                 if (_broken)
                 {
-                    step *= 2;
                     int index = (step % 2) + 1; // [1, 2]
+                    step /= 2;
                     int newIndex = (gameDefaultIndex + index) % effectsCount;
                     defaultsKnobsIndices.Add(newIndex);
                 }
