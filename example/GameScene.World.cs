@@ -1,8 +1,9 @@
 // The host's part for an outdoor region, as a region scene holds it: a Room whose MapGrid places the locations (each
 // a Location with its Zone, RadarPoint and Landmark: radio, vending and permanent spots and encounter points; the
-// first ones a zip station), with the RegionMap of explored tiles and a GridGenerator laying terrain tiles whose props
-// a ContentDistributor scatters. Region builds it in a scene of the given name (seeds and save keys take the scene's
-// name), adds it to the RoomList and enters it.
+// first ones a zip station; the first one also a camp whose content a ContentNest loads from the resource
+// "ContentNest/Camp" while it is in view), with the RegionMap of explored tiles and a GridGenerator laying terrain
+// tiles whose props a ContentDistributor scatters. Region builds it in a scene of the given name (seeds and save keys
+// take the scene's name), adds it to the RoomList and enters it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,11 +18,12 @@ namespace Example
 		private static readonly string[] LocationNames = { "Oasis", "Dunes", "Mesa", "Crater", "Wells", "Ridge" };
 
 		/// <summary>Builds the region scene <paramref name="scene"/> with <paramref name="locations"/> locations, the first
-		/// <paramref name="zipStations"/> with a zip station, and enters its room.</summary>
-		public static Room Region(string scene, int locations = 4, int zipStations = 0)
+		/// <paramref name="zipStations"/> with a zip station, the first <paramref name="neighbours"/> placed at the
+		/// centre (the grid's neighbour locations), and enters its room.</summary>
+		public static Room Region(string scene, int locations = 4, int zipStations = 0, int neighbours = 0)
 		{
 			Room room = null;
-			Action<string> build = s => room = s == scene ? BuildRegion(locations, zipStations) : room;
+			Action<string> build = s => room = s == scene ? BuildRegion(locations, zipStations, neighbours) : room;
 			SceneManager.SceneBuilder += build;
 			SceneManager.Load(scene, LoadSceneMode.Additive);
 			SceneManager.SceneBuilder -= build;
@@ -30,7 +32,7 @@ namespace Example
 			return room;
 		}
 
-		private static Room BuildRegion(int locations, int zipStations)
+		private static Room BuildRegion(int locations, int zipStations, int neighbours)
 		{
 			var go = new GameObject("Outside");
 			go.SetActive(false);
@@ -46,7 +48,8 @@ namespace Example
 			grid.CentralT = Add<ObstacleRandomFlip>(go.transform, "CentralT");
 			grid.Encounters = new List<GameObject> { Encounter("kettle"), Encounter("toaster") };
 			for (int i = 0; i < locations; i++)
-				grid.RandomLocations.Add(Place(go.transform, i, i < zipStations));
+				(i < neighbours ? grid.NeighbourLocations : grid.RandomLocations).Add(Place(go.transform, i, i < zipStations));
+			Camp(grid.NeighbourLocations.Concat(grid.RandomLocations).First().transform);
 
 			GridGenerator terrain = Add<GridGenerator>(go.transform, "Terrain");
 			terrain.m_TemplatesContainer = Wiring.Child(terrain.transform, "Templates");
@@ -99,6 +102,19 @@ namespace Example
 			if (zip)
 				ZipStation(location.transform);
 			return location;
+		}
+
+		/// <summary>A camp at the location, whose tents load while it is in view.</summary>
+		private static void Camp(Transform location)
+		{
+			GameObject tents = new GameObject("Tents").AsPrefab();
+			Wiring.Child(tents.transform, "Tent");
+			Resources.Prefabs["ContentNest/Camp"] = tents;
+			GameObject camp = Wiring.Child(location, "Camp");
+			camp.transform.localPosition = new Vector3(0, 40);
+			camp.AddComponent<BoxCollider2D>().size = new Vector2(40, 40);
+			camp.AddComponent<OffscreenSwitcher>();
+			camp.AddComponent<ContentNest>().ContentAddress = "Camp.prefab";
 		}
 
 		/// <summary>A zip station: its two posts, the activation panel, the machine to fix and the gear.</summary>

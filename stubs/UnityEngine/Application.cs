@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Application, Resources, QualitySettings, Cursor, CrashReportHandler and the
 // Analytics service: the data path comes from the environment variable MELNELIN_DATA_PATH (else a folder
 // under the user's local data folder); Resources.Load reads files under src/Assets/Resources/ by relative
-// path; what the game sends to the crash reporter, to analytics and to OpenURL is recorded in memory.
+// path, and gives the prefabs (which have no file) that the host registers by path; what the game sends to the crash reporter, to analytics and to OpenURL is recorded in memory.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -52,9 +52,14 @@ namespace UnityEngine
 			return Path.Combine(AppContext.BaseDirectory, "Resources");
 		}
 
-		/// <summary>A text asset or a placeholder sprite for a file under the root (any extension), or null.</summary>
+		/// <summary>Stand-in only: the prefabs the host gives by their resource path.</summary>
+		public static Dictionary<string, GameObject> Prefabs { get; } = new Dictionary<string, GameObject>();
+
+		/// <summary>A registered prefab, a text asset or a placeholder sprite for a file under the root (any extension), or null.</summary>
 		public static T Load<T>(string path) where T : Object
 		{
+			if (Prefabs.TryGetValue(path, out GameObject prefab))
+				return prefab as T;
 			string dir = Path.Combine(Root, Path.GetDirectoryName(path) ?? "");
 			string file = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(path) + ".*").FirstOrDefault() : null;
 			if (file == null)

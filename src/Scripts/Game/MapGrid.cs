@@ -85,8 +85,8 @@ namespace Melnelin
                 int slot2Index = CentralTiles[slot2];
                 slots.Remove(slotIndex);
                 slots.Remove(slot2Index);
-                QuadrantSlotCount[slot]++;
-                QuadrantSlotCount[slot2]++;
+                QuadrantSlotCount[slotIndex / 4]++;
+                QuadrantSlotCount[slot2Index / 4]++;
                 slotList.Add(new LocationSlot() { slotIndex = slotIndex, location = NeighbourLocations[0]});
                 slotList.Add(new LocationSlot() { slotIndex = slot2Index, location = NeighbourLocations[1]});
             }

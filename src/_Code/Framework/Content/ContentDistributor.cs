@@ -105,7 +105,7 @@ namespace Melnelin {
 			float h = 0;
 
 			if (col is CircleCollider2D) {
-				w = h = (col as CircleCollider2D).radius;
+				w = h = 2 * (col as CircleCollider2D).radius;
 			}
 
 			if (col is BoxCollider2D) {
