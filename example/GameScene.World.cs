@@ -41,6 +41,8 @@ namespace Example
 			entry.position = new Vector3(1000, 1000);
 			room.Portals.Add(entry);
 			room.Map = Add<RegionMap>(go.transform, "Map");
+			room.Map.m_TileColors = new[] { Color.black, new Color(0.8f, 0.7f, 0.5f), Color.gray };
+			room.Map.m_TileColorsTo = new[] { Color.black, new Color(0.9f, 0.8f, 0.6f), Color.white };
 
 			MapGrid grid = room.Grid = Add<MapGrid>(go.transform, "Grid");
 			grid.Center = Wiring.Child(go.transform, "Center").transform;

@@ -49,7 +49,7 @@ namespace Melnelin
 		public bool ShownOverMenu { get; set; }    
 
 		//CHARACTER: message
-		Regex CharacterNameRE = new Regex(@"^(?:((?:[^ ]{1,50} ?){1,4}): )?(.*)$");
+		Regex CharacterNameRE = new Regex(@"^(?:((?:[^ ]{1,50} ?){1,4}): )?(.*)$", RegexOptions.Singleline);
 		
 		//hi! i'm a face() looking friendo! ^face(Em_surprised) <- this example's face
 		Regex FaceTagRE = new Regex(@"^face\((.*)\)$");

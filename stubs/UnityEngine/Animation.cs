@@ -1,6 +1,7 @@
 // Stand-in for Unity's animation components. Nothing is drawn: the legacy Animation keeps its clips by
-// name with a length, plays, queues and stops them, and a state ends once it has run its clip's length;
-// a clip's events call their function on the scripts of the animated object as the state passes their time;
+// name with a length, plays (a clip already playing goes on, as in Unity), queues and stops them, and a state
+// ends once it has run its clip's length; a clip's events call their function on the scripts of the animated
+// object as the state passes their time;
 // the Animator keeps a parameter table and the current state, whose normalized time advances with the
 // frames (each state is one second long unless the host or a test sets its length). Both advance after Update.
 using System;
@@ -109,11 +110,11 @@ namespace UnityEngine
 				Debug.LogWarning($"The animation state {animation} could not be played because it couldn't be found!");
 				return false;
 			}
+			if (!state.enabled)
+				state.time = 0f;
 			foreach (AnimationState s in States)
-				s.enabled = false;
+				s.enabled = s == state;
 			m_Queued.Clear();
-			state.time = 0f;
-			state.enabled = true;
 			if (!s_Playing.Contains(this))
 				s_Playing.Add(this);
 			return true;

@@ -137,7 +137,7 @@ namespace Melnelin
 
             _playerMarker.anchoredPosition = WorldToUI(Game.Player.Controlled.transform.position);
             Vector3 controlledEulerAngles = Game.Player.Controlled.transform.eulerAngles;
-            if (Game.Player.Controlled == Game.Player)
+            if (Game.Player.Controlled == Game.Player.gameObject)
                 controlledEulerAngles = Game.Player.Skin.transform.eulerAngles;
             _playerMarker.eulerAngles = controlledEulerAngles;
 
