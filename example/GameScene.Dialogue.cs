@@ -1,9 +1,6 @@
 // The host's part for the dialogue box and the HUD panels: the parts their prefabs hold in the editor. A
-// typewriter sits on the text field it writes into; the options panel fades as a group and its item template
-// carries a label, a pointer trigger and a highlight; a status toast is a template in its panel; the legacy
-// animations hold their clips, the screen transition's clip calling its event listener at its middle and end.
-// The data assets get their art: the machine portrait, a blank sprite for items without one, the item icon
-// prefab (a button). Parts that are already there are kept.
+// typewriter sits on the text field it writes into; the legacy animations hold their clips, the screen
+// transition's clip calling its event listener at its middle and end. The data assets get the machine portrait.
 using Febucci.UI;
 using Melnelin;
 using TMPro;
@@ -35,29 +32,10 @@ namespace Example
 		{
 			Game game = root.GetComponent<Game>();
 			game.m_IconData.Machine = Sprite.Placeholder("Machine");
-			foreach (GameData.Item item in game.m_Data.Data.Items)
-				item.SpriteVariants ??= new System.Collections.Generic.List<Sprite> { Sprite.Placeholder(item.id) };
-			if (game.m_Assets.ItemBase == null)
-			{
-				var icon = new GameObject("ItemBase", typeof(RectTransform));
-				icon.AddComponent<ItemUI>();
-				icon.AddComponent<GuiSelectable>();
-				icon.AddComponent<UnityEngine.UI.Button>();
-				icon.AddComponent<EventTrigger>();
-				Wiring.Fill(icon);
-				game.m_Assets.ItemBase = icon.AsPrefab();
-			}
 			foreach (TextType text in root.GetComponentsInChildren<TextType>(true))
 				Set(text, "_textAnimatorPlayer", Part<TextAnimatorPlayer>(text.m_TMTextField.gameObject));
 			foreach (UIMessage message in root.GetComponentsInChildren<UIMessage>(true))
 			{
-				Part<CanvasGroup>(message.OptionsPanel.gameObject);
-				GameObject item = message.OptionsItem;
-				if (!item.GetComponentInChildren<TextMeshProUGUI>(true))
-					Wiring.Child(item.transform, "Label").AddComponent<TextMeshProUGUI>();
-				Part<EventTrigger>(item);
-				if (!item.transform.Find("highlight"))
-					Wiring.Child(item.transform, "highlight");
 				Clips(message.WindowPopupAnimation, "chatTextPopup", "chatFoodTextDrop");
 				Clips(message.FaceAnimation, "normal");
 			}
@@ -78,16 +56,6 @@ namespace Example
 			{
 				Clips(Get<Animation>(hud, "ZoneAnimation"), "zoneShow", "zoneHide");
 				Clips(Get<Animation>(hud, "PopupContainer"), "popupPortraitShow", "popupPortraitHide");
-			}
-			foreach (UIStatus status in root.GetComponentsInChildren<UIStatus>(true))
-			{
-				if (status.NotificationPrefab.GetComponentInChildren<TextMeshProUGUI>(true) != null)
-					continue;
-				GameObject toast = Wiring.Child(status.transform, "Notification");
-				toast.AddComponent<UnityEngine.UI.Image>();
-				toast.AddComponent<CanvasGroup>();
-				Wiring.Child(toast.transform, "Text").AddComponent<TextMeshProUGUI>();
-				status.NotificationPrefab = toast;
 			}
 			foreach (UICaptions captions in root.GetComponentsInChildren<UICaptions>(true))
 				Clips(captions.EdgeLabel, "inventoryZonePrompt", "inventoryZoneSelected", "inventoryZoneInvalid");

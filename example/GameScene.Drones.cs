@@ -26,7 +26,6 @@ namespace Example
 			Set(game._Drones, "ArmchairPrefab", new GameObject("Armchair").AsPrefab());
 			game.m_Ambushes.PirateAmbushPrefab = Crew("PirateAmbush");
 			game.m_Ambushes.OrderAmbushPrefab = Crew("OrderAmbush");
-			game.m_Assets.RadioOutAnimation = new GameObject("RadioOut").AsPrefab();
 		}
 
 		/// <summary>A cargo prefab: a deliverable with its delivering and delivered clips.</summary>

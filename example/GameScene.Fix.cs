@@ -1,5 +1,4 @@
-// The host's part for the fix screen and what its jobs show: the screen transition's clips with their events, the
-// status toast, the message's option rows, the item prefab with the items' art, the parts of UIFix's content (the
+// The host's part for the fix screen and what its jobs show: the parts of UIFix's content (the
 // root part with its slots, the fix meter dot, the effects), and the scene "DatabaseFix" that UIFix loads
 // additively: a FixDatabaseContainer whose first child holds the part prefabs the screen picks from (awake as the
 // scene loads; the container hides them). A bit's breakables are written "bit=state".
@@ -17,74 +16,11 @@ namespace Example
 {
 	public static partial class GameScene
 	{
-		/// <summary>Clips of the screen transition: "mid" when the screen is covered, "end" when it is shown again.</summary>
-		private static void Transition(UITooltips tooltips)
-		{
-			tooltips.Transition = Wiring.Child(tooltips.transform, "Transition").AddComponent<Animation>();
-			tooltips.TransitionEventListener = tooltips.Transition.gameObject.AddComponent<AnimationEventListener>();
-			foreach (string name in new[] { "transitionExpand", "transitionShrink" })
-			{
-				var clip = new AnimationClip { name = name, length = 0.4f };
-				clip.AddEvent(new AnimationEvent { time = 0.2f, functionName = "OnEvent", stringParameter = "mid" });
-				clip.AddEvent(new AnimationEvent { time = 0.4f, functionName = "OnEvent", stringParameter = "end" });
-				tooltips.Transition.AddClip(clip, name);
-			}
-		}
-
-		private static void Clips(Animation animation, params string[] names)
-		{
-			foreach (string name in names)
-				animation.AddClip(new AnimationClip { name = name, length = 0.5f }, name);
-		}
-
-		/// <summary>The status toast: a text on a backing image, faded through its canvas group.</summary>
-		private static void StatusToast(UIStatus status)
-		{
-			GameObject toast = new GameObject("NotificationPrefab", typeof(RectTransform), typeof(CanvasGroup)).AsPrefab();
-			Wiring.Child(toast.transform, "Back").AddComponent<Image>();
-			Wiring.Child(toast.transform, "Text").AddComponent<TMPro.TextMeshProUGUI>();
-			status.NotificationPrefab = toast;
-		}
-
-		/// <summary>An item's art, the tiers' colours, the prefab that shows an item in the UI (a button with its skin) and
-		/// the radio animation of a counted fix.</summary>
-		private static void ItemArt(Game game)
-		{
-			game.m_Assets.RadioOutAnimation = new GameObject("RadioOutAnimation").AsPrefab();
-			game.m_Assets.TierTagColors = new List<Color> { Color.white, Color.green, Color.cyan, Color.magenta, Color.yellow, Color.red };
-			foreach (GameData.Item item in game.m_Data.Data.Items)
-				item.SpriteVariants ??= new List<Sprite> { Sprite.Placeholder(item.id) };
-			GameObject prefab = new GameObject("ItemBase", typeof(RectTransform)).AsPrefab();
-			prefab.AddComponent<Button>();
-			prefab.AddComponent<GuiSelectable>();
-			prefab.AddComponent<UnityEngine.EventSystems.EventTrigger>();
-			ItemUI ui = prefab.AddComponent<ItemUI>();
-			Wiring.Fill(prefab);
-			Set(ui, "skins", new List<Image> { Get<Image>(ui, "skin") });
-			game.m_Assets.ItemBase = prefab;
-		}
-
-		/// <summary>The message's options: a panel faded in through its canvas group, and the option row it copies (a label,
-		/// a pointer trigger and a highlight).</summary>
-		private static void MessageOptions(UIMessage message)
-		{
-			message.OptionsPanel = (RectTransform)Wiring.Child(message.transform, "OptionsPanel").transform;
-			message.OptionsPanel.gameObject.AddComponent<CanvasGroup>();
-			message.OptionsItem = Wiring.Child(message.OptionsPanel, "OptionsItem");
-			message.OptionsItem.AddComponent<UnityEngine.EventSystems.EventTrigger>();
-			Wiring.Child(message.OptionsItem.transform, "Label").AddComponent<TMPro.TextMeshProUGUI>();
-			Wiring.Child(message.OptionsItem.transform, "highlight");
-		}
-
-		/// <summary>The shared panels' parts, then the fix screen's content: the root part with two slots, the meter dot, the
+		/// <summary>The fix screen's content: the root part with two slots, the meter dot, the
 		/// effects; and the part database's scene.</summary>
 		private static void FixScreen(Game game)
 		{
 			GameUI ui = game.ui;
-			ItemArt(game);
-			Transition(ui.m_Tooltips);
-			StatusToast(ui.m_Status);
-			MessageOptions(ui.m_Message);
 			UIFix fix = ui.m_Fix;
 			Transform content = Wiring.Child(fix.transform, "Content").transform;
 			content.gameObject.SetActive(false);

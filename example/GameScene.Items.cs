@@ -1,7 +1,7 @@
 // The host's part for items: the art and prefabs that item data and item icons use (the item icon base with
 // its parts, the tag effects, the pickup sparkle), given to the data assets as the editor would; the parts of the
-// panels that item jobs reach (toast, message options, pointer, drop area, equip dock); and builders of level
-// objects placed in the current room, and of a region's outdoors.
+// panels that item jobs reach (drop area, equip dock); and builders of level objects placed in the current room,
+// and of a region's outdoors.
 using System.Collections.Generic;
 using Melnelin;
 using UnityEngine;
@@ -20,7 +20,7 @@ namespace Example
 		};
 
 		/// <summary>Item sprites, the item icon prefabs (Game.Assets.ItemBase, the locator's), the effects and the sparkle,
-		/// tier colours, the player's speeder beeper, and the panel parts.</summary>
+		/// the player's speeder beeper, and the panel parts.</summary>
 		private static void Items(Game game, GameObject player)
 		{
 			foreach (GameData.Item item in game.m_Data.Data.Items)
@@ -29,18 +29,12 @@ namespace Example
 			game.m_Assets.ItemEffects = new List<GameObject>();
 			foreach (string effect in ItemEffectNames)
 				game.m_Assets.ItemEffects.Add(new GameObject(effect, typeof(RectTransform)).AsPrefab());
-			Toast(game.ui.Status);
-			MessageOptions(game.ui.Message);
-			if (game.ui.Pointer.OriginPosition.GetComponentInChildren<ParticleSystem>(true) == null)
-				Wiring.Child(game.ui.Pointer.OriginPosition, "Particles").AddComponent<ParticleSystem>();
 			game.ui.Inventory.DropArea.onClick.AddListener(game.ui.Inventory.OnDropClicked);
-			game.m_Assets.TierTagColors = new List<Color> { Color.white, Color.green, Color.cyan, Color.magenta, Color.yellow, Color.red };
 			player.GetComponent<Melnelin.Player>().Beeper ??= Wiring.Child(player.transform, "Beeper").AddComponent<SpeederBeeper>();
 			// The equipped item's icon sits on the dock itself: the slots hide while a panel is open, when an item gets equipped.
 			UIEquipSlots slots = Get<UIEquipSlots>(game.ui.EquipDock, "SlotsKeyboard");
 			Set(slots, "EquipItemContainer", Wiring.Child(game.ui.EquipDock.transform, "EquipItemContainer"));
 			game.m_IconData.m_ItemSparklePrefab = new GameObject("ItemSparkle").AsPrefab();
-			game.m_IconData.TalkMarkerPrefab ??= new GameObject("TalkMarker").AsPrefab();
 			GameData.Item locator = game.m_Data.Data.Items.Find(x => x.id == "locator");
 			locator.Prefab = ItemIcon("Locator");
 			locator.Prefab.AddComponent<LocatorItem>();
@@ -84,29 +78,7 @@ namespace Example
 			});
 		}
 
-		/// <summary>The status panel's toast template (an image with a canvas group and a text), unless it has one.</summary>
-		private static void Toast(UIStatus status)
-		{
-			if (status.NotificationPrefab.GetComponentInChildren<TMPro.TextMeshProUGUI>(true) != null)
-				return;
-			status.NotificationPrefab = Wiring.Child(status.transform, "Notification");
-			status.NotificationPrefab.AddComponent<CanvasGroup>();
-			status.NotificationPrefab.AddComponent<Image>();
-			Wiring.Child(status.NotificationPrefab.transform, "Text").AddComponent<TMPro.TextMeshProUGUI>();
-		}
 
-		/// <summary>The message's option template, in the options panel: a label, a pointer trigger and a highlight (unless it has them).</summary>
-		private static void MessageOptions(UIMessage message)
-		{
-			if (message.OptionsItem.GetComponentInChildren<TMPro.TextMeshProUGUI>(true) != null)
-				return;
-			if (message.OptionsPanel.GetComponent<CanvasGroup>() == null)
-				message.OptionsPanel.gameObject.AddComponent<CanvasGroup>();
-			message.OptionsItem.transform.SetParent(message.OptionsPanel, false);
-			message.OptionsItem.AddComponent<EventTrigger>();
-			Wiring.Child(message.OptionsItem.transform, "Text").AddComponent<TMPro.TextMeshProUGUI>();
-			Wiring.Child(message.OptionsItem.transform, "highlight");
-		}
 
 		/// <summary>An item icon prefab: a button with its skin image, rust, outline, grayscale effect and effect containers.</summary>
 		private static GameObject ItemIcon(string name)

@@ -1,8 +1,7 @@
 // The host's part for the NPCs: what the scene and its data assets hold for the bots (the talk markers, the
-// bot heads, the English nick generator; the parts of the UI templates that their talks pass through: the
-// message options, the status notification, the world pointer) and the level objects that place them: a bot
-// as its prefab is made (body, screen and head sprites, the hands-and-feet animator, a shadow), a location,
-// an outdoor room's grid. Template parts are added only where the template lacks them.
+// bot heads, the English nick generator; the world pointer's particles and label) and the level objects that
+// place them: a bot as its prefab is made (body, screen and head sprites, the hands-and-feet animator, a
+// shadow), a location, an outdoor room's grid.
 using System.Collections.Generic;
 using Melnelin;
 using UnityEngine;
@@ -11,34 +10,12 @@ namespace Example
 {
 	public static partial class GameScene
 	{
-		/// <summary>The bot parts that Game's data assets and FaceBuilderLibrary hold; the templates' parts: the message
-		/// box's option (in the options panel, which fades: a label, a pointer trigger, a highlight), the status
-		/// notification (a faded box with a label), the pointer's particles and distance label.</summary>
+		/// <summary>The bot parts that Game's data assets and FaceBuilderLibrary hold; the pointer's particles and distance label.</summary>
 		private static void NpcParts(Game game)
 		{
-			UIMessage message = game.ui.m_Message;
-			if (message.OptionsPanel.GetComponent<CanvasGroup>() == null)
-				message.OptionsPanel.gameObject.AddComponent<CanvasGroup>();
-			GameObject item = message.OptionsItem;
-			item.transform.SetParent(message.OptionsPanel, false);
-			if (item.GetComponentInChildren<TMPro.TextMeshProUGUI>(true) == null)
-				Wiring.Child(item.transform, "Text").AddComponent<TMPro.TextMeshProUGUI>();
-			if (item.GetComponentInChildren<UnityEngine.EventSystems.EventTrigger>(true) == null)
-				item.AddComponent<UnityEngine.EventSystems.EventTrigger>();
-			if (item.transform.Find("highlight") == null)
-				Wiring.Child(item.transform, "highlight");
 			WorldPointer pointer = game.ui.m_Pointer;
-			if (pointer.OriginPosition.GetComponentInChildren<ParticleSystem>(true) == null)
-				Wiring.Child(pointer.OriginPosition, "Particles").AddComponent<ParticleSystem>();
-			if (pointer.DistanceLabelPivot.GetComponentInChildren<TMPro.TMP_Text>(true) == null)
-				Wiring.Child(pointer.DistanceLabelPivot, "Distance").AddComponent<TMPro.TextMeshProUGUI>();
-			UIStatus status = game.ui.m_Status;
-			if (status.NotificationPrefab.GetComponent<CanvasGroup>() == null)
-			{
-				var note = new GameObject("Notification", typeof(RectTransform), typeof(CanvasGroup), typeof(UnityEngine.UI.Image));
-				Wiring.Child(note.transform, "Text").AddComponent<TMPro.TextMeshProUGUI>();
-				status.NotificationPrefab = note.AsPrefab();
-			}
+			Wiring.Child(pointer.OriginPosition, "Particles").AddComponent<ParticleSystem>();
+			Wiring.Child(pointer.DistanceLabelPivot, "Distance").AddComponent<TMPro.TextMeshProUGUI>();
 			game.m_IconData.TalkMarkerPrefab = new GameObject("TalkMarker").AsPrefab();
 			game.m_IconData.TalkMarkerBackerPrefab = new GameObject("TalkMarkerBacker").AsPrefab();
 			game.m_FaceBuilderLibrary.Heads = new[] { Sprite.Placeholder("head0"), Sprite.Placeholder("head1"), Sprite.Placeholder("head2") };

@@ -69,17 +69,9 @@ namespace Example
 			go.SetActive(true);
 		}
 
-		/// <summary>The parts of the message's option template and of the status notification prefab, and a loaded room scene's
-		/// rooms beyond the first: a Hall entered by HallEntry or HallBack.</summary>
+		/// <summary>A loaded room scene's rooms beyond the first: a Hall entered by HallEntry or HallBack.</summary>
 		private static void SceneParts(Game game, RoomList rooms)
 		{
-			UIMessage message = game.ui.m_Message;
-			message.OptionsPanel.gameObject.AddComponent<CanvasGroup>();
-			Wiring.Child(message.OptionsItem.transform, "Text").AddComponent<TextMeshProUGUI>();
-			message.OptionsItem.AddComponent<UnityEngine.EventSystems.EventTrigger>();
-			Wiring.Child(message.OptionsItem.transform, "highlight");
-			game.ui.m_Status.NotificationPrefab = new GameObject("Notification", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(CanvasGroup)).AsPrefab();
-			Wiring.Child(game.ui.m_Status.NotificationPrefab.transform, "Text").AddComponent<TextMeshProUGUI>();
 			if (SceneManager.GetActiveScene().name == FirstScene)
 				return;
 			Room hall = Add<Room>(rooms.transform, "Hall");

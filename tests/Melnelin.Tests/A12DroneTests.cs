@@ -272,7 +272,7 @@ namespace Melnelin.Tests
 			Assert.Equal(1, Game.State.DailyFixCount);
 			Assert.Contains("5 fixes left", Status);
 			Assert.Contains(RuntimeManager.Played, x => x.Path == "event:/vehicles/radio/radio_crackle");
-			Assert.NotNull(GameObject.Find("RadioOut(Clone)"));
+			Assert.NotNull(GameObject.Find("RadioOutAnimation(Clone)"));
 			var stash = Place<ResourceContainer>("stash", Vector2.one);
 			Frames();
 			stash.Interact();
