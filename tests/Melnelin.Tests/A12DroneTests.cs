@@ -127,8 +127,8 @@ namespace Melnelin.Tests
 		[Fact]
 		public void PumpGoesToItsSocketOnceThePathIsClear()
 		{
-			Knots("drone_no_drop_point", "drone_drop_point_invalid", "drone_delivered_pump", "drone_delivered_to_2_Camp");
-			Location camp = OutdoorsNamed("2_Camp").RandomLocations[0];
+			Knots("drone_no_drop_point", "drone_drop_point_invalid", "drone_delivered_pump", "drone_delivered_to_32_Camp");
+			Location camp = OutdoorsNamed("32_Camp").RandomLocations[0];
 			Frames();
 			Game.Player.transform.position = camp.transform.position;
 			Game.State.SetToken("storedpump");
@@ -157,7 +157,7 @@ namespace Melnelin.Tests
 			Frames(60);
 			Deliverable pump = camp.GetComponentInChildren<Deliverable>();
 			Assert.Equal(socket.transform.position, pump.transform.position);
-			Assert.True(Ran("drone_delivered_pump") && Ran("drone_delivered_to_2_Camp"));
+			Assert.True(Ran("drone_delivered_pump") && Ran("drone_delivered_to_32_Camp"));
 		}
 
 		[Fact]
@@ -226,17 +226,17 @@ namespace Melnelin.Tests
 		public void TaxiFliesToAVisitedPlaceOnceEnoughAreVisited()
 		{
 			Knots("drone_taxi_locked", "after_taxi", "drone_taxi_interior");
-			MapGrid grid = OutdoorsNamed("1_Yard", "2_Camp", "3_Well");
+			MapGrid grid = OutdoorsNamed("31_Yard", "32_Camp", "33_Well");
 			Place<MelnelinShip>("Ship", new Vector2(5f, 5f), s => { s.Door = Place<Door>("shipDoor", Vector2.zero); s.NavInteractive = Place<Interactive>("nav", Vector2.zero); });
 			Game.State.SetToken("taxi");
-			Game.State.SetToken("visitedloc1");
+			Game.State.SetToken("visitedloc31");
 			Frames();
 			Game.Drones.Call();
 			Choose("Taxi");
 			Assert.Equal(3, Options.Count);
 			Choose(Options[1]);
 			Assert.True(Ran("drone_taxi_locked"));
-			Game.State.SetToken("visitedloc2");
+			Game.State.SetToken("visitedloc32");
 			Game.Drones.Call();
 			Choose("Taxi");
 			Assert.Equal(new[] { "My ship", "Dune Camp", "Scrap Yard", "Never mind" }, Options.Select(x => x.Replace("<color=#ff9900ff>", "").Replace("</color>", "")));

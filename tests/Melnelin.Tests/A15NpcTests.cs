@@ -184,14 +184,14 @@ namespace Melnelin.Tests
 		[Fact]
 		public void WhereIsListsUnvisitedPlacesEffectsAndServicesAndPointsTheWay()
 		{
-			Location meadow = L(13, "Meadow"), lake = L(5, "Lake"), hill = L(6, "Hill");
+			Location meadow = L(13, "Meadow"), lake = L(15, "Lake"), hill = L(16, "Hill");
 			GameScene.Outdoors(meadow, lake, hill);
 			Oracle oracle = Npc<Oracle>("Oracle", hill);
 			ItemEffectSource glow = Npc<ItemEffectSource>("Hive", lake);
 			glow.ItemEffectTag = "glowblue";
 			B("Ann", 0f, 0f, meadow);
 			Bot bob = B("Bob", 0f, 0f, meadow);
-			Tokens("loc5", "loc6", "visitedloc6", "glowFix");
+			Tokens("loc15", "loc16", "visitedloc16", "glowFix");
 			Frames(1);
 			lake.transform.position = meadow.transform.position + new Vector3(100f, 0f, 0f);
 			hill.transform.position = meadow.transform.position + new Vector3(0f, -100f, 0f);
@@ -210,7 +210,7 @@ namespace Melnelin.Tests
 			bob.Interact();
 			Choose("Where is");
 			Choose("Lake");
-			Assert.Equal("Bob: *Lake* lies *east*.", Said);
+			Assert.Equal("Bob: Go *east* to reach *Lake*.", Said);
 			Next();
 			bob.Interact();
 			Choose("Where is");
@@ -225,9 +225,9 @@ namespace Melnelin.Tests
 		public void DirectionsMenuPagesByTextSize(int size, string[] first, string[] second)
 		{
 			Location meadow = L(13, "Meadow");
-			GameScene.Outdoors(meadow, L(5, "Lake"), L(17, "Dunes"));
+			GameScene.Outdoors(meadow, L(15, "Lake"), L(17, "Dunes"));
 			Bot bob = B("Bob", 0f, 0f, meadow);
-			Tokens("loc5", "loc17");
+			Tokens("loc15", "loc17");
 			Game.Settings.SetSettingInt(Settings.Id.TextSize, size);
 			Frames(1);
 			bob.Interact();
@@ -286,7 +286,7 @@ namespace Melnelin.Tests
 		[Fact]
 		public void TopicsTiedToALocationOrKeyAreOfferedThereOnly()
 		{
-			Location meadow = L(13, "Meadow"), lake = L(5, "Lake");
+			Location meadow = L(13, "Meadow"), lake = L(15, "Lake");
 			Bot miner = B("Miner", 0f, 0f, meadow), fisher = B("Fisher", 0f, 0f, lake);
 			miner.TopicKey = "Mine";
 			Game.State.SetToken("topicwell_loc13", "well");
@@ -548,7 +548,7 @@ namespace Melnelin.Tests
 				Game.State.SetToken(Melnelin.Trader.TokenFullStock);
 			Bot trader = Trader(location, "Camp");
 			if (other)
-				Npc<Trader>("Trader", L(5, "Lake"));
+				Npc<Trader>("Trader", L(15, "Lake"));
 			Game.Time.addTime(24 * day);
 			Frames(1);
 			Assert.Equal(day, Game.Time.Day);

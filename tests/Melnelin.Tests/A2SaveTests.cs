@@ -78,7 +78,7 @@ namespace Melnelin.Tests
 		{
 			Run("tasks", "TASK: Valley # task_exploreRegion1\nTASK: North # task_exploreRegion1_n\nTASK: South # task_exploreRegion1_s\n>>> SET x # done_exploreRegion1_n");
 			Assert.Equal(new[] { "Valley|exploreRegion1", "_North|exploreRegion1_n", "South|exploreRegion1_s" }, S.tasks);
-			Assert.Equal("New subtask <color=#ff9900ff>South</color>", LastStatus);
+			Assert.Equal("New subtask: <color=#ff9900ff>South</color>", LastStatus);
 			S.CompleteTask("exploreRegion1_s");
 			S.CompleteTask("nothing");
 			S.CompleteTask("exploreRegion1_n");
@@ -183,14 +183,14 @@ namespace Melnelin.Tests
 		{
 			Run("data", ">>> DATA pioneers_camp");
 			Assert.True(S.HasToken("datapioneers_camp") && S.HasToken("*datapioneers"));
-			Assert.Equal("New data <color=#ff9900ff>Pioneers</color> +replay", LastStatus);
+			Assert.Equal("New data: <color=#ff9900ff>Pioneers</color> +replay", LastStatus);
 			int lines = S.log.Count;
 			S.AddData("pioneers_camp");
 			Assert.Equal(lines, S.log.Count);
 			S.AddDataToken("tokenData", "pioneers");
 			S.AddItemData("wrench");
 			Assert.True(S.HasToken("tokenData") && S.HasToken("*itemwrench"));
-			Assert.Equal("New data <color=#ff9900ff>wrench</color>", LastStatus);
+			Assert.Equal("New data: <color=#ff9900ff>wrench</color>", LastStatus);
 			S.SetToken("idefwrench");
 			S.AddItemDrop("wrench");
 			S.AddItemDrop("wrench");

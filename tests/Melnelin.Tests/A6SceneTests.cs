@@ -174,7 +174,7 @@ namespace Melnelin.Tests
 		}
 
 		[Theory]
-		[InlineData(2, "fn_region_2", 3)]
+		[InlineData(2, "Red Hills", 3)]
 		[InlineData(0, null, 1)]
 		public void RegionNameAndRewardTier(int region, string name, int tier)
 		{
@@ -328,10 +328,10 @@ namespace Melnelin.Tests
 			Press("Pause");
 			Assert.False(Game.UI.PauseMenu.Visible);
 			Press("Pause");
-			Assert.Equal("ui_nosave_camp", Game.UI.PauseMenu.SaveBlockerMessage.text);
+			Assert.Equal("You can't save while camping", Game.UI.PauseMenu.SaveBlockerMessage.text);
 			Game.UI.PauseMenu.OnSaveClicked();
 			Assert.False(Game.UI.SaveLoad.Visible);
-			Assert.Contains(UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshProUGUI>(), t => t.text == "ui_nosave_camp" && t.transform.parent.name.StartsWith("Notification"));
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshProUGUI>(), t => t.text == "You can't save while camping" && t.transform.parent.name.StartsWith("Notification"));
 
 			Game.UI.PauseMenu.OnQuitClicked();
 			Assert.True(Game.UI.ModalWindow.Visible);
