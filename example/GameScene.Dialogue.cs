@@ -47,9 +47,9 @@ namespace Example
 				{
 					if (tips.Transition[name])
 						continue;
-					AnimationClip clip = Clip(tips.Transition, name, 1f);
-					clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = "OnEvent", stringParameter = "mid" });
-					clip.AddEvent(new AnimationEvent { time = 1f, functionName = "OnEvent", stringParameter = "end" });
+					AnimationClip clip = Clip(tips.Transition, name, 0.4f);
+					clip.AddEvent(new AnimationEvent { time = 0.2f, functionName = "OnEvent", stringParameter = "mid" });
+					clip.AddEvent(new AnimationEvent { time = 0.4f, functionName = "OnEvent", stringParameter = "end" });
 				}
 			}
 			foreach (SceneHUD hud in root.GetComponentsInChildren<SceneHUD>(true))

@@ -1,6 +1,6 @@
 // The host's part for the save/load menu and the settings screen: the parts of their prefabs that a saved
 // scene holds (a slot's selectable, the cassette prefab, the labels' tooltips), the cassette case data, the
-// default keyboard and mouse maps that the Controls tab lists.
+// default keyboard and mouse maps that the Controls tab lists come with the input's.
 using Melnelin;
 using Rewired;
 using UnityEngine;
@@ -28,10 +28,6 @@ namespace Example
 				label.gameObject.AddComponent<UITooltip>().stringCategory = TextStrings.Category.UI;
 			Wiring.Child(settings.GroupHeaderInstance, "Label").AddComponent<TMPro.TextMeshProUGUI>();
 
-			ControllerMap keyboard = ReInput.players.GetPlayer(0).controllers.maps.AddDefaultMap(ControllerType.Keyboard);
-			keyboard.AddElementMap(GameInput.Action, "Space", KeyCode.Space);
-			keyboard.AddElementMap(GameInput.Inventory, "I", KeyCode.I);
-			ReInput.players.GetPlayer(0).controllers.maps.AddDefaultMap(ControllerType.Mouse).AddElementMap(GameInput.CursorClick, "Left Mouse Button");
 		}
 	}
 }

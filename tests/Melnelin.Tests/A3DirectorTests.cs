@@ -204,10 +204,10 @@ namespace Melnelin.Tests
 			bool mid = false, end = false;
 			Game.UI.Tooltips.ShowTransition(() => mid = true, () => end = true);
 			Game.Trigger("t");
-			Frames(20);
+			Frames(8);
 			Assert.True(mid);
 			Assert.NotEqual("Over", Shown);
-			Frames(12);
+			Frames(6);
 			Assert.True(end);
 			Assert.Equal("Over", Shown);
 		}
@@ -513,11 +513,11 @@ namespace Melnelin.Tests
 		{
 			Frames(1);
 			UICaptions c = Game.UI.Captions;
-			c.AddControlHint("Open _INPUT_Action_");
+			c.AddControlHint("Open _INPUT_Map_");
 			c.SetEdgeLabel("Drop here", EdgeLabelType.Insert);
 			Frames(1);
 			Transform hints = c.ControlsPromptTemplate.transform.parent;
-			Assert.Contains(hints.GetComponentsInChildren<TMPro.TMP_Text>(), t => t.text == "Open <color=#f7c50f>Action</color>");
+			Assert.Contains(hints.GetComponentsInChildren<TMPro.TMP_Text>(), t => t.text == "Open <color=#f7c50f>Map</color>");
 			Assert.True(c.EdgeLabel.gameObject.activeSelf);
 			Assert.Equal("Drop here", c.EdgeLabelText.text);
 			Assert.True(c.EdgeLabel["inventoryZoneSelected"].enabled);
@@ -532,9 +532,9 @@ namespace Melnelin.Tests
 			Frames(1);
 			UIStatus status = Game.UI.Status;
 			status.StatusWarningColor = Color.red;
-			status.Show("Low _INPUT_Action_", UIStatus.StatusType.Warning);
+			status.Show("Low _INPUT_Map_", UIStatus.StatusType.Warning);
 			var toast = status.transform.GetChild(0).GetComponentInChildren<TMPro.TextMeshProUGUI>();
-			Assert.Equal(("Low <color=#f7c50f>Action</color>", Color.red), (toast.text, toast.color));
+			Assert.Equal(("Low <color=#f7c50f>Map</color>", Color.red), (toast.text, toast.color));
 			Assert.Equal(toast.text, Game.State.log[0].Text);
 			Assert.Contains(FMODUnity.RuntimeManager.Played, p => p.Path == "event:/ui/status_warning");
 			Frames(1);
@@ -561,7 +561,7 @@ namespace Melnelin.Tests
 		public void TooltipLabelIsLocalisedWithGlyphsAndRedrawnWhenTheDeviceChanges()
 		{
 			Frames(1);
-			Rewired.ReInput.players.GetPlayer(0).controllers.maps.AddDefaultMap(Rewired.ControllerType.Keyboard).AddElementMap("Action", "E", KeyCode.E);
+			Rewired.ReInput.players.GetPlayer(0).controllers.maps.AddDefaultMap(Rewired.ControllerType.Keyboard).AddElementMap("Map", "E", KeyCode.E);
 			Rewired.ReInput.controllers.AddJoystick("Pad");
 			var go = new GameObject("Tip", typeof(RectTransform));
 			go.SetActive(false);
@@ -574,7 +574,7 @@ namespace Melnelin.Tests
 			Assert.StartsWith("Press <NOBR><sprite", text.text);
 			Rewired.ReInput.players.GetPlayer(0).SetButton("Action", true, Rewired.ControllerType.Joystick);
 			Frames(2);
-			Assert.Equal("Press <color=#f7c50f>Action</color>", text.text);
+			Assert.Equal("Press <color=#f7c50f>Map</color>", text.text);
 		}
 
 		[Fact]
@@ -638,7 +638,7 @@ namespace Melnelin.Tests
 			Game.State.SetToken("staminaLimit");
 			Game.Player.Stamina = 40f;
 			Frames(35);
-			Assert.Equal((1f, 0.4f), (Get<CanvasGroup>(hud, "StaminaCanvasGroup").alpha, Get<UnityEngine.UI.Image>(hud, "StaminaFill").fillAmount));
+			Assert.Equal((1f, Game.Player.Stamina / 100f), (Get<CanvasGroup>(hud, "StaminaCanvasGroup").alpha, Get<UnityEngine.UI.Image>(hud, "StaminaFill").fillAmount));
 			Game.Assets.DroneData = ScriptableObject.CreateInstance<DroneDataSO>();
 			Game.Assets.DroneData.Deliverables = new List<DeliverableData> { new DeliverableData { Id = "crate", Droppable = true } };
 			var crate = new GameObject("Crate").AddComponent<Deliverable>();
@@ -647,7 +647,7 @@ namespace Melnelin.Tests
 			Frames(1);
 			hud.ShowDeliverables(new List<Deliverable> { crate });
 			UIDeliverableMarker marker = Get<UIDeliverableMarker>(hud, "DeliverableMarkerTemplate").transform.parent.GetComponentsInChildren<UIDeliverableMarker>().Single();
-			Assert.Equal(("Crate", crate.transform.position), (marker.Label.text, marker.Fixture.WorldPosition));
+			Assert.Equal(("crate", crate.transform.position), (marker.Label.text, marker.Fixture.WorldPosition));
 			var lever = new GameObject("Lever");
 			hud.MarkObject = lever;
 			hud.MarkObjectLabel = "Pull...";
