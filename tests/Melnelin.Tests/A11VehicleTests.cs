@@ -380,6 +380,7 @@ namespace Melnelin.Tests
 		public void FinishingRewardsByChanceOutdoors(string kind, int seed, bool outdoors, bool reward)
 		{
 			Knots("receive_drillable_reward", "receive_diggable_reward", "receive_sortable_reward");
+			ItemTable(("bolt", "#puzzle", "1"), ("gear", "", "2"));
 			if (outdoors)
 				Outdoors();
 			var thing = new GameObject("Thing");

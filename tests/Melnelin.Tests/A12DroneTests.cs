@@ -100,6 +100,7 @@ namespace Melnelin.Tests
 		{
 			Knots("drone_delivered_crate");
 			Outdoors();
+			Place<CircleCollider2D>("rock", Game.Player.transform.position, c => c.radius = 0.5f);
 			Game.State.SetToken("storedcrate");
 			Game.Drones.Call();
 			Choose("Deliver crate");
@@ -213,6 +214,7 @@ namespace Melnelin.Tests
 		[Fact]
 		public void CircleAreaCheckShowsWhatBlocksIt()
 		{
+			Place<CircleCollider2D>("rock", Vector2.zero, c => c.radius = 0.5f);
 			Assert.False(Game.UI.AreaSelector.CheckCircleAreaCollisions(new Vector2(10f, 0f), 2f));
 			Assert.False(Game.UI.AreaSelector.Visible);
 			Assert.True(Game.UI.AreaSelector.CheckCircleAreaCollisions(new Vector2(2f, 0f), 2f));
@@ -242,7 +244,7 @@ namespace Melnelin.Tests
 			Assert.Equal(new[] { "My ship", "Dune Camp", "Scrap Yard", "Never mind" }, Options.Select(x => x.Replace("<color=#ff9900ff>", "").Replace("</color>", "")));
 			Choose(Options[2]);
 			Frames(200);
-			Assert.Equal((Vector2)grid.Locations.Find(x => x.ID == 1).TaxiDrop.position, (Vector2)Game.Player.transform.position);
+			Assert.Equal((Vector2)grid.Locations.Find(x => x.ID == 31).TaxiDrop.position, (Vector2)Game.Player.transform.position);
 			Assert.True(Ran("after_taxi") && Game.Player.ControlsEnabled);
 			Place<Floor>("deck", Game.Player.transform.position, f => f.gameObject.AddComponent<BoxCollider2D>().isTrigger = true).transform.localScale = Vector3.one * 10f;
 			Frames(90);

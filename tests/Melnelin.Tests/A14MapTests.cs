@@ -237,7 +237,7 @@ namespace Melnelin.Tests
 			Assert.True(Minimap.SubMap.gameObject.activeSelf);
 			Assert.Equal("> Oasis", Minimap.FrameCaption.text);
 			Assert.Equal(30f, Example.GameScene.Get<RectTransform>(Minimap.SubMap, "_playerMarker").eulerAngles.z, 1);
-			byte[] fog = Utils.StringToBytesZipped(Game.State.GetToken("__1_OasisFade"));
+			byte[] fog = Utils.StringToBytesZipped(Game.State.GetToken("_Camp_1_OasisFade"));
 			Assert.Equal(64, fog.Length);
 			Assert.Equal(4, fog.Count(b => b == 0));
 			Assert.Equal(0, fog[3 + 3 * 8] + fog[4 + 4 * 8]);
@@ -353,10 +353,10 @@ namespace Melnelin.Tests
 				source.gameObject.SetActive(true);
 			}
 			Frames();
-			var answers = new[] { "a", "b", "c", "d", "e", "f" }.Select(h => Directions.GetDirectionToItemEffectSource(h, "glowblue", "the light", Game.Player.transform, out Location at, out ItemEffectSource s)).ToList();
-			Assert.Contains("No idea where the light is.", answers);
-			string known = answers.First(a => a.StartsWith("the light is"));
-			Assert.Equal($"the light is {Directions.GetCardinalDirection(Game.Player.transform, locations[0].transform)}, at {locations[0].DisplayName}.", known);
+			var answers = new[] { "a", "b", "c", "d", "e", "f" }.Select(h => Directions.GetDirectionToItemEffectSource(h, "glowblue", "light", Game.Player.transform, out Location at, out ItemEffectSource s)).ToList();
+			Assert.Contains("No idea where light is.", answers);
+			string known = answers.First(a => a.StartsWith("The light is"));
+			Assert.Equal($"The light is {Directions.GetCardinalDirection(Game.Player.transform, locations[0].transform)}, in {locations[0].DisplayName}.", known);
 			string line = Directions.GetDirectionLine("x", Game.Player.transform, locations[1]);
 			Assert.Equal(line, Directions.GetDirectionLine("x", Game.Player.transform, locations[1]));
 			Assert.Contains(locations[1].DisplayName, line);

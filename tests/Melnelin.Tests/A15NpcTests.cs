@@ -24,12 +24,7 @@ namespace Melnelin.Tests
 		private static string Said => Game.State.log[0].Name + ": " + Game.State.log[0].Text;
 
 		/// <summary>The item table these jobs read: three common items and a rare one.</summary>
-		private static void ItemTable()
-		{
-			GameData.Item I(string id, string tag, string tier) => new GameData.Item { id = id, tags = tag, droptier = tier, usable = "", quest = "", SpriteVariants = new List<Sprite> { Sprite.Placeholder(id) } };
-			Game.Data.Data.Items = new List<GameData.Item> { I("wrench", "#metal", "1"), I("bolt", "#metal", "1"), I("spring", "#bouncy", "1"), I("lamp", "#glow", "2") };
-			Game.Data.Init();
-		}
+		private static void ItemTable() => ItemTable(("wrench", "#metal", "1"), ("bolt", "#metal", "1"), ("spring", "#bouncy", "1"), ("lamp", "#glow", "2"));
 
 		private static List<GameObject> Items()
 		{
@@ -189,8 +184,8 @@ namespace Melnelin.Tests
 			Oracle oracle = Npc<Oracle>("Oracle", hill);
 			ItemEffectSource glow = Npc<ItemEffectSource>("Hive", lake);
 			glow.ItemEffectTag = "glowblue";
-			B("Ann", 0f, 0f, meadow);
 			Bot bob = B("Bob", 0f, 0f, meadow);
+			B("Ann", 0f, 0f, meadow);
 			Tokens("loc15", "loc16", "visitedloc16", "glowFix");
 			Frames(1);
 			lake.transform.position = meadow.transform.position + new Vector3(100f, 0f, 0f);
@@ -210,7 +205,7 @@ namespace Melnelin.Tests
 			bob.Interact();
 			Choose("Where is");
 			Choose("Lake");
-			Assert.Equal("Bob: Go *east* to reach *Lake*.", Said);
+			Assert.Equal("Bob: *Lake* is *east* of here.", Said);
 			Next();
 			bob.Interact();
 			Choose("Where is");

@@ -174,11 +174,11 @@ namespace Melnelin.Tests
 		public void LogListsLinesOldestFirstWithStatusLinesRightAndItalic()
 		{
 			Frames(1);
-			Game.State.AddLogMessage("Tin", "Hi <b>you</b> _INPUT_Action_");
+			Game.State.AddLogMessage("Tin", "Hi <b>you</b> _INPUT_Map_");
 			Game.State.AddLogStatus("Saved *all*");
 			Menu.Show(UIGameMenu.Tab.Log);
 			var lines = Menu.tabs[3].GetComponentsInChildren<UILogLine>();
-			Assert.Equal(new[] { "Tin: Hi you <color=#f7c50f>Action</color>", ": Saved <color=#ff9900ff>all</color>" }, lines.Select(l => l.characterName.text + ": " + l.text.text));
+			Assert.Equal(new[] { "Tin: Hi you <color=#f7c50f>Map</color>", ": Saved <color=#ff9900ff>all</color>" }, lines.Select(l => l.characterName.text + ": " + l.text.text));
 			Assert.Equal((TMPro.TextAlignmentOptions.Left, FontStyles.Normal), (lines[0].text.alignment, lines[0].text.fontStyle));
 			Assert.Equal((TMPro.TextAlignmentOptions.Right, FontStyles.Italic), (lines[1].text.alignment, lines[1].text.fontStyle));
 		}
@@ -189,6 +189,7 @@ namespace Melnelin.Tests
 
 		private static void Known()
 		{
+			ItemTable(("spanner", "", ""), ("hammer", "", ""), ("cog", "#glow", "1"));
 			Game.State.SetToken("gotcog");
 			Game.State.SetToken("idefcog");
 			Game.State.inventory.Add(new Item("spanner"));

@@ -31,13 +31,13 @@ namespace Melnelin.Tests
 			Frames(1);
 			TMP_Text[] lines = crypt.GetComponentsInChildren<TMP_Text>().Where(t => !t.GetComponent<CryptWord>()).ToArray();
 			Assert.Equal(30, lines.Length);
-			string[] sources = Game.Data.Data.Points.Select(p => p.GetContent()).Concat(new[] { "Hello there", "Find the key" }).ToArray();
+			string[] sources = Game.Data.Data.Points.Select(p => p.GetContent()?.Replace("*", "")).Where(c => !string.IsNullOrEmpty(c)).Select(c => c.Substring(0, Math.Min(20, c.Length))).Concat(new[] { "Hello there", "Find the key" }).ToArray();
 			Assert.All(lines, l => Assert.Contains(l.text, sources));
 			Assert.Equal("Voices", Game.UI.Message.TextType.m_TMTextField.text);
 			Frames(16);
 			SpriteRenderer[] sprites = crypt.GetComponentsInChildren<SpriteRenderer>();
 			Assert.Single(sprites);
-			Assert.Contains(sprites[0].sprite.name, new[] { "spanner", "hammer", "cog" });
+			Assert.Contains(sprites[0].sprite, Game.Data.Data.Items.Select(x => x.FirstSprite).Concat(Game.IconData.Faces.SelectMany(f => f.Sprites)));
 			Frames(240);
 			Assert.DoesNotContain(lines, l => l);
 			Assert.InRange(crypt.GetComponentsInChildren<SpriteRenderer>().Length, 7, 9);

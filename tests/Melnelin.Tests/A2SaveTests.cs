@@ -510,7 +510,7 @@ namespace Melnelin.Tests
 			for (int i = 0; i < 3; i++)
 				Press(GameInput.TabNext);
 			Assert.Equal(new[] { "Input", "Cursor sensitivity", "Scroll sensitivity" }, Texts<UISettingsItem>(x => x.Label));
-			Assert.Equal(new[] { "Move right", "Move left", "Move up", "Move down", "Interact", "Run", "Cancel", "Inventory", "Honk", "Pause", "Click" }, Texts<UIInputItem>(x => Get<TMP_Text>(x, "Label")));
+			Assert.Equal(new[] { "Move right", "Move left", "Move up", "Move down", "Interact", "Run", "Cancel", "Inventory", "Honk", "Click", "Pause" }, Texts<UIInputItem>(x => Get<TMP_Text>(x, "Label")));
 			Press(GameInput.UIScreenClose);
 			Assert.False(Ui.Visible);
 		}

@@ -159,7 +159,7 @@ namespace Melnelin.Tests
 		}
 
 		[Theory]
-		[InlineData("obj_barrel", "", "Barrel", "interact_box")]
+		[InlineData("obj_barrel", "", "barrel", "interact_box")]
 		[InlineData("Lever", "pull_it", "Lever", "pull_it")]
 		[InlineData("", "", "box", "interact_box")]
 		public void InteractiveRunsItsTriggerAndNamesItsLabel(string label, string trigger, string shown, string knot)

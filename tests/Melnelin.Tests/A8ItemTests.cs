@@ -14,6 +14,9 @@ namespace Melnelin.Tests
 	{
 		public A8ItemTests() => Frames();
 
+		/// <summary>The drop table these jobs read: tier 1 to 3 items over four tags, and a quest item without a tier.</summary>
+		private static void DropTable() => ItemTable(("bedroll", "", ""), ("spring", "#metal", "1"), ("sticker", "#sticker", "1"), ("cube", "#puzzle", "1"), ("bolt", "#metal", "2"), ("battery", "#power", "2"), ("magnet", "#metal #power", "3"));
+
 		private static Rewired.Player In => Rewired.ReInput.players.GetPlayer(0);
 
 		private static void Press(string action)
@@ -135,6 +138,7 @@ namespace Melnelin.Tests
 		[Fact]
 		public void GameDataIndexesItemsAndTagTiers()
 		{
+			DropTable();
 			GameData data = Game.Data;
 			GameData.Item magnet = data.GetItemData("magnet");
 			Assert.Equal(("Magnet", 3), (magnet.Caption, magnet.DropTier));
@@ -149,6 +153,7 @@ namespace Melnelin.Tests
 		[Fact]
 		public void DropsPreferTheLeastDroppedItemAndAreCounted()
 		{
+			DropTable();
 			GameData data = Game.Data;
 			for (int i = 0; i < 1000; i++)
 				Game.State.AddItemDrop("bolt");

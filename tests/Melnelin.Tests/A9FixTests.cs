@@ -16,6 +16,9 @@ namespace Melnelin.Tests
 
 		private static UIFix Fix => Game.UI.Fix;
 
+		/// <summary>The tools and patches the fix jobs hand out and accept.</summary>
+		public A9FixTests() => ItemTable(("screwdriver", "#screw", "1"), ("sparecoil", "#spare#coil", "1"), ("wrench", "#bolt", "2"), ("tape", "#patch", "2"), ("glue", "#patch", "2"), ("mindcart", "", ""), ("mealticketR1", "", ""), ("sticker", "", ""));
+
 		private static Fixable Machine(string name, int level = 1, string parts = null, string tags = null, string cart = null, string owner = null, Transform parent = null, bool ticket = true)
 		{
 			var go = new GameObject(name);

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 namespace Melnelin.Tests
@@ -21,6 +23,13 @@ namespace Melnelin.Tests
 			Sequence sequence = Sequence.CreateFromInk(new TextAsset(ink) { name = name }, Game.RoomList.transform);
 			Game.RoomList.Sequences.Add(sequence);
 			return sequence;
+		}
+
+		/// <summary>Replaces the game's item table with (id, tags, drop tier) rows, each with a placeholder sprite, and indexes it as the game does at start.</summary>
+		protected static void ItemTable(params (string id, string tags, string tier)[] items)
+		{
+			Game.Data.Data.Items = items.Select(i => new GameData.Item { id = i.id, tags = i.tags, droptier = i.tier, usable = "", quest = "", SpriteVariants = new List<Sprite> { Sprite.Placeholder(i.id) } }).ToList();
+			Game.Data.Init();
 		}
 
 		/// <summary>Runs frames of 1/30 s.</summary>
