@@ -1,7 +1,7 @@
 // The host's part for scene loads, sleep, dream tapes and camps. Scene loads come back here through the
 // SceneManager hook (the build's scenes: Splash, MainMenu, Loading): the Loading scene holds the Loading script
 // alone (it runs while Game.Instance is cleared); Splash holds the logo title; MainMenu is the game's scene with the menu, loaded alone or over
-// the splash; any other scene loaded alone is a room scene (other additive scenes are not built here), built as the first one with, beside its first room, a Hall with two portals.
+// the splash; PlanetMap is a room scene with the planet map (GameScene.Ship.cs); any other scene loaded alone is a room scene (other additive scenes are not built here), built as the first one with, beside its first room, a Hall with two portals.
 // The prefabs and data that these jobs instantiate (camp, tape animation, camp encounters, glow particles, the
 // tape scenes, the first story point's quest and a tape's story) and the level objects they run on (a bed, a room's daylight) are built here as the scene holds them.
 using System.Collections.Generic;
@@ -38,6 +38,8 @@ namespace Example
 				new GameObject(name).AddComponent<Loading>();
 			else if (name == Loading.Splash)
 				Splash();
+			else if (name == Loading.Map)
+				MapScene(Build());
 			else
 				Build();
 		}

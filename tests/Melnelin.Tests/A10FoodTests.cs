@@ -17,14 +17,6 @@ namespace Melnelin.Tests
 			Frames();
 		}
 
-		private static void Press(string action)
-		{
-			Rewired.ReInput.players.GetPlayer(0).SetButton(action, true);
-			Frames();
-			Rewired.ReInput.players.GetPlayer(0).SetButton(action, false);
-			Frames();
-		}
-
 		private static void Click(GameObject go)
 		{
 			var module = (RewiredStandaloneInputModule)GameInput.Instance.eventSystem.currentInputModule;
@@ -35,14 +27,6 @@ namespace Melnelin.Tests
 		}
 
 		private static void Point(float x, float y) => GameInput.Instance.PlayerMouse.screenPosition = new Vector2(x, y);
-
-		private static bool Ran(string knot) => Game.State.HasToken("ran_" + knot);
-
-		private static void Knots(params string[] knots)
-		{
-			foreach (string k in knots)
-				Story($"=== {k} ===\n>>> SET ran_{k}\n-> END", k);
-		}
 
 		private static FoodContainer Dish(string name) => Game.UI.Food.Content.GetComponentsInChildren<FoodContainer>().First(x => x.name == name);
 

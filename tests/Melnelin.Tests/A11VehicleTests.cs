@@ -24,19 +24,6 @@ namespace Melnelin.Tests
 
 		private static void Wall(Vector2 at, float size) => Place<Rigidbody2D>("Wall", at, size, true).isKinematic = true;
 
-		private static void Press(string action)
-		{
-			Pad.SetButton(action, true);
-			Frames(1);
-			Pad.SetButton(action, false);
-		}
-
-		private static void Knots(params string[] knots) => Story(string.Concat(knots.Select(k => $"=== {k} ===\n>>> SET ran_{k}\n-> END\n")));
-
-		private static bool Ran(string knot) => S.HasToken("ran_" + knot);
-
-		private static bool Played(string path) => FMODUnity.RuntimeManager.Played.Exists(e => e.Path == "event:/" + path);
-
 		private static T Place<T>(string name, Vector2 at, float size = 1f, bool solid = false) where T : Component
 		{
 			var go = new GameObject(name);

@@ -15,22 +15,6 @@ namespace Melnelin.Tests
 
 		private static Rewired.Player In => Rewired.ReInput.players.GetPlayer(0);
 
-		private static void Press(string action)
-		{
-			In.SetButton(action, true);
-			Frames();
-			In.SetButton(action, false);
-			Frames();
-		}
-
-		private static bool Ran(string knot) => Game.State.HasToken("ran_" + knot);
-
-		private static void Knots(params string[] knots)
-		{
-			foreach (string k in knots)
-				Story($"=== {k} ===\n>>> SET ran_{k}\n-> END", k);
-		}
-
 		private static string Status => Game.State.log[0].Text;
 
 		private static List<string> Options => Game.UI.Message.OptionsPanel.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(x => x.text).ToList();

@@ -24,14 +24,6 @@ namespace Melnelin.Tests
 
 		private static int Tile(Room room, float x, float y) => Mathf.FloorToInt(x * 12 / 500) + Mathf.FloorToInt(y * 12 / 500) * room.Map.width;
 
-		private static void Knots(params string[] knots)
-		{
-			foreach (string k in knots)
-				Story($"=== {k} ===\n>>> SET ran_{k}\n-> END\n", k);
-		}
-
-		private static bool Ran(string knot) => Game.State.HasToken("ran_" + knot);
-
 		private static T Thing<T>(string name, Vector3 position, Transform parent = null) where T : Component
 		{
 			var go = new GameObject(name);

@@ -36,7 +36,7 @@ namespace Melnelin.Tests
 
 		private static string[] Options() => Items().Select(Label).ToArray();
 
-		private static void Press(string button = GameInput.Action)
+		private new static void Press(string button = GameInput.Action)
 		{
 			Rewired.Player p = Rewired.ReInput.players.GetPlayer(0);
 			p.SetButton(button, true);

@@ -14,15 +14,6 @@ namespace Melnelin.Tests
 
 		private static T Get<T>(object target, string field) => Example.GameScene.Get<T>(target, field);
 
-		private static void Press(string action)
-		{
-			var p = Rewired.ReInput.players.GetPlayer(0);
-			p.SetButton(action, true);
-			Frames(1);
-			p.SetButton(action, false);
-			Frames(1);
-		}
-
 		/// <summary>A mouse click on a button: the mouse becomes the active device, then the button's click event.</summary>
 		private static void Click(Component button)
 		{

@@ -345,14 +345,6 @@ namespace Melnelin.Tests
 
 		private static Rewired.Player Pad => Rewired.ReInput.players.GetPlayer(0);
 
-		private static void Press(string action)
-		{
-			Pad.SetButton(action, true);
-			Frames(1);
-			Pad.SetButton(action, false);
-			Frames(1);
-		}
-
 		private static Cassette[] Tapes => Game.UI.SaveLoad.GetComponentsInChildren<Cassette>();
 
 		private static void Insert(Cassette tape, int frames)

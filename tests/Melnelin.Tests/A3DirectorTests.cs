@@ -20,15 +20,6 @@ namespace Melnelin.Tests
 		private static UIMessage Box => Game.UI.Message;
 		private static string Shown => Box.TextType.m_TMTextField.text;
 
-		private static void Press(string action = "Action")
-		{
-			var p = Rewired.ReInput.players.GetPlayer(0);
-			p.SetButton(action, true);
-			Frames(1);
-			p.SetButton(action, false);
-			Frames(1);
-		}
-
 		/// <summary>Lets the line type out, then reads it with the Action button.</summary>
 		private static void Next()
 		{

@@ -12,14 +12,6 @@ namespace Melnelin.Tests
 	/// <summary>A5: time, sleep and camping, run on the engine loop.</summary>
 	public class A5TimeTests : GameTest
 	{
-		private static void Knots(params string[] names)
-		{
-			foreach (string n in names)
-				Story($"=== {n} ===\n~ set(\"did_{n}\", 1)", n);
-		}
-
-		private static bool Did(string knot) => Game.State.HasToken("did_" + knot);
-
 		private static List<UIMessage.Option> Options => GameScene.Get<List<UIMessage.Option>>(Game.UI.Message, "_options");
 
 		private static string OptionTexts => string.Join(",", Options.Select(o => o.text));
@@ -32,7 +24,7 @@ namespace Melnelin.Tests
 
 		private static void Seconds(float s) => Frames((int)Math.Ceiling(s * 30f));
 
-		private static void Press(string action)
+		private new static void Press(string action)
 		{
 			Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
 			input.SetButton(action, true);
@@ -243,12 +235,12 @@ namespace Melnelin.Tests
 			bed.Interact();
 			Pick("fn_camp_sleep_morning");
 			Frames(2);
-			Assert.True(Did("enter_bed"));
+			Assert.True(Ran("enter_bed"));
 			Assert.True(bed.PlayerSleepingSprite.activeSelf);
 			Assert.True(Game.Camera.SleepEffect.activeSelf);
 			Assert.False(Game.Player.ControlsEnabled);
 			Seconds(8f);
-			Assert.True(Did("chill_start"));
+			Assert.True(Ran("chill_start"));
 			Seconds(2.5f);
 			Assert.Equal("0", Game.State.GetToken("sleepUntil"));
 			RoomList before = Game.RoomList;
@@ -269,8 +261,8 @@ namespace Melnelin.Tests
 			bed.SleepUntil(GameTime.Period.MORNING);
 			RoomList before = Game.RoomList;
 			Seconds(14f);
-			Assert.True(Did("custom_wake"));
-			Assert.False(Did("chill_start"));
+			Assert.True(Ran("custom_wake"));
+			Assert.False(Ran("chill_start"));
 			Assert.False(Game.State.HasToken("sleepUntil"));
 			Assert.Same(before, Game.RoomList);
 		}
@@ -287,8 +279,8 @@ namespace Melnelin.Tests
 			Assert.Equal(28f, Game.State.Time, 2);
 			Assert.False(Game.State.HasToken("justPlayedTape"));
 			Frames(2);
-			Assert.True(Did("exit_tape_dream"));
-			Assert.True(Did("wake_knot"));
+			Assert.True(Ran("exit_tape_dream"));
+			Assert.True(Ran("wake_knot"));
 		}
 
 		[Fact]
@@ -348,7 +340,7 @@ namespace Melnelin.Tests
 			Camp camp = Pitch(new Vector2(4f, 2f));
 			Assert.Equal(new Vector3(4f, 2f, 0f), camp.transform.position);
 			Assert.True(Game.State.HasToken("camping"));
-			Assert.True(Did("camp_start"));
+			Assert.True(Ran("camp_start"));
 			Assert.Same(camp, Game.Player.CurrentCamp);
 			camp.Bedroll.Interact();
 			Assert.Equal("fn_camp_sleep_evening,fn_camp_packup,fn_camp_nevermind", OptionTexts);
@@ -373,7 +365,7 @@ namespace Melnelin.Tests
 			Frames(5);
 			Camp.TryCamp();
 			Frames(2);
-			Assert.True(Did(trigger));
+			Assert.True(Ran(trigger));
 			Assert.False(Game.UI.AreaSelector.gameObject.activeSelf);
 		}
 
@@ -406,8 +398,8 @@ namespace Melnelin.Tests
 			Assert.Equal(encounter, camp.EncounterPoints.SelectMany(p => p.Cast<Transform>()).FirstOrDefault()?.name.Replace("(Clone)", ""));
 			Assert.False(Game.Player.ControlsEnabled);
 			Seconds(2.5f);
-			Assert.True(Did("camp_wakeup"));
-			Assert.True(Did("wake_knot"));
+			Assert.True(Ran("camp_wakeup"));
+			Assert.True(Ran("wake_knot"));
 			Assert.False(Game.State.HasToken("campSleep"));
 			Assert.True(Game.Player.ControlsEnabled);
 		}

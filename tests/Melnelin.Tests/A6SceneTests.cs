@@ -12,24 +12,7 @@ namespace Melnelin.Tests
 	/// <summary>A6: scenes, rooms and menus, run on the engine loop.</summary>
 	public class A6SceneTests : GameTest
 	{
-		private static void Knots(params string[] names)
-		{
-			foreach (string n in names)
-				Story($"=== {n} ===\n~ set(\"did_{n}\", 1)", n);
-		}
-
-		private static bool Did(string knot) => Game.State.HasToken("did_" + knot);
-
 		private static void Seconds(float s) => Frames((int)Math.Ceiling(s * 30f));
-
-		private static void Press(string action)
-		{
-			Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
-			input.SetButton(action, true);
-			Frames();
-			input.SetButton(action, false);
-			Frames();
-		}
 
 		/// <summary>Starts in the room scene <paramref name="scene"/> (Room, and Hall with HallEntry and HallBack at 5,3).</summary>
 		private static void Enter(string scene = "Start")
@@ -147,7 +130,7 @@ namespace Melnelin.Tests
 			Assert.Equal(Vector3.zero, Game.Player.transform.position);
 			Assert.Same(Hall.transform, Game.Player.transform.parent);
 			Frames(2);
-			Assert.True(Did("enter_Start_Hall"));
+			Assert.True(Ran("enter_Start_Hall"));
 			Game.RoomList.EnterPortal(Hall.Portals[1]);
 			Assert.Equal(new Vector3(5f, 3f, 0f), Game.Player.transform.position);
 		}
@@ -160,10 +143,10 @@ namespace Melnelin.Tests
 			Game.State.fixjobs.AddRange(new[] { new SaveState.FixJob { id = "a", ExpireDay = 1 }, new SaveState.FixJob { id = "b", ExpireDay = 2 }, new SaveState.FixJob { id = "c" } });
 			Game.RoomList.SetPendingTrigger("pending");
 			Frames(2);
-			Assert.True(Did("pending"));
-			Game.State.RemoveToken("did_pending");
+			Assert.True(Ran("pending"));
+			Game.State.RemoveToken("ran_pending");
 			Frames(2);
-			Assert.False(Did("pending"));
+			Assert.False(Ran("pending"));
 			Assert.Equal(3, Game.State.fixjobs.Count);
 			Game.State.Time = 25f;
 			Frames();
@@ -494,6 +477,91 @@ namespace Melnelin.Tests
 			Game.State.SetToken("NO_Drone");
 			Frames();
 			Assert.False(flagged.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void PlanetMapLabelsTheRegionsAndTheShipLandsAtAPointUnlessAKnotTakesIt()
+		{
+			Game.State.SetToken("enabled1");
+			Game.State.SetToken("enabled2");
+			Game.State.SetToken("visitedRegion1");
+			Enter(Loading.Map);
+			Knots("map_entering_1");
+			PlanetMap map = UnityEngine.Object.FindObjectOfType<PlanetMap>();
+			string Label(int i) => map.Points[i].GetComponentInChildren<TMPro.TMP_Text>().text;
+			Assert.Equal(new[] { "Scrap Fields", "???" }, new[] { Label(0), Label(1) });
+			Assert.False(map.Points[0].Find("Unknown").gameObject.activeSelf);
+			Assert.False(map.Points[2].gameObject.activeSelf);
+			Seconds(1.2f);
+			Assert.True(Game.UI.PlanetMap.activeSelf);
+			void Fly()
+			{
+				Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
+				input.SetAxis(GameInput.MoveHorizontal, 1f);
+				Seconds(0.6f);
+				input.SetAxis(GameInput.MoveHorizontal, 0f);
+				Seconds(0.7f);
+				Press("Action");
+			}
+			Fly();
+			Assert.True(Ran("map_entering_1"));
+			Seconds(4f);
+			Assert.Equal(Loading.Map, Scene);
+			Fly();
+			Assert.True(Game.State.HasToken("landing"));
+			Seconds(4.2f);
+			Assert.Equal("Region2", Scene);
+		}
+
+		[Fact]
+		public void ShipNavConsoleLaunchesTheShipToThePlanetMap()
+		{
+			Knots("launch_take_off");
+			MelnelinShip ship = GameScene.Ship(new Vector2(10f, 0f));
+			Frames();
+			ship.NavInteractive.Interact();
+			Seconds(1f);
+			Assert.Equal(new[] { "Launch", "Never mind" }, Game.UI.Message.OptionsPanel.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(x => x.text));
+			Press("Action");
+			Seconds(2.1f);
+			Assert.True(Ran("launch_take_off"));
+			Assert.False(Game.Player.ControlsEnabled);
+			Seconds(8f);
+			Assert.Equal(Loading.Map, Scene);
+		}
+
+		[Fact]
+		public void ShipRefusesToLaunchWithoutCoordinatesWithCargoOrDocked()
+		{
+			Knots("launch_no_coords", "launch_machinery", "launch_docked");
+			MelnelinShip ship = GameScene.Ship(new Vector2(10f, 0f));
+			Frames();
+			Game.State.SetToken("launchNoCoords");
+			ship.NavInteractive.Interact();
+			Game.State.RemoveToken("launchNoCoords");
+			ship.DockHatch.DockedTo = GameScene.Dock("Station", new Vector2(10f, -5f), Vector2.up, true);
+			ship.NavInteractive.Interact();
+			GameScene.Vehicle("Cart", new Vector2(10f, 0f), typeof(Carrying)).transform.SetParent(ship.transform);
+			ship.NavInteractive.Interact();
+			Frames(2);
+			Assert.True(Ran("launch_no_coords") && Ran("launch_docked") && Ran("launch_machinery"));
+			Assert.False(Game.UI.Message.Visible);
+		}
+
+		[Fact]
+		public void ShipLandsOnTheRegionsSpotWithoutTheSpeeder()
+		{
+			Knots("launch_land");
+			Game.State.SetToken("landing");
+			Game.State.SetToken("shipLanding1", "Pad");
+			new GameObject("Pad").transform.position = new Vector3(20f, 5f, 0f);
+			MelnelinShip ship = GameScene.Ship(Vector2.zero);
+			Frames();
+			Assert.Equal(new Vector3(20f, 5f, 0f), ship.transform.position);
+			Assert.True(Game.State.HasToken("NO_Speeder") && !Game.State.HasToken("landing"));
+			Assert.False(Game.Player.ControlsEnabled);
+			Seconds(2.1f);
+			Assert.True(Ran("launch_land") && Game.Player.ControlsEnabled);
 		}
 	}
 }

@@ -18,19 +18,6 @@ namespace Melnelin.Tests
 		private static Vector2 Vel => P.GetComponent<Rigidbody2D>().velocity;
 		private static SaveState S => Game.State;
 
-		private static void Press(string action)
-		{
-			Pad.SetButton(action, true);
-			Frames(1);
-			Pad.SetButton(action, false);
-		}
-
-		private static void Knots(params string[] knots) => Story(string.Concat(knots.Select(k => $"=== {k} ===\n>>> SET ran_{k}\n-> END\n")));
-
-		private static bool Ran(string knot) => S.HasToken("ran_" + knot);
-
-		private static bool Played(string path) => FMODUnity.RuntimeManager.Played.Exists(e => e.Path == "event:/" + path);
-
 		private static T Place<T>(string name, Vector2 at, float size = 1f, bool active = true) where T : Component
 		{
 			var go = new GameObject(name);
@@ -541,7 +528,7 @@ namespace Melnelin.Tests
 			EngineLoop.Run(14, 1f);
 			Assert.True(remapper.ListeningInput);
 			Assert.False(GameInput.GetButton("Action"));
-			EngineLoop.Run(2, 1f);
+			EngineLoop.Run(3, 1f);
 			Assert.False(remapper.ListeningInput || Get<GameObject>(remapper, "InputListener").activeSelf);
 			Assert.True(GameInput.GetButton("Action"));
 			InputMapper.Options options = Get<InputMapper>(remapper, "_inputMapper").options;

@@ -19,14 +19,6 @@ namespace Melnelin.Tests
 
 		private static Rewired.Player In => Rewired.ReInput.players.GetPlayer(0);
 
-		private static void Press(string action)
-		{
-			In.SetButton(action, true);
-			Frames();
-			In.SetButton(action, false);
-			Frames();
-		}
-
 		private static void Click(GameObject go)
 		{
 			var module = (RewiredStandaloneInputModule)GameInput.Instance.eventSystem.currentInputModule;
@@ -37,16 +29,6 @@ namespace Melnelin.Tests
 		}
 
 		private static void Point(float x, float y) => GameInput.Instance.PlayerMouse.screenPosition = new Vector2(x, y);
-
-		private static void Knots(params string[] knots)
-		{
-			foreach (string k in knots)
-				Story($"=== {k} ===\n>>> SET ran_{k}\n-> END", k);
-		}
-
-		private static bool Ran(string knot) => Game.State.HasToken("ran_" + knot);
-
-		private static bool Played(string sound) => RuntimeManager.Played.Exists(x => x.Path == "event:/" + sound);
 
 		private static string Status => Game.State.log[0].Text;
 

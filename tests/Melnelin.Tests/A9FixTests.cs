@@ -67,30 +67,13 @@ namespace Melnelin.Tests
 
 		private static string Saved(Fixable f) => Game.State.rooms.Values.Select(r => r.GetToken(Game.State.GetItemID(f))).First(t => t != null);
 
-		/// <summary>Knots that each leave a token when they run.</summary>
-		private static void Knots(params string[] knots)
-		{
-			foreach (string k in knots)
-				Story($"=== {k} ===\n>>> SET ran_{k}\n-> END\n", k);
-		}
-
-		private static bool Ran(string knot) => Game.State.HasToken("ran_" + knot);
-
-		private static void Button(string action)
-		{
-			Rewired.ReInput.players.GetPlayer(0).SetButton(action, true);
-			Frames();
-			Rewired.ReInput.players.GetPlayer(0).SetButton(action, false);
-			Frames();
-		}
-
 		/// <summary>Points the cursor at the bit and clicks.</summary>
 		private static void Click(string path)
 		{
 			var module = (RewiredStandaloneInputModule)GameInput.Instance.eventSystem.currentInputModule;
 			module.m_PlayerPointerData[0] = new[] { new Dictionary<int, PlayerPointerEventData> { [-1] = new PlayerPointerEventData { pointerEnter = Bit(path).gameObject } } };
 			Frames();
-			Button(GameInput.CursorClick);
+			Press(GameInput.CursorClick);
 			module.m_PlayerPointerData.Clear();
 		}
 
@@ -324,11 +307,11 @@ namespace Melnelin.Tests
 			Knots("kettle_help_fixed");
 			Game.State.SetToken("orderHelp");
 			Fixable f = Open("kettle");
-			Button(GameInput.Repair);
+			Press(GameInput.Repair);
 			Assert.Equal("music/order", Game.State.CutsceneMusic);
 			Assert.True(Game.UI.Message.Visible);
 			Frames(30);
-			Button("Action");
+			Press("Action");
 			Frames(120);
 			Assert.Equal(Fixable.FixableState.Online, f.State);
 			Assert.True(Ran("kettle_help_fixed"));
@@ -346,7 +329,7 @@ namespace Melnelin.Tests
 			Assert.Equal("lit", State("left/power(Clone)/lamp"));
 			Click(Fuse);
 			Click("right/casing(Clone)/screw");
-			Button("Cancel");
+			Press("Cancel");
 			Click("right/casing(Clone)/socketB/fuse(Clone)/cover");
 			Assert.Equal("up", State("right/casing(Clone)/socketA/gauge(Clone)/needle"));
 			Hold("tape");
@@ -354,7 +337,7 @@ namespace Melnelin.Tests
 			Assert.Equal("green", State("right/casing(Clone)/status"));
 			Assert.Equal("ringing", State("right/casing(Clone)/alarm"));
 			Assert.Equal(1, Fix.PartsContainer.GetBrokenCount(true));
-			Button("Cancel");
+			Press("Cancel");
 			Click("right/casing(Clone)/alarm");
 			Frames(20);
 			Assert.Equal(Fixable.FixableState.Online, Fix.Fixable.State);
@@ -370,7 +353,7 @@ namespace Melnelin.Tests
 			Click("left/power(Clone)/toolbox");
 			Assert.Equal("empty_", State("left/power(Clone)/toolbox"));
 			Assert.Equal("screwdriver", Fix.HoldingItem.id);
-			Button("Cancel");
+			Press("Cancel");
 			Hold("wrench");
 			Click("left/power(Clone)/screw");
 			Assert.Equal("loose_", State("left/power(Clone)/screw"));
@@ -444,7 +427,7 @@ namespace Melnelin.Tests
 		private static void Choose(int option)
 		{
 			Game.UI.Message.OptionsPanel.GetComponentsInChildren<UnityEngine.EventSystems.EventTrigger>()[option].Execute(UnityEngine.EventSystems.EventTriggerType.PointerEnter, null);
-			Button("Action");
+			Press("Action");
 			Frames(30);
 		}
 
@@ -495,7 +478,7 @@ namespace Melnelin.Tests
 			Assert.Contains(jobs[3].GetComponentInParent<Location>().DisplayName, Options()[0]);
 			Assert.Equal(5, Options().Count);
 			jobs.ForEach(j => j.SetInstaFixed());
-			Button("Cancel");
+			Press("Cancel");
 			board.Interact();
 			Frames(2);
 			Assert.True(Ran("noticeboard_no_jobs"));
@@ -511,8 +494,8 @@ namespace Melnelin.Tests
 			Frames(30);
 			Assert.Equal(1, Game.State.DailyFixCount);
 			Assert.True(Game.UI.Message.Visible);
-			Button("Action");
-			Button("Action");
+			Press("Action");
+			Press("Action");
 			Frames(30);
 			Assert.Equal(new[] { "<color=#ff9900ff>Meal ticket</color>" }, Options());
 			Choose(0);

@@ -25,6 +25,27 @@ namespace Melnelin.Tests
 			return sequence;
 		}
 
+		/// <summary>Adds a knot for each name that only leaves the token ran_&lt;name&gt; when it runs.</summary>
+		protected static void Knots(params string[] knots)
+		{
+			foreach (string k in knots)
+				Story($"=== {k} ===\n>>> SET ran_{k}\n-> END\n", k);
+		}
+
+		protected static bool Ran(string knot) => Game.State.HasToken("ran_" + knot);
+
+		protected static bool Played(string path) => FMODUnity.RuntimeManager.Played.Exists(e => e.Path == "event:/" + path);
+
+		/// <summary>Holds the input action down for a frame, then lets it go for a frame.</summary>
+		protected static void Press(string action = GameInput.Action)
+		{
+			Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
+			input.SetButton(action, true);
+			Frames();
+			input.SetButton(action, false);
+			Frames();
+		}
+
 		/// <summary>Replaces the game's item table with (id, tags, drop tier) rows, each with a placeholder sprite, and indexes it as the game does at start.</summary>
 		protected static void ItemTable(params (string id, string tags, string tier)[] items)
 		{
