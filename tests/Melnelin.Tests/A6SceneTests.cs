@@ -495,5 +495,58 @@ namespace Melnelin.Tests
 			Frames();
 			Assert.False(flagged.gameObject.activeSelf);
 		}
+
+		private static Tunnel MakeTunnel(string name, float x, float y)
+		{
+			var go = new GameObject(name);
+			go.SetActive(false);
+			go.transform.SetParent(Game.CurrentRoom.transform);
+			go.transform.position = new Vector3(x, y, 0f);
+			go.AddComponent<BoxCollider2D>().isTrigger = true;
+			Tunnel tunnel = go.AddComponent<Tunnel>();
+			GameScene.Set(tunnel, "_honkable", go.AddComponent<Honkable>());
+			Wiring.Fill(go);
+			go.SetActive(true);
+			return tunnel;
+		}
+
+		[Fact]
+		public void HonkedTunnelOpensTowardsTheNearestTunnelWithin35DegreesAndCarriesThePlayer()
+		{
+			Enter();
+			Tunnel a = MakeTunnel("A", 0f, 3f), b = MakeTunnel("B", 0f, 10f), c = MakeTunnel("C", 4f, 3f);
+			MakeTunnel("D", 3f, 12f);
+			Story("=== honk ===\n~ set(\"honkNow\", \"A\")", "honk");
+			Frames();
+			Game.Trigger("honk");
+			Frames(2);
+			GameObject way = GameScene.Get<GameObject>(a, "_wayMarker");
+			Assert.True(way.activeSelf);
+			Assert.True(GameScene.Get<Animator>(a, "_animator").GetBool("open"));
+			Assert.Same(b, GameScene.Get<Tunnel>(a, "_targetTunnel"));
+			Game.Player.Teleport(new Vector2(0f, 3f));
+			Frames(2);
+			Assert.Equal(new Vector3(0f, 15f, 0f), Game.Player.transform.position, new Vec3(0.01f));
+			Assert.False(Game.Player.gameObject.activeSelf);
+			Seconds(0.5f);
+			Assert.True(Game.Player.gameObject.activeSelf);
+
+			Game.Player.Teleport(Vector2.zero);
+			Frames();
+			c.GetComponent<Honkable>().Honked();
+			Frames();
+			Assert.True(GameScene.Get<GameObject>(c, "_nowayMarker").activeSelf);
+			Game.Player.Teleport(new Vector2(4f, 3f));
+			Frames(2);
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshProUGUI>(), t => t.text == "fn_tunnel_noexit");
+		}
+
+		private class Vec3 : IEqualityComparer<Vector3>
+		{
+			private readonly float _e;
+			public Vec3(float e) => _e = e;
+			public bool Equals(Vector3 x, Vector3 y) => (x - y).magnitude < _e;
+			public int GetHashCode(Vector3 v) => 0;
+		}
 	}
 }
