@@ -1,7 +1,7 @@
 // The host's part for the save/load menu and the settings screen: the parts of their prefabs that a saved
 // scene holds (a slot's selectable, the cassette prefab, the labels' tooltips), the cassette case data, the
 // tape animation played while a save loads, the default keyboard and mouse maps that the Controls tab
-// lists, and the status toast prefab that tells what was saved.
+// lists, and the status toast template (a hidden child of the status panel) that tells what was saved.
 using Melnelin;
 using Rewired;
 using UnityEngine;
@@ -14,7 +14,8 @@ namespace Example
 		{
 			game.m_Assets.CassetteData = Asset<CassetteDataSO>("CassetteData");
 
-			var toast = new GameObject("NotificationPrefab", typeof(RectTransform), typeof(CanvasGroup)).AsPrefab();
+			GameObject toast = Wiring.Child(game.ui.m_Status.transform, "Notification");
+			toast.AddComponent<CanvasGroup>();
 			Wiring.Child(toast.transform, "Text").AddComponent<TMPro.TextMeshProUGUI>();
 			Wiring.Child(toast.transform, "Icon").AddComponent<UnityEngine.UI.Image>();
 			game.ui.m_Status.NotificationPrefab = toast;
