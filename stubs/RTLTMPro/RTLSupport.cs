@@ -1,5 +1,6 @@
 // Stand-in for RTLTMPro (right-to-left text for TextMesh Pro): a plain builder, and FixRTL reversing the
-// characters of a right-to-left line (no letter shaping).
+// characters of a right-to-left line (no letter shaping) and, unless numbers are preserved, writing its digits
+// as Farsi or Arabic-Indic ones.
 using System.Text;
 
 namespace RTLTMPro
@@ -25,11 +26,16 @@ namespace RTLTMPro
 
 	public static class RTLSupport
 	{
-		/// <summary>Appends the input's characters to the output in reverse order.</summary>
+		/// <summary>Appends the input's characters to the output in reverse order, digits as Farsi or Arabic-Indic ones unless preserved.</summary>
 		public static void FixRTL(string input, FastStringBuilder output, bool farsi = true, bool fixTextTags = true, bool preserveNumbers = false)
 		{
 			for (int i = input.Length - 1; i >= 0; i--)
-				output.Append(input[i]);
+			{
+				char c = input[i];
+				if (!preserveNumbers && c >= '0' && c <= '9')
+					c = (char)((farsi ? '\u06F0' : '\u0660') + (c - '0'));
+				output.Append(c);
+			}
 		}
 	}
 }

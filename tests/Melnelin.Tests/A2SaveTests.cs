@@ -566,6 +566,7 @@ namespace Melnelin.Tests
 			UISettingsItem pronoun = Row(Id.Pronoun), language = Row(Id.Language);
 			pronoun.OnStepClicked(1);
 			language.OnStepClicked(1);
+			language.OnStepClicked(1);
 			Assert.Equal((2, 0), (Value(Id.Pronoun), Value(Id.Language)));
 			Assert.False(pronoun.StepRight.activeSelf);
 			Press(GameInput.TabNext);
