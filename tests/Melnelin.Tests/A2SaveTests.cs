@@ -88,6 +88,17 @@ namespace Melnelin.Tests
 			Assert.Equal("_Eat", S.tasks[3]);
 		}
 
+		// A2.3
+		[Fact]
+		public void LogKeeps40AndSkipsRepeat()
+		{
+			for (int i = 0; i < 45; i++)
+				S.AddLogStatus("s" + i);
+			S.AddLogMessage("Vix", "hi");
+			S.AddLogMessage("Vix", "hi");
+			Assert.Equal((40, "hi", SaveState.LogLineKind.Spoken, "s44", "s6"), (S.log.Count, S.log[0].Text, S.log[0].Kind, S.log[1].Text, S.log[39].Text));
+		}
+
 		private static T Place<T>(string name, Vector3 at, Transform parent = null) where T : Component
 		{
 			var go = new GameObject(name);
@@ -598,17 +609,6 @@ namespace Melnelin.Tests
 			res.OnSubmitPressed();
 			Assert.Equal((0, 1280), (Value(Id.ScreenResolution), Screen.width));
 			Assert.False(res.ApplyPopup.activeSelf);
-		}
-
-		// A2.3
-		[Fact]
-		public void LogKeeps40AndSkipsRepeat()
-		{
-			for (int i = 0; i < 45; i++)
-				S.AddLogStatus("s" + i);
-			S.AddLogMessage("Vix", "hi");
-			S.AddLogMessage("Vix", "hi");
-			Assert.Equal((40, "hi", SaveState.LogLineKind.Spoken, "s44", "s6"), (S.log.Count, S.log[0].Text, S.log[0].Kind, S.log[1].Text, S.log[39].Text));
 		}
 	}
 }
