@@ -10,17 +10,12 @@ namespace Example
 {
 	public static partial class GameScene
 	{
-		/// <summary>The bot parts that Game's data assets and FaceBuilderLibrary hold; the pointer's particles and distance label.</summary>
+		/// <summary>The bot parts that Game's data assets and FaceBuilderLibrary hold.</summary>
 		private static void NpcParts(Game game)
 		{
-			WorldPointer pointer = game.ui.m_Pointer;
-			Wiring.Child(pointer.OriginPosition, "Particles").AddComponent<ParticleSystem>();
-			Wiring.Child(pointer.DistanceLabelPivot, "Distance").AddComponent<TMPro.TextMeshProUGUI>();
 			game.m_IconData.TalkMarkerPrefab = new GameObject("TalkMarker").AsPrefab();
 			game.m_IconData.TalkMarkerBackerPrefab = new GameObject("TalkMarkerBacker").AsPrefab();
 			game.m_FaceBuilderLibrary.Heads = new[] { Sprite.Placeholder("head0"), Sprite.Placeholder("head1"), Sprite.Placeholder("head2") };
-			LanguageData english = Get<LanguageList>(game._TextStrings, "_languages").languages[0];
-			Set(english, "_nickGenerator", Asset<NickGeneratorEnglish>("NickGeneratorEnglish"));
 		}
 
 		/// <summary>A bot as its prefab is made, inactive: set its fields, then place and activate it.</summary>

@@ -1,8 +1,7 @@
 // The host's part for the languages: a second language (Czech), whose tables are laid out key by key in the
 // order of the English ones as the sheet importer does (LanguageData.PushStringTable); the dialogue sheets of
 // TextData, with each language's lines (InitDialogueTables, SetDialogueTable); each language's nick generator,
-// fonts and localised item sprites; the face library's heads that a bot with a generated nick wears; and the
-// settings-driven font size and face of the status toast's text.
+// fonts and localised item sprites; and the settings-driven font size and face of the status toast's text.
 using System.Collections.Generic;
 using System.IO;
 using Melnelin;
@@ -63,7 +62,6 @@ namespace Example
 			english.fontDyslexic = czech.fontDyslexic = dyslexic;
 			czech.fontPixel = Font("PixelLatinExt");
 			czech.localizedItems = new List<Sprite> { Sprite.Placeholder("wrench") };
-			game.m_FaceBuilderLibrary.Heads = new[] { Sprite.Placeholder("head") };
 
 			TMP_Text toast = game.ui.m_Status.NotificationPrefab.GetComponentInChildren<TMP_Text>(true);
 			toast.font = pixel;
