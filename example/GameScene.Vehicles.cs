@@ -4,8 +4,7 @@
 // wired as a scene does; its detector triggers reach 6 units and the ability clips are in its Animation; only a
 // honking one has a honk zone. Decks (floors) carry who stands on them. Docking ports sit on ship and station bodies;
 // zipline stops are linked pairs; a wrecking-ball emitter stands in its junkyard; a satellite station spins. Among the
-// game's assets: the Speeder (a global persistent prefab the beeper calls), the pull profiles, and the item prefab
-// that rewards show when received (unless the host holds one already).
+// game's assets: the Speeder (a global persistent prefab the beeper calls) and the pull profiles.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -20,12 +19,6 @@ namespace Example
 		private static void VehicleAssets(Assets assets)
 		{
 			Wiring.Skip.Add("Drivable.HonkZone");
-			if (assets.ItemBase == null)
-			{
-				assets.ItemBase = new GameObject("ItemBase", typeof(RectTransform), typeof(UnityEngine.UI.Button)).AsPrefab();
-				assets.ItemBase.AddComponent<ItemUI>();
-				Wiring.Fill(assets.ItemBase);
-			}
 			if (assets.DroneData == null)
 				assets.DroneData = ScriptableObject.CreateInstance<DroneDataSO>();
 			assets.PullProfileEase = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
