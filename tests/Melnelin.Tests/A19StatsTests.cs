@@ -15,18 +15,6 @@ namespace Melnelin.Tests
 	/// <summary>A19: Steam stats, analytics, the debug menu and bug reports, run on the engine loop.</summary>
 	public class A19StatsTests : GameTest
 	{
-		public override void Dispose()
-		{
-			SteamManager.Initialized = false;
-			SteamUser.SignedInUser = default;
-			SteamUserStats.Achievements.Clear();
-			SteamUserStats.Stats.Clear();
-			SteamUserStats.StoreCount = 0;
-			UnityEngine.Analytics.Analytics.Sent.Clear();
-			Input.mousePosition = Vector3.zero;
-			base.Dispose();
-		}
-
 		/// <summary>Holds the keys down over one frame.</summary>
 		private static void Keys(params KeyCode[] keys)
 		{

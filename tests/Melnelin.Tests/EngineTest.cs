@@ -47,6 +47,13 @@ namespace Melnelin.Tests
 			UnityEngine.SceneManagement.SceneManager.Load("");
 			Rewired.ReInput.Reset();
 			FMODUnity.RuntimeManager.Reset();
+			SteamManager.Initialized = false;
+			Steamworks.SteamUser.SignedInUser = default;
+			Steamworks.SteamUserStats.Achievements.Clear();
+			Steamworks.SteamUserStats.Stats.Clear();
+			Steamworks.SteamUserStats.StoreCount = 0;
+			UnityEngine.Analytics.Analytics.Sent.Clear();
+			Input.mousePosition = Vector3.zero;
 			DG.Tweening.DOTween.KillAll();
 			Time.timeScale = 1f;
 			EngineLoop.ThrowExceptions = true;
