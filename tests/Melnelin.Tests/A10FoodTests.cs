@@ -17,17 +17,6 @@ namespace Melnelin.Tests
 			Frames();
 		}
 
-		private static void Click(GameObject go)
-		{
-			var module = (RewiredStandaloneInputModule)GameInput.Instance.eventSystem.currentInputModule;
-			module.m_PlayerPointerData[0] = new[] { new Dictionary<int, PlayerPointerEventData> { { -1, new PlayerPointerEventData { pointerEnter = go } } } };
-			Frames();
-			Press("CursorClick");
-			module.m_PlayerPointerData.Clear();
-		}
-
-		private static void Point(float x, float y) => GameInput.Instance.PlayerMouse.screenPosition = new Vector2(x, y);
-
 		private static FoodContainer Dish(string name) => Game.UI.Food.Content.GetComponentsInChildren<FoodContainer>().First(x => x.name == name);
 
 		/// <summary>Drags the held food down off the screen's bottom edge and back.</summary>

@@ -33,16 +33,6 @@ namespace Melnelin.Tests
 			+ string.Concat(l.GetComponent<Landmark>().EncounterPointContainer.Cast<Transform>().Select(p => p.childCount > 0 ? p.GetChild(0).name : "-")))
 			.Concat(Tiles(room).Select(t => t.name + Cacti(t))));
 
-		/// <summary>A level object, inactive until its parts are set (<see cref="On"/>).</summary>
-		private static T Thing<T>(string name, Vector3 position, Transform parent = null) where T : Component
-		{
-			var go = new GameObject(name);
-			go.SetActive(false);
-			go.transform.SetParent(parent ?? Game.CurrentRoom.transform, false);
-			go.transform.position = position;
-			return go.AddComponent<T>();
-		}
-
 		private static T On<T>(T thing) where T : Component
 		{
 			thing.gameObject.SetActive(true);

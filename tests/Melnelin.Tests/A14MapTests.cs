@@ -24,15 +24,6 @@ namespace Melnelin.Tests
 
 		private static int Tile(Room room, float x, float y) => Mathf.FloorToInt(x * 12 / 500) + Mathf.FloorToInt(y * 12 / 500) * room.Map.width;
 
-		private static T Thing<T>(string name, Vector3 position, Transform parent = null) where T : Component
-		{
-			var go = new GameObject(name);
-			go.SetActive(false);
-			go.transform.SetParent(parent ?? Game.CurrentRoom.transform, false);
-			go.transform.position = position;
-			return go.AddComponent<T>();
-		}
-
 		private static UIMap Map => Game.UI.Menu.Map;
 
 		private static UIMinimap Minimap => Game.UI.GetComponentInChildren<UIMinimap>();

@@ -40,16 +40,6 @@ namespace Melnelin.Tests
 			Frames(frames);
 		}
 
-		private static string Log(Action action)
-		{
-			TextWriter o = Console.Out, e = Console.Error, w = new StringWriter();
-			Console.SetOut(w);
-			Console.SetError(w);
-			try { action(); }
-			finally { Console.SetOut(o); Console.SetError(e); }
-			return w.ToString();
-		}
-
 		private static string LastStatus => S.log[0].Text;
 
 		private static string SavePath(string file) => Path.Combine(Game.SavePath, file);

@@ -28,17 +28,6 @@ namespace Melnelin.Tests
 			Frames(5);
 		}
 
-		private static string Log(Action run)
-		{
-			TextWriter o = Console.Out, e = Console.Error;
-			var w = new StringWriter();
-			Console.SetOut(w);
-			Console.SetError(w);
-			try { run(); }
-			finally { Console.SetOut(o); Console.SetError(e); }
-			return w.ToString();
-		}
-
 		private static T Get<T>(object target, string field) => Example.GameScene.Get<T>(target, field);
 
 		private static TextAsset Ink(string name, string text) => new TextAsset(text) { name = name };

@@ -17,16 +17,6 @@ namespace Melnelin.Tests
 
 		private static string LastStatus => Game.State.log[0].Text;
 
-		private static string Log(Action action)
-		{
-			TextWriter o = Console.Out, e = Console.Error, w = new StringWriter();
-			Console.SetOut(w);
-			Console.SetError(w);
-			try { action(); }
-			finally { Console.SetOut(o); Console.SetError(e); }
-			return w.ToString();
-		}
-
 		private static void Czech() => Game.Text.SetCurrentLanguage(Language.Czech);
 
 		// A4.1

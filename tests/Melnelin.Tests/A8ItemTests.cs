@@ -19,17 +19,6 @@ namespace Melnelin.Tests
 
 		private static Rewired.Player In => Rewired.ReInput.players.GetPlayer(0);
 
-		private static void Click(GameObject go)
-		{
-			var module = (RewiredStandaloneInputModule)GameInput.Instance.eventSystem.currentInputModule;
-			module.m_PlayerPointerData[0] = new[] { new Dictionary<int, PlayerPointerEventData> { { -1, new PlayerPointerEventData { pointerEnter = go } } } };
-			Frames();
-			Press("CursorClick");
-			module.m_PlayerPointerData.Clear();
-		}
-
-		private static void Point(float x, float y) => GameInput.Instance.PlayerMouse.screenPosition = new Vector2(x, y);
-
 		private static string Status => Game.State.log[0].Text;
 
 		private static UIInventory Inv => Game.UI.Inventory;

@@ -68,14 +68,7 @@ namespace Melnelin.Tests
 		private static string Saved(Fixable f) => Game.State.rooms.Values.Select(r => r.GetToken(Game.State.GetItemID(f))).First(t => t != null);
 
 		/// <summary>Points the cursor at the bit and clicks.</summary>
-		private static void Click(string path)
-		{
-			var module = (RewiredStandaloneInputModule)GameInput.Instance.eventSystem.currentInputModule;
-			module.m_PlayerPointerData[0] = new[] { new Dictionary<int, PlayerPointerEventData> { [-1] = new PlayerPointerEventData { pointerEnter = Bit(path).gameObject } } };
-			Frames();
-			Press(GameInput.CursorClick);
-			module.m_PlayerPointerData.Clear();
-		}
+		private static void Click(string path) => Click(Bit(path).gameObject);
 
 		private static void Hold(string item)
 		{

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Rewired.Integration.UnityUI;
 using UnityEngine;
 
 namespace Melnelin.Tests
@@ -44,6 +45,39 @@ namespace Melnelin.Tests
 			Frames();
 			input.SetButton(action, false);
 			Frames();
+		}
+
+		/// <summary>What the game logs (Debug.Log writes to the console) while <paramref name="action"/> runs.</summary>
+		protected static string Log(Action action)
+		{
+			TextWriter o = Console.Out, e = Console.Error, w = new StringWriter();
+			Console.SetOut(w);
+			Console.SetError(w);
+			try { action(); }
+			finally { Console.SetOut(o); Console.SetError(e); }
+			return w.ToString();
+		}
+
+		/// <summary>Points the mouse at <paramref name="go"/> through the UI input module and clicks.</summary>
+		protected static void Click(GameObject go)
+		{
+			var module = (RewiredStandaloneInputModule)GameInput.Instance.eventSystem.currentInputModule;
+			module.m_PlayerPointerData[0] = new[] { new Dictionary<int, PlayerPointerEventData> { { -1, new PlayerPointerEventData { pointerEnter = go } } } };
+			Frames();
+			Press(GameInput.CursorClick);
+			module.m_PlayerPointerData.Clear();
+		}
+
+		protected static void Point(float x, float y) => GameInput.Instance.PlayerMouse.screenPosition = new Vector2(x, y);
+
+		/// <summary>A level object in the current room (or under <paramref name="parent"/>), inactive until the test has set its parts.</summary>
+		protected static T Thing<T>(string name, Vector3 position, Transform parent = null) where T : Component
+		{
+			var go = new GameObject(name);
+			go.SetActive(false);
+			go.transform.SetParent(parent ?? Game.CurrentRoom.transform, false);
+			go.transform.position = position;
+			return go.AddComponent<T>();
 		}
 
 		/// <summary>Replaces the game's item table with (id, tags, drop tier) rows, each with a placeholder sprite, and indexes it as the game does at start.</summary>
