@@ -30,5 +30,7 @@ namespace UnityEngine
 
 		public string text => Encoding.UTF8.GetString(m_Bytes);
 		public byte[] bytes => m_Bytes;
+
+		public override string ToString() => text;
 	}
 }

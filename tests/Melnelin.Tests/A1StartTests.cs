@@ -20,6 +20,7 @@ namespace Melnelin.Tests
 			Assert.Equal(2, Game.Settings.GetSettingInt(Settings.Id.Pronoun));
 			Assert.True(Directory.Exists(Path.Combine(DataPath, "Vix")));
 			Assert.Equal("3", Game.State.SaveVersion);
+			Assert.Equal(("0.1.0", "0.1.0"), (Game.State.Version, CrashReportHandler.Metadata["build_version"]));
 		}
 
 		[Fact]
