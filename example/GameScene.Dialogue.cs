@@ -1,8 +1,12 @@
 // The host's part for the dialogue box and the HUD panels: the parts their prefabs hold in the editor. A
 // typewriter sits on the text field it writes into; the legacy animations hold their clips, the screen
-// transition's clip calling its event listener at its middle and end. The data assets get the machine portrait.
+// transition's clip calling its event listener at its middle and end. The data assets get the machine portrait
+// and the face collections of src/Assets/Data/Faces.json: placeholder sprites by name, face prefabs (an image) by tag.
+using System.Collections.Generic;
+using System.IO;
 using Febucci.UI;
 using Melnelin;
+using Newtonsoft.Json;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -28,10 +32,37 @@ namespace Example
 				Clip(animation, name);
 		}
 
+		private class FaceSet
+		{
+			public string name;
+			public List<string> Sprites, Prefabs;
+			public TextType.CharacterAudio Audio;
+		}
+
+		private static List<Faces> FaceCollections()
+		{
+			var sets = JsonConvert.DeserializeObject<Dictionary<string, List<FaceSet>>>(File.ReadAllText(Path.Combine(DataFolder, "Faces.json")))["Faces"];
+			return sets.ConvertAll(set =>
+			{
+				Faces faces = ScriptableObject.CreateInstance<Faces>();
+				faces.name = set.name;
+				faces.Sprites = set.Sprites.ConvertAll(x => Sprite.Placeholder(x));
+				faces.Prefabs = set.Prefabs.ConvertAll(tag =>
+				{
+					var face = new GameObject(tag, typeof(RectTransform)).AsPrefab();
+					face.AddComponent<UnityEngine.UI.Image>().sprite = Sprite.Placeholder(set.name + "_" + tag);
+					return face;
+				});
+				faces.Audio = set.Audio;
+				return faces;
+			});
+		}
+
 		private static void Dialogue(GameObject root)
 		{
 			Game game = root.GetComponent<Game>();
 			game.m_IconData.Machine = Sprite.Placeholder("Machine");
+			game.m_IconData.Faces = FaceCollections();
 			foreach (TextType text in root.GetComponentsInChildren<TextType>(true))
 				Set(text, "_textAnimatorPlayer", Part<TextAnimatorPlayer>(text.m_TMTextField.gameObject));
 			foreach (UIMessage message in root.GetComponentsInChildren<UIMessage>(true))

@@ -1,5 +1,5 @@
 // The host's part for the NPCs: what the scene and its data assets hold for the bots (the talk markers, the
-// bot heads, the English nick generator; the world pointer's particles and label) and the level objects that
+// bot heads and the procedural face's parts, the English nick generator; the world pointer's particles and label) and the level objects that
 // place them: a bot as its prefab is made (body, screen and head sprites, the hands-and-feet animator, a
 // shadow), a location, an outdoor room's grid.
 using System.Collections.Generic;
@@ -15,7 +15,11 @@ namespace Example
 		{
 			game.m_IconData.TalkMarkerPrefab = new GameObject("TalkMarker").AsPrefab();
 			game.m_IconData.TalkMarkerBackerPrefab = new GameObject("TalkMarkerBacker").AsPrefab();
-			game.m_FaceBuilderLibrary.Heads = new[] { Sprite.Placeholder("head0"), Sprite.Placeholder("head1"), Sprite.Placeholder("head2") };
+			FaceBuilderLibrary faces = game.m_FaceBuilderLibrary;
+			Sprite[] Parts(string name) => new[] { Sprite.Placeholder(name + "0"), Sprite.Placeholder(name + "1"), Sprite.Placeholder(name + "2") };
+			faces.Heads = Parts("head");
+			(faces.m_BodyM, faces.m_BodyF, faces.m_HairM, faces.m_HairF) = (Parts("bodyM"), Parts("bodyF"), Parts("hairM"), Parts("hairF"));
+			(faces.m_FaceM, faces.m_FaceF, faces.m_HatM, faces.m_HatF) = (Parts("faceM"), Parts("faceF"), Parts("hatM"), Parts("hatF"));
 		}
 
 		/// <summary>A bot as its prefab is made, inactive: set its fields, then place and activate it.</summary>

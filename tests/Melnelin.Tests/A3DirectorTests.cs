@@ -388,63 +388,51 @@ namespace Melnelin.Tests
 		public void TheTypewriterFollowsTheSpeedSettingWithLetterSoundsInTheSpeakersVoice()
 		{
 			Frames(1);
-			Game.IconData.Faces.Add(Faces("Bo", "Bo"));
 			Game.Settings.SetSettingInt(Settings.Id.TextSpeed, 0);
-			Box.Show("Bo: Hello");
+			Box.Show("Tin: Hello");
 			Frames(10);
 			Assert.InRange(Box.TextType.m_TMTextField.maxVisibleCharacters, 1, 2);
 			Assert.False(Box.TextType.shownFullText());
 			Assert.Contains(FMODUnity.RuntimeManager.Played, p => p.Path == "event:/ui/letterSound" && p.Parameters.GetValueOrDefault("CharacterPitch") == 0.7f);
 			Game.Settings.SetSettingInt(Settings.Id.TextSpeed, 4);
-			Box.Show("Bo: Hello");
+			Box.Show("Tin: Hello");
 			Frames(3);
 			Assert.True(Box.TextType.shownFullText());
-		}
-
-		private static Faces Faces(string name, params string[] sprites)
-		{
-			Faces faces = ScriptableObject.CreateInstance<Faces>();
-			faces.name = name;
-			faces.Sprites = sprites.Select(s => Sprite.Placeholder(s)).ToList();
-			faces.Prefabs = new List<GameObject>();
-			faces.Audio = new TextType.CharacterAudio { Pitch = 0.7f, Quack = 0.2f };
-			return faces;
 		}
 
 		[Fact]
 		public void PortraitIsTheFacePrefabElseTheSpriteElseAProceduralFace()
 		{
 			Frames(1);
-			Faces bo = Faces("Bo", "Bo_normal");
-			bo.Prefabs.Add(new GameObject("happy").AsPrefab());
-			Game.IconData.Faces.Add(bo);
 			FaceBuilder face = Box.TextType.CharacterFace;
 			Transform layers = Get<UnityEngine.UI.Image>(face, "m_LayerTemplate").transform.parent;
 			UnityEngine.UI.Image[] Shown() => layers.GetComponentsInChildren<UnityEngine.UI.Image>().Where(i => i.transform.parent == layers).ToArray();
-			Box.Show("Bo: Hi", tags: new List<string> { "happy" });
+			Game.State.SetToken("dataTin");
+			Box.Show("Tin: Hi");
 			Assert.False(face.LayerContainer.activeSelf);
-			Assert.NotNull(face.LayerContainer.transform.parent.Find("happy(Clone)"));
-			Box.Show("Tin: Hi", tags: new List<string> { "face(Bo)" });
+			Assert.NotNull(face.LayerContainer.transform.parent.Find("data(Clone)"));
+			Game.State.RemoveToken("dataTin");
+			Box.Show("Rex: Hi", tags: new List<string> { "face(Tin)" });
 			Assert.True(face.LayerContainer.activeSelf);
-			Assert.Equal("Bo_normal", Assert.Single(Shown()).sprite.name);
+			Assert.Equal("Tin_normal", Assert.Single(Shown()).sprite.name);
 			Box.Show("Rex: Hi");
 			Bot.Config rex = Game.FaceBuilderLibrary.getFace("Rex");
-			Assert.Equal(rex.faceLayers[0].color, Shown()[0].color);
+			Assert.Equal(rex.faceLayers.Select(l => (l.sprite, l.color)), Shown().Select(i => (i.sprite, i.color)));
+			Assert.Equal(6, Shown().Length);
 			Assert.Equal(rex.faceColor, Game.FaceBuilderLibrary.getFace("Rex").faceColor);
 			Assert.NotEqual(rex.faceColor, Game.FaceBuilderLibrary.getFace("Max").faceColor);
 		}
 
 		[Theory]
-		[InlineData("Bo", "happy", "happy")]
-		[InlineData("Bo", "sad", "Bo_sad")]
-		[InlineData("Bo", "angry", "Bo_normal")]
-		[InlineData("Zed", "happy", "Zed_normal")]
-		[InlineData("Kim", "happy", "Kim")]
+		[InlineData("Tin", "happy", "happy")]
+		[InlineData("Tin", "sad", "Tin_sad")]
+		[InlineData("Tin", "angry", "Tin_normal")]
+		[InlineData("Trader", "happy", "Trader_happy")]
+		[InlineData("Trader", "angry", "Trader_normal")]
+		[InlineData("Oracle", "happy", "Oracle")]
 		[InlineData("Nobody", "fixable", "Machine")]
 		public void FaceLookupGoesFromTheTaggedFaceToTheName(string name, string tag, string sprite)
 		{
-			Game.IconData.Faces.Add(Faces("Bo", "Bo_normal", "Bo_sad", "happy", "normal", "Bo"));
-			Game.IconData.Faces.Add(Faces("Others", "Zed", "Kim", "Zed_normal", "Kim_normal_x"));
 			Assert.Equal(sprite, Game.IconData.GetSimpleSprite(name, out _, new List<string> { tag }).name);
 		}
 
@@ -511,10 +499,13 @@ namespace Melnelin.Tests
 		{
 			Frames(1);
 			UIStatus status = Game.UI.Status;
-			status.StatusWarningColor = Color.red;
-			status.Show("Low _INPUT_Map_", UIStatus.StatusType.Warning);
+			Story("=== go\n~ set(\"status\", \"SUCCESS_Done\")\n~ set(\"status\", \"WARNING_Low _INPUT_Map_\")\n");
+			Game.Trigger("go");
+			Frames(1);
 			var toast = status.transform.GetChild(0).GetComponentInChildren<TMPro.TextMeshProUGUI>();
-			Assert.Equal(("Low <color=#f7c50f>Map</color>", Color.red), (toast.text, toast.color));
+			Assert.Equal(("Low <color=#f7c50f>Map</color>", status.StatusWarningColor), (toast.text, toast.color));
+			Assert.Equal(status.StatusSuccessColor, status.transform.GetChild(1).GetComponentInChildren<TMPro.TextMeshProUGUI>().color);
+			Assert.Equal(3, new[] { Color.white, status.StatusSuccessColor, status.StatusWarningColor }.Distinct().Count());
 			Assert.Equal(toast.text, Game.State.log[0].Text);
 			Assert.Contains(FMODUnity.RuntimeManager.Played, p => p.Path == "event:/ui/status_warning");
 			Frames(1);
