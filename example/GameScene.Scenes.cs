@@ -1,7 +1,7 @@
 // The host's part for scene loads, sleep, dream tapes and camps. Scene loads come back here through the
 // SceneManager hook (the build's scenes: Splash, MainMenu, Loading): the Loading scene holds the Loading script
 // alone (it runs while Game.Instance is cleared); Splash holds the logo title; MainMenu is the game's scene with the menu, loaded alone or over
-// the splash; PlanetMap is a room scene with the planet map (GameScene.Ship.cs); any other scene loaded alone is a room scene (other additive scenes are not built here), built as the first one with, beside its first room, a Hall with two portals.
+// the splash; PlanetMap is a room scene with the planet map (GameScene.Ship.cs); Credits one with the credits roll; any other scene loaded alone is a room scene (other additive scenes are not built here), built as the first one with, beside its first room, a Hall with two portals.
 // The prefabs and data that these jobs instantiate (camp, tape animation, camp encounters, glow particles, the
 // tape scenes, the first story point's quest and a tape's story) and the level objects they run on (a bed, a room's daylight) are built here as the scene holds them.
 using System.Collections.Generic;
@@ -40,6 +40,8 @@ namespace Example
 				Splash();
 			else if (name == Loading.Map)
 				MapScene(Build());
+			else if (name == Loading.Credits)
+				CreditsScene(Build());
 			else
 				Build();
 		}
@@ -68,6 +70,19 @@ namespace Example
 			Wiring.Fill(go);
 			Templates(go);
 			menu.StartClickedAnimation.AddClip(new AnimationClip { name = "start" }, "start");
+			go.SetActive(true);
+		}
+
+		/// <summary>The Credits scene: a room scene with the credits roll over its UI, rolling the credits text src/Assets/Data/Credits.txt.</summary>
+		private static void CreditsScene(Game game)
+		{
+			GameObject go = Wiring.Child(game.ui.transform, Loading.Credits);
+			go.SetActive(false);
+			Credits credits = go.AddComponent<Credits>();
+			var container = (RectTransform)Wiring.Child(go.transform, "Container").transform;
+			Set(credits, "CreditsContainer", container);
+			Set(credits, "CreditRoll", Wiring.Child(container, "Roll").AddComponent<TextMeshProUGUI>());
+			Set(credits, "CreditsData", new TextAsset(System.IO.File.ReadAllText(System.IO.Path.Combine(DataFolder, "Credits.txt"))) { name = "Credits" });
 			go.SetActive(true);
 		}
 
@@ -143,12 +158,13 @@ namespace Example
 			return floor;
 		}
 
-		/// <summary>The camp: a bedroll and two encounter points.</summary>
+		/// <summary>The camp: a bedroll that the player reaches and two encounter points.</summary>
 		private static GameObject CampPrefab()
 		{
 			var go = new GameObject("Camp").AsPrefab();
 			Camp camp = go.AddComponent<Camp>();
 			camp.Bedroll = Wiring.Child(go.transform, "Bedroll").AddComponent<Bed>();
+			camp.Bedroll.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
 			camp.EncounterPoints = new List<Transform> { Wiring.Child(go.transform, "Point1").transform, Wiring.Child(go.transform, "Point2").transform };
 			Wiring.Fill(go);
 			camp.Bedroll.PlayerSleepingSprite.SetActive(false);

@@ -342,7 +342,8 @@ namespace Melnelin.Tests
 			Assert.True(Game.State.HasToken("camping"));
 			Assert.True(Ran("camp_start"));
 			Assert.Same(camp, Game.Player.CurrentCamp);
-			camp.Bedroll.Interact();
+			Press("Action");
+			Seconds(1f);
 			Assert.Equal("fn_camp_sleep_evening,fn_camp_packup,fn_camp_nevermind", OptionTexts);
 			Pick("fn_camp_sleep_evening");
 			Seconds(10.5f);

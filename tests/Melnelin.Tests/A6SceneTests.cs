@@ -352,17 +352,16 @@ namespace Melnelin.Tests
 		[Fact]
 		public void CreditsRollThenGoToTheMenuOnce()
 		{
-			Enter();
-			var credits = new GameObject("Credits", typeof(RectTransform)).AddComponent<Credits>();
-			GameScene.Set(credits, "CreditsData", new TextAsset("Made by"));
-			Wiring.Fill(credits.gameObject);
+			Enter(Loading.Credits);
+			Credits credits = UnityEngine.Object.FindObjectOfType<Credits>();
+			Assert.StartsWith("MELNELIN\n", GameScene.Get<TMPro.TMP_Text>(credits, "CreditRoll").text);
 			Game.State.SetToken("_roll");
 			Frames();
 			RectTransform container = GameScene.Get<RectTransform>(credits, "CreditsContainer");
 			Seconds(1f);
 			Assert.Equal(46.5f, container.anchoredPosition.y, 1);
 			Press("Cancel");
-			Assert.Equal("Start", Scene);
+			Assert.Equal(Loading.Credits, Scene);
 			Seconds(1.5f);
 			Press("Cancel");
 			Press("Cancel");
