@@ -1,7 +1,7 @@
 // The host's part: what a saved Unity scene gives each script, its serialized references. Wiring.Fill gives
 // every null reference that a game script serializes an object: a child object holding the referenced
 // component (a plain child for a GameObject or Transform), a prefab asset for a field named ...Prefab or held
-// by a data asset, a blank placeholder for art, a new data asset. A panel's Content and the fields in Hidden start
+// by a data asset, a blank placeholder for art, the colour palette (src/Assets/Data/ColorPalette.json), a new data asset. A panel's Content and the fields in Hidden start
 // hidden. In the world (objects without a RectTransform) references to game scripts other than templates and
 // prefabs stay null, as do story assets and the fields in Skip: the scene leaves them to be set, and the scripts
 // test them for null to choose what they do.
@@ -82,6 +82,8 @@ namespace Example
 				return new AnimationClip { name = name };
 			if (type == typeof(Mesh))
 				return new Mesh { name = name };
+			if (type == typeof(ColorPaletteSO))
+				return GameScene.Asset<ColorPaletteSO>("ColorPalette");
 			if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
 			{
 				ScriptableObject asset = ScriptableObject.CreateInstance(type);

@@ -161,16 +161,14 @@ namespace Melnelin.Tests
 		[Fact]
 		public void ColoredElementTakesItsPaletteColourUnlessTheIdIsUnknown()
 		{
-			var palette = ScriptableObject.CreateInstance<ColorPaletteSO>();
-			palette.Colors = new List<NamedColor> { new NamedColor { Id = 3, Color = new Color(1f, 0f, 0f, 1f) } };
 			var image = Make<UnityEngine.UI.Image>();
 			image.color = new Color(1f, 1f, 1f, 0.5f);
 			var element = image.gameObject.AddComponent<ColoredElement>();
-			element.Palette = palette;
-			element.Color = 3;
+			element.Color = 1;
 			element.KeepAlpha = true;
+			Example.Wiring.Fill(image.gameObject);
 			EngineLoop.Frame(0.05f);
-			Assert.Equal(new Color(1f, 0f, 0f, 0.5f), image.color);
+			Assert.Equal(new Color(1f, 0.6f, 0f, 0.5f), image.color);
 			image.color = Color.blue;
 			element.Color = 7;
 			element.OnColorUpdated();
