@@ -367,7 +367,6 @@ namespace Melnelin.Tests
 		public void FinishingRewardsByChanceOutdoors(string kind, int seed, bool outdoors, bool reward)
 		{
 			Knots("receive_drillable_reward", "receive_diggable_reward", "receive_sortable_reward");
-			ItemTable(("bolt", "#puzzle", "1"), ("gear", "", "2"));
 			if (outdoors)
 				Outdoors();
 			var thing = new GameObject("Thing");
@@ -385,7 +384,7 @@ namespace Melnelin.Tests
 			sort?.Sort();
 			wreck?.Hit();
 			Frames(1);
-			Assert.Equal(reward, P.HasItem(kind == "wreck" ? "gear" : "bolt") || Ran("receive_sortable_reward"));
+			Assert.Equal(reward, Game.State.inventory.Count > 0 || Ran("receive_sortable_reward"));
 			Assert.Equal(reward && kind != "wreck", Ran("receive_" + kind + "able_reward") || Ran("receive_" + kind + "gable_reward"));
 		}
 

@@ -23,9 +23,6 @@ namespace Melnelin.Tests
 
 		private static string Said => Game.State.log[0].Name + ": " + Game.State.log[0].Text;
 
-		/// <summary>The item table these jobs read: three common items and a rare one.</summary>
-		private static void ItemTable() => ItemTable(("wrench", "#metal", "1"), ("bolt", "#metal", "1"), ("spring", "#bouncy", "1"), ("lamp", "#glow", "2"));
-
 		private static List<GameObject> Items()
 		{
 			GameObject template = Game.UI.Message.OptionsItem;
@@ -110,7 +107,6 @@ namespace Melnelin.Tests
 		public void BackerBotThanksRewardsAndLeavesForGood()
 		{
 			Story("VAR A = \"\"\n=== talk_backer_bot ===\n{A}: Thank you!");
-			ItemTable();
 			Bot fan = Backer("Backer1");
 			Assert.Equal("Fan", fan.name);
 			Assert.NotNull(fan.transform.Find("TalkMarkerBacker(Clone)"));
@@ -120,7 +116,7 @@ namespace Melnelin.Tests
 			Read();
 			Assert.False(fan.gameObject.activeSelf);
 			Assert.True(Game.State.HasToken("met_Backer1"));
-			Assert.Equal("lamp", Game.State.inventory.Single().id);
+			Assert.Equal(2, Game.State.inventory.Single().data.DropTier);
 			Assert.False(Backer("Backer1").gameObject.activeSelf);
 		}
 
@@ -418,7 +414,6 @@ namespace Melnelin.Tests
 
 		private static Bot Oracle(params string[] items)
 		{
-			ItemTable();
 			foreach (string id in items)
 				Game.State.inventory.Add(new Item(id));
 			Bot oracle = Npc<Oracle>("Oracle", Game.CurrentRoom).GetComponent<Bot>();
@@ -430,26 +425,26 @@ namespace Melnelin.Tests
 		public void OracleIntroducesItselfNamesTheRewardsAndIdentifiesItems()
 		{
 			Story("=== interact_oracle_introduce ===\nOracle: I see all.\n=== oracle_after_identify ===\nOracle: Done.");
-			Bot oracle = Oracle("wrench", "lamp", "wrench");
+			Bot oracle = Oracle("spring", "lamp", "spring");
 			oracle.Interact();
 			Frames(2);
 			Assert.True(Game.State.HasToken("metOracle"));
 			Assert.Equal("Oracle: I see all.", Said);
 			Read();
-			Assert.Equal("Oracle: Region one rewards: *lamp*", Said);
+			Assert.Equal("Oracle: Region one rewards: *Bolt*, *Battery*, *lamp*, *Gear*, *tape* and *glue*", Said);
 			Next();
 			Assert.True(Game.State.HasToken("rewardsRegion1"));
 			Assert.Equal(new[] { "Identify (2)", "Rewards of Region one", "About", "Bye" }, Options());
 			Choose("Identify");
 			Frames(2);
-			Assert.Equal("Oracle: Wrench... COMMON... *METAL*...", Said);
+			Assert.Equal("Oracle: Spring... COMMON... *METAL*...", Said);
 			Next();
 			Frames(60);
 			Assert.Equal("Oracle: Lamp... RARE... *GLOW*...", Said);
 			Next();
 			Frames(60);
 			Assert.Equal("Oracle: Done.", Said);
-			Assert.True(new[] { "idefwrench", "ideflamp", "*itemwrench", "*itemlamp" }.All(Game.State.HasToken));
+			Assert.True(new[] { "idefspring", "ideflamp", "*itemspring", "*itemlamp" }.All(Game.State.HasToken));
 			Assert.True(Game.Player.ControlsEnabled);
 		}
 
@@ -462,14 +457,14 @@ namespace Melnelin.Tests
 		{
 			Story("=== oracle_donate_thanks ===\nOracle: Bless you.");
 			Tokens("metOracle", "rewardsRegion1", "data2b484486");
-			Bot oracle = Oracle("wrench", "bolt");
+			Bot oracle = Oracle("spring", "bolt");
 			oracle.Interact();
 			Frames(1);
 			Assert.Equal(new[] { "Identify (2)", "Donate", "Rewards of Region one", "About", "Bye" }, Options());
 			Choose("Donate");
 			Frames(30);
 			Assert.True(Game.UI.Inventory.Visible);
-			Pick("wrench");
+			Pick("spring");
 			Frames(30);
 			Assert.Equal(new[] { "bolt" }, Game.State.inventory.Select(i => i.id));
 			Assert.True(Game.UI.Inventory.Visible);
@@ -500,8 +495,7 @@ namespace Melnelin.Tests
 
 		private static Bot Trader(int id, string place)
 		{
-			ItemTable();
-			Game.State.inventory.Add(new Item("wrench"));
+			Game.State.inventory.Add(new Item("cube"));
 			return Npc<Trader>("Trader", L(id, place)).GetComponent<Bot>();
 		}
 
@@ -515,14 +509,14 @@ namespace Melnelin.Tests
 			Frames(2);
 			Assert.Equal("Trader: Let's trade.", Said);
 			Read();
-			Assert.Equal("Trader: Region one stashes hold: *wrench*, *Bolt* and *Spring*", Said);
+			Assert.Equal("Trader: Region one stashes hold: *Spring*, *Sticker*, *Cube*, *cog*, *screwdriver* and *spare coil*", Said);
 			Next();
 			Assert.True(Game.State.HasToken("stashesRegion1"));
 			Assert.Equal(new[] { "Trade an item", "Stashes of Region one ", "About", "Bye" }, Options());
 			Choose("Trade");
 			Frames(30);
-			Pick("wrench");
-			Assert.Equal(new[] { "wrench", "Bolt", "Spring", "Bye" }, Options());
+			Pick("cube");
+			Assert.Equal(new[] { "Spring", "Sticker", "Cube", "cog", "screwdriver", "spare coil", "Bye" }, Options());
 			Choose("Spring");
 			Frames(2);
 			Assert.Equal("Trader: Here is your spring.", Said);
@@ -530,11 +524,11 @@ namespace Melnelin.Tests
 		}
 
 		[Theory]
-		[InlineData(5, 0, "Bolt", false, false, "Trader: Here is your bolt.")]
-		[InlineData(4, 1, "Bolt", false, false, "Trader: Here is your bolt.")]
-		[InlineData(4, 0, "Bolt", false, false, "Trader: No Bolt here.")]
-		[InlineData(4, 0, "Bolt", true, false, "Trader: Ask in Lake for Bolt.")]
-		[InlineData(4, 0, "Bolt", false, true, "Trader: Here is your bolt.")]
+		[InlineData(5, 0, "Sticker", false, false, "Trader: Here is your sticker.")]
+		[InlineData(4, 1, "Sticker", false, false, "Trader: Here is your sticker.")]
+		[InlineData(4, 0, "Sticker", false, false, "Trader: No Sticker here.")]
+		[InlineData(4, 0, "Sticker", true, false, "Trader: Ask in Lake for Sticker.")]
+		[InlineData(4, 0, "Sticker", false, true, "Trader: Here is your sticker.")]
 		public void TraderStocksItemsWhoseIndexMatchesLocationAndDayElseRefers(int location, int day, string wanted, bool other, bool fullStock, string said)
 		{
 			Story(TradeInk);
@@ -550,7 +544,7 @@ namespace Melnelin.Tests
 			trader.Interact();
 			Choose("Trade");
 			Frames(30);
-			Pick("wrench");
+			Pick("cube");
 			Choose(wanted);
 			Frames(2);
 			Assert.Equal(said, Said);

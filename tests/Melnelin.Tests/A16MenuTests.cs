@@ -180,7 +180,6 @@ namespace Melnelin.Tests
 
 		private static void Known()
 		{
-			ItemTable(("spanner", "", ""), ("hammer", "", ""), ("cog", "#glow", "1"));
 			Game.State.SetToken("gotcog");
 			Game.State.SetToken("idefcog");
 			Game.State.inventory.Add(new Item("spanner"));
@@ -194,7 +193,7 @@ namespace Melnelin.Tests
 			Frames(1);
 			Known();
 			Menu.Show(UIGameMenu.Tab.Data);
-			Assert.Equal("Tools|Hammer / Tier 1|Cog / Places|Rover / Misc|Spanner", Catalogue());
+			Assert.Equal("Tools|Hammer|Screwdriver|Tape / Tier 1|Cog / Places|Rover / Misc|Spanner", Catalogue());
 			var detail = Get<DataTextRenderer>(Data, "DataRenderer");
 			Assert.Equal("Hammer|Hits things.|In bag: 0", Texts(detail));
 			DataPointView Point(string name) => Data.GetComponentsInChildren<DataPointView>().Single(v => v.Data.Name == name);
@@ -227,8 +226,7 @@ namespace Melnelin.Tests
 			Menu.Show(UIGameMenu.Tab.Data);
 			Data.OnAddFilterClicked();
 			var tags = Get<GameObject>(Data, "AddFilterPopup").GetComponentsInChildren<Button>();
-			Assert.Equal("Glow", tags.Single().GetComponentInChildren<TMP_Text>().text);
-			Click(tags.Single());
+			Click(tags.Single(t => t.GetComponentInChildren<TMP_Text>().text == "Glow"));
 			Assert.Equal("Tier 1|Cog", Catalogue());
 			Frames(2);
 			Assert.True(Game.State.HasToken("filtered"));
@@ -236,7 +234,7 @@ namespace Melnelin.Tests
 			Assert.Equal("", Catalogue());
 			Assert.Equal("No matches", Get<TMP_Text>(Data, "FilterMessage").text);
 			Data.OnClearFilterClicked();
-			Assert.StartsWith("Tools|Hammer / Tier 1|Cog", Catalogue());
+			Assert.StartsWith("Tools|Hammer|Screwdriver|Tape / Tier 1|Cog", Catalogue());
 		}
 
 		[Fact]

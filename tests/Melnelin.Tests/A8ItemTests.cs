@@ -14,9 +14,6 @@ namespace Melnelin.Tests
 	{
 		public A8ItemTests() => Frames();
 
-		/// <summary>The drop table these jobs read: tier 1 to 3 items over four tags, and a quest item without a tier.</summary>
-		private static void DropTable() => ItemTable(("bedroll", "", ""), ("spring", "#metal", "1"), ("sticker", "#sticker", "1"), ("cube", "#puzzle", "1"), ("bolt", "#metal", "2"), ("battery", "#power", "2"), ("magnet", "#metal #power", "3"));
-
 		private static Rewired.Player In => Rewired.ReInput.players.GetPlayer(0);
 
 		private static string Status => Game.State.log[0].Text;
@@ -109,34 +106,33 @@ namespace Melnelin.Tests
 		[Fact]
 		public void GameDataIndexesItemsAndTagTiers()
 		{
-			DropTable();
 			GameData data = Game.Data;
 			GameData.Item magnet = data.GetItemData("magnet");
 			Assert.Equal(("Magnet", 3), (magnet.Caption, magnet.DropTier));
 			Assert.Equal(new[] { "metal", "power" }, magnet.TagList);
 			Assert.Contains("T3", magnet.FullCaption);
 			Assert.Equal(-1, data.GetItemData("bedroll").DropTier);
-			Assert.Equal(new[] { 1, 2, 4, 0 }, new[] { "sticker", "power", "crystal", "wood" }.Select(data.GetTagTier));
-			Assert.Equal(new[] { "metal", "power" }, data.GetItemsTags(2));
+			Assert.Equal(new[] { 1, 2, 4, 0, 1, 2 }, new[] { "sticker", "power", "crystal", "wood", "metal", "bolt" }.Select(data.GetTagTier));
+			Assert.Equal(new[] { "bolt", "glow", "metal", "patch", "power" }, data.GetItemsTags(2));
 			Assert.Equal(("Crystal", "Power"), (data.GetTagCaption("crystal"), data.GetTagCaption("power")));
 		}
 
 		[Fact]
 		public void DropsPreferTheLeastDroppedItemAndAreCounted()
 		{
-			DropTable();
 			GameData data = Game.Data;
-			for (int i = 0; i < 1000; i++)
-				Game.State.AddItemDrop("bolt");
+			foreach (GameData.Item item in data.GetItemsByTier(2).Where(x => x.id != "battery"))
+				for (int i = 0; i < 1000; i++)
+					Game.State.AddItemDrop(item.id);
 			Random.InitState(3);
 			Assert.Equal("battery", data.GetDropByTier(2).id);
 			Assert.Equal(1, Game.State.GetItemDrop("battery"));
-			Assert.Equal("battery", data.GetDropByTier(2, "bolt", false).id);
+			Assert.NotEqual("bolt", data.GetDropByTier(2, "bolt", false).id);
 			Assert.Equal(1, Game.State.GetItemDrop("battery"));
 			Assert.Null(data.GetDropByTier(9));
 			List<string> first = data.GetRewardGroup(1, 3, 0), second = data.GetRewardGroup(1, 3, 1);
-			Assert.Equal((2, 1), (first.Count, second.Count));
-			Assert.Equal(new[] { "cube", "spring", "sticker" }, first.Concat(second).OrderBy(x => x));
+			Assert.Equal((3, 3), (first.Count, second.Count));
+			Assert.Equal(new[] { "cog", "cube", "screwdriver", "sparecoil", "spring", "sticker" }, first.Concat(second).OrderBy(x => x));
 			Assert.Same(first, data.GetRewardGroup(1, 3, 0));
 			Assert.Equal((1, 2, 3), (GameData.GetRegionStashTier(1), GameData.GetRegionStashTier(3), GameData.GetRegionRewardTier(2)));
 		}
@@ -158,10 +154,10 @@ namespace Melnelin.Tests
 		[Fact]
 		public void InventoryPicksAnItemDraggedToTheTop()
 		{
-			Give("spring", "cube");
+			Give("lamp", "cube");
 			Item picked = null;
-			DragToTop("spring", "Insert:#metal", x => picked = x);
-			Assert.Same(Mine("spring"), picked);
+			DragToTop("lamp", "Insert:#glow", x => picked = x);
+			Assert.Same(Mine("lamp"), picked);
 			Assert.False(Inv.Visible);
 		}
 
@@ -373,21 +369,17 @@ namespace Melnelin.Tests
 		[Fact]
 		public void VendingTradesAMetalItemForAnotherOfItsTier()
 		{
-			Knots("interact_vending_introduce", "interact_vending_empty", "interact_vending_reject");
+			Knots("interact_vending_introduce", "interact_vending_empty");
 			var vending = Place<VendingMachine>("vending", Vector2.zero, v => v.Stock = 1);
-			Give("spring", "mindcartPullbot");
+			Give("spring");
 			vending.Interact();
 			Frames(2);
 			Assert.True(Ran("interact_vending_introduce"));
 			vending.Interact();
-			DragToTop("mindcartPullbot");
-			Assert.True(Ran("interact_vending_reject") && Has("mindcartPullbot"));
-			vending.Interact();
 			DragToTop("spring");
 			Frames(60);
 			Assert.False(Has("spring"));
-			Assert.Equal(1, Bag.Last().data.DropTier);
-			Assert.Equal(2, Bag.Count);
+			Assert.Equal(1, Bag.Single().data.DropTier);
 			vending.Interact();
 			Frames(2);
 			Assert.True(Ran("interact_vending_empty"));

@@ -16,9 +16,6 @@ namespace Melnelin.Tests
 
 		private static UIFix Fix => Game.UI.Fix;
 
-		/// <summary>The tools and patches the fix jobs hand out and accept.</summary>
-		public A9FixTests() => ItemTable(("screwdriver", "#screw", "1"), ("sparecoil", "#spare#coil", "1"), ("wrench", "#bolt", "2"), ("tape", "#patch", "2"), ("glue", "#patch", "2"), ("mindcart", "", ""), ("mealticketR1", "", ""), ("sticker", "", ""));
-
 		private static Fixable Machine(string name, int level = 1, string parts = null, string tags = null, string cart = null, string owner = null, Transform parent = null, bool ticket = true)
 		{
 			var go = new GameObject(name);
@@ -161,8 +158,8 @@ namespace Melnelin.Tests
 				Transform location = Make<Location>(Game.RoomList.Rooms[0].transform).transform;
 				rewards.Add(Machine("kettle", owner: "Abbot", parent: location, ticket: false).Rewards);
 			}
-			Assert.Equal(new[] { 1, 2 }, rewards.Select(r => r.Count).OrderBy(c => c));
-			Assert.Equal(new[] { "glue", "tape", "wrench" }, rewards.SelectMany(r => r).OrderBy(x => x));
+			Assert.Equal(new[] { 3, 3 }, rewards.Select(r => r.Count));
+			Assert.Equal(new[] { "battery", "bolt", "gear", "glue", "lamp", "tape" }, rewards.SelectMany(r => r).OrderBy(x => x));
 		}
 
 		[Fact]
@@ -226,6 +223,9 @@ namespace Melnelin.Tests
 		{
 			Open("kettle", level, "pump|heater");
 			Assert.Equal(valve, State("left/pump(Clone)/valve").TrimEnd('_'));
+			Hold("bolt");
+			Click("left/pump(Clone)/valve");
+			Assert.Equal("open", State("left/pump(Clone)/valve"));
 			Assert.Equal("burnt_", State("right/heater(Clone)/coil"));
 			Assert.Equal("loose_", State("right/heater(Clone)/screw"));
 		}
@@ -361,7 +361,7 @@ namespace Melnelin.Tests
 		[Theory]
 		[InlineData("tape,glue", "glue", true)]
 		[InlineData("tape,glue", "wrench", false)]
-		[InlineData("#bolt", "wrench", true)]
+		[InlineData("#bolt", "bolt", true)]
 		[InlineData("#spare+coil", "sparecoil", true)]
 		[InlineData("#spare+bolt", "sparecoil", false)]
 		[InlineData("#spare+coil", null, false)]

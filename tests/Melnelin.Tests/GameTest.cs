@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Rewired.Integration.UnityUI;
 using UnityEngine;
 
@@ -78,13 +77,6 @@ namespace Melnelin.Tests
 			go.transform.SetParent(parent ?? Game.CurrentRoom.transform, false);
 			go.transform.position = position;
 			return go.AddComponent<T>();
-		}
-
-		/// <summary>Replaces the game's item table with (id, tags, drop tier) rows, each with a placeholder sprite, and indexes it as the game does at start.</summary>
-		protected static void ItemTable(params (string id, string tags, string tier)[] items)
-		{
-			Game.Data.Data.Items = items.Select(i => new GameData.Item { id = i.id, tags = i.tags, droptier = i.tier, usable = "", quest = "", SpriteVariants = new List<Sprite> { Sprite.Placeholder(i.id) } }).ToList();
-			Game.Data.Init();
 		}
 
 		/// <summary>Runs frames of 1/30 s.</summary>
