@@ -1,6 +1,7 @@
 // The host's part for the dialogue box and the HUD panels: the parts their prefabs hold in the editor. A
 // typewriter sits on the text field it writes into; the legacy animations hold their clips, the screen
-// transition's clip calling its event listener at its middle and end. The data assets get the machine portrait.
+// transition's clip calling its event listener at its middle and end, the zone clips showing the zone label at the
+// start of "zoneShow" and hiding it at the end of "zoneHide". The data assets get the machine portrait.
 using Febucci.UI;
 using Melnelin;
 using TMPro;
@@ -54,7 +55,11 @@ namespace Example
 			}
 			foreach (SceneHUD hud in root.GetComponentsInChildren<SceneHUD>(true))
 			{
-				Clips(Get<Animation>(hud, "ZoneAnimation"), "zoneShow", "zoneHide");
+				Animation zone = Get<Animation>(hud, "ZoneAnimation");
+				zone.gameObject.AddComponent<ActiveKeys>().Target = Get<TMP_Text>(hud, "ZoneLabel").gameObject;
+				Clip(zone, "zoneShow").AddEvent(new AnimationEvent { time = 0f, functionName = "Activate" });
+				AnimationClip hide = Clip(zone, "zoneHide");
+				hide.AddEvent(new AnimationEvent { time = hide.length, functionName = "Deactivate" });
 				Clips(Get<Animation>(hud, "PopupContainer"), "popupPortraitShow", "popupPortraitHide");
 			}
 			foreach (UICaptions captions in root.GetComponentsInChildren<UICaptions>(true))

@@ -1,7 +1,7 @@
 // The host's part for drones and ambushes: the drone data (a crate and a barrel to deliver anywhere, a pump delivered
-// to its socket point, a statue picked up once loose) with the cargo prefabs, the drones' delivering and picking
-// animations (clips with their drop/pick/done events, and the cargo hold), the armchair, the ambush crews'
-// animations and the radio noise.
+// to its socket point, a statue picked up once loose, and the bots Digbot, Drillbot and Sortbot as vehicles) with the
+// cargo prefabs, the drones' delivering and picking animations (clips with their drop/pick/done events, and the cargo
+// hold), the armchair, the ambush crews' animations and the radio noise.
 using System.Collections.Generic;
 using Melnelin;
 using UnityEngine;
@@ -20,6 +20,8 @@ namespace Example
 				new DeliverableData { Id = "barrel", Droppable = true, DropRadius = 3f, Prefab = Cargo("barrel") },
 				new DeliverableData { Id = "statue", PickableIfToken = "statueLoose", Prefab = Cargo("statue") }
 			};
+			foreach ((System.Type ability, string id) in Jumbots)
+				data.Deliverables.Add(new DeliverableData { Id = id, Droppable = true, DropRadius = 3f, Prefab = VehicleBody(id, typeof(Steering), ability).AsPrefab() });
 			game.m_Assets.DroneData = data;
 			game._Drones.DeliveringPrefab = DroneFlight("Delivering", "deliver", "drop");
 			game._Drones.PickingPrefab = DroneFlight("Picking", "pick", "pick");

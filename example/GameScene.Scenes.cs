@@ -2,7 +2,7 @@
 // SceneManager hook (the build's scenes: Splash, MainMenu, Loading): the Loading scene holds the Loading script
 // alone (it runs while Game.Instance is cleared); Splash holds the logo title; MainMenu is the game's scene with the menu, loaded alone or over
 // the splash; PlanetMap is a room scene with the planet map (GameScene.Ship.cs); any other scene loaded alone is a room scene (other additive scenes are not built here), built as the first one with, beside its first room, a Hall with two portals.
-// The prefabs and data that these jobs instantiate (camp, tape animation, camp encounters, glow particles, the
+// The prefabs and data that these jobs instantiate (camp, loading indicator, tape animation, camp encounters, glow particles, the
 // tape scenes, the first story point's quest and a tape's story) and the level objects they run on (a bed, a room's daylight) are built here as the scene holds them.
 using System.Collections.Generic;
 using Melnelin;
@@ -20,6 +20,7 @@ namespace Example
 			game.m_Assets.TapeSceneData = Asset<TapeSceneSO>("TapeSceneData");
 			game.m_Assets.m_Camp = CampPrefab();
 			game.m_Assets.TapeLoadingAnimationPrefab = TapePrefab();
+			game.m_Assets.LoadingAnimationPrefab = LoadingPrefab();
 			game.m_IconData.CampEncounters = new List<GameObject> { new GameObject("Stranger").AsPrefab(), new GameObject("Trader").AsPrefab() };
 			game.m_IconData.m_GlowplantParticles = new GameObject("GlowplantParticles").AsPrefab();
 			game.m_Director.QuestInkRefs = ScriptableObject.CreateInstance<InkRefsSO>();
@@ -153,6 +154,17 @@ namespace Example
 			Wiring.Fill(go);
 			camp.Bedroll.PlayerSleepingSprite.SetActive(false);
 			camp.Bedroll.PlayerTapingSprite.SetActive(false);
+			return go;
+		}
+
+		/// <summary>The loading indicator: a spinner and the saving icon beside it.</summary>
+		private static GameObject LoadingPrefab()
+		{
+			var go = new GameObject("LoadingAnimation", typeof(RectTransform)).AsPrefab();
+			LoadingAnimation loading = go.AddComponent<LoadingAnimation>();
+			Wiring.Child(go.transform, "Spinner").AddComponent<UnityEngine.UI.Image>().sprite = Sprite.Placeholder("loading");
+			loading.SavingIcon = Wiring.Child(go.transform, "SavingIcon");
+			loading.SavingIcon.AddComponent<UnityEngine.UI.Image>().sprite = Sprite.Placeholder("saving");
 			return go;
 		}
 

@@ -36,7 +36,7 @@ namespace Example
 		}
 
 		/// <summary>The ship at <paramref name="at"/> in the current room: a body with a docking hatch (a port 2 units below its
-		/// centre), its nav console, its door and its roof's clips.</summary>
+		/// centre), its nav console (1.5 units right of it), its door and its roof's clips.</summary>
 		public static MelnelinShip Ship(Vector2 at)
 		{
 			Docking hatch = Dock("Melnelin", at, Vector2.down * 2f, false);
@@ -44,7 +44,7 @@ namespace Example
 			body.SetActive(false);
 			MelnelinShip ship = body.AddComponent<MelnelinShip>();
 			ship.DockHatch = hatch;
-			ship.NavInteractive = Place<Interactive>("Nav", at, null, body.transform);
+			ship.NavInteractive = Reachable<Interactive>(body.transform, "Nav", Vector2.right * 1.5f);
 			ship.Door = Place<Door>("ShipDoor", at, null, body.transform);
 			Wiring.Fill(body);
 			Clips(ship.ShipRoofAnimated, "shipRoofAppear", "shipRoofVisible", "shipRoofDisappear");

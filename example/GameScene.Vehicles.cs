@@ -1,10 +1,11 @@
 // The host's part for vehicles and their level objects, built as their prefabs hold them. A vehicle is a body
 // (Rigidbody2D, solid collider, floor attachment, legacy Animation; a Deliverable for the bots whose abilities play
-// on it) with Drivable and the ability components asked for: references between its own parts are set, the rest
-// wired as a scene does; its detector triggers reach 6 units and the ability clips are in its Animation; only a
-// honking one has a honk zone. Decks (floors) carry who stands on them. Docking ports sit on ship and station bodies;
-// zipline stops are linked pairs; a wrecking-ball emitter stands in its junkyard; a satellite station spins. Among the
-// game's assets: the Speeder (a global persistent prefab the beeper calls) and the pull profiles.
+// on it, under the bot's id: Digbot, Drillbot, Sortbot) with Drivable and the ability components asked for:
+// references between its own parts are set, the rest wired as a scene does; its detector triggers reach 6 units and
+// the ability clips are in its Animation; only a honking one has a honk zone. Decks (floors) carry who stands on
+// them. Docking ports sit on ship and station bodies; zipline stops are linked pairs; a wrecking-ball emitter stands
+// in its junkyard; a satellite station spins. Among the game's assets: the Speeder (a global persistent prefab the
+// beeper calls) and the pull profiles.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -16,6 +17,14 @@ namespace Example
 {
 	public static partial class GameScene
 	{
+		/// <summary>The bots whose abilities play on their Deliverable, by ability: the drones store and deliver them under these ids.</summary>
+		private static readonly System.Collections.Generic.Dictionary<Type, string> Jumbots = new System.Collections.Generic.Dictionary<Type, string>
+		{
+			{ typeof(Digging), "Digbot" },
+			{ typeof(Drilling), "Drillbot" },
+			{ typeof(Sorting), "Sortbot" }
+		};
+
 		private static void VehicleAssets(Assets assets)
 		{
 			Wiring.Skip.Add("Drivable.HonkZone");
@@ -46,8 +55,9 @@ namespace Example
 			go.AddComponent<CircleCollider2D>().radius = 1f;
 			go.AddComponent<FloorAttachable>();
 			var animation = go.AddComponent<Animation>();
-			if (parts.Any(p => p.GetField("_deliverable", BindingFlags.Instance | BindingFlags.NonPublic) != null))
-				go.AddComponent<Deliverable>();
+			string jumbot = parts.Select(p => Jumbots.TryGetValue(p, out string id) ? id : null).FirstOrDefault(id => id != null);
+			if (jumbot != null)
+				go.AddComponent<Deliverable>().DeliverableId = jumbot;
 			foreach (Type part in parts.Where(p => p != typeof(LootBeam)))
 				go.AddComponent(part);
 			if (parts.Contains(typeof(LootBeam)))
@@ -117,7 +127,7 @@ namespace Example
 		}
 
 		/// <summary>A zipline stop in a new location "&lt;id&gt;_&lt;name&gt;" at <paramref name="at"/>: a working station (its fixable
-		/// fixed, its activation panel and gear) and its post (cap, beams, travel effects, an even ride).</summary>
+		/// fixed, its activation panel beside it and gear) and its post (cap, beams, travel effects, an even ride).</summary>
 		public static ZipPost ZipStop(int id, string name, Vector2 at)
 		{
 			var loc = new GameObject(id + "_" + name);
@@ -128,7 +138,7 @@ namespace Example
 			var station = Wiring.Child(loc.transform, "ZipStation").AddComponent<ZipStation>();
 			station.DefaultBroken = false;
 			Set(station, "_fixable", Wiring.Child(station.transform, "Fixable").AddComponent<Fixable>());
-			Set(station, "_activationPanel", Wiring.Child(station.transform, "Panel").AddComponent<UsePoint>());
+			Set(station, "_activationPanel", ZipPanel(station.transform));
 			Set(station, "_rotateGear", Wiring.Child(station.transform, "Gear").AddComponent<Rotate>());
 			var post = Wiring.Child(loc.transform, "ZipPost").AddComponent<ZipPost>();
 			post.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
@@ -138,6 +148,23 @@ namespace Example
 			Wiring.Fill(loc);
 			loc.SetActive(true);
 			return post;
+		}
+
+		/// <summary>A part that the player reaches: a trigger of one unit <paramref name="at"/> from its parent.</summary>
+		public static T Reachable<T>(Transform parent, string name, Vector2 at) where T : Component
+		{
+			GameObject go = Wiring.Child(parent, name);
+			go.transform.localPosition = at;
+			go.AddComponent<BoxCollider2D>().isTrigger = true;
+			return go.AddComponent<T>();
+		}
+
+		/// <summary>A zip station's activation panel, 2 units beside the station's machine and post: it takes a power item.</summary>
+		private static UsePoint ZipPanel(Transform station)
+		{
+			UsePoint panel = Reachable<UsePoint>(station, "Panel", Vector2.right * 2f);
+			panel.UseItem = "Activate:#power";
+			return panel;
 		}
 
 		/// <summary>Links two zipline posts to each other, as the map grid links its stations.</summary>
@@ -176,7 +203,7 @@ namespace Example
 
 		/// <summary>A rotating satellite station at <paramref name="at"/> (a free body with its hub's hull): its elevator (Movable, running between
 		/// the hub and the outer position 20 units out), hub and elevator doors, two outer doors per arm set, the elevator, hub
-		/// and arm handles, the hub turnable and two arm turnables, the rotating pivot, its cameras and what shows while it spins.</summary>
+		/// and arm handles (2 units left, right and below its centre), the hub turnable and two arm turnables, the rotating pivot, its cameras and what shows while it spins.</summary>
 		public static Sat2 Satellite(Vector2 at)
 		{
 			var go = new GameObject("Satellite");
@@ -191,8 +218,9 @@ namespace Example
 				Set(sat, door, Part<Door>(door));
 			Set(sat, "OuterDoors", new System.Collections.Generic.List<Door> { Part<Door>("OuterA0"), Part<Door>("OuterA1") });
 			Set(sat, "OuterDoorsB", new System.Collections.Generic.List<Door> { Part<Door>("OuterB0"), Part<Door>("OuterB1") });
-			foreach (string handle in new[] { "MovableControls", "HubTurnControls", "ArmTurnControls" })
-				Set(sat, handle, Part<Interactive>(handle));
+			Set(sat, "MovableControls", Reachable<Interactive>(go.transform, "MovableControls", Vector2.left * 2f));
+			Set(sat, "HubTurnControls", Reachable<Interactive>(go.transform, "HubTurnControls", Vector2.right * 2f));
+			Set(sat, "ArmTurnControls", Reachable<Interactive>(go.transform, "ArmTurnControls", Vector2.down * 2f));
 			Set(sat, "HubTurnable", Part<Turnable>("Hub"));
 			Set(sat, "ArmTurnables", new System.Collections.Generic.List<Turnable> { Part<Turnable>("ArmA"), Part<Turnable>("ArmB") });
 			Set(sat, "ActiveWhenRotating", new[] { Wiring.Child(go.transform, "Spinning") });

@@ -130,7 +130,7 @@ namespace Example
 				Set(post, "_station", station);
 				return post;
 			}).ToList();
-			Set(station, "_activationPanel", Add<UsePoint>(station.transform, "Panel"));
+			Set(station, "_activationPanel", ZipPanel(station.transform));
 			Set(station, "_fixable", Add<Fixable>(station.transform, "Machine"));
 			Set(station, "_rotateGear", Add<Rotate>(station.transform, "Gear"));
 		}

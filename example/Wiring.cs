@@ -20,7 +20,7 @@ namespace Example
 		private const int MaxDepth = 3;
 
 		/// <summary>Fields ("Type.field") that a scene leaves empty on purpose.</summary>
-		public static readonly HashSet<string> Skip = new HashSet<string> { "Room.SpaceCamLimit", "Tunnel._roomTarget" };
+		public static readonly HashSet<string> Skip = new HashSet<string> { "Room.SpaceCamLimit", "Tunnel._roomTarget", "ContentDistributor.m_IgnoreCollider", "RoomTrigger.Target" };
 
 		/// <summary>Fields ("Type.field") whose object the scene holds hidden until a script shows it.</summary>
 		public static readonly HashSet<string> Hidden = new HashSet<string> { "SceneHUD.PopupContainer" };

@@ -662,7 +662,18 @@ namespace Melnelin.Tests
 				S.SetToken("anyZipActivated");
 			Frames(1);
 			if (c != "offline")
-				Get<UsePoint>(a.Station, "_activationPanel").OnItemUsed("zipkey");
+			{
+				P.AddItem("battery", false);
+				P.Teleport(Get<UsePoint>(a.Station, "_activationPanel").transform.position);
+				Frames();
+				Press("Action");
+				Frames(30);
+				Click(Game.UI.Inventory.GetComponentsInChildren<ItemUI>().First(x => x.Data.id == "battery").gameObject);
+				Point(960, 1080);
+				Frames(3);
+				Point(960, 540);
+				Frames(12);
+			}
 			Frames(1);
 			Assert.Equal(c != "offline", Ran("zip_station_activated") && Saved(a.Station) == "1");
 			Assert.Equal(c != "offline" && c != "target", b.IsWorking() && Get<Transform>(a, "_beam").gameObject.activeSelf);
@@ -774,7 +785,14 @@ namespace Melnelin.Tests
 
 		private static float Arm(Sat2 sat, int i) => Get<List<Turnable>>(sat, "ArmTurnables")[i].transform.eulerAngles.z;
 
-		private static void Use(Sat2 sat, string handle) => Get<Interactive>(sat, handle).Interact();
+		/// <summary>Goes to the handle and uses it.</summary>
+		private static void Use(Sat2 sat, string handle)
+		{
+			P.Teleport(Get<Interactive>(sat, handle).transform.position);
+			Frames();
+			Press("Action");
+			Frames(15);
+		}
 
 		private static bool Open(Sat2 sat, string door) => Get<Door>(sat, door).Open;
 
@@ -795,6 +813,7 @@ namespace Melnelin.Tests
 			Assert.Equal(0f, movable.localPosition.y, 1);
 			Assert.True(Open(sat, "DoorHub") && Open(sat, "MovableDoorHub") && P.ControlsEnabled);
 			Use(sat, "HubTurnControls");
+			Frames(60);
 			Use(sat, "ArmTurnControls");
 			Frames(90);
 			Assert.Equal(90f, Z(sat, "HubTurnable"), 0);

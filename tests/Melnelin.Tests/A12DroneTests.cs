@@ -151,11 +151,12 @@ namespace Melnelin.Tests
 			Knots("drone_stored_crate", "stored_crate");
 			Outdoors();
 			Deliverable statue = Cargo("statue", new Vector2(0f, 4f)), crate = Cargo("crate", new Vector2(12f, 0f));
+			Drivable digbot = Vehicle("Digbot", new Vector2(-12f, 0f), typeof(Steering), typeof(Digging));
 			Frames();
 			Game.Drones.Call();
 			var markers = Game.UI.SceneHUD.GetComponentsInChildren<UIDeliverableMarker>();
-			Assert.Equal(new[] { "statue", "crate" }, markers.Select(x => x.Label.text));
-			Assert.Equal(crate.transform.position, markers[1].Fixture.WorldPosition);
+			Assert.Equal(new[] { "statue", "crate" }, markers.Take(2).Select(x => x.Label.text));
+			Assert.Equal(new[] { crate.transform.position, digbot.transform.position }, markers.Skip(1).Select(x => x.Fixture.WorldPosition));
 			Choose("Pick up");
 			Press("Cancel");
 			Assert.True(!Game.UI.AreaSelector.Visible && Game.Player.ControlsEnabled);

@@ -114,6 +114,7 @@ namespace Melnelin.Tests
 					expected.Add(x + "_" + y);
 			Assert.Equal(expected, tiles.Select(t => t.name.Substring(t.name.IndexOf('_') + 1)).ToHashSet());
 			Assert.All(tiles, t => Assert.Equal(t.position, new Vector3(int.Parse(t.name.Split('_')[1]) * 50, int.Parse(t.name.Split('_')[2]) * 50)));
+			Assert.All(tiles, t => Assert.Empty(t.GetComponentsInChildren<BoxCollider2D>()));
 			string before = string.Join("|", tiles.Select(t => t.name + Cacti(t)));
 			Frames(3);
 			Assert.Equal(tiles, Tiles(room));

@@ -601,10 +601,11 @@ namespace Melnelin.Tests
 			hud.ShowZone("Red/nDunes");
 			Frames(1);
 			Assert.Equal("Red\nDunes", label.text);
-			Assert.True(zone["zoneShow"].enabled);
-			label.gameObject.SetActive(true); // the zoneShow clip's first key
+			Assert.True(zone["zoneShow"].enabled && label.gameObject.activeSelf);
 			Frames(130);
 			Assert.True(zone["zoneHide"].enabled);
+			Frames(10);
+			Assert.False(label.gameObject.activeSelf);
 			Animator portrait = Get<Animator>(hud, "PopupPortrait");
 			hud.ShowPopup("vix");
 			Frames(1);
@@ -619,10 +620,7 @@ namespace Melnelin.Tests
 			Game.Player.Stamina = 40f;
 			Frames(35);
 			Assert.Equal((1f, Game.Player.Stamina / 100f), (Get<CanvasGroup>(hud, "StaminaCanvasGroup").alpha, Get<UnityEngine.UI.Image>(hud, "StaminaFill").fillAmount));
-			Game.Assets.DroneData = ScriptableObject.CreateInstance<DroneDataSO>();
-			Game.Assets.DroneData.Deliverables = new List<DeliverableData> { new DeliverableData { Id = "crate", Droppable = true } };
-			var crate = new GameObject("Crate").AddComponent<Deliverable>();
-			crate.DeliverableId = "crate";
+			var crate = Object.Instantiate(Game.Assets.DroneData.Deliverables.Find(d => d.Id == "crate").Prefab).GetComponent<Deliverable>();
 			crate.transform.position = new Vector3(4f, 5f, 0f);
 			Frames(1);
 			hud.ShowDeliverables(new List<Deliverable> { crate });

@@ -32,6 +32,8 @@ namespace Melnelin.Tests
 		{
 			Enter();
 			Loading.LoadRemote("Station", "HallBack");
+			LoadingAnimation icon = UnityEngine.Object.FindObjectOfType<LoadingAnimation>();
+			Assert.True(icon.SavingIcon.activeSelf);
 			Assert.Equal("Start", Game.State.GetToken("previousScene"));
 			Assert.Equal("Station", Game.State.NextScene);
 			Assert.Equal("HallBack", Game.State.NextScenePortal);
@@ -43,6 +45,7 @@ namespace Melnelin.Tests
 			Assert.Equal("Hall", Game.CurrentRoom.name);
 			Assert.Equal(new Vector3(5f, 3f, 0f), Game.Player.transform.position);
 			Assert.True(Game.State.HasToken("visitedStation"));
+			Assert.False(icon.gameObject.activeSelf);
 		}
 
 		[Fact]
@@ -208,14 +211,12 @@ namespace Melnelin.Tests
 			door.transform.position = new Vector3(8f, 0f, 0f);
 			door.AddComponent<BoxCollider2D>().isTrigger = true;
 			door.AddComponent<RoomTrigger>().Target = Hall.Portals[1];
-			var gate = new GameObject("Gate");
-			gate.transform.SetParent(Game.CurrentRoom.transform);
-			gate.transform.position = new Vector3(-8f, 0f, 0f);
-			gate.AddComponent<BoxCollider2D>().isTrigger = true;
-			RoomTrigger remote = gate.AddComponent<RoomTrigger>();
-			remote.Scene = "Station";
-			remote.Portal = "HallBack";
-			Portal portal = gate.AddComponent<Portal>();
+			Portal portal = GameScene.Place<Portal>("Gate", new Vector2(-8f, 0f), p =>
+			{
+				p.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+				p.GetComponent<RoomTrigger>().Scene = "Station";
+				p.GetComponent<RoomTrigger>().Portal = "HallBack";
+			});
 			Frames();
 			Game.Player.Teleport(new Vector2(-8f, 0f));
 			Seconds(1.2f);
@@ -511,6 +512,12 @@ namespace Melnelin.Tests
 			Assert.True(Game.State.HasToken("landing"));
 			Seconds(4.2f);
 			Assert.Equal("Region2", Scene);
+			Press("Pause");
+			Rewired.ReInput.players.GetPlayer(0).SetAxis("UIVertical", -1f);
+			Frames();
+			Rewired.ReInput.players.GetPlayer(0).SetAxis("UIVertical", 0f);
+			Press("UISubmit");
+			Assert.Equal(T.UI("ui_case_region_2"), GameScene.Get<TMPro.TMP_Text>(Game.UI.SaveLoad.AutoSaveSlot.GetComponentInChildren<Cassette>(), "TopTitle").text);
 		}
 
 		[Fact]
@@ -519,8 +526,10 @@ namespace Melnelin.Tests
 			Knots("launch_take_off");
 			MelnelinShip ship = GameScene.Ship(new Vector2(10f, 0f));
 			Frames();
-			ship.NavInteractive.Interact();
-			Seconds(1f);
+			Game.Player.Teleport(ship.NavInteractive.transform.position);
+			Frames();
+			Press("Action");
+			Seconds(1.5f);
 			Assert.Equal(new[] { "Launch", "Never mind" }, Game.UI.Message.OptionsPanel.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(x => x.text));
 			Press("Action");
 			Seconds(2.1f);
