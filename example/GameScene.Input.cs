@@ -1,6 +1,6 @@
 // The host's part for input, as Rewired's editor data holds it: the default controller maps of the keyboard,
-// the mouse and the gamepad (a gamepad element by its template id), the sprite asset of the input glyphs, and the
-// cursor hand's press and release animations.
+// the mouse and the gamepad (a gamepad element by its template id), the action that presses the pointer's button,
+// the sprite asset of the input glyphs, and the cursor hand's press and release animations.
 using System.Linq;
 using Rewired;
 using UnityEngine;
@@ -42,6 +42,7 @@ namespace Example
 		{
 			input.InputSpriteAsset = ScriptableObject.CreateInstance<TMPro.TMP_SpriteAsset>();
 			input.InputSpriteAsset.spriteNames.AddRange(InputGlyphs);
+			input.PlayerMouse.leftButton.actionName = Melnelin.GameInput.CursorClick;
 			Player.ControllerHelper.MapHelper maps = ReInput.players.GetPlayer(0).controllers.maps;
 			ControllerMap keyboard = maps.AddDefaultMap(ControllerType.Keyboard);
 			foreach ((string action, string element, KeyCode key, Pole pole) in KeyboardDefaults)

@@ -29,7 +29,7 @@ namespace Example
 			game.m_Assets.ItemEffects = new List<GameObject>();
 			foreach (string effect in ItemEffectNames)
 				game.m_Assets.ItemEffects.Add(new GameObject(effect, typeof(RectTransform)).AsPrefab());
-			game.ui.Inventory.DropArea.onClick.AddListener(game.ui.Inventory.OnDropClicked);
+			game.ui.Inventory.DropArea.onClick.AddPersistentListener(game.ui.Inventory.OnDropClicked);
 			player.GetComponent<Melnelin.Player>().Beeper ??= Wiring.Child(player.transform, "Beeper").AddComponent<SpeederBeeper>();
 			// The equipped item's icon sits on the dock itself: the slots hide while a panel is open, when an item gets equipped.
 			UIEquipSlots slots = Get<UIEquipSlots>(game.ui.EquipDock, "SlotsKeyboard");
@@ -80,14 +80,19 @@ namespace Example
 
 
 
-		/// <summary>An item icon prefab: a button with its skin image, rust, outline, grayscale effect and effect containers.</summary>
+		/// <summary>An item icon prefab: a button with its skin image, rust, outline, grayscale effect and effect containers;
+		/// pointing at it outlines it, with the selectable's hover and click sounds.</summary>
 		private static GameObject ItemIcon(string name)
 		{
 			var icon = new GameObject(name, typeof(RectTransform)).AsPrefab();
-			icon.AddComponent<Button>();
-			icon.AddComponent<EventTrigger>();
-			icon.AddComponent<GuiSelectable>();
+			Button button = icon.AddComponent<Button>();
+			GuiSelectable selectable = icon.AddComponent<GuiSelectable>();
 			ItemUI ui = icon.AddComponent<ItemUI>();
+			button.onClick.AddPersistentListener(selectable.OnSoundClick);
+			EventTrigger.TriggerEvent enter = On(icon, EventTriggerType.PointerEnter);
+			enter.AddPersistentListener<bool>(ui.OnHovered, true);
+			enter.AddPersistentListener(selectable.OnSoundHover);
+			On(icon, EventTriggerType.PointerExit).AddPersistentListener<bool>(ui.OnHovered, false);
 			Image skin = Wiring.Child(icon.transform, "face").AddComponent<Image>();
 			Set(ui, "skin", skin);
 			Set(ui, "skins", new List<Image> { skin });

@@ -1,6 +1,7 @@
 // The host's part for the maps and navigation panels: the map tab's region and zone maps and its notes (a data text
 // panel), the HUD's minimap (whose
-// zone map saves what the player uncovered), their point icons, the world pointer's arrow with its particles,
+// zone map saves what the player uncovered), their point icons (hovering an icon's button tells its map), the world
+// pointer's arrow with its particles,
 // distance label and flash clips, and the fog that covers unexplored places.
 using Melnelin;
 using UnityEngine;
@@ -80,6 +81,9 @@ namespace Example
 			icon.RectTransform = (RectTransform)icon.transform;
 			icon.Animation = icon.gameObject.AddComponent<Animation>();
 			Clips(icon.Animation, "mapIconBlink", "mapIconVisible");
+			icon.Button = Wiring.Child(icon.transform, "Button").AddComponent<UnityEngine.UI.Button>();
+			On(icon.Button.gameObject, UnityEngine.EventSystems.EventTriggerType.PointerEnter).AddPersistentListener(icon.OnHovered);
+			On(icon.Button.gameObject, UnityEngine.EventSystems.EventTriggerType.PointerExit).AddPersistentListener(icon.OnHoverOut);
 			return icon;
 		}
 	}

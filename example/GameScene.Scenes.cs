@@ -56,7 +56,8 @@ namespace Example
 			go.SetActive(true);
 		}
 
-		/// <summary>The main menu scene: the game's scene with the menu over its UI.</summary>
+		/// <summary>The main menu scene: the game's scene with the menu over its UI; its start and stats buttons and its
+		/// button template (click and hover sounds) joined to the menu.</summary>
 		private static void Menu(Game game)
 		{
 			var go = new GameObject(Loading.Menu, typeof(RectTransform));
@@ -67,6 +68,11 @@ namespace Example
 			menu.Settings = game.m_Settings;
 			Wiring.Fill(go);
 			Templates(go);
+			Joined(Wiring.Child(go.transform, "Start"), menu.OnStartClicked);
+			Joined(Wiring.Child(go.transform, "Stats"), menu.OnStatsClicked);
+			var template = Get<UnityEngine.UI.Button>(Get<ButtonGroup>(menu, "Buttons"), "MenuButtonTemplate");
+			template.onClick.AddPersistentListener(menu.OnButtonClick);
+			On(template.gameObject, UnityEngine.EventSystems.EventTriggerType.PointerEnter).AddPersistentListener(menu.OnButtonHover);
 			menu.StartClickedAnimation.AddClip(new AnimationClip { name = "start" }, "start");
 			go.SetActive(true);
 		}

@@ -39,7 +39,7 @@ namespace Melnelin
             int saveIndex = new List<ButtonGroup.ButtonData>(Buttons.Buttons).FindIndex(x => x.onClicked == OnSaveClicked);
             ButtonGroup.ButtonData saveButton = Buttons.Buttons[saveIndex];
             _saveButton = saveButton.buttonRoot.GetComponent<Button>();
-            _saveButtonLabel = _saveButton.GetComponentInChildren<TMP_Text>();
+            _saveButtonLabel = _saveButton.GetComponentInChildren<TMP_Text>(true);
 
             Game.UI.Settings.OnHideEvent += OnSettingsHide;
         }

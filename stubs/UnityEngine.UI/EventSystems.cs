@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.EventSystems (Unity UI package): the event system with its selection,
-// the input modules, event data and EventTrigger with real callbacks.
+// the input modules (run by the event system each frame), event data and EventTrigger with real callbacks.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -15,7 +15,11 @@ namespace UnityEngine.EventSystems
 		public GameObject pointerEnter { get; set; }
 	}
 
-	public abstract class BaseInputModule : UIBehaviour { }
+	public abstract class BaseInputModule : UIBehaviour
+	{
+		/// <summary>Sends this frame's pointer and input events.</summary>
+		public abstract void Process();
+	}
 
 	public abstract class PointerInputModule : BaseInputModule { }
 
@@ -29,6 +33,13 @@ namespace UnityEngine.EventSystems
 		public BaseInputModule currentInputModule => GetComponent<BaseInputModule>();
 
 		public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
+
+		private void Update()
+		{
+			BaseInputModule module = currentInputModule;
+			if (module != null && module.isActiveAndEnabled)
+				module.Process();
+		}
 
 		private void OnEnable() => current = this;
 

@@ -29,6 +29,13 @@ namespace UnityEngine.UI
 		public class ButtonClickedEvent : UnityEvent { }
 
 		public ButtonClickedEvent onClick = new ButtonClickedEvent();
+
+		/// <summary>What a pointer click does: onClick, while the button is active and interactable.</summary>
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			if (isActiveAndEnabled && interactable)
+				onClick.Invoke();
+		}
 	}
 
 	public class Slider : Selectable

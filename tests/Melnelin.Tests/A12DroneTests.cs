@@ -23,7 +23,7 @@ namespace Melnelin.Tests
 		private static void Choose(string option)
 		{
 			Frames(30);
-			Game.UI.Message.OptionsPanel.GetComponentsInChildren<EventTrigger>()[Options.IndexOf(option)].Execute(EventTriggerType.PointerEnter, null);
+			Hover(Game.UI.Message.OptionsPanel.GetComponentsInChildren<EventTrigger>()[Options.IndexOf(option)].gameObject);
 			Press("Action");
 			Frames(5);
 		}

@@ -50,7 +50,7 @@ namespace Melnelin.Tests
 		{
 			Frames(30);
 			GameObject item = Items().First(i => Label(i).Contains(text));
-			item.GetComponentInChildren<EventTrigger>().Execute(EventTriggerType.PointerEnter, null);
+			Hover(item.GetComponentInChildren<EventTrigger>().gameObject);
 			Press();
 		}
 

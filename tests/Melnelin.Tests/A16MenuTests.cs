@@ -14,13 +14,8 @@ namespace Melnelin.Tests
 
 		private static T Get<T>(object target, string field) => Example.GameScene.Get<T>(target, field);
 
-		/// <summary>A mouse click on a button: the mouse becomes the active device, then the button's click event.</summary>
-		private static void Click(Component button)
-		{
-			Rewired.ReInput.players.GetPlayer(0).SetButton("UISubmit", true, Rewired.ControllerType.Mouse);
-			Rewired.ReInput.players.GetPlayer(0).SetButton("UISubmit", false, Rewired.ControllerType.Mouse);
-			button.GetComponentInChildren<Button>().onClick.Invoke();
-		}
+		/// <summary>The button of a row, which the pointer clicks.</summary>
+		private static Button Row(DataPointView view) => Get<Button>(view, "Button");
 
 		private static int Tab => Menu.tabs.FindIndex(t => t.gameObject.activeSelf);
 
@@ -40,7 +35,7 @@ namespace Melnelin.Tests
 			Assert.Equal("Jobs Map Data Log", Headers());
 			Frames(10);
 			Assert.Equal(Vector3.one, Menu.Content.transform.localScale);
-			Press("UICancel");
+			Click(Get<GameObject>(Menu, "CloseHint"));
 			Frames(10);
 			Assert.False(Menu.Visible);
 			Press("Map");
@@ -150,12 +145,12 @@ namespace Melnelin.Tests
 			Assert.Equal("Wild jobs|Shack, Dunes - T2|Mill, Dunes - T2", Points(wild));
 			var detail = Get<DataTextRenderer>(Menu.tabs[0], "DataRenderer");
 			Assert.Equal("Farm pump|Location: Farm, Dunes\n|Reward: <color=#ff9900ff>cog</color>\n|Requires:|Glow", Texts(detail));
-			wild.Points[1].Data.ClickHandler();
+			Click(Row(wild.Points[1]));
 			Assert.StartsWith("Mill pump|", Texts(detail));
-			Game.UI.ModalWindow.gameObject.SetActive(true);
-			wild.Points[0].OnCloseClicked();
+			Assert.Null(main.Points[0].transform.Find("Close"));
+			Click(wild.Points[0].transform.Find("Close"));
 			Assert.Equal("Decline this job?", Game.UI.ModalWindow.QuestionText.text);
-			Click(Get<ButtonGroup>(Game.UI.ModalWindow, "Buttons").Buttons[1].buttonRoot.transform);
+			Click(Get<ButtonGroup>(Game.UI.ModalWindow, "Buttons").Buttons[1].buttonRoot);
 			Assert.False(Game.UI.ModalWindow.Visible);
 			Assert.Equal(new[] { "Farm", "Mill" }, Game.State.fixjobs.Select(j => j.LocationName));
 			Assert.Equal("Wild jobs|Mill, Dunes - T2", Points(wild));
@@ -201,10 +196,10 @@ namespace Melnelin.Tests
 			DataPointView rover = Point("Rover");
 			Frames(1);
 			Assert.True(rover.Notification.Active);
-			Click(Point("Spanner"));
+			Click(Row(Point("Spanner")));
 			Frames(25);
 			Assert.False(Game.State.HasToken("*itemspanner"));
-			Click(rover);
+			Click(Row(rover));
 			Assert.Equal("Rover|An old rover.|Its log.", Texts(detail));
 			Frames(15);
 			Assert.True(Game.State.HasToken("*datarover"));
@@ -225,8 +220,12 @@ namespace Melnelin.Tests
 			Known();
 			Story("=== set_filter_glow\n>>> SET filtered\n");
 			Menu.Show(UIGameMenu.Tab.Data);
-			Data.OnAddFilterClicked();
-			var tags = Get<GameObject>(Data, "AddFilterPopup").GetComponentsInChildren<Button>();
+			GameObject popup = Get<GameObject>(Data, "AddFilterPopup");
+			Click(Get<GameObject>(Data, "AddFilterButton"));
+			Click(popup.transform.Find("Close"));
+			Assert.False(popup.activeSelf);
+			Click(Get<GameObject>(Data, "AddFilterButton"));
+			var tags = popup.GetComponentsInChildren<Button>().Where(b => b.name != "Close");
 			Assert.Equal("Glow", tags.Single().GetComponentInChildren<TMP_Text>().text);
 			Click(tags.Single());
 			Assert.Equal("Tier 1|Cog", Catalogue());
@@ -235,7 +234,7 @@ namespace Melnelin.Tests
 			Menu.ShowTagFilter("rust");
 			Assert.Equal("", Catalogue());
 			Assert.Equal("No matches", Get<TMP_Text>(Data, "FilterMessage").text);
-			Data.OnClearFilterClicked();
+			Click(Get<GameObject>(Data, "ClearFilterButton"));
 			Assert.StartsWith("Tools|Hammer / Tier 1|Cog", Catalogue());
 		}
 
@@ -248,7 +247,7 @@ namespace Melnelin.Tests
 			NotificationDot dot = Menu.GetTabHeader(UIGameMenu.Tab.Data).Notification;
 			Frames(1);
 			Assert.True(dot.Active);
-			Click(Data.GetComponentsInChildren<DataPointView>().Single(v => v.Data.Name == "Cog"));
+			Click(Row(Data.GetComponentsInChildren<DataPointView>().Single(v => v.Data.Name == "Cog")));
 			var detail = Get<DataTextRenderer>(Data, "DataRenderer");
 			Assert.Equal("Cog|A small cog.|In bag: 0|Glow|Stashed in <color=#ff9900ff>???</color>, <color=#ff9900ff>???</color> (ask locals)", Texts(detail));
 			Click(detail.GetComponentInChildren<TagGroup>().GetComponentsInChildren<Button>().Single());

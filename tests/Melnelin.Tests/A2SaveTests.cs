@@ -348,9 +348,12 @@ namespace Melnelin.Tests
 
 		private static Cassette[] Tapes => Game.UI.SaveLoad.GetComponentsInChildren<Cassette>();
 
+		private static GameObject Case(Cassette tape) => Get<UnityEngine.UI.Button>(tape, "CaseButton").gameObject;
+
+		/// <summary>Clicks the tape, drags it to the top of the screen and back.</summary>
 		private static void Insert(Cassette tape, int frames)
 		{
-			tape.OnClicked();
+			Click(Case(tape));
 			Game.UI.Cursor.SetScreenPosition(new Vector2(960, 1080));
 			Frames(2);
 			Game.UI.Cursor.SetScreenPosition(new Vector2(960, 540));
@@ -369,8 +372,8 @@ namespace Melnelin.Tests
 			Cassette[] tapes = Tapes;
 			Assert.Equal(3, tapes.Length);
 			Assert.Equal("Saved 0 min ago\nRead only", m.AutoSaveSlot.GetComponent<GuiSelectable>().m_Caption);
-			tapes[0].OnClicked();
-			tapes[1].OnClicked();
+			Click(Case(tapes[0]));
+			Click(Case(tapes[1]));
 			Assert.False(m.ClickBlocker.activeSelf);
 			Insert(tapes[2], 70);
 			Assert.Equal(3, SaveGame.Slots.Count);
@@ -434,12 +437,12 @@ namespace Melnelin.Tests
 			c.SetData(camp, new SaveSlotData { Caption = "Intro", Title = "Chapter 1" });
 			Assert.Equal("Chapter 1", Text("FrontTitle"));
 			Assert.Contains("Missing CassetteData data for scene Moon", Log(() => c.SetData(null, new SaveSlotData { NextScene = "Moon" })));
-			c.OnHovered(true);
-			Frames(5);
+			Hover(Case(c));
+			Frames(4);
 			Assert.True(c.transform.localScale == Vector3.one && Get<GameObject>(c, "Focus").activeSelf);
-			Assert.Contains(FMODUnity.RuntimeManager.Played, e => e.Path == "event:/items/cassette/tape_hover");
+			Assert.True(Played("items/cassette/tape_hover"));
 			c.SetDisabled();
-			c.OnHovered(false);
+			Hover(null);
 			Assert.True(Get<GameObject>(c, "Focus").activeSelf);
 		}
 
@@ -491,25 +494,34 @@ namespace Melnelin.Tests
 		private static UISettingsItem Row(Settings.Id id) =>
 			Ui.GetComponentsInChildren<UISettingsItem>().Single(x => Get<SettingsPanelSO.SettingsItem>(x, "_itemData").id == id);
 
+		private static GameObject Button(Component panel, int index) => Get<ButtonGroup>(panel, "Buttons").Buttons[index].buttonRoot;
+
 		// A2.18
 		[Fact]
 		public void ScreenShowsTabsRowsControlsAndCloses()
 		{
-			Ui.Show();
-			Frames(1);
+			Press(GameInput.Pause);
+			Click(Button(Game.UI.PauseMenu, 2));
 			Assert.Equal(new[] { "General", "Audio", "Graphics", "Controls" }, Texts<UITabHeader>(x => x.label));
 			Assert.Equal(new[] { "Language", "Dominant hand", "Pronoun", "Text speed" }, Texts<UISettingsItem>(x => x.Label).Take(4));
 			Assert.Equal("THEY", Row(Id.Pronoun).EnumLabel.text);
-			for (int i = 0; i < 3; i++)
-				Press(GameInput.TabNext);
+			Hover(Row(Id.Pronoun).gameObject);
+			Assert.True(Row(Id.Pronoun).Focus.activeSelf && !Row(Id.Language).Focus.activeSelf);
+			Click(Ui.GetComponentsInChildren<UITabHeader>()[3].Button);
 			Assert.Equal(new[] { "Input", "Cursor sensitivity", "Scroll sensitivity" }, Texts<UISettingsItem>(x => x.Label));
 			Assert.Equal(new[] { "Move right", "Move left", "Move up", "Move down", "Interact", "Run", "Cancel", "Inventory", "Honk", "Click", "Pause" }, Texts<UIInputItem>(x => Get<TMP_Text>(x, "Label")));
 			Press(GameInput.UIScreenClose);
 			Assert.False(Ui.Visible);
+			Click(Button(Game.UI.PauseMenu, 2));
+			Click(Ui.transform.Find("Back"));
+			Assert.False(Ui.Visible);
+			Assert.True(Game.UI.PauseMenu.Visible);
 		}
 
-		[Fact]
-		public void ControlsResetAsksThenDropsMaps()
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void ControlsResetAsksThenDropsMaps(bool mouse)
 		{
 			Game.Settings.KeyboardMapJson = "{\"map\":1}";
 			Ui.Show();
@@ -517,7 +529,14 @@ namespace Melnelin.Tests
 				Press(GameInput.TabNext);
 			Press(GameInput.ResetDefaults);
 			Assert.True(Game.UI.ModalWindow.Visible);
-			Game.UI.ModalWindow.OnYesClicked();
+			if (mouse)
+				Click(Button(Game.UI.ModalWindow, 1));
+			else
+			{
+				Tilt(GameInput.UIVertical, -1f);
+				Press(GameInput.UISubmit);
+			}
+			Assert.False(Game.UI.ModalWindow.Visible);
 			Assert.Null(Game.Settings.KeyboardMapJson);
 			using ZipArchive zip = ZipFile.OpenRead(SavePath("settings.sav"));
 			Assert.Null(zip.GetEntry("keyboard.json"));
@@ -557,25 +576,24 @@ namespace Melnelin.Tests
 		public void RowsClampOrWrap()
 		{
 			Ui.Show();
-			UISettingsItem pronoun = Row(Id.Pronoun), language = Row(Id.Language);
-			pronoun.OnStepClicked(1);
-			language.OnStepClicked(1);
-			language.OnStepClicked(1);
+			UISettingsItem pronoun = Row(Id.Pronoun);
+			Tilt(GameInput.UIHorizontal, 1f);
+			Tilt(GameInput.UIHorizontal, 1f);
+			Click(pronoun.StepRight);
 			Assert.Equal((2, 0), (Value(Id.Pronoun), Value(Id.Language)));
 			Assert.False(pronoun.StepRight.activeSelf);
 			Press(GameInput.TabNext);
 			UISettingsItem sound = Row(Id.SoundVolume);
 			for (int i = 0; i < 5; i++)
-				sound.OnStepClicked(1);
+				Click(sound.StepRight);
 			Assert.Equal(("100", 100), (sound.SliderLabel.text, Value(Id.SoundVolume)));
 			sound.SliderVolume.value = 42;
-			sound.OnSliderValueChanged();
 			Assert.Equal(42, Value(Id.SoundVolume));
 			Press(GameInput.TabNext);
 			Press(GameInput.TabNext);
 			UISettingsItem cursor = Row(Id.CursorSensitivity);
 			for (int i = 0; i < 11; i++)
-				cursor.OnStepClicked(-1);
+				Click(cursor.StepLeft);
 			Assert.Equal(-10, Value(Id.CursorSensitivity));
 		}
 
@@ -587,9 +605,9 @@ namespace Melnelin.Tests
 			Press(GameInput.TabNext);
 			UISettingsItem res = Row(Id.ScreenResolution);
 			Assert.Equal("1920 X 1080 @60", res.EnumLabel.text);
-			res.OnStepClicked(-1);
+			Click(res.StepLeft);
 			Assert.True(Value(Id.ScreenResolution) == 1 && res.ApplyPopup.activeSelf);
-			res.OnSubmitPressed();
+			Press(GameInput.UISubmit);
 			Assert.Equal((0, 1280), (Value(Id.ScreenResolution), Screen.width));
 			Assert.False(res.ApplyPopup.activeSelf);
 		}

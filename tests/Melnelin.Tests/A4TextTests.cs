@@ -42,7 +42,7 @@ namespace Melnelin.Tests
 			Assert.Equal("Scroll", cache.Get(() => T.UI("ui_scroll")));
 			Game.UI.Settings.Show();
 			UISettingsItem row = Game.UI.Settings.GetComponentsInChildren<UISettingsItem>()[0];
-			row.OnStepClicked(1);
+			Click(row.StepRight);
 			Assert.Equal((Language.Czech, "ČEŠTINA"), (CurrentLanguage, row.EnumLabel.text));
 			Assert.Same(Lang(Language.Czech), CurrentLanguageData);
 			Assert.Equal("Posunout", cache.Get(() => T.UI("ui_scroll")));

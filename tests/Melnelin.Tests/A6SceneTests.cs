@@ -27,6 +27,16 @@ namespace Melnelin.Tests
 
 		private static bool AutoSaved => File.Exists(Path.Combine(Game.SavePath, "autosave.sav"));
 
+		private static ButtonGroup Buttons(Component panel) => GameScene.Get<ButtonGroup>(panel, "Buttons");
+
+		private static GameObject Button(Component panel, int index) => Buttons(panel).Buttons[index].buttonRoot;
+
+		private static void Down(int times = 1)
+		{
+			for (int i = 0; i < times; i++)
+				Tilt(GameInput.UIVertical, -1f);
+		}
+
 		[Fact]
 		public void RemoteLoadGoesThroughLoadingWithAnAutosaveToTheTargetPortal()
 		{
@@ -270,33 +280,34 @@ namespace Melnelin.Tests
 			Assert.Equal("no", answer);
 			Assert.False(Game.UI.ModalWindow.Visible);
 
-			Game.UI.ModalWindow.Show("Sure?", "Yes!", "No!", () => answer = "yes");
-			Frames();
-			buttons.Buttons[1].onClicked();
+			Game.UI.ModalWindow.Show("Sure?", "Yes!", "No!", () => answer = "yes", () => answer = "no");
+			Down();
+			Press(GameInput.UISubmit);
 			Assert.Equal("yes", answer);
+			Game.UI.ModalWindow.Show("Sure?", "Yes!", "No!", () => answer = "yes!", () => answer = "no");
+			Click(buttons.Buttons[1].buttonRoot);
+			Assert.Equal("yes!", answer);
 		}
 
 		[Fact]
 		public void ButtonListNavigatesAndSubmitsButIdlesUnderTheModal()
 		{
-			Frames();
-			ButtonGroup group = GameScene.Get<ButtonGroup>(Game.UI.PauseMenu, "Buttons");
-			var clicked = new List<int>();
-			group.CreateButtons(Enumerable.Range(0, 3).Select(i => new ButtonGroup.ButtonData { label = "b" + i, onClicked = () => clicked.Add(i) }).ToArray());
-			Assert.Equal(3, group.Buttons.Count(b => b.buttonRoot.activeSelf));
-			Assert.Equal("b2", group.Buttons[2].buttonRoot.GetComponentInChildren<TMPro.TMP_Text>().text);
-			Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
-			input.SetAxis("UIVertical", -1f);
-			Frames();
-			input.SetAxis("UIVertical", 0f);
-			Frames();
-			Assert.True(group.Buttons[1].focus.activeSelf);
-			Press("UISubmit");
-			Assert.Equal(new[] { 1 }, clicked);
-
-			Game.UI.ModalWindow.Show("?", "y", "n", null);
-			Press("UISubmit");
-			Assert.Equal(new[] { 1 }, clicked);
+			Enter();
+			ButtonGroup group = Buttons(Game.UI.PauseMenu);
+			Down(3);
+			Press(GameInput.UISubmit);
+			Assert.False(Game.UI.ModalWindow.Visible);
+			Press(GameInput.Pause);
+			Assert.Equal(4, group.Buttons.Count(b => b.buttonRoot.activeSelf));
+			Down(3);
+			Assert.True(group.Buttons[3].focus.activeSelf);
+			Press(GameInput.UISubmit);
+			Assert.True(Game.UI.ModalWindow.Visible);
+			Down();
+			Assert.True(group.Buttons[3].focus.activeSelf && Buttons(Game.UI.ModalWindow).Buttons[1].focus.activeSelf);
+			Press(GameInput.UICancel);
+			Assert.False(Game.UI.ModalWindow.Visible);
+			Assert.Equal("Start", Scene);
 		}
 
 		[Fact]
@@ -312,14 +323,16 @@ namespace Melnelin.Tests
 			Assert.False(Game.UI.PauseMenu.Visible);
 			Press("Pause");
 			Assert.Equal("You can't save while camping", Game.UI.PauseMenu.SaveBlockerMessage.text);
-			Game.UI.PauseMenu.OnSaveClicked();
+			Click(Button(Game.UI.PauseMenu, 1));
 			Assert.False(Game.UI.SaveLoad.Visible);
 			Assert.Contains(UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshProUGUI>(), t => t.text == "You can't save while camping" && t.transform.parent.name.StartsWith("Notification"));
+			Click(Button(Game.UI.PauseMenu, 0));
+			Assert.False(Game.UI.PauseMenu.Visible);
 
-			Game.UI.PauseMenu.OnQuitClicked();
+			Press("Pause");
+			Click(Button(Game.UI.PauseMenu, 3));
 			Assert.True(Game.UI.ModalWindow.Visible);
-			Game.UI.ModalWindow.OnYesClicked();
-			Game.UI.PauseMenu.OnContinueClicked();
+			Click(Button(Game.UI.ModalWindow, 1));
 			Seconds(3.5f);
 			Assert.Equal(Loading.Menu, Scene);
 		}
@@ -336,12 +349,22 @@ namespace Melnelin.Tests
 			}
 			Enter(Loading.Menu);
 			MainMenu menu = UnityEngine.Object.FindObjectOfType<MainMenu>();
-			ButtonGroup group = GameScene.Get<ButtonGroup>(menu, "Buttons");
+			ButtonGroup group = Buttons(menu);
 			Assert.Equal(buttons, string.Join(",", group.Buttons.Select(b => b.buttonRoot.GetComponentInChildren<TMPro.TMP_Text>().text)));
-			menu.OnNewGameClicked();
-			Assert.Equal(saved, Game.UI.ModalWindow.Visible);
 			if (saved)
-				Game.UI.ModalWindow.OnYesClicked();
+			{
+				Down();
+				Press(GameInput.UISubmit);
+				Assert.True(Game.UI.ModalWindow.Visible && !Game.UI.SaveLoad.Visible);
+				Click(Button(Game.UI.ModalWindow, 1));
+			}
+			else
+			{
+				Click(menu.transform.Find("Start"));
+				Click(group.Buttons[0].buttonRoot);
+				Assert.True(Played("fix/computer_boot") && Played("ui/hover") && Played("ui/click"));
+			}
+			Assert.False(Game.UI.ModalWindow.Visible);
 			Seconds(4.3f);
 			Assert.Equal("Camp", Scene);
 			Assert.Equal("Room", Game.CurrentRoom.name);

@@ -549,8 +549,7 @@ namespace Melnelin.Tests
 			bool hovered = false;
 			item.OnHoverListener = () => hovered = true;
 			item.OnShowListener = r => shown = r;
-			binding.OnHovered();
-			binding.OnClicked();
+			Click(binding.gameObject);
 			Assert.True(hovered);
 			Assert.Same(row, shown);
 		}
@@ -598,10 +597,10 @@ namespace Melnelin.Tests
 			Assert.Equal(1, clicks);
 			sel.OnTapped();
 			sel.OnTouchHover();
-			sel.OnSoundHover();
-			sel.OnSoundClick();
 			Assert.Equal(2, clicks);
-			Assert.True(hovered && Played("ui/hover") && Played("ui/click"));
+			Assert.True(hovered && !Played("ui/hover"));
+			Click(UnityEngine.Object.Instantiate(Game.Assets.ItemBase, Game.UI.transform));
+			Assert.True(Played("ui/hover") && Played("ui/click"));
 			sel.getCaption = () => "Hold";
 			Assert.Equal("Hold", sel.getCaptionString());
 		}

@@ -59,7 +59,7 @@ namespace Melnelin.Tests
 		private static void Choose(int option)
 		{
 			Frames(30);
-			Game.UI.Message.OptionsPanel.GetComponentsInChildren<EventTrigger>()[option].Execute(EventTriggerType.PointerEnter, null);
+			Hover(Game.UI.Message.OptionsPanel.GetComponentsInChildren<EventTrigger>()[option].gameObject);
 			Press("Action");
 		}
 
@@ -251,10 +251,13 @@ namespace Melnelin.Tests
 			Press("TabNext");
 			Press("TabNext");
 			Assert.False(Get<GameObject>(Inv, "scrollTooltipRight").activeSelf);
+			Hover(Icon("spring").gameObject);
+			Frames();
+			Assert.True(Get<Coffee.UIEffects.UIShadow>(Icon("spring"), "outline").enabled);
 			Click(Icon("spring").gameObject);
 			Point(0, 540);
 			Frames(30);
-			Inv.DropArea.onClick.Invoke();
+			Click(Inv.DropArea);
 			Assert.Equal(-1, Mine("spring").deck);
 			Assert.Equal("Deck_-1", Icon("spring").transform.parent.name);
 		}
@@ -270,7 +273,7 @@ namespace Melnelin.Tests
 			Click(Icon("spring").gameObject);
 			Press("Supply");
 			Assert.False(Game.UI.Message.Visible);
-			Inv.DropArea.onClick.Invoke();
+			Click(Inv.DropArea);
 			Press("Supply");
 			Choose(1);
 			Frames(90);

@@ -419,7 +419,7 @@ namespace Melnelin.Tests
 
 		private static void Choose(int option)
 		{
-			Game.UI.Message.OptionsPanel.GetComponentsInChildren<UnityEngine.EventSystems.EventTrigger>()[option].Execute(UnityEngine.EventSystems.EventTriggerType.PointerEnter, null);
+			Hover(Game.UI.Message.OptionsPanel.GetComponentsInChildren<UnityEngine.EventSystems.EventTrigger>()[option].gameObject);
 			Press("Action");
 			Frames(30);
 		}

@@ -37,13 +37,23 @@ namespace Melnelin.Tests
 
 		protected static bool Played(string path) => FMODUnity.RuntimeManager.Played.Exists(e => e.Path == "event:/" + path);
 
-		/// <summary>Holds the input action down for a frame, then lets it go for a frame.</summary>
-		protected static void Press(string action = GameInput.Action)
+		/// <summary>Holds the input action down for a frame (on the keyboard unless <paramref name="source"/> says), then lets it go for a frame.</summary>
+		protected static void Press(string action = GameInput.Action, Rewired.ControllerType source = Rewired.ControllerType.Keyboard)
 		{
 			Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
-			input.SetButton(action, true);
+			input.SetButton(action, true, source);
 			Frames();
-			input.SetButton(action, false);
+			input.SetButton(action, false, source);
+			Frames();
+		}
+
+		/// <summary>Tilts the axis action to <paramref name="value"/> for a frame, then back to rest for a frame.</summary>
+		protected static void Tilt(string axis, float value)
+		{
+			Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
+			input.SetAxis(axis, value);
+			Frames();
+			input.SetAxis(axis, 0f);
 			Frames();
 		}
 
@@ -58,15 +68,25 @@ namespace Melnelin.Tests
 			return w.ToString();
 		}
 
-		/// <summary>Points the mouse at <paramref name="go"/> through the UI input module and clicks.</summary>
-		protected static void Click(GameObject go)
+		/// <summary>Points the mouse at <paramref name="go"/> (null: at nothing) through the UI input module for a frame.</summary>
+		protected static void Hover(GameObject go)
 		{
 			var module = (RewiredStandaloneInputModule)GameInput.Instance.eventSystem.currentInputModule;
-			module.m_PlayerPointerData[0] = new[] { new Dictionary<int, PlayerPointerEventData> { { -1, new PlayerPointerEventData { pointerEnter = go } } } };
-			Frames();
-			Press(GameInput.CursorClick);
 			module.m_PlayerPointerData.Clear();
+			if (go != null)
+				module.m_PlayerPointerData[0] = new[] { new Dictionary<int, PlayerPointerEventData> { { -1, new PlayerPointerEventData { pointerEnter = go } } } };
+			Frames();
 		}
+
+		/// <summary>Points the mouse at <paramref name="go"/>, clicks its button and points away.</summary>
+		protected static void Click(GameObject go)
+		{
+			Hover(go);
+			Press(GameInput.CursorClick, Rewired.ControllerType.Mouse);
+			((RewiredStandaloneInputModule)GameInput.Instance.eventSystem.currentInputModule).m_PlayerPointerData.Clear();
+		}
+
+		protected static void Click(Component c) => Click(c.gameObject);
 
 		protected static void Point(float x, float y) => GameInput.Instance.PlayerMouse.screenPosition = new Vector2(x, y);
 
