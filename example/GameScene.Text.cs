@@ -35,17 +35,20 @@ namespace Example
 		{
 			List<LanguageData> languages = Get<LanguageList>(game._TextStrings, "_languages").languages;
 			LanguageData english = languages[0];
-			LanguageData czech = Asset<LanguageData>("Czech");
-			List<LanguageData.Table> given = czech.StringTables;
-			czech.StringTables = new List<LanguageData.Table>();
-			foreach (LanguageData.Table table in english.StringTables)
-				czech.PushStringTable(table.name, table.lines.ConvertAll(l => new LanguageData.ParsedEntry
-				{
-					key = l.key,
-					text = l.text,
-					translations = new[] { given.Find(t => t.name == table.name)?.lines.Find(x => x.key == l.key)?.text ?? "" }
-				}));
-			languages.Add(czech);
+			LanguageData czech = languages.Count > 1 ? languages[1] : Asset<LanguageData>("Czech");
+			if (languages.Count == 1)
+			{
+				List<LanguageData.Table> given = czech.StringTables;
+				czech.StringTables = new List<LanguageData.Table>();
+				foreach (LanguageData.Table table in english.StringTables)
+					czech.PushStringTable(table.name, table.lines.ConvertAll(l => new LanguageData.ParsedEntry
+					{
+						key = l.key,
+						text = l.text,
+						translations = new[] { given.Find(t => t.name == table.name)?.lines.Find(x => x.key == l.key)?.text ?? "" }
+					}));
+				languages.Add(czech);
+			}
 
 			game.m_TextData = Asset<TextData>("TextData");
 			var dialogue = JsonConvert.DeserializeObject<DialogueSheets>(File.ReadAllText(Path.Combine(DataFolder, "TextData.json")));
