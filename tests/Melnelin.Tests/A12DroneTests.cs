@@ -50,10 +50,10 @@ namespace Melnelin.Tests
 		{
 			Knots("drone_no_signal");
 			Game.Drones.Call();
-			Assert.Contains("fn_drone_outside", Status);
+			Assert.Contains("Call the drones from outside", Status);
 			Game.CurrentRoom.Space = true;
 			Game.Drones.Call();
-			Assert.Contains("fn_drone_nosignal", Status);
+			Assert.Contains("No drone signal here", Status);
 			Game.State.SetToken("NoDroneSignal");
 			Game.Drones.Call();
 			Frames(2);
@@ -90,12 +90,12 @@ namespace Melnelin.Tests
 			Choose("Deliver crate");
 			Assert.True(Game.UI.AreaSelector.Visible && !Game.Player.ControlsEnabled);
 			Press("Action");
-			Assert.Contains("fn_area_drop_blocked_msg", Status);
+			Assert.Contains("You can't drop it there", Status);
 			MoveArea(60);
 			Press("Action");
 			Frames(15);
 			Game.Drones.Call();
-			Assert.Contains("fn_drone_deliveryprogress", Status);
+			Assert.Contains("A delivery is on its way", Status);
 			Frames(30);
 			Deliverable crate = Game.CurrentRoom.GetComponentsInChildren<Deliverable>().Single();
 			Assert.True(Ran("drone_delivered_crate") && crate.transform.parent == Game.CurrentRoom.transform);
@@ -129,7 +129,7 @@ namespace Melnelin.Tests
 			Assert.True(Ran("drone_drop_point_invalid"));
 			MoveArea(15);
 			Press("Action");
-			Assert.Contains("fn_drone_point_obstructed", Status);
+			Assert.Contains("The drop point is blocked", Status);
 			Assert.True(Game.UI.AreaSelector.Visible && Part<GameObject>("AreaBlocked").activeSelf);
 			Assert.Contains(RuntimeManager.Played, x => x.Path == "event:/ui/status_warning");
 			Frames(95);
@@ -163,7 +163,7 @@ namespace Melnelin.Tests
 			Game.Drones.Call();
 			Choose("Pick up");
 			Press("Action");
-			Assert.Contains("fn_area_pickup_notarget_msg", Status);
+			Assert.Contains("Nothing to pick up there", Status);
 			MoveArea(20);
 			Assert.Same(crate, Game.UI.AreaSelector.SelectedPickable);
 			Assert.True(markers[1].Focused.activeSelf && !markers[0].Focused.activeSelf);

@@ -185,7 +185,7 @@ namespace Melnelin.Tests
 			Game.UI.Menu.Show(UIGameMenu.Tab.Map);
 			Frames(2);
 			Assert.True(Map.RegionMap.gameObject.activeSelf && Ran("enter_region_map"));
-			Assert.Equal("fn_time_day 12:00", TimeCaption());
+			Assert.Equal("day 12:00", TimeCaption());
 			Game.UI.Menu.Hide();
 			Frames(2);
 			Teleport(room.Grid.Locations[0].transform.position, 150);
@@ -299,7 +299,7 @@ namespace Melnelin.Tests
 			SignPost sign = Thing<SignPost>("sign", new Vector3(1000, 1000), room.Grid.Locations[0].transform);
 			sign.gameObject.SetActive(true);
 			Frames();
-			Assert.Equal("fn_map_signpost_label", sign.GetComponent<MapPoint>().Data.Name);
+			Assert.Equal("Sign post", sign.GetComponent<MapPoint>().Data.Name);
 			sign.Interact();
 			string[] lines = Game.State.log[0].Text.Split('\n');
 			Assert.Equal(3, lines.Length);

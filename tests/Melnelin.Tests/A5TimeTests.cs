@@ -209,11 +209,11 @@ namespace Melnelin.Tests
 		}
 
 		[Theory]
-		[InlineData(20f, false, false, false, false, "fn_camp_sleep_morning,fn_camp_nevermind")]
-		[InlineData(12f, false, false, false, true, "fn_camp_sleep_evening,fn_camp_nevermind")]
-		[InlineData(12f, false, false, false, false, "fn_camp_nevermind")]
-		[InlineData(20f, true, true, false, false, "fn_bed_playprompt,fn_camp_nevermind")]
-		[InlineData(20f, false, true, true, false, "fn_camp_sleep_morning,fn_camp_nevermind")]
+		[InlineData(20f, false, false, false, false, "Sleep till morning,Never mind")]
+		[InlineData(12f, false, false, false, true, "Sleep till evening,Never mind")]
+		[InlineData(12f, false, false, false, false, "Never mind")]
+		[InlineData(20f, true, true, false, false, "Play a dream tape,Never mind")]
+		[InlineData(20f, false, true, true, false, "Sleep till morning,Never mind")]
 		public void BedOffersSleepByPeriodNotInSpaceAndTapesUnlessDisabled(float hours, bool space, bool tapes, bool tapesDisabled, bool daySleep, string options)
 		{
 			Bed bed = GameScene.Bed(Game.CurrentRoom.transform, tapes, daySleep);
@@ -233,7 +233,7 @@ namespace Melnelin.Tests
 			Hours(20f);
 			Game.Player.Teleport(new Vector2(2f, 3f));
 			bed.Interact();
-			Pick("fn_camp_sleep_morning");
+			Pick("Sleep till morning");
 			Frames(2);
 			Assert.True(Ran("enter_bed"));
 			Assert.True(bed.PlayerSleepingSprite.activeSelf);
@@ -291,10 +291,10 @@ namespace Melnelin.Tests
 			Hours(20f);
 			Game.Player.Teleport(new Vector2(2f, 1f));
 			bed.Interact();
-			Pick("fn_bed_playprompt");
+			Pick("Play a dream tape");
 			Frames();
 			GameScene.Get<Action<Item>>(Game.UI.Inventory, "OnItemSelected")(new Item("tape_dream"));
-			Pick("fn_bed_playconfirm");
+			Pick("Play");
 			Frames(2);
 			var dream = Newtonsoft.Json.JsonConvert.DeserializeObject<DreamState>(Game.State.GetToken("dreamState"));
 			Assert.Equal("Room", dream.RoomName);
@@ -308,7 +308,7 @@ namespace Melnelin.Tests
 			Assert.True(Game.RoomList.IsDreamTapePlaying);
 
 			Bed.StopDreamAsk();
-			Pick("fn_bed_dream_quitconfirm");
+			Pick("Wake up");
 			Frames(2);
 			Assert.True(Game.State.HasToken("tape_dreamFinished"));
 			Assert.False(Game.State.HasToken("playingTape"));
@@ -343,8 +343,8 @@ namespace Melnelin.Tests
 			Assert.True(Ran("camp_start"));
 			Assert.Same(camp, Game.Player.CurrentCamp);
 			camp.Bedroll.Interact();
-			Assert.Equal("fn_camp_sleep_evening,fn_camp_packup,fn_camp_nevermind", OptionTexts);
-			Pick("fn_camp_sleep_evening");
+			Assert.Equal("Sleep till evening,Pack up,Never mind", OptionTexts);
+			Pick("Sleep till evening");
 			Seconds(10.5f);
 			Assert.Equal("{\"x\":\"4\",\"y\":\"2\"}", Game.State.GetToken("campSleep"));
 			Assert.Equal("2", Game.State.GetToken("sleepUntil"));

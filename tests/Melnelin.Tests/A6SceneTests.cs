@@ -43,6 +43,19 @@ namespace Melnelin.Tests
 			Assert.Equal("Hall", Game.CurrentRoom.name);
 			Assert.Equal(new Vector3(5f, 3f, 0f), Game.Player.transform.position);
 			Assert.True(Game.State.HasToken("visitedStation"));
+			Press("Pause");
+			ButtonGroup group = GameScene.Get<ButtonGroup>(Game.UI.PauseMenu, "Buttons");
+			Assert.Equal("Resume,Save,Settings,Quit", string.Join(",", group.Buttons.Select(b => b.buttonRoot.GetComponentInChildren<TMPro.TMP_Text>().text)));
+			Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
+			for (int i = 0; i < 2; i++)
+			{
+				input.SetAxis("UIVertical", -1f);
+				Frames();
+				input.SetAxis("UIVertical", 0f);
+				Frames();
+			}
+			Press("UISubmit");
+			Assert.Equal("ENGLISH", Game.UI.Settings.GetComponentsInChildren<UISettingsItem>()[0].EnumLabel.text);
 		}
 
 		[Fact]
@@ -606,7 +619,7 @@ namespace Melnelin.Tests
 			Assert.True(GameScene.Get<GameObject>(c, "_nowayMarker").activeSelf);
 			Game.Player.Teleport(new Vector2(4f, 3f));
 			Frames(2);
-			Assert.Contains(UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshProUGUI>(), t => t.text == "fn_tunnel_noexit");
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshProUGUI>(), t => t.text == "This tunnel has no way out");
 		}
 
 		private class Vec3 : IEqualityComparer<Vector3>

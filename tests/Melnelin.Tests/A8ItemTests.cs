@@ -309,7 +309,7 @@ namespace Melnelin.Tests
 			Frames(2);
 			Press("UseEquip");
 			Assert.True(slots.ItemUI.RectTransform.localPosition.x < 0);
-			Assert.Contains("fn_locator_notoutside", Status);
+			Assert.Contains("The locator only works outside", Status);
 		}
 
 		[Fact]
@@ -407,17 +407,19 @@ namespace Melnelin.Tests
 		[Fact]
 		public void EffectSourceTagsTheChosenItemOnceFixed()
 		{
-			Knots("interact_glow_source");
-			var source = Place<ItemEffectSource>("glow", Vector2.zero, s => { s.ItemEffectTag = "glowpurple"; s.UseItem = "Dip:*"; });
+			Knots("interact_dip_source");
+			var source = Place<ItemEffectSource>("dip", Vector2.zero, s => { s.ItemEffectTag = "dipketchup"; s.UseItem = "Dip:*"; });
 			Give("spring");
 			source.Interact();
 			Frames(2);
-			Assert.True(Ran("interact_glow_source"));
-			Game.State.SetToken("glowFix");
+			Assert.True(Ran("interact_dip_source"));
+			Game.State.SetToken("dipFix");
 			source.Interact();
 			DragToTop("spring");
-			Frames(30);
-			Assert.Equal(new[] { "glowpurple" }, Mine("spring").tags);
+			Frames(31);
+			Assert.Equal(new[] { "dipketchup" }, Mine("spring").tags);
+			Assert.True(Game.Player.ControlsEnabled);
+			Assert.Equal(("Ketchup-dipped Spring", "Ketchup dip"), (Mine("spring").GetCaption(), source.GetComponent<MapPoint>().Data.Name));
 		}
 
 		[Theory]
@@ -510,14 +512,14 @@ namespace Melnelin.Tests
 			var lever = Place<Handle>("lever", Vector2.zero, h => { h.Door = door; h.TokenActivated = "leverOn"; h.triggerInteractActivated = "lever_pulled"; h.ShowToggled.Add(lamp); });
 			Frames();
 			door.Interact();
-			Assert.Contains("fn_door_locked", Status);
+			Assert.Contains("The gate is locked", Status);
 			Assert.True(Played("vehicles/error") && !door.Open && !lamp.activeSelf);
 			lever.Interact();
 			Frames(30);
 			Assert.True(lever.SwitchCamera.activeSelf && !lever.Active);
 			Frames(32);
 			Assert.True(Ran("lever_pulled") && Game.State.HasToken("leverOn") && lever.Active && lamp.activeSelf);
-			Assert.Contains("fn_door_unlocked", Status);
+			Assert.Contains("The gate is unlocked", Status);
 			door.Interact();
 			Assert.True(door.Open);
 			lever = Place<Handle>("lever", Vector2.zero);
@@ -606,7 +608,7 @@ namespace Melnelin.Tests
 			Game.Player.EquipItem(Mine("locator"));
 			Frames(2);
 			Press("UseEquip");
-			Assert.Contains("fn_locator_allcollected", Status);
+			Assert.Contains("Nothing left to find here", Status);
 			Game.State.SetToken("regionTwoHint");
 			Press("UseEquip");
 			Assert.Contains("Red Hills", Status);

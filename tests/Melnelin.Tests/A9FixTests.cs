@@ -130,7 +130,7 @@ namespace Melnelin.Tests
 			Assert.True(Ran("fixed_but_missingcart"));
 			Assert.Equal(Fixable.FixableState.MissingCart, Game.State.fixjobs.Single().State);
 			Assert.Equal("{\"state\":\"1\"}", Saved(f));
-			Assert.Equal("fn_fixable_mindcart_missing", f.GetNick());
+			Assert.Equal("Mindless bot", f.GetNick());
 			Object.DestroyImmediate(f.gameObject);
 			Assert.Equal(Fixable.FixableState.MissingCart, Machine("radio").State);
 		}
@@ -448,7 +448,7 @@ namespace Melnelin.Tests
 			for (int i = 0; i < 5; i++)
 				Assert.Contains(jobs[i].GetComponentInParent<Location>().DisplayName + "</color> (" + Mathf.RoundToInt(Vector3.Distance(Game.Player.transform.position, jobs[i].transform.position)) + " m)", options[i]);
 			Choose(0);
-			Assert.Equal(new[] { "fn_jobs_accept", "fn_jobs_back" }, Options());
+			Assert.Equal(new[] { "Accept", "Back" }, Options());
 			Choose(0);
 			Assert.True(Game.State.HasJob(jobs[0]));
 			Assert.True(Game.UI.Pointer.gameObject.activeSelf);
