@@ -56,6 +56,13 @@ namespace Melnelin.Tests
 			Assert.Equal(new Vector3(5f, 3f, 0f), Game.Player.transform.position);
 			Assert.True(Game.State.HasToken("visitedStation"));
 			Assert.False(icon.gameObject.activeSelf);
+			Press("Pause");
+			ButtonGroup group = GameScene.Get<ButtonGroup>(Game.UI.PauseMenu, "Buttons");
+			Assert.Equal("Resume,Save,Settings,Quit", string.Join(",", group.Buttons.Select(b => b.buttonRoot.GetComponentInChildren<TMPro.TMP_Text>().text)));
+			Tilt("UIVertical", -1f);
+			Tilt("UIVertical", -1f);
+			Press("UISubmit");
+			Assert.Equal("ENGLISH", Game.UI.Settings.GetComponentsInChildren<UISettingsItem>()[0].EnumLabel.text);
 		}
 
 		[Fact]
@@ -637,7 +644,7 @@ namespace Melnelin.Tests
 			Assert.True(GameScene.Get<GameObject>(c, "_nowayMarker").activeSelf);
 			Game.Player.Teleport(new Vector2(4f, 3f));
 			Frames(2);
-			Assert.Contains(UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshProUGUI>(), t => t.text == "fn_tunnel_noexit");
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshProUGUI>(), t => t.text == "This tunnel has no way out");
 		}
 
 		private class Vec3 : IEqualityComparer<Vector3>
