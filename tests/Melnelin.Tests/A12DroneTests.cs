@@ -19,15 +19,6 @@ namespace Melnelin.Tests
 
 		private static List<string> Options => Game.UI.Message.OptionsPanel.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(x => x.text).ToList();
 
-		/// <summary>Picks the option of the shown message.</summary>
-		private static void Choose(string option)
-		{
-			Frames(30);
-			Hover(Game.UI.Message.OptionsPanel.GetComponentsInChildren<EventTrigger>()[Options.IndexOf(option)].gameObject);
-			Press("Action");
-			Frames(5);
-		}
-
 		/// <summary>Moves the selection area right for <paramref name="frames"/> frames.</summary>
 		private static void MoveArea(int frames)
 		{

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Rewired.Integration.UnityUI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace Melnelin.Tests
 {
@@ -86,6 +88,26 @@ namespace Melnelin.Tests
 		}
 
 		protected static void Click(Component c) => Click(c.gameObject);
+
+		/// <summary>Once the shown message's options take input, points at the one whose text is <paramref name="text"/> and presses Action.</summary>
+		protected static void Choose(string text)
+		{
+			Frames(30);
+			EventTrigger option = Game.UI.Message.OptionsPanel.GetComponentsInChildren<EventTrigger>()
+				.First(o => o.GetComponentInChildren<TMPro.TMP_Text>().text == text);
+			Hover(option.gameObject);
+			Press();
+			Frames(5);
+		}
+
+		/// <summary>Walks the player onto <paramref name="target"/> (an Interactive with its collider), presses Action and waits out the interaction's turn and animation.</summary>
+		protected static void ActOn(Component target)
+		{
+			Game.Player.Teleport(target.transform.position);
+			Frames();
+			Press();
+			Frames(20);
+		}
 
 		protected static void Point(float x, float y) => GameInput.Instance.PlayerMouse.screenPosition = new Vector2(x, y);
 
