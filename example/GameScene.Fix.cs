@@ -17,7 +17,7 @@ namespace Example
 	public static partial class GameScene
 	{
 		/// <summary>The fix screen's content: the root part with two slots, the meter dot, the
-		/// effects; and the part database's scene.</summary>
+		/// effects, the exit, status and toolgrade buttons; and the part database's scene.</summary>
 		private static void FixScreen(Game game)
 		{
 			GameUI ui = game.ui;
@@ -34,6 +34,9 @@ namespace Example
 			Clips(fix.FixableFaceAnimation, "statusFaceFixed", "statusFaceBroken");
 			fix.Effects = new List<GameObject> { new GameObject("sparks", typeof(RectTransform)).AsPrefab(), new GameObject("smoke", typeof(RectTransform)).AsPrefab() };
 			Set(fix, "FixHelpAnimations", new List<GameObject> { new GameObject("wrenchSpin", typeof(RectTransform)).AsPrefab() });
+			Joined(Wiring.Child(content, "Exit"), fix.ExitClicked);
+			Joined(Wiring.Child(content, "Status"), fix.StatusClicked);
+			Joined(Wiring.Child(content, "Toolgrade"), fix.ToolgradeClicked);
 			SceneManager.SceneBuilder -= FixDatabase;
 			SceneManager.SceneBuilder += FixDatabase;
 		}
@@ -125,7 +128,7 @@ namespace Example
 			root.AddComponent<FixDatabaseContainer>();
 		}
 	
-		/// <summary>Parts with seeded pieces (only ever predefined): a tuner screen, turning slots, shuffled bits with a random
+		/// <summary>Parts with seeded pieces (only ever predefined): a tuner screen, turning slots that a click turns, shuffled bits with a random
 		/// decal, a sticker pad and an effect sensor.</summary>
 		private static void Gadgets(Transform db)
 		{
@@ -148,6 +151,7 @@ namespace Example
 			Clips(turn, "slotsTurnFirstHalf", "slotsTurnSecondHalf");
 			Set(turner, "TurnAnimation", turn);
 			Set(turner, "Turnable", (RectTransform)Wiring.Child(turner.transform, "_plate").transform);
+			Joined(turner.gameObject, turner.OnTurnClicked);
 
 			FixPart panel = Part(db, "panel", 9, "", null, 100);
 			Set(panel.gameObject.AddComponent<FixShuffleBits>(), "Bits", Enumerable.Range(0, 3).Select(i =>

@@ -48,14 +48,16 @@ namespace Example
 			Drones(game);
 		}
 
-		/// <summary>A level object in the current room, as a scene holds it: <paramref name="setup"/> sets its serialized
-		/// fields, the references it leaves empty are wired, then it is activated.</summary>
+		/// <summary>A level object in the current room, as a scene holds it (an interactive one with the trigger the player
+		/// reaches it by): <paramref name="setup"/> sets its serialized fields, the references it leaves empty are wired, then it is activated.</summary>
 		public static T Place<T>(string name, Vector2 position, System.Action<T> setup = null, Transform parent = null) where T : Component
 		{
 			GameObject go = Wiring.Child(parent ?? Game.CurrentRoom.transform, name);
 			go.SetActive(false);
 			go.transform.position = position;
 			T component = go.AddComponent<T>();
+			if (component is Interactive)
+				go.AddComponent<BoxCollider2D>().isTrigger = true;
 			setup?.Invoke(component);
 			Wiring.Fill(go);
 			go.SetActive(true);

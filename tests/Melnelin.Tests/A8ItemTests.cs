@@ -4,7 +4,6 @@ using static Example.GameScene;
 using FMODUnity;
 using Rewired.Integration.UnityUI;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Melnelin.Tests
@@ -40,24 +39,17 @@ namespace Melnelin.Tests
 				Game.Player.AddItem(id, false);
 		}
 
-		/// <summary>Opens the inventory (unless open), picks up the item and drags it to the top of the screen.</summary>
-		private static void DragToTop(string id, string filter = null, System.Action<Item> onSelected = null)
+		/// <summary>Opens the bag with the Inventory key (unless open), picks up the item and drags it to the top of the screen.</summary>
+		private static void DragToTop(string id)
 		{
 			if (!Inv.Visible)
-				Inv.Show(filter, onSelected);
+				Press(GameInput.Inventory);
 			Frames(15);
 			Click(Icon(id).gameObject);
 			Point(960, 1080);
 			Frames(3);
 			Point(960, 540);
 			Frames(12);
-		}
-
-		private static void Choose(int option)
-		{
-			Frames(30);
-			Hover(Game.UI.Message.OptionsPanel.GetComponentsInChildren<EventTrigger>()[option].gameObject);
-			Press("Action");
 		}
 
 		[Fact]
@@ -156,7 +148,8 @@ namespace Melnelin.Tests
 		{
 			Give("lamp", "cube");
 			Item picked = null;
-			DragToTop("lamp", "Insert:#glow", x => picked = x);
+			Inv.Show("Insert:#glow", x => picked = x);
+			DragToTop("lamp");
 			Assert.Same(Mine("lamp"), picked);
 			Assert.False(Inv.Visible);
 		}
@@ -168,6 +161,7 @@ namespace Melnelin.Tests
 			Give("spring");
 			Game.UI.Food.Show("noodles");
 			Frames(30);
+			Inv.Show();
 			DragToTop("spring");
 			Assert.True(Ran("try_use_unidentified") && Inv.Visible);
 		}
@@ -241,7 +235,7 @@ namespace Melnelin.Tests
 		{
 			Game.State.SetToken("inventoryDecks", "2");
 			Give("spring");
-			Inv.Show();
+			Press(GameInput.Inventory);
 			Frames(15);
 			Assert.Equal(2, Inv.GetComponentsInChildren<UIItemDeck>().Length);
 			Press("TabNext");
@@ -264,14 +258,14 @@ namespace Melnelin.Tests
 			Knots("got_supplied_battery");
 			Game.State.SetToken("piratesHelp");
 			Give("spring");
-			Inv.Show();
+			Press(GameInput.Inventory);
 			Frames(15);
 			Click(Icon("spring").gameObject);
 			Press("Supply");
 			Assert.False(Game.UI.Message.Visible);
 			Click(Inv.DropArea);
 			Press("Supply");
-			Choose(1);
+			Choose("Take Battery");
 			Frames(90);
 			Assert.False(Inv.Visible);
 			Assert.True(Ran("got_supplied_battery"));
@@ -283,7 +277,7 @@ namespace Melnelin.Tests
 			var sticker = new Item("sticker") { variant = 1, uses = 2 };
 			sticker.tags.Add("glowpurple");
 			Game.Player.AddItem(sticker);
-			Inv.Show();
+			Press(GameInput.Inventory);
 			Frames(15);
 			ItemUI icon = Icon("sticker");
 			var skin = Get<UnityEngine.UI.Image>(icon, "skin");
@@ -316,16 +310,15 @@ namespace Melnelin.Tests
 		{
 			Knots("container_empty");
 			var box = Place<Container>("box", Vector2.zero, c => c.Items = new List<string> { "#metal" });
-			box.Interact();
-			Frames(20);
+			ActOn(box);
+			Frames(15);
 			Assert.Single(Bag);
 			Assert.False(Game.Player.ControlsEnabled);
 			Frames(120);
 			Assert.Equal(2, Bag.Count);
 			Assert.All(Bag, x => Assert.True(x.HasTag("metal")));
 			Assert.True(Game.Player.ControlsEnabled && !box.enabled);
-			box.Interact();
-			Frames(2);
+			ActOn(Place<Container>("crate", Vector2.one * 3f, c => c.Items = new List<string>()));
 			Assert.True(Ran("container_empty"));
 		}
 
@@ -343,8 +336,8 @@ namespace Melnelin.Tests
 			var stash = Place("stash", new Vector2(3f, 0f), setup);
 			Frames();
 			Assert.NotNull(stash.GetComponentInChildren<Despawner>());
-			stash.Interact();
-			Frames(150);
+			ActOn(stash);
+			Frames(130);
 			Assert.InRange(Bag.Count, 1, 2);
 			Assert.All(Bag, x => Assert.Equal(2, x.data.DropTier));
 			Assert.Equal(0.3f, stash.GetComponent<SpriteRenderer>().color.a, 3);
@@ -359,11 +352,11 @@ namespace Melnelin.Tests
 			var beam = Place<ResourceContainer>("beam", Vector2.zero, r => Set(r, "_lootBeamOnly", true));
 			var stash = Place<ResourceContainer>("stash", Vector2.one);
 			Frames();
-			beam.Interact();
+			ActOn(beam);
 			Knots("loot_knot");
 			Game.State.SetToken(stash.LootToken, "loot_knot");
-			stash.Interact();
-			Frames(90);
+			ActOn(stash);
+			Frames(70);
 			Assert.True(Ran("loot_knot"));
 			Assert.Empty(Bag);
 			Assert.True(beam.IsFull && stash.IsFull);
@@ -375,16 +368,14 @@ namespace Melnelin.Tests
 			Knots("interact_vending_introduce", "interact_vending_empty");
 			var vending = Place<VendingMachine>("vending", Vector2.zero, v => v.Stock = 1);
 			Give("spring");
-			vending.Interact();
-			Frames(2);
+			ActOn(vending);
 			Assert.True(Ran("interact_vending_introduce"));
-			vending.Interact();
+			ActOn(vending);
 			DragToTop("spring");
 			Frames(60);
 			Assert.False(Has("spring"));
 			Assert.Equal(1, Bag.Single().data.DropTier);
-			vending.Interact();
-			Frames(2);
+			ActOn(vending);
 			Assert.True(Ran("interact_vending_empty"));
 		}
 
@@ -395,7 +386,7 @@ namespace Melnelin.Tests
 			Frames();
 			Assert.Equal("ItemSparkle(Clone)", pickable.transform.GetChild(0).name);
 			Assert.NotNull(pickable.GetComponent<MapPoint>());
-			pickable.Interact();
+			ActOn(pickable);
 			Assert.True(Has("cube") && !pickable.gameObject.activeSelf);
 		}
 
@@ -405,11 +396,10 @@ namespace Melnelin.Tests
 			Knots("interact_dip_source");
 			var source = Place<ItemEffectSource>("dip", Vector2.zero, s => { s.ItemEffectTag = "dipketchup"; s.UseItem = "Dip:*"; });
 			Give("spring");
-			source.Interact();
-			Frames(2);
+			ActOn(source);
 			Assert.True(Ran("interact_dip_source"));
 			Game.State.SetToken("dipFix");
-			source.Interact();
+			ActOn(source);
 			DragToTop("spring");
 			Frames(31);
 			Assert.Equal(new[] { "dipketchup" }, Mine("spring").tags);
@@ -429,7 +419,7 @@ namespace Melnelin.Tests
 			var socket = Place<UsePoint>("socket", Vector2.zero, u => { u.UseItem = "Insert:spring"; u.RemoveItemAfterUse = true; });
 			socket.OnItemUsed = x => used = x;
 			Give("spring");
-			socket.Interact();
+			ActOn(socket);
 			DragToTop("spring");
 			Assert.Equal("spring", used);
 			Assert.Equal((specific, !specific), (Ran("use_spring_on_socket"), Ran("use_item_on_socket")));
@@ -443,7 +433,7 @@ namespace Melnelin.Tests
 			var door = Place("hatch", Vector2.zero, setup);
 			Give("spring");
 			Frames();
-			door.Interact();
+			ActOn(door);
 			DragToTop("spring");
 			Assert.True(door.Open);
 			Assert.False(door.ShowPrompt());
@@ -463,8 +453,7 @@ namespace Melnelin.Tests
 			var door = Place<Door>("vault", new Vector2(2f, 1f), d => d.m_LockedItem = "x:#T2");
 			Frames();
 			Assert.EndsWith(":" + id, door.m_LockedItem);
-			door.Interact();
-			Frames(3);
+			ActOn(door);
 			Assert.Equal(Game.Data.GetItemData(id).Caption, Game.State.GetToken("ran_lock"));
 			Assert.True(Inv.Visible);
 		}
@@ -476,7 +465,7 @@ namespace Melnelin.Tests
 			var door = Place<Door>("shed", Vector2.zero, d => d.m_LockedItem = "Insert:*");
 			Give("cube");
 			Frames();
-			door.Interact();
+			ActOn(door);
 			DragToTop("cube");
 			Assert.True(Ran("use_item_on_shed") && !door.Open && Has("cube"));
 		}
@@ -485,7 +474,7 @@ namespace Melnelin.Tests
 		public void AutomaticDoorFollowsThePlayerUntilTheDirectorOpensIt()
 		{
 			Story("=== open_auto ===\n~ play(\"auto\", \"door_open\")\n-> END");
-			var door = Place<Door>("auto", new Vector2(10f, 0f), d => { d.Automatic = true; d.gameObject.AddComponent<BoxCollider2D>().isTrigger = true; });
+			var door = Place<Door>("auto", new Vector2(10f, 0f), d => d.Automatic = true);
 			Frames();
 			Walk(10f);
 			Assert.True(door.Open);
@@ -506,16 +495,17 @@ namespace Melnelin.Tests
 			var door = Place<Door>("gate", new Vector2(5f, 0f));
 			var lever = Place<Handle>("lever", Vector2.zero, h => { h.Door = door; h.TokenActivated = "leverOn"; h.triggerInteractActivated = "lever_pulled"; h.ShowToggled.Add(lamp); });
 			Frames();
-			door.Interact();
+			ActOn(door);
 			Assert.Contains("The gate is locked", Status);
 			Assert.True(Played("vehicles/error") && !door.Open && !lamp.activeSelf);
-			lever.Interact();
-			Frames(30);
+			ActOn(lever);
+			Frames(10);
 			Assert.True(lever.SwitchCamera.activeSelf && !lever.Active);
-			Frames(32);
+			Frames(50);
 			Assert.True(Ran("lever_pulled") && Game.State.HasToken("leverOn") && lever.Active && lamp.activeSelf);
 			Assert.Contains("The gate is unlocked", Status);
-			door.Interact();
+			Frames(60);
+			ActOn(door);
 			Assert.True(door.Open);
 			lever = Place<Handle>("lever", Vector2.zero);
 			Frames();
@@ -528,16 +518,17 @@ namespace Melnelin.Tests
 			var fixedLever = Place<Handle>("fixed", Vector2.zero);
 			var lever = Place<Handle>("lever", Vector2.one, h => h.AllowToggle = true);
 			Frames();
-			fixedLever.Interact();
-			lever.Interact();
-			Frames(70);
+			ActOn(fixedLever);
+			Frames(50);
+			ActOn(lever);
+			Frames(50);
 			Assert.True(fixedLever.NoInteraction && !lever.NoInteraction);
-			lever.Interact();
-			Frames(70);
+			ActOn(lever);
+			Frames(50);
 			Assert.False(lever.Active);
 			lever.OnInteractCallback = () => { };
-			lever.Interact();
-			Frames(70);
+			ActOn(lever);
+			Frames(50);
 			Assert.False(lever.Active);
 		}
 
@@ -587,7 +578,7 @@ namespace Melnelin.Tests
 			var cover = Place("lid", Vector2.zero, setup);
 			Frames();
 			Assert.False(contents.activeSelf);
-			cover.Interact();
+			ActOn(cover);
 			Assert.True(contents.activeSelf && !cover.gameObject.activeSelf);
 			cover = Place("lid", Vector2.zero, setup);
 			Frames();
@@ -636,7 +627,7 @@ namespace Melnelin.Tests
 			Give("mindcartPullbot");
 			Frames();
 			Assert.True(gate.transform.GetChild(0).gameObject.activeSelf && !ladder.transform.GetChild(0).gameObject.activeSelf);
-			point.Interact();
+			ActOn(point);
 			DragToTop("mindcartPullbot");
 			Assert.True(Game.State.HasToken("_junkyard1unlocked") && Ran("open_junkyard_gate"));
 			Assert.True(!gate.transform.GetChild(0).gameObject.activeSelf && ladder.transform.GetChild(0).gameObject.activeSelf);

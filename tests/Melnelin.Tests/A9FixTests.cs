@@ -18,41 +18,38 @@ namespace Melnelin.Tests
 
 		private static Fixable Machine(string name, int level = 1, string parts = null, string tags = null, string cart = null, string owner = null, Transform parent = null, bool ticket = true)
 		{
-			var go = new GameObject(name);
-			go.SetActive(false);
-			go.transform.SetParent(parent ?? Game.RoomList.Rooms[0].transform, false);
-			Fixable f = go.AddComponent<Fixable>();
-			f.Level = level;
-			f.PredefinedParts = parts;
-			f.Tags = tags;
-			f.MindcartID = cart;
-			f.RewardTicket = ticket;
-			if (cart != null)
-				f.State = Fixable.FixableState.MissingCart;
-			if (owner != null)
+			Fixable machine = Example.GameScene.Place<Fixable>(name, Vector2.zero, f =>
 			{
-				f.Owner = Make<Bot>(go.transform.parent);
-				f.Owner.name = owner;
-				f.Owner.gameObject.SetActive(false);
-			}
-			go.SetActive(true);
+				f.Level = level;
+				f.PredefinedParts = parts;
+				f.Tags = tags;
+				f.MindcartID = cart;
+				f.RewardTicket = ticket;
+				if (cart != null)
+					f.State = Fixable.FixableState.MissingCart;
+				if (owner != null)
+					f.Owner = Example.GameScene.Bot(f.transform.parent, owner, Vector2.zero, active: false);
+			}, parent);
 			Frames();
-			return f;
+			return machine;
 		}
 
 		private static Fixable Open(string name, int level = 1, string parts = null, string tags = null, string owner = null)
 		{
 			Fixable f = Machine(name, level, parts, tags, owner: owner);
-			f.Interact();
+			ActOn(f);
 			Frames(15);
 			return f;
 		}
 
+		/// <summary>Clicks the fix screen's button named <paramref name="name"/>.</summary>
+		private static void Button(string name) => Click(Fix.Content.transform.Find(name).gameObject);
+
 		private static void Reopen(Fixable f)
 		{
-			Fix.ExitClicked();
+			Button("Exit");
 			Frames(15);
-			f.Interact();
+			ActOn(f);
 			Frames(15);
 		}
 
@@ -67,10 +64,24 @@ namespace Melnelin.Tests
 		/// <summary>Points the cursor at the bit and clicks.</summary>
 		private static void Click(string path) => Click(Bit(path).gameObject);
 
+		/// <summary>Gives the player the item, known (identified), opens the bag with the Inventory key, picks the item up and drags it to the top.</summary>
 		private static void Hold(string item)
 		{
-			Fix.HoldItem(item);
-			Frames();
+			Game.State.SetToken("idef" + item);
+			Game.Player.AddItem(item, false);
+			Drag(item);
+		}
+
+		private static void Drag(string item)
+		{
+			if (!Game.UI.Inventory.Visible)
+				Press(GameInput.Inventory);
+			Frames(15);
+			Click(Game.UI.Inventory.GetComponentsInChildren<ItemUI>().First(x => x.Data.id == item));
+			Point(960, 1080);
+			Frames(3);
+			Point(960, 540);
+			Frames(12);
 		}
 
 		[Fact]
@@ -80,7 +91,7 @@ namespace Melnelin.Tests
 			Fixable f = Machine("kettle");
 			Assert.Equal("kettle", f.Seed);
 			Assert.InRange(int.Parse(f.Variant), 0, 999);
-			f.Interact();
+			ActOn(f);
 			Frames(15);
 			Assert.True(Game.State.HasJob(f));
 			Assert.True(Fix.IsVisibleFullscreen);
@@ -97,20 +108,16 @@ namespace Melnelin.Tests
 			Knots("after_nocart_online", "after_radio_online", "talk_radio");
 			Fixable f = Machine("radio", cart: "mindcart");
 			Item cart = Game.Player.AddItem("mindcart", false);
-			f.Interact();
-			Frames(20);
+			ActOn(f);
 			Assert.True(Game.UI.Inventory.Visible);
-			Game.UI.Inventory.HoldingItem = cart;
-			Game.UI.Cursor.SetScreenPosition(new Vector2(960f, Screen.height));
-			Frames(30);
+			Drag("mindcart");
 			Assert.False(Game.Player.HasItem(cart));
 			Assert.True(Ran("after_nocart_online"));
 			Assert.False(Ran("after_radio_online"));
-			Frames(130);
+			Frames(140);
 			Assert.True(Ran("after_radio_online"));
 			Assert.Equal(Fixable.FixableState.Online, f.State);
-			f.Interact();
-			Frames(2);
+			ActOn(f);
 			Assert.True(Ran("talk_radio"));
 		}
 
@@ -171,13 +178,13 @@ namespace Melnelin.Tests
 			Click(Fuse);
 			Frames(5);
 			Assert.Equal("ok|x=0;y=10", f.SaveDataDict[Fuse]);
-			Knots("busy", "leave_fix");
+			Knots("leave_fix");
+			Story("=== busy ===\n>>> WAIT 1\n-> END");
 			Game.Trigger("busy");
-			Fix.ExitClicked();
-			Frames(2);
+			Button("Exit");
+			Frames(30);
 			Game.State.SetToken("closingFixTrigger", "leave_fix");
-			Fix.ExitClicked();
-			Frames(2);
+			Button("Exit");
 			Assert.True(Fix.Visible && Ran("leave_fix"));
 			Game.State.RemoveToken("closingFixTrigger");
 			Reopen(f);
@@ -192,10 +199,9 @@ namespace Melnelin.Tests
 		{
 			Knots("mindstatus_broken", "toolgrade_mark_3", "region_not_yet_visited");
 			Open("kettle", 3);
-			Fix.StatusClicked();
+			Button("Status");
+			Button("Toolgrade");
 			Frames(2);
-			Fix.ToolgradeClicked();
-			Frames(3);
 			Assert.True(Ran("mindstatus_broken") && Ran("toolgrade_mark_3") && Ran("region_not_yet_visited"));
 		}
 
@@ -209,8 +215,9 @@ namespace Melnelin.Tests
 				FixBit[] bits = Fix.PartsContainer.GetComponentsInChildren<FixBit>().Where(b => !b.currentState.working && !b.isPassive).ToArray();
 				broken.Add(string.Join(",", bits.Select(b => Utils.GetPath(b.transform, Fix.PartsContainer.transform))));
 				Assert.Contains(bits, b => b.RequireItem && b.currentState.interactions.Any(i => i.Split(':')[0] != ""));
-				Fix.ExitClicked();
+				Button("Exit");
 				Frames(15);
+				Object.Destroy(Fix.Fixable.gameObject);
 			}
 			Assert.Equal(broken[0], broken[1]);
 			Assert.NotEqual(broken[0], broken[2]);
@@ -269,6 +276,7 @@ namespace Melnelin.Tests
 			Assert.Contains(RuntimeManager.Played, e => e.Path == "event:/ui/fix_part" && e.Parameters["parts_left"] == 1f);
 			Assert.Equal(2, f.PartsFixed);
 			Assert.Single(Fix.FixDotTemplate.transform.parent.GetComponentsInChildren<Animation>(), a => a.name == "FixDot(Clone)");
+			Press("Cancel");
 			Hold("sparecoil");
 			Click("right/heater(Clone)/coil");
 			Assert.False(Game.Player.HasItem("sparecoil"));
@@ -382,7 +390,7 @@ namespace Melnelin.Tests
 			Transform panel = Fix.PartsContainer.transform.Find("right/casing(Clone)/socketB/panel(Clone)");
 			Assert.Equal(new[] { 20f, 0f, 10f }, Enumerable.Range(0, 3).Select(i => ((RectTransform)panel.Find("_b" + i)).anchoredPosition.x));
 			Assert.Equal("decal1", panel.Find("_decal").GetComponent<UnityEngine.UI.Image>().sprite.name);
-			Fix.PartsContainer.GetComponentInChildren<FixTurningSlots>().OnTurnClicked();
+			Click(Fix.PartsContainer.GetComponentInChildren<FixTurningSlots>());
 			Assert.False(Game.Player.ControlsEnabled);
 			Frames(20);
 			Assert.True(Game.Player.ControlsEnabled);
@@ -417,21 +425,13 @@ namespace Melnelin.Tests
 
 		private static List<string> Options() => Game.UI.Message.OptionsPanel.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).ToList();
 
-		private static void Choose(int option)
-		{
-			Hover(Game.UI.Message.OptionsPanel.GetComponentsInChildren<UnityEngine.EventSystems.EventTrigger>()[option].gameObject);
-			Press("Action");
-			Frames(30);
-		}
-
 		private static List<Fixable> Posted(NoticeBoard board) => Game.CurrentRoom.Grid.Landmarks.SelectMany(l => l.EncounterPointContainer.GetComponentsInChildren<Fixable>())
 			.OrderBy(f => Vector3.Distance(f.transform.position, board.transform.position)).ToList();
 
 		private static NoticeBoard Board()
 		{
 			Example.GameScene.Region("Desert");
-			NoticeBoard board = Make<NoticeBoard>(Game.CurrentRoom.transform);
-			board.transform.position = new Vector3(1000, 1000);
+			NoticeBoard board = Example.GameScene.Place<NoticeBoard>("NoticeBoard", new Vector2(1000, 1000));
 			Frames(2);
 			return board;
 		}
@@ -441,19 +441,17 @@ namespace Melnelin.Tests
 		{
 			NoticeBoard board = Board();
 			List<Fixable> jobs = Posted(board);
-			board.Interact();
-			Frames(30);
+			ActOn(board);
 			List<string> options = Options();
 			Assert.Equal(7, options.Count);
 			for (int i = 0; i < 5; i++)
 				Assert.Contains(jobs[i].GetComponentInParent<Location>().DisplayName + "</color> (" + Mathf.RoundToInt(Vector3.Distance(Game.Player.transform.position, jobs[i].transform.position)) + " m)", options[i]);
-			Choose(0);
+			Choose(options[0]);
 			Assert.Equal(new[] { "Accept", "Back" }, Options());
-			Choose(0);
+			Choose("Accept");
 			Assert.True(Game.State.HasJob(jobs[0]));
 			Assert.True(Game.UI.Pointer.gameObject.activeSelf);
-			board.Interact();
-			Frames(30);
+			ActOn(board);
 			Assert.Contains(jobs[1].GetComponentInParent<Location>().DisplayName, Options()[0]);
 		}
 
@@ -464,16 +462,16 @@ namespace Melnelin.Tests
 			NoticeBoard board = Board();
 			List<Fixable> jobs = Posted(board);
 			Game.Settings.SetSettingInt(Settings.Id.TextSize, 2);
-			board.Interact();
-			Frames(30);
+			ActOn(board);
 			Assert.Equal(5, Options().Count);
-			Choose(3);
+			Choose(Options()[3]);
 			Assert.Contains(jobs[3].GetComponentInParent<Location>().DisplayName, Options()[0]);
 			Assert.Equal(5, Options().Count);
 			jobs.ForEach(j => j.SetInstaFixed());
+			Frames(30);
 			Press("Cancel");
-			board.Interact();
-			Frames(2);
+			Frames(30);
+			ActOn(board);
 			Assert.True(Ran("noticeboard_no_jobs"));
 		}
 
@@ -491,7 +489,7 @@ namespace Melnelin.Tests
 			Press("Action");
 			Frames(30);
 			Assert.Equal(new[] { "<color=#ff9900ff>Meal ticket</color>" }, Options());
-			Choose(0);
+			Choose("<color=#ff9900ff>Meal ticket</color>");
 			Assert.True(Ran("generic_reward"));
 		}
 	}
