@@ -176,21 +176,17 @@ namespace Melnelin.Tests
 		public void TheMapTabShowsTheRegionOrTheLocationAndZooms()
 		{
 			Knots("enter_region_map", "enter_location_map");
-			Game.UI.Menu.Show(UIGameMenu.Tab.Map);
-			Frames();
+			MapKey();
 			Assert.True(Map.MapDisabledWarning.activeSelf);
 			Assert.False(Map.MapContent.activeSelf);
-			Game.UI.Menu.Hide();
+			MapKey();
 			Room room = Region();
-			Game.UI.Menu.Show(UIGameMenu.Tab.Map);
-			Frames(2);
+			MapKey();
 			Assert.True(Map.RegionMap.gameObject.activeSelf && Ran("enter_region_map"));
 			Assert.Equal("day 12:00", TimeCaption());
-			Game.UI.Menu.Hide();
-			Frames(2);
+			MapKey();
 			Teleport(room.Grid.Locations[0].transform.position, 150);
-			Game.UI.Menu.Show(UIGameMenu.Tab.Map);
-			Frames(2);
+			MapKey();
 			Assert.True(Map.SubMap.gameObject.activeSelf && Ran("enter_location_map"));
 			Assert.Contains(room.Grid.Locations[0].DisplayName, Map.FrameCaption.text);
 			Game.Player.ControlsEnabled = false;
@@ -204,6 +200,13 @@ namespace Melnelin.Tests
 			Frames(2);
 			Assert.True(Map.RegionMap.gameObject.activeSelf);
 			Assert.False(Map.SubMap.gameObject.activeSelf);
+		}
+
+		/// <summary>Presses the Map key, which opens the map tab or closes the menu, and waits till it can close.</summary>
+		private static void MapKey()
+		{
+			Press(GameInput.Map);
+			Frames(5);
 		}
 
 		private static string TimeCaption() => Example.GameScene.Get<TMPro.TMP_Text>(Map, "TimeCaption").text;
@@ -296,11 +299,10 @@ namespace Melnelin.Tests
 		public void ASignPostIsOnTheMapAndPointsToThreeLocations()
 		{
 			Room room = Region();
-			SignPost sign = Thing<SignPost>("sign", new Vector3(1000, 1000), room.Grid.Locations[0].transform);
-			sign.gameObject.SetActive(true);
+			SignPost sign = Example.GameScene.SignPost(room.Grid.Locations[0].transform, new Vector2(1000, 1000));
 			Frames();
 			Assert.Equal("Sign post", sign.GetComponent<MapPoint>().Data.Name);
-			sign.Interact();
+			ActOn(sign);
 			string[] lines = Game.State.log[0].Text.Split('\n');
 			Assert.Equal(3, lines.Length);
 			Assert.All(lines, l => Assert.Contains(room.Grid.GetNearLocations(3, sign.transform), x => l.StartsWith("*" + x.DisplayName + "*")));

@@ -42,13 +42,13 @@ namespace Melnelin.Tests
 			Frames(3);
 		}
 
-		/// <summary>Points at the option holding <paramref name="text"/> and presses Action once options take input.</summary>
-		private static void Choose(string text)
+		/// <summary>GameTest.Choose by the label shown: the option's text without its rich-text tags.</summary>
+		private new static void Choose(string label)
 		{
 			Frames(30);
-			GameObject item = Items().First(i => Label(i).Contains(text));
-			Hover(item.GetComponentInChildren<EventTrigger>().gameObject);
-			Press();
+			Hover(Items().First(i => Label(i) == label).GetComponentInChildren<EventTrigger>().gameObject);
+			GameTest.Press();
+			Frames(5);
 		}
 
 		/// <summary>Reads the line shown once it is all typed.</summary>
@@ -88,8 +88,7 @@ namespace Melnelin.Tests
 			Frames(12 * 30);
 			AnimatorStateInfo idle = bob.HandFeetAnimator.GetCurrentAnimatorStateInfo(0);
 			Assert.True(idle.IsName("wave") || idle.IsName("scratch"));
-			bob.Interact();
-			Frames(1);
+			ActOn(bob);
 			Assert.Null(bob.transform.Find("TalkMarker(Clone)"));
 		}
 
@@ -110,8 +109,7 @@ namespace Melnelin.Tests
 			Bot fan = Backer("Backer1");
 			Assert.Equal("Fan", fan.name);
 			Assert.NotNull(fan.transform.Find("TalkMarkerBacker(Clone)"));
-			fan.Interact();
-			Frames(2);
+			ActOn(fan);
 			Assert.Equal("Fan: Thank you!", Said);
 			Read();
 			Assert.False(fan.gameObject.activeSelf);
@@ -125,13 +123,13 @@ namespace Melnelin.Tests
 		{
 			Story("VAR A = \"\"\nVAR VARIANT = 0\n=== bob_talk ===\n{A}: I am number {VARIANT}.");
 			Location loc = L(13, "Meadow");
-			B("Ann", 0f, 0f, loc);
+			B("Ann", -3f, 0f, loc);
 			Bot bob = B("Bob", 0f, 0f, loc);
 			bob.Trigger = "bob_talk";
-			Game.Player.transform.position = new Vector3(5f, 0f, 0f);
+			Game.Player.Teleport(new Vector3(0.8f, 0f, 0f));
 			Frames(1);
-			bob.Interact();
-			Frames(20);
+			Press();
+			Frames(40);
 			Assert.Equal("Bob: I am number 1.", Said);
 			Assert.True(bob.IsTalking);
 			Assert.Equal(270f, bob.transform.eulerAngles.z, 1);
@@ -148,8 +146,7 @@ namespace Melnelin.Tests
 			Set(bob, "Help", true);
 			Game.State.SetToken("topicfood", "food");
 			Frames(1);
-			bob.Interact();
-			Frames(1);
+			ActOn(bob);
 			Assert.True(Game.State.HasToken("talkedBob"));
 			Assert.StartsWith("Bob: ", Said);
 			Assert.Equal(new[] { "Food ?", "Where is...?", "Help me", "Heard anything?", "Bye" }, Options());
@@ -181,13 +178,13 @@ namespace Melnelin.Tests
 			ItemEffectSource glow = Npc<ItemEffectSource>("Hive", lake);
 			glow.ItemEffectTag = "glowblue";
 			Bot bob = B("Bob", 0f, 0f, meadow);
-			B("Ann", 0f, 0f, meadow);
+			B("Ann", -3f, 0f, meadow);
 			Tokens("loc15", "loc16", "visitedloc16", "glowFix");
 			Frames(1);
 			lake.transform.position = meadow.transform.position + new Vector3(100f, 0f, 0f);
 			hill.transform.position = meadow.transform.position + new Vector3(0f, -100f, 0f);
-			bob.Interact();
-			Choose("Where is");
+			ActOn(bob);
+			Choose("Where is...?");
 			Assert.Equal(new[] { "Lake", "glow", "Job board", "Oracle", "Radio", "More", "Back" }, Options());
 			Choose("Radio");
 			Assert.Equal("Bob: I know of no radio.", Said);
@@ -198,13 +195,13 @@ namespace Melnelin.Tests
 			Assert.True(Game.UI.Pointer.gameObject.activeSelf);
 			Assert.Same(oracle.transform, GameScene.Get<Transform>(Game.UI.Pointer, "_target"));
 
-			bob.Interact();
-			Choose("Where is");
+			ActOn(bob);
+			Choose("Where is...?");
 			Choose("Lake");
 			Assert.Equal("Bob: *Lake* is *east* of here.", Said);
 			Next();
-			bob.Interact();
-			Choose("Where is");
+			ActOn(bob);
+			Choose("Where is...?");
 			Choose("glow");
 			Choose("Blue");
 			Assert.Equal("Bob: The blue glow is east, in Lake.", Said);
@@ -221,8 +218,8 @@ namespace Melnelin.Tests
 			Tokens("loc15", "loc17");
 			Game.Settings.SetSettingInt(Settings.Id.TextSize, size);
 			Frames(1);
-			bob.Interact();
-			Choose("Where is");
+			ActOn(bob);
+			Choose("Where is...?");
 			Assert.Equal(first, Options());
 			Choose("More");
 			Assert.Equal(second, Options());
@@ -230,7 +227,7 @@ namespace Melnelin.Tests
 
 		private static void Ask(Bot bot, string topic)
 		{
-			bot.Interact();
+			ActOn(bot);
 			Choose(topic + " ?");
 			Frames(2);
 		}
@@ -278,16 +275,15 @@ namespace Melnelin.Tests
 		public void TopicsTiedToALocationOrKeyAreOfferedThereOnly()
 		{
 			Location meadow = L(13, "Meadow"), lake = L(15, "Lake");
-			Bot miner = B("Miner", 0f, 0f, meadow), fisher = B("Fisher", 0f, 0f, lake);
+			Bot miner = B("Miner", 0f, 0f, meadow), fisher = B("Fisher", 5f, 0f, lake);
 			miner.TopicKey = "Mine";
 			Game.State.SetToken("topicwell_loc13", "well");
 			Game.State.SetToken("topicgem_keymine", "gem");
 			Frames(1);
-			miner.Interact();
+			ActOn(miner);
 			Assert.Equal(new[] { "well ?", "gem ?", "Heard anything?", "Bye" }, Options());
-			Press();
-			Frames(5);
-			fisher.Interact();
+			Choose("Bye");
+			ActOn(fisher);
 			Assert.Equal(new[] { "Heard anything?", "Bye" }, Options());
 		}
 
@@ -392,8 +388,7 @@ namespace Melnelin.Tests
 			Assert.True(Vector2.Distance(follower.transform.position, lead.Walk.TargetPosition + Vector3.left) < 1f);
 
 			lead.Trigger = "walk_talk";
-			lead.Interact();
-			Frames(1);
+			ActOn(lead);
 			Assert.Equal(BotWalk.State.Talking, lead.Walk.CurrentState);
 			Assert.True(lead.HandFeetAnimator.GetCurrentAnimatorStateInfo(0).IsName("idle"));
 			Read();
@@ -426,8 +421,7 @@ namespace Melnelin.Tests
 		{
 			Story("=== interact_oracle_introduce ===\nOracle: I see all.\n=== oracle_after_identify ===\nOracle: Done.");
 			Bot oracle = Oracle("spring", "lamp", "spring");
-			oracle.Interact();
-			Frames(2);
+			ActOn(oracle);
 			Assert.True(Game.State.HasToken("metOracle"));
 			Assert.Equal("Oracle: I see all.", Said);
 			Read();
@@ -435,7 +429,7 @@ namespace Melnelin.Tests
 			Next();
 			Assert.True(Game.State.HasToken("rewardsRegion1"));
 			Assert.Equal(new[] { "Identify (2)", "Rewards of Region one", "About", "Bye" }, Options());
-			Choose("Identify");
+			Choose("Identify (2)");
 			Frames(2);
 			Assert.Equal("Oracle: Spring... COMMON... *METAL*...", Said);
 			Next();
@@ -448,9 +442,15 @@ namespace Melnelin.Tests
 			Assert.True(Game.Player.ControlsEnabled);
 		}
 
-		/// <summary>Picks an item in the inventory shown: what UIInventory does once the player lifts it out.</summary>
-		private static void Pick(string id) =>
-			GameScene.Get<System.Action<Item>>(Game.UI.Inventory, "OnItemSelected")(Game.State.inventory.Find(i => i.id == id));
+		/// <summary>Picks up the item in the inventory shown and drags it to the top of the screen.</summary>
+		private static void Pick(string id)
+		{
+			Click(Game.UI.Inventory.GetComponentsInChildren<ItemUI>().First(x => x.Data.id == id));
+			Point(960, 1080);
+			Frames(3);
+			Point(960, 540);
+			Frames(12);
+		}
 
 		[Fact]
 		public void OracleTakesDonationsAndThanksWhenTheBagCloses()
@@ -458,8 +458,7 @@ namespace Melnelin.Tests
 			Story("=== oracle_donate_thanks ===\nOracle: Bless you.");
 			Tokens("metOracle", "rewardsRegion1", "data2b484486");
 			Bot oracle = Oracle("spring", "bolt");
-			oracle.Interact();
-			Frames(1);
+			ActOn(oracle);
 			Assert.Equal(new[] { "Identify (2)", "Donate", "Rewards of Region one", "About", "Bye" }, Options());
 			Choose("Donate");
 			Frames(30);
@@ -479,12 +478,15 @@ namespace Melnelin.Tests
 			Game.State.SetToken("rewardsRegion1");
 			Bot oracle = Oracle("bolt");
 			Game.State.SetToken("idefbolt");
+			Game.Player.Teleport(oracle.transform.position);
+			Frames(1);
+			Press();
 			Game.Trigger("busy");
-			oracle.Interact();
+			Frames(20);
 			Assert.False(Game.State.HasToken("metOracle"));
 			Read();
 			Game.State.SetToken("metOracle");
-			oracle.Interact();
+			ActOn(oracle);
 			Choose("Identify (0)");
 			Frames(2);
 			Assert.Equal("Oracle: All known.", Said);
@@ -505,15 +507,14 @@ namespace Melnelin.Tests
 			Story(TradeInk);
 			Bot trader = Trader(4, "Camp");
 			Frames(1);
-			trader.Interact();
-			Frames(2);
+			ActOn(trader);
 			Assert.Equal("Trader: Let's trade.", Said);
 			Read();
 			Assert.Equal("Trader: Region one stashes hold: *Spring*, *Sticker*, *Cube*, *cog*, *screwdriver* and *spare coil*", Said);
 			Next();
 			Assert.True(Game.State.HasToken("stashesRegion1"));
 			Assert.Equal(new[] { "Trade an item", "Stashes of Region one ", "About", "Bye" }, Options());
-			Choose("Trade");
+			Choose("Trade an item");
 			Frames(30);
 			Pick("cube");
 			Assert.Equal(new[] { "Spring", "Sticker", "Cube", "cog", "screwdriver", "spare coil", "Bye" }, Options());
@@ -537,12 +538,12 @@ namespace Melnelin.Tests
 				Game.State.SetToken(Melnelin.Trader.TokenFullStock);
 			Bot trader = Trader(location, "Camp");
 			if (other)
-				Npc<Trader>("Trader", L(15, "Lake"));
+				Npc<Trader>("Trader", L(15, "Lake")).transform.position = Vector3.right * 50f;
 			Game.Time.addTime(24 * day);
 			Frames(1);
 			Assert.Equal(day, Game.Time.Day);
-			trader.Interact();
-			Choose("Trade");
+			ActOn(trader);
+			Choose("Trade an item");
 			Frames(30);
 			Pick("cube");
 			Choose(wanted);
@@ -558,8 +559,8 @@ namespace Melnelin.Tests
 			Game.State.SetToken("tradeItemTrigger", "special_trade");
 			Bot trader = Trader(4, "Camp");
 			Frames(1);
-			trader.Interact();
-			Choose("Trade");
+			ActOn(trader);
+			Choose("Trade an item");
 			Frames(2);
 			Assert.Equal("Trader: Take this instead.", Said);
 			Assert.False(Game.UI.Inventory.Visible);
