@@ -3,7 +3,7 @@
 // alone (it runs while Game.Instance is cleared); Splash holds the logo title; MainMenu is the game's scene with the menu, loaded alone or over
 // the splash; PlanetMap is a room scene with the planet map (GameScene.Ship.cs); Credits one with the credits roll; any other scene loaded alone is a room scene (other additive scenes are not built here), built as the first one with, beside its first room, a Hall with two portals.
 // The prefabs and data that these jobs instantiate (camp, loading indicator, tape animation, camp encounters, glow particles, the
-// tape scenes, the first story point's quest and a tape's story) and the level objects they run on (a bed, a room's daylight) are built here as the scene holds them.
+// tape scenes, the first story point's quest and a tape's story) and the level objects they run on (a bed, a room's daylight, lifts, tunnels) are built here as the scene holds them.
 using System.Collections.Generic;
 using Melnelin;
 using TMPro;
@@ -60,7 +60,7 @@ namespace Example
 		}
 
 		/// <summary>The main menu scene: the game's scene with the menu over its UI; its start and stats buttons and its
-		/// button template (click and hover sounds) joined to the menu.</summary>
+		/// button template (click and hover sounds) joined to the menu, its wishlist button to the store page.</summary>
 		private static void Menu(Game game)
 		{
 			var go = new GameObject(Loading.Menu, typeof(RectTransform));
@@ -73,6 +73,7 @@ namespace Example
 			Templates(go);
 			Joined(Wiring.Child(go.transform, "Start"), menu.OnStartClicked);
 			Joined(Wiring.Child(go.transform, "Stats"), menu.OnStatsClicked);
+			Wiring.Child(go.transform, "Wishlist").AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(Game.OnWishlistClicked, game);
 			var template = Get<UnityEngine.UI.Button>(Get<ButtonGroup>(menu, "Buttons"), "MenuButtonTemplate");
 			template.onClick.AddPersistentListener(menu.OnButtonClick);
 			On(template.gameObject, UnityEngine.EventSystems.EventTriggerType.PointerEnter).AddPersistentListener(menu.OnButtonHover);
@@ -105,11 +106,12 @@ namespace Example
 			rooms.Rooms.Add(hall);
 		}
 
-		/// <summary>A bed in <paramref name="room"/> with the sprites that its sleep and tapes show.</summary>
+		/// <summary>A bed in <paramref name="room"/> that the player reaches, with the sprites that its sleep and tapes show.</summary>
 		public static Bed Bed(Transform room, bool tapes = false, bool daySleep = false)
 		{
 			GameObject go = Wiring.Child(room, "Bed");
 			go.SetActive(false);
+			go.AddComponent<BoxCollider2D>().isTrigger = true;
 			Bed bed = go.AddComponent<Bed>();
 			bed.PlayTapes = tapes;
 			bed.DaySleep = daySleep;
@@ -164,6 +166,23 @@ namespace Example
 			go.SetActive(true);
 			return floor;
 		}
+
+		/// <summary>A lift in <paramref name="room"/>, saved as "lift": the trigger that the player walks into and its door's clips of 3 s.</summary>
+		public static Lift Lift(Room room, Vector2 at) => Place<Lift>("Lift", at, lift =>
+		{
+			lift.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+			Animation doors = lift.gameObject.AddComponent<Animation>();
+			foreach (string clip in new[] { "liftOpen", "liftClosed", "liftClosing", "liftOpening" })
+				Clip(doors, clip, 3f);
+			lift.PersistentID = "lift";
+		}, room.transform);
+
+		/// <summary>A tunnel in the current room: the trigger that the player walks into and the honkable that opens it.</summary>
+		public static Tunnel Tunnel(string name, Vector2 at) => Place<Tunnel>(name, at, tunnel =>
+		{
+			tunnel.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+			Set(tunnel, "_honkable", tunnel.gameObject.AddComponent<Honkable>());
+		});
 
 		/// <summary>The camp: a bedroll that the player reaches and two encounter points.</summary>
 		private static GameObject CampPrefab()

@@ -24,7 +24,7 @@ namespace UnityEngine.Events
 			if (target == null)
 				return;
 			Type[] types = argument == null ? Type.EmptyTypes : new[] { argument.GetType() };
-			MethodInfo method = target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, types, null);
+			MethodInfo method = target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, types, null);
 			try { method.Invoke(target, argument == null ? null : new[] { argument }); }
 			catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
 		}
@@ -35,14 +35,15 @@ namespace UnityEngine.Events
 	{
 		[SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
-		/// <summary>Stand-in only: what joining <paramref name="call"/>'s method in the inspector saves (the host builds scenes with it).</summary>
-		public void AddPersistentListener(UnityAction call) => Join(call);
+		/// <summary>Stand-in only: what joining <paramref name="call"/>'s method in the inspector saves (the host builds scenes with it);
+		/// a static method is joined through the object <paramref name="target"/> of its class.</summary>
+		public void AddPersistentListener(UnityAction call, Object target = null) => Join(call, null, target);
 
 		/// <summary>Stand-in only: as AddPersistentListener, for a method that takes the fixed <paramref name="argument"/>.</summary>
 		public void AddPersistentListener<T>(UnityAction<T> call, T argument) => Join(call, argument);
 
-		private void Join(Delegate call, object argument = null) =>
-			m_PersistentCalls.Add(new PersistentCall { target = (Object)call.Target, methodName = call.Method.Name, argument = argument });
+		private void Join(Delegate call, object argument = null, Object target = null) =>
+			m_PersistentCalls.Add(new PersistentCall { target = target ?? (Object)call.Target, methodName = call.Method.Name, argument = argument });
 
 		protected void InvokePersistent()
 		{

@@ -25,6 +25,13 @@ namespace Melnelin.Tests
 
 		private static string Shown => Game.UI.Message.TextType.m_TMTextField.text;
 
+		/// <summary>Opens the menu with its key and clicks the tab's header.</summary>
+		private static void Open(UIGameMenu.Tab tab)
+		{
+			Press("Menu");
+			Click(Menu.GetTabHeader(tab).Button);
+		}
+
 		[Fact]
 		public void MenuOpensWithItsHeadersAndClosesOrRunsTheClosingTrigger()
 		{
@@ -71,7 +78,7 @@ namespace Melnelin.Tests
 		}
 
 		[Fact]
-		public void TabButtonsStepOverHiddenTabsAndATagOpensTheDataTabFiltered()
+		public void TabButtonsAndHeaderClicksStepOverHiddenTabs()
 		{
 			Frames(1);
 			Game.State.SetToken(UIGameMenu.TokenMapDisabled);
@@ -83,12 +90,6 @@ namespace Melnelin.Tests
 			Assert.Equal(0, Tab);
 			Click(Menu.GetTabHeader(UIGameMenu.Tab.Log).Button);
 			Assert.Equal(3, Tab);
-			Story("=== clicked_tag_glow\nGlow it is\n");
-			Menu.ShowTagFilter("glow");
-			Assert.Equal(2, Tab);
-			Assert.Equal("Glow", Get<GameObject>(Menu.tabs[2], "FilterButton").GetComponentInChildren<TMP_Text>().text);
-			Frames(2);
-			Assert.Equal("Glow it is", Shown);
 		}
 
 		[Fact]
@@ -96,16 +97,9 @@ namespace Melnelin.Tests
 		{
 			Frames(1);
 			Game.State.SetToken("playingTape", "tape1");
-			var go = new GameObject("TapeRooms");
-			go.SetActive(false);
-			RoomList rooms = go.AddComponent<RoomList>();
-			rooms.Rooms.Add(new GameObject("Room").AddComponent<Room>());
-			rooms.Rooms[0].transform.SetParent(go.transform);
-			rooms.Rooms[0].Portals.Add(go.transform);
-			Example.Wiring.Fill(go);
-			go.SetActive(true);
+			UnityEngine.SceneManagement.SceneManager.Load("Dream");
 			Frames(1);
-			Menu.Show(UIGameMenu.Tab.Todo);
+			Press("Menu");
 			Assert.Equal("Data Log", Headers());
 			Assert.Equal(3, Tab);
 		}
@@ -118,7 +112,7 @@ namespace Melnelin.Tests
 		{
 			Frames(1);
 			Game.State.tasks.AddRange(new[] { "Find the key|key", "Open the door|key_door", "_Old job|old", "_Step one|key_s1", "_Look under|key_look", "Ask Tin|key_tin", "bad entry", "_Done|done", "_Sub|done_a" });
-			Menu.Show(UIGameMenu.Tab.Todo);
+			Open(UIGameMenu.Tab.Todo);
 			Assert.Equal("Task:FIND THE KEY|Subtask:OPEN THE DOOR|SubtaskDone:LOOK UNDER|Subtask:ASK TIN", Rows(Menu.tabs[0]));
 			Game.State.AddTask("Go home", "home");
 			Story("=== t\n~ set(\"updateTodo\", 1)\n");
@@ -138,7 +132,7 @@ namespace Melnelin.Tests
 		{
 			Frames(1);
 			Game.State.fixjobs.AddRange(new[] { Job("Farm", Fixable.JobCategory.Quest, "glow"), Job("Shack", Fixable.JobCategory.Generic), Job("Mill", Fixable.JobCategory.Generic) });
-			Menu.Show(UIGameMenu.Tab.Todo);
+			Open(UIGameMenu.Tab.Todo);
 			var main = Get<DataCategoryView>(Menu.tabs[0], "JobsMain");
 			var wild = Get<DataCategoryView>(Menu.tabs[0], "JobsWild");
 			Assert.Equal("Main jobs|Farm, Dunes - T2", Points(main));
@@ -162,7 +156,7 @@ namespace Melnelin.Tests
 			Frames(1);
 			Game.State.AddLogMessage("Tin", "Hi <b>you</b> _INPUT_Map_");
 			Game.State.AddLogStatus("Saved *all*");
-			Menu.Show(UIGameMenu.Tab.Log);
+			Open(UIGameMenu.Tab.Log);
 			var lines = Menu.tabs[3].GetComponentsInChildren<UILogLine>();
 			Assert.Equal(new[] { "Tin: Hi you <color=#f7c50f>Map</color>", ": Saved <color=#ff9900ff>all</color>" }, lines.Select(l => l.characterName.text + ": " + l.text.text));
 			Assert.Equal((TMPro.TextAlignmentOptions.Left, FontStyles.Normal), (lines[0].text.alignment, lines[0].text.fontStyle));
@@ -187,7 +181,7 @@ namespace Melnelin.Tests
 		{
 			Frames(1);
 			Known();
-			Menu.Show(UIGameMenu.Tab.Data);
+			Open(UIGameMenu.Tab.Data);
 			Assert.Equal("Tools|Hammer|Screwdriver|Tape / Tier 1|Cog / Places|Rover / Misc|Spanner", Catalogue());
 			var detail = Get<DataTextRenderer>(Data, "DataRenderer");
 			Assert.Equal("Hammer|Hits things.|In bag: 0", Texts(detail));
@@ -218,21 +212,25 @@ namespace Melnelin.Tests
 			Frames(1);
 			Known();
 			Story("=== set_filter_glow\n>>> SET filtered\n");
-			Menu.Show(UIGameMenu.Tab.Data);
+			Open(UIGameMenu.Tab.Data);
 			GameObject popup = Get<GameObject>(Data, "AddFilterPopup");
 			Click(Get<GameObject>(Data, "AddFilterButton"));
 			Click(popup.transform.Find("Close"));
 			Assert.False(popup.activeSelf);
-			Click(Get<GameObject>(Data, "AddFilterButton"));
-			Click(popup.GetComponentsInChildren<Button>().Single(t => t.GetComponentInChildren<TMP_Text>()?.text == "Glow"));
+			void Filter(string tag)
+			{
+				Click(Get<GameObject>(Data, "AddFilterButton"));
+				Click(popup.GetComponentsInChildren<Button>().Single(t => t.GetComponentInChildren<TMP_Text>()?.text == tag));
+			}
+			Filter("Glow");
 			Assert.Equal("Tier 1|Cog", Catalogue());
 			Frames(2);
 			Assert.True(Game.State.HasToken("filtered"));
-			Menu.ShowTagFilter("rust");
-			Assert.Equal("", Catalogue());
-			Assert.Equal("No matches", Get<TMP_Text>(Data, "FilterMessage").text);
 			Click(Get<GameObject>(Data, "ClearFilterButton"));
 			Assert.StartsWith("Tools|Hammer|Screwdriver|Tape / Tier 1|Cog", Catalogue());
+			Filter("Dream tape");
+			Assert.Equal("", Catalogue());
+			Assert.Equal("No matches", Get<TMP_Text>(Data, "FilterMessage").text);
 		}
 
 		[Fact]
@@ -240,15 +238,19 @@ namespace Melnelin.Tests
 		{
 			Frames(1);
 			Known();
-			Menu.Show(UIGameMenu.Tab.Data);
+			Open(UIGameMenu.Tab.Data);
 			NotificationDot dot = Menu.GetTabHeader(UIGameMenu.Tab.Data).Notification;
 			Frames(1);
 			Assert.True(dot.Active);
 			Click(Row(Data.GetComponentsInChildren<DataPointView>().Single(v => v.Data.Name == "Cog")));
 			var detail = Get<DataTextRenderer>(Data, "DataRenderer");
 			Assert.Equal("Cog|A small cog.|In bag: 0|Glow|Stashed in <color=#ff9900ff>???</color>, <color=#ff9900ff>???</color> (ask locals)", Texts(detail));
+			Story("=== clicked_tag_glow\nGlow it is\n");
 			Click(detail.GetComponentInChildren<TagGroup>().GetComponentsInChildren<Button>().Single());
 			Assert.Equal("Tier 1|Cog", Catalogue());
+			Assert.Equal("Glow", Get<GameObject>(Data, "FilterButton").GetComponentInChildren<TMP_Text>().text);
+			Frames(2);
+			Assert.Equal("Glow it is", Shown);
 			Game.State.ClearAllNotifications();
 			Frames(1);
 			Assert.False(dot.Active);

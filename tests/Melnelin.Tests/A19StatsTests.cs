@@ -162,7 +162,8 @@ namespace Melnelin.Tests
 			Menu();
 			Assert.False(DebugMenu.Visible);
 			Vector3 at = Game.Player.transform.position;
-			Game.Report.CreateUserReport();
+			DebugMenu.REPORT_ENABLED = true;
+			Keys(KeyCode.F10);
 			Input.mousePosition = Vector3.zero;
 			Keys(KeyCode.U);
 			Assert.Equal(at, Game.Player.transform.position);

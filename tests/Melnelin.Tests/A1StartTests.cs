@@ -66,11 +66,13 @@ namespace Melnelin.Tests
 			Game.SetCrashReportTimes(1.26f, 75.9f);
 			Assert.Equal("1.3", CrashReportHandler.Metadata["game_days"]);
 			Assert.Equal("75", CrashReportHandler.Metadata["play_time"]);
-			Game.OnWishlistClicked();
-			Assert.Contains(Game.WishlistLink, Application.OpenedURLs);
 			Assert.False(Game.Trigger("no_such_knot"));
 			Story("=== hello ===\nHi\n-> END\n");
 			Assert.True(Game.Trigger("hello"));
+			UnityEngine.SceneManagement.SceneManager.Load(Loading.Menu);
+			Frames();
+			Click(Object.FindObjectOfType<MainMenu>().transform.Find("Wishlist"));
+			Assert.Contains(Game.WishlistLink, Application.OpenedURLs);
 		}
 	}
 }

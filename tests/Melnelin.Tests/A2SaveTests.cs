@@ -103,7 +103,6 @@ namespace Melnelin.Tests
 		{
 			var f = Place<Fixable>("Pump", new Vector3(3, 2), Place<Location>("24_Ridge", Vector3.zero).transform);
 			f.Category = Fixable.JobCategory.Generic;
-			f.MindcartID = "cart";
 			Frames(1);
 			S.AddJob(f);
 			SaveState.FixJob job = Assert.Single(S.fixjobs);
@@ -116,7 +115,7 @@ namespace Melnelin.Tests
 			S.SetJobState("nothing", Fixable.FixableState.Online);
 			S.SetJobState(job.id, Fixable.FixableState.Broken);
 			Assert.Equal(lines, S.log.Count);
-			f.OnJustFixed();
+			f.SwitchState(Fixable.FixableState.MissingCart);
 			Assert.Equal(Fixable.FixableState.MissingCart, job.State);
 			Assert.Equal("Pump needs its mindcart", LastStatus);
 			f.SwitchState(Fixable.FixableState.Online);
@@ -350,6 +349,14 @@ namespace Melnelin.Tests
 
 		private static GameObject Case(Cassette tape) => Get<UnityEngine.UI.Button>(tape, "CaseButton").gameObject;
 
+		/// <summary>Opens the load menu as the player does: Continue in the main menu.</summary>
+		private static void Continue()
+		{
+			UnityEngine.SceneManagement.SceneManager.Load(Loading.Menu);
+			Frames(1);
+			Click(Button(Object.FindObjectOfType<MainMenu>(), 0));
+		}
+
 		/// <summary>Clicks the tape, drags it to the top of the screen and back.</summary>
 		private static void Insert(Cassette tape, int frames)
 		{
@@ -367,8 +374,8 @@ namespace Melnelin.Tests
 			G.SaveAuto();
 			G.SaveToMarkedSlot("chapter1.sav", "Chapter 1");
 			SaveLoadMenu m = Game.UI.SaveLoad;
-			m.Show(true);
-			Frames(1);
+			Press(GameInput.Pause);
+			Click(Button(Game.UI.PauseMenu, 1));
 			Cassette[] tapes = Tapes;
 			Assert.Equal(3, tapes.Length);
 			Assert.Equal("Saved 0 min ago\nRead only", m.AutoSaveSlot.GetComponent<GuiSelectable>().m_Caption);
@@ -379,6 +386,8 @@ namespace Melnelin.Tests
 			Assert.Equal(3, SaveGame.Slots.Count);
 			Assert.True(File.Exists(SavePath(SaveGame.Slots[2].FileName)));
 			Assert.Equal("Game saved", LastStatus);
+			Press(GameInput.UICancel);
+			Click(Button(Game.UI.PauseMenu, 1));
 			Assert.Equal(4, Tapes.Length);
 		}
 
@@ -388,8 +397,7 @@ namespace Melnelin.Tests
 			S.SetToken("door");
 			G.SaveToNewSlot();
 			S.RemoveToken("door");
-			Game.UI.SaveLoad.Show(false);
-			Frames(1);
+			Continue();
 			Insert(Assert.Single(Tapes), 40);
 			Assert.True((Loading.PendingStateLoad ?? Game.State).HasToken("door"));
 		}
@@ -399,8 +407,7 @@ namespace Melnelin.Tests
 		{
 			SaveSlotData slot = G.SaveToNewSlot();
 			File.Delete(SavePath(slot.FileName));
-			Game.UI.SaveLoad.Show(false);
-			Frames(1);
+			Continue();
 			Insert(Tapes[0], 40);
 			Assert.Equal("Couldn't load " + slot.FileName, LastStatus);
 			Assert.Equal(0f, Game.UI.BlackScreen.alpha);
@@ -412,8 +419,8 @@ namespace Melnelin.Tests
 		{
 			for (int i = 0; i < 20; i++)
 				SaveGame.Slots.Add(new SaveSlotData { NextScene = "Camp", Date = "20240101000000", FileName = i + ".sav" });
+			Continue();
 			SaveLoadMenu m = Game.UI.SaveLoad;
-			m.Show(false);
 			Assert.Equal(1560f, Get<RectTransform>(m, "RackScalable").sizeDelta.x);
 			Press(GameInput.TabNext);
 			Press(GameInput.TabNext);
@@ -496,12 +503,18 @@ namespace Melnelin.Tests
 
 		private static GameObject Button(Component panel, int index) => Get<ButtonGroup>(panel, "Buttons").Buttons[index].buttonRoot;
 
+		/// <summary>Opens the settings as the player does: Settings in the pause menu.</summary>
+		private static void OpenSettings()
+		{
+			Press(GameInput.Pause);
+			Click(Button(Game.UI.PauseMenu, 2));
+		}
+
 		// A2.18
 		[Fact]
 		public void ScreenShowsTabsRowsControlsAndCloses()
 		{
-			Press(GameInput.Pause);
-			Click(Button(Game.UI.PauseMenu, 2));
+			OpenSettings();
 			Assert.Equal(new[] { "General", "Audio", "Graphics", "Controls" }, Texts<UITabHeader>(x => x.label));
 			Assert.Equal(new[] { "Language", "Dominant hand", "Pronoun", "Text speed" }, Texts<UISettingsItem>(x => x.Label).Take(4));
 			Assert.Equal("THEY", Row(Id.Pronoun).EnumLabel.text);
@@ -524,7 +537,7 @@ namespace Melnelin.Tests
 		public void ControlsResetAsksThenDropsMaps(bool mouse)
 		{
 			Game.Settings.KeyboardMapJson = "{\"map\":1}";
-			Ui.Show();
+			OpenSettings();
 			for (int i = 0; i < 3; i++)
 				Press(GameInput.TabNext);
 			Press(GameInput.ResetDefaults);
@@ -549,7 +562,7 @@ namespace Melnelin.Tests
 			DebugMenu.LOCALIZATION_ENABLED = false;
 			Ui.SettingsData.Items.Find(x => x.id == Id.Pronoun).values += "|x";
 			Game.Settings.SetSettingInt(Id.Pronoun, 3);
-			Assert.Contains("UI Setting item skipped", Log(() => Ui.Show()));
+			Assert.Contains("UI Setting item skipped", Log(OpenSettings));
 			Assert.Equal(new[] { "Dominant hand", "Text speed", "Auto-progress text" }, Texts<UISettingsItem>(x => x.Label).Take(3));
 			Press(GameInput.TabNext);
 			Press(GameInput.TabNext);
@@ -560,7 +573,7 @@ namespace Melnelin.Tests
 		[Fact]
 		public void RowStepSavesSetting()
 		{
-			Ui.Show();
+			OpenSettings();
 			Frames(1);
 			Pad.SetAxis(GameInput.UIVertical, -1f);
 			Frames(1);
@@ -575,7 +588,7 @@ namespace Melnelin.Tests
 		[Fact]
 		public void RowsClampOrWrap()
 		{
-			Ui.Show();
+			OpenSettings();
 			UISettingsItem pronoun = Row(Id.Pronoun);
 			Tilt(GameInput.UIHorizontal, 1f);
 			Tilt(GameInput.UIHorizontal, 1f);
@@ -600,7 +613,7 @@ namespace Melnelin.Tests
 		[Fact]
 		public void ResolutionSavedOnSubmit()
 		{
-			Ui.Show();
+			OpenSettings();
 			Press(GameInput.TabNext);
 			Press(GameInput.TabNext);
 			UISettingsItem res = Row(Id.ScreenResolution);

@@ -472,7 +472,8 @@ namespace Melnelin.Tests
 			int asked = -1;
 			List<UIMessage.Option> opts = UIOptPaging.ShowPagedOptions(items, page, p => asked = p);
 			Assert.Equal(shown, string.Join(" ", opts.Select(o => o.text)));
-			opts.Last().action?.Invoke();
+			Box.Show("Which?", options: opts);
+			Choose(opts.Last().text);
 			Assert.Equal(shown.EndsWith("Back") ? page - 1 : shown.EndsWith("More") ? page + 1 : -1, asked);
 		}
 
@@ -570,11 +571,12 @@ namespace Melnelin.Tests
 			Assert.True(tips.ItemReceivedAnimation["itemIdentifiedPopup"].enabled);
 			Frames(95);
 			Assert.Equal("cog", tips.ItemReceivedContainer.GetComponentInChildren<ItemUI>().Data.id);
-			Game.UI.Menu.Show(UIGameMenu.Tab.Log);
-			Frames(1);
+			Next();
+			Press(GameInput.Menu);
 			Assert.Equal(0f, tips.GetComponent<CanvasGroup>().alpha);
 			Assert.False(Get<TMPro.TMP_Text>(Game.UI.SceneHUD, "ZoneLabel").enabled);
-			Game.UI.Menu.Hide();
+			Frames(5);
+			Press(GameInput.Menu);
 			Frames(10);
 			Assert.Equal(1f, tips.GetComponent<CanvasGroup>().alpha);
 			Game.SHOW_GUI = false;

@@ -40,7 +40,8 @@ namespace Melnelin.Tests
 		{
 			var cache = new CachedText();
 			Assert.Equal("Scroll", cache.Get(() => T.UI("ui_scroll")));
-			Game.UI.Settings.Show();
+			Press(GameInput.Pause);
+			Click(Example.GameScene.Get<ButtonGroup>(Game.UI.PauseMenu, "Buttons").Buttons[2].buttonRoot);
 			UISettingsItem row = Game.UI.Settings.GetComponentsInChildren<UISettingsItem>()[0];
 			Click(row.StepRight);
 			Assert.Equal((Language.Czech, "ČEŠTINA"), (CurrentLanguage, row.EnumLabel.text));

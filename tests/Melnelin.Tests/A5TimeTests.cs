@@ -16,10 +16,24 @@ namespace Melnelin.Tests
 
 		private static string OptionTexts => string.Join(",", Options.Select(o => o.text));
 
-		private static void Pick(string text)
+		/// <summary>Opens the bag unless it shows, picks the item up and drags it to the top of the screen.</summary>
+		private static void FromBag(string id)
 		{
-			GameScene.Set(Game.UI.Message, "_optionFocused", Options.FindIndex(o => o.text == text));
-			Game.UI.Message.SetRead();
+			if (!Game.UI.Inventory.Visible)
+				Press(GameInput.Inventory);
+			Frames(15);
+			Click(Game.UI.Inventory.GetComponentsInChildren<ItemUI>().First(x => x.Data.id == id));
+			Point(960, 1080);
+			Frames(3);
+			Point(960, 540);
+			Frames(12);
+		}
+
+		/// <summary>Uses a bedroll from the bag.</summary>
+		private static void Bedroll()
+		{
+			Game.Player.AddItem("bedroll", false);
+			FromBag("bedroll");
 		}
 
 		private static void Seconds(float s) => Frames((int)Math.Ceiling(s * 30f));
@@ -36,8 +50,7 @@ namespace Melnelin.Tests
 		{
 			Frames();
 			Game.Player.Teleport(at);
-			Camp.TryCamp();
-			Frames(2);
+			Bedroll();
 			Press("Action");
 			Seconds(1.5f);
 			return UnityEngine.Object.FindObjectOfType<Camp>();
@@ -221,7 +234,7 @@ namespace Melnelin.Tests
 			if (tapesDisabled)
 				Game.State.SetToken("tapesDisabled");
 			Hours(hours);
-			bed.Interact();
+			ActOn(bed);
 			Assert.Equal(options, OptionTexts);
 		}
 
@@ -229,11 +242,11 @@ namespace Melnelin.Tests
 		public void SleepingInBedReloadsTheRoomAtTheNextMorning()
 		{
 			Bed bed = GameScene.Bed(Game.CurrentRoom.transform);
+			bed.transform.position = new Vector3(2f, 3f);
 			Knots("enter_bed", "chill_start");
 			Hours(20f);
-			Game.Player.Teleport(new Vector2(2f, 3f));
-			bed.Interact();
-			Pick("Sleep till morning");
+			ActOn(bed);
+			Choose("Sleep till morning");
 			Frames(2);
 			Assert.True(Ran("enter_bed"));
 			Assert.True(bed.PlayerSleepingSprite.activeSelf);
@@ -258,7 +271,9 @@ namespace Melnelin.Tests
 			Bed bed = GameScene.Bed(Game.CurrentRoom.transform);
 			Knots("custom_wake", "chill_start");
 			Game.State.SetToken("sleepTrigger", "custom_wake");
-			bed.SleepUntil(GameTime.Period.MORNING);
+			Hours(20f);
+			ActOn(bed);
+			Choose("Sleep till morning");
 			RoomList before = Game.RoomList;
 			Seconds(14f);
 			Assert.True(Ran("custom_wake"));
@@ -287,14 +302,16 @@ namespace Melnelin.Tests
 		public void DreamTapeLoadsItsSceneAndStoppingItReturnsToTheBed()
 		{
 			Bed bed = GameScene.Bed(Game.CurrentRoom.transform, tapes: true);
+			bed.transform.position = new Vector3(2f, 1f);
+			Game.Player.AddItem("tape_dream", false);
+			// A tape played to its end before: its dream can be left.
+			Game.State.SetToken("tape_dreamFinished");
 			string scene = SceneManager.GetActiveScene().name;
 			Hours(20f);
-			Game.Player.Teleport(new Vector2(2f, 1f));
-			bed.Interact();
-			Pick("Play a dream tape");
-			Frames();
-			GameScene.Get<Action<Item>>(Game.UI.Inventory, "OnItemSelected")(new Item("tape_dream"));
-			Pick("Play");
+			ActOn(bed);
+			Choose("Play a dream tape");
+			FromBag("tape_dream");
+			Choose("Play");
 			Frames(2);
 			var dream = Newtonsoft.Json.JsonConvert.DeserializeObject<DreamState>(Game.State.GetToken("dreamState"));
 			Assert.Equal("Room", dream.RoomName);
@@ -307,8 +324,8 @@ namespace Melnelin.Tests
 			Assert.Equal("Hall", Game.CurrentRoom.name);
 			Assert.True(Game.RoomList.IsDreamTapePlaying);
 
-			Bed.StopDreamAsk();
-			Pick("Wake up");
+			Press(GameInput.QuitDream);
+			Choose("Wake up");
 			Frames(2);
 			Assert.True(Game.State.HasToken("tape_dreamFinished"));
 			Assert.False(Game.State.HasToken("playingTape"));
@@ -345,7 +362,7 @@ namespace Melnelin.Tests
 			Press("Action");
 			Seconds(1f);
 			Assert.Equal("Sleep till evening,Pack up,Never mind", OptionTexts);
-			Pick("Sleep till evening");
+			Choose("Sleep till evening");
 			Seconds(10.5f);
 			Assert.Equal("{\"x\":\"4\",\"y\":\"2\"}", Game.State.GetToken("campSleep"));
 			Assert.Equal("2", Game.State.GetToken("sleepUntil"));
@@ -364,8 +381,7 @@ namespace Melnelin.Tests
 			if (where == "campDisabled")
 				Game.State.SetToken(where);
 			Frames(5);
-			Camp.TryCamp();
-			Frames(2);
+			Bedroll();
 			Assert.True(Ran(trigger));
 			Assert.False(Game.UI.AreaSelector.gameObject.activeSelf);
 		}

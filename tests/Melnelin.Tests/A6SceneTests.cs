@@ -197,25 +197,23 @@ namespace Melnelin.Tests
 			Frames();
 			Assert.Equal("event:/music/cutscene", Game.Audio.MusicEmitter.Event);
 
-			var prefab = new GameObject("Crate").AsPrefab();
-			prefab.AddComponent<Persistent>().Global = true;
-			Game.Assets.PersistentPrefabs = new List<GameObject> { prefab };
+			GameObject prefab = Game.Assets.PersistentPrefabs.Single();
 			Game.RoomList.SwitchRoom(Hall);
-			GameObject crate = UnityEngine.Object.Instantiate(prefab, Hall.transform);
-			crate.name = "Crate";
-			crate.transform.position = new Vector3(2f, 3f, 0f);
+			GameObject speeder = UnityEngine.Object.Instantiate(prefab, Hall.transform);
+			speeder.name = prefab.name;
+			speeder.transform.position = new Vector3(2f, 3f, 0f);
+			speeder.SetActive(true);
 			Frames();
-			Persistent.OnTransformUpdated(crate.transform);
-			Assert.Equal("2,3,0,Start/Hall", Game.State.GetPersistentData("Crate"));
+			Persistent.OnTransformUpdated(speeder.transform);
+			Assert.Equal("2,3,0,Start/Hall", Game.State.GetPersistentData("Speeder"));
 
 			Enter();
-			Game.Assets.PersistentPrefabs = new List<GameObject> { prefab };
 			Frames();
 			Assert.Empty(Game.CurrentRoom.Persistents);
 			Game.RoomList.SwitchRoom(Hall);
 			Frames(2);
 			Persistent made = Hall.Persistents.Single();
-			Assert.Equal("Crate", made.name);
+			Assert.Equal("Speeder", made.name);
 			Assert.Equal(new Vector3(2f, 3f, 0f), made.transform.position);
 		}
 
@@ -223,30 +221,22 @@ namespace Melnelin.Tests
 		public void WalkingIntoARoomTriggerLoadsItsTargetAndAPortalWaitsForInteraction()
 		{
 			Enter();
-			var door = new GameObject("Door");
-			door.transform.SetParent(Game.CurrentRoom.transform);
-			door.transform.position = new Vector3(8f, 0f, 0f);
-			door.AddComponent<BoxCollider2D>().isTrigger = true;
-			door.AddComponent<RoomTrigger>().Target = Hall.Portals[1];
-			Portal portal = GameScene.Place<Portal>("Gate", new Vector2(-8f, 0f), p =>
-			{
-				p.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
-				p.GetComponent<RoomTrigger>().Scene = "Station";
-				p.GetComponent<RoomTrigger>().Portal = "HallBack";
-			});
+			GameScene.Reachable<RoomTrigger>(Game.CurrentRoom.transform, "Door", new Vector2(8f, 0f)).Target = Hall.Portals[1];
+			Portal portal = GameScene.Reachable<Portal>(Hall.transform, "Gate", new Vector2(-8f, 0f));
+			portal.GetComponent<RoomTrigger>().Scene = "Station";
+			portal.GetComponent<RoomTrigger>().Portal = "HallBack";
 			Frames();
-			Game.Player.Teleport(new Vector2(-8f, 0f));
-			Seconds(1.2f);
-			Assert.Equal("Start", Scene);
-			Assert.True(Game.Player.ControlsEnabled);
-
 			Game.Player.Teleport(new Vector2(8f, 0f));
 			Frames();
 			Assert.False(Game.Player.ControlsEnabled);
 			Seconds(0.6f);
 			Assert.Same(Hall, Game.CurrentRoom);
 
-			portal.Interact();
+			Game.Player.Teleport(new Vector2(-8f, 0f));
+			Seconds(1.2f);
+			Assert.Equal("Start", Scene);
+			Assert.True(Game.Player.ControlsEnabled);
+			ActOn(portal);
 			Seconds(3.2f);
 			Assert.Equal("Station", Scene);
 			Assert.Equal(new Vector3(5f, 3f, 0f), Game.Player.transform.position);
@@ -440,25 +430,11 @@ namespace Melnelin.Tests
 			Assert.Same(floor, Game.Player.CurrentFloor);
 		}
 
-		private static Lift MakeLift(Room room, Vector3 at)
-		{
-			var go = new GameObject("Lift");
-			go.transform.SetParent(room.transform);
-			go.transform.position = at;
-			go.AddComponent<BoxCollider2D>().isTrigger = true;
-			var anim = go.AddComponent<Animation>();
-			foreach (string clip in new[] { "liftOpen", "liftClosed", "liftClosing", "liftOpening" })
-				anim.AddClip(new AnimationClip { name = clip, length = 3f }, clip);
-			Lift lift = go.AddComponent<Lift>();
-			lift.PersistentID = "lift";
-			return lift;
-		}
-
 		[Fact]
 		public void LiftClosesCarriesThePlayerAndOpensWhereItArrived()
 		{
 			Enter();
-			Lift down = MakeLift(Game.CurrentRoom, new Vector3(8f, 0f, 0f)), up = MakeLift(Hall, new Vector3(-4f, 0f, 0f));
+			Lift down = GameScene.Lift(Game.CurrentRoom, new Vector2(8f, 0f)), up = GameScene.Lift(Hall, new Vector2(-4f, 0f));
 			down.Target = up.transform;
 			up.Target = down.transform;
 			Game.Player.Teleport(new Vector2(8f, 0f));
@@ -575,13 +551,12 @@ namespace Melnelin.Tests
 			MelnelinShip ship = GameScene.Ship(new Vector2(10f, 0f));
 			Frames();
 			Game.State.SetToken("launchNoCoords");
-			ship.NavInteractive.Interact();
+			ActOn(ship.NavInteractive);
 			Game.State.RemoveToken("launchNoCoords");
 			ship.DockHatch.DockedTo = GameScene.Dock("Station", new Vector2(10f, -5f), Vector2.up, true);
-			ship.NavInteractive.Interact();
+			ActOn(ship.NavInteractive);
 			GameScene.Vehicle("Cart", new Vector2(10f, 0f), typeof(Carrying)).transform.SetParent(ship.transform);
-			ship.NavInteractive.Interact();
-			Frames(2);
+			ActOn(ship.NavInteractive);
 			Assert.True(Ran("launch_no_coords") && Ran("launch_docked") && Ran("launch_machinery"));
 			Assert.False(Game.UI.Message.Visible);
 		}
@@ -602,26 +577,12 @@ namespace Melnelin.Tests
 			Assert.True(Ran("launch_land") && Game.Player.ControlsEnabled);
 		}
 
-		private static Tunnel MakeTunnel(string name, float x, float y)
-		{
-			var go = new GameObject(name);
-			go.SetActive(false);
-			go.transform.SetParent(Game.CurrentRoom.transform);
-			go.transform.position = new Vector3(x, y, 0f);
-			go.AddComponent<BoxCollider2D>().isTrigger = true;
-			Tunnel tunnel = go.AddComponent<Tunnel>();
-			GameScene.Set(tunnel, "_honkable", go.AddComponent<Honkable>());
-			Wiring.Fill(go);
-			go.SetActive(true);
-			return tunnel;
-		}
-
 		[Fact]
 		public void HonkedTunnelOpensTowardsTheNearestTunnelWithin35DegreesAndCarriesThePlayer()
 		{
 			Enter();
-			Tunnel a = MakeTunnel("A", 0f, 3f), b = MakeTunnel("B", 0f, 10f), c = MakeTunnel("C", 4f, 3f);
-			MakeTunnel("D", 3f, 12f);
+			Tunnel a = GameScene.Tunnel("A", new Vector2(0f, 3f)), b = GameScene.Tunnel("B", new Vector2(0f, 10f)), c = GameScene.Tunnel("C", new Vector2(4f, 3f));
+			GameScene.Tunnel("D", new Vector2(3f, 12f));
 			Story("=== honk ===\n~ set(\"honkNow\", \"A\")", "honk");
 			Frames();
 			Game.Trigger("honk");
@@ -637,10 +598,11 @@ namespace Melnelin.Tests
 			Seconds(0.5f);
 			Assert.True(Game.Player.gameObject.activeSelf);
 
-			Game.Player.Teleport(Vector2.zero);
+			Game.State.SetToken("cast");
+			Game.State.SetToken("castReach", "3");
+			Game.Player.Teleport(new Vector2(2.4f, 1.8f));
 			Frames();
-			c.GetComponent<Honkable>().Honked();
-			Frames();
+			Press();
 			Assert.True(GameScene.Get<GameObject>(c, "_nowayMarker").activeSelf);
 			Game.Player.Teleport(new Vector2(4f, 3f));
 			Frames(2);
