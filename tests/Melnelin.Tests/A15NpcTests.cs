@@ -42,15 +42,6 @@ namespace Melnelin.Tests
 			Frames(3);
 		}
 
-		/// <summary>GameTest.Choose by the label shown: the option's text without its rich-text tags.</summary>
-		private new static void Choose(string label)
-		{
-			Frames(30);
-			Hover(Items().First(i => Label(i) == label).GetComponentInChildren<EventTrigger>().gameObject);
-			GameTest.Press();
-			Frames(5);
-		}
-
 		/// <summary>Reads the line shown once it is all typed.</summary>
 		private static void Next()
 		{
