@@ -28,13 +28,15 @@ namespace Melnelin.Tests
 			Frames(60);
 		}
 
-		private static FoodPoint Stall(string ticket) => Place<FoodPoint>("stall", Vector2.zero, f =>
+		private static FoodPoint Stall(string ticket)
 		{
-			f.Foods = new List<string> { "noodles" };
-			f.RequireItem = ticket;
-			f.FixedSecrets = new List<string> { "Tunnel", "Cave" };
-			f.Bot = Place<Bot>("Chef", Vector2.one);
-		});
+			FoodPoint stall = Reachable<FoodPoint>(Game.CurrentRoom.transform, "stall", Vector2.zero);
+			stall.Foods = new List<string> { "noodles" };
+			stall.RequireItem = ticket;
+			stall.FixedSecrets = new List<string> { "Tunnel", "Cave" };
+			stall.Bot = Place<Bot>("Chef", Vector2.one);
+			return stall;
+		}
 
 		private static int HungerPoints => Game.UI.Food.HungerPointTemplate.transform.parent.GetComponentsInChildren<Animation>().Count(x => x.name.EndsWith("(Clone)"));
 
@@ -92,8 +94,8 @@ namespace Melnelin.Tests
 		[Fact]
 		public void FreeStallServesAtOnce()
 		{
-			Stall("").Interact();
-			Frames(30);
+			ActOn(Stall(""));
+			Frames(10);
 			Assert.True(Game.UI.Food.Visible && Game.UI.Food.Content.activeSelf);
 			Assert.Equal("noodles", Game.UI.Food.FoodName);
 		}
@@ -104,7 +106,7 @@ namespace Melnelin.Tests
 			Story("VAR A = \"\"\n=== foodpoint_remind ===\n>>> SET ran_remind={A}\nCome back, _SECRET_\n-> END");
 			FoodPoint stall = Stall("mealticketR1");
 			Game.Player.AddItem("mealticketR1", false);
-			stall.Interact();
+			ActOn(stall);
 			Frames(15);
 			Click(Game.UI.Inventory.GetComponentsInChildren<ItemUI>()[0].gameObject);
 			Point(960, 1080);
@@ -115,8 +117,7 @@ namespace Melnelin.Tests
 			Assert.True(Game.UI.Food.Visible);
 			Game.UI.Food.Hide();
 			Frames(30);
-			stall.Interact();
-			Frames(3);
+			ActOn(stall);
 			Assert.Equal("Chef", Game.State.GetToken("ran_remind"));
 			Assert.Contains("the tunnel is open", Game.State.log[0].Text);
 		}
@@ -126,8 +127,8 @@ namespace Melnelin.Tests
 		{
 			Story("=== food_noodles_start ===\nEnjoy # secret1\nMore\n-> END");
 			FoodPoint stall = Stall("");
-			stall.Interact();
-			Frames(30);
+			ActOn(stall);
+			Frames(10);
 			Click(Dish("bowl").gameObject);
 			Eat();
 			Assert.False(stall.FixedSecrets.Exists(Game.State.HasToken));

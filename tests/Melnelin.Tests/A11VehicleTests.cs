@@ -38,9 +38,7 @@ namespace Melnelin.Tests
 		private static Drivable Drive(Vector2 at, params System.Type[] parts)
 		{
 			Drivable car = Vehicle("Car", at, parts);
-			Frames(1);
-			car.Interact();
-			Frames(1);
+			ActOn(car);
 			return car;
 		}
 
@@ -83,9 +81,7 @@ namespace Melnelin.Tests
 			car.PopupAnimationOn = "carOn";
 			car.GetComponent<Steering>().PlanetAllowed = planetOk;
 			car.GetComponent<Steering>().SpaceAllowed = spaceOk;
-			Frames(1);
-			car.Interact();
-			Frames(2);
+			ActOn(car);
 			Assert.Equal(refusal == "", P.Controlled == car.gameObject);
 			if (refusal != "")
 			{
@@ -203,9 +199,7 @@ namespace Melnelin.Tests
 			far.MaxDistance = 8f;
 			Drivable car = Honker("Car", Vector2.zero);
 			car.AudioHonk = "vehicles/honk";
-			Frames(1);
-			car.Interact();
-			Frames(1);
+			ActOn(car);
 			Press("Honk");
 			Assert.Equal(honk, Played("vehicles/honk"));
 			Assert.Equal(!honk, P.ControlsEnabled);
@@ -235,7 +229,10 @@ namespace Melnelin.Tests
 				Pad.SetAxis(c == "side" ? "Move Horizontal" : "Move Vertical", 1f);
 			Pad.SetButton("Run", true);
 			if (c == "menu")
-				Game.UI.Menu.Show(UIGameMenu.Tab.Map);
+			{
+				car.AllowMinimap = true;
+				Press("Inventory");
+			}
 			Frames(20);
 			var body = Body(car);
 			Assert.Equal(vx, body.velocity.x, 1);
@@ -537,23 +534,22 @@ namespace Melnelin.Tests
 			var saver = wheel.AddComponent<Persistent>();
 			var turn = wheel.AddComponent<Turnable>();
 			turn.AngleMax = 90f;
-			turn.HandleCCW = Place<Handle>("Lever", V(5f, 5f));
+			turn.HandleCCW = Reachable<Handle>(Room, "Lever", V(5f, 5f));
 			var moving = new GameObject("moving");
 			var still = new GameObject("still");
 			turn.ActiveTurning.Add(moving);
 			turn.InactiveTurning.Add(still);
 			Frames(1);
 			Assert.False(moving.activeSelf);
-			turn.HandleCCW.Interact();
-			Frames(30);
+			ActOn(turn.HandleCCW);
+			Frames(23);
 			Assert.Equal(46.5f, wheel.transform.eulerAngles.z, 1);
 			Assert.True(moving.activeSelf && !still.activeSelf && !P.ControlsEnabled);
 			Frames(32);
 			Assert.Equal(90f, wheel.transform.eulerAngles.z, 0);
 			Assert.True(still.activeSelf && P.ControlsEnabled);
 			Assert.Equal(90f, float.Parse(Saved(saver).Split(',')[2], System.Globalization.CultureInfo.InvariantCulture), 2);
-			turn.OnTurnClicked(false);
-			Frames(6);
+			ActOn(turn.HandleCCW);
 			Assert.InRange(wheel.transform.eulerAngles.z, 90.5f, 100f);
 			Frames(10);
 			Assert.Equal(90f, wheel.transform.eulerAngles.z, 0);
@@ -577,15 +573,13 @@ namespace Melnelin.Tests
 				S.SetToken("clamped");
 			if (c == "launchNoCoords")
 				S.SetToken(c);
-			Frames(1);
-			hatch.Panel.Interact();
-			Frames(1);
+			ActOn(hatch.Panel);
 			Assert.Equal(c == "", hatch.GroundOpen);
 			Assert.Equal(c == "", hatch.Animation["GroundDockOpen"].enabled);
 			Assert.Equal(c == "" ? "groundOpen" : null, Saved(hatch, hatch.DockID));
 			Assert.Equal(c != "", Ran("room_docking") || Ran("dock_clamped_ShipDock") || Ran("dock_disabled_ground"));
 			Assert.Equal(c != "launchNoCoords", hatch.ShowPanelActive.activeSelf);
-			hatch.Panel.Interact();
+			ActOn(hatch.Panel);
 			Assert.False(hatch.GroundOpen);
 		}
 
@@ -596,9 +590,7 @@ namespace Melnelin.Tests
 			Game.CurrentRoom.Space = true;
 			Docking ship = Dock("Ship", Vector2.zero, Vector2.up * 2f, false);
 			Docking station = Dock("Station", V(0f, 10f), Vector2.down * 2f, true);
-			Frames(1);
-			ship.Panel.Interact();
-			Frames(1);
+			ActOn(ship.Panel);
 			Assert.Same(ship.gameObject, P.Controlled);
 			Assert.Equal(Player.State.DOCK, P.CurrentState);
 			Assert.Same(ship.ParentRigidBody.transform, P.transform.parent);
@@ -616,15 +608,14 @@ namespace Melnelin.Tests
 			Assert.Same(station.ParentRigidBody.transform, ship.ParentRigidBody.transform.parent);
 			Assert.Same(P.gameObject, P.Controlled);
 			Assert.Equal(station.DockID, Saved(ship, ship.DockID));
-			ship.Panel.Interact();
+			ActOn(ship.Panel);
 			Assert.True(ship.IsDocked());
 			var car = Vehicle("Car", V(0f, 6f), typeof(Steering));
 			Frames(25);
-			ship.Panel.Interact();
+			ActOn(ship.Panel);
 			Assert.True(ship.IsDocked() && Warned("Something blocks the hatch"));
 			car.gameObject.SetActive(false);
-			ship.Panel.Interact();
-			Frames(1);
+			ActOn(ship.Panel);
 			Assert.False(ship.IsDocked() || station.IsDocked());
 			Assert.Same(Room, ship.ParentRigidBody.transform.parent);
 			Press("Cancel");
@@ -663,10 +654,8 @@ namespace Melnelin.Tests
 			if (c != "offline")
 			{
 				P.AddItem("battery", false);
-				P.Teleport(Get<UsePoint>(a.Station, "_activationPanel").transform.position);
-				Frames();
-				Press("Action");
-				Frames(30);
+				ActOn(Get<UsePoint>(a.Station, "_activationPanel"));
+				Frames(10);
 				Click(Game.UI.Inventory.GetComponentsInChildren<ItemUI>().First(x => x.Data.id == "battery").gameObject);
 				Point(960, 1080);
 				Frames(3);
@@ -676,7 +665,7 @@ namespace Melnelin.Tests
 			Frames(1);
 			Assert.Equal(c != "offline", Ran("zip_station_activated") && Saved(a.Station) == "1");
 			Assert.Equal(c != "offline" && c != "target", b.IsWorking() && Get<Transform>(a, "_beam").gameObject.activeSelf);
-			a.Interact();
+			ActOn(a);
 			Frames(30);
 			Assert.True(Ran("zip_offline") == (c == "offline") && Ran("zip_gear_missing") == (c == "gear") && Ran("zip_target_inactive") == (c == "target"));
 			Assert.Equal(c == "target", S.HasToken("loc8"));
@@ -716,6 +705,14 @@ namespace Melnelin.Tests
 			return junk;
 		}
 
+		/// <summary>Drives a puller beside the emitter's spring and pulls it, until the spring has sprung back and shot the ball.</summary>
+		private static void Pull(WreckingEmitter emitter)
+		{
+			Drive(emitter.transform.position + Vector3.right * 2f, typeof(Steering), typeof(Pulling));
+			Press("Action");
+			Frames(108);
+		}
+
 		[Fact]
 		public void WreckingBallShootsAxisLockedSmashesJunkAndCancels()
 		{
@@ -724,12 +721,8 @@ namespace Melnelin.Tests
 			Pullable spring = Get<Pullable>(emitter, "Pullable");
 			Get<Transform>(emitter, "SpawnPosition").eulerAngles = new Vector3(0f, 0f, -30f);
 			Wreckable junk = Junk(emitter, V(20f, 4f));
-			Frames(1);
-			spring.OnPullStarted();
+			Pull(emitter);
 			Assert.True(Get<CinemachineVirtualCamera>(emitter, "CMCamera").gameObject.activeSelf && Played("scenes/Junkyard/spring_load"));
-			spring.root.localPosition = new Vector3(4f, 0f, 0f);
-			spring.AfterPulled();
-			Frames(15);
 			Assert.True(spring.Disabled && !P.ControlsEnabled);
 			Assert.True(spring.root.localPosition.magnitude < 0.01f);
 			Wrecking ball = Get<Wrecking>(emitter, "_ball");
@@ -761,8 +754,7 @@ namespace Melnelin.Tests
 				Wall(V(20f, 2f), 1f);
 				Wall(V(20f, 5f), 1f);
 			}
-			Frames(1);
-			Get<Pullable>(emitter, "Pullable").AfterPulled();
+			Pull(emitter);
 			Frames(alive);
 			Wrecking ball = Get<Wrecking>(emitter, "_ball");
 			Assert.True(ball.gameObject.activeSelf);
@@ -784,14 +776,7 @@ namespace Melnelin.Tests
 
 		private static float Arm(Sat2 sat, int i) => Get<List<Turnable>>(sat, "ArmTurnables")[i].transform.eulerAngles.z;
 
-		/// <summary>Goes to the handle and uses it.</summary>
-		private static void Use(Sat2 sat, string handle)
-		{
-			P.Teleport(Get<Interactive>(sat, handle).transform.position);
-			Frames();
-			Press("Action");
-			Frames(15);
-		}
+		private static void Use(Sat2 sat, string handle) => ActOn(Get<Interactive>(sat, handle));
 
 		private static bool Open(Sat2 sat, string door) => Get<Door>(sat, door).Open;
 

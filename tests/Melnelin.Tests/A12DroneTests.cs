@@ -28,6 +28,25 @@ namespace Melnelin.Tests
 			Frames();
 		}
 
+		/// <summary>Calls the drones as the player does: with the pager's button outdoors, else by using the pager from the bag.</summary>
+		private static void Page()
+		{
+			if (!Game.Player.HasItem("dronePager"))
+				Game.Player.AddItem("dronePager", false);
+			if (Game.Player.IsDronePagerAllowed)
+			{
+				Press(GameInput.CallDrones);
+				return;
+			}
+			Press(GameInput.Inventory);
+			Frames(15);
+			Click(Game.UI.Inventory.GetComponentsInChildren<ItemUI>().First(x => x.Data.id == "dronePager"));
+			Point(960, 1080);
+			Frames(3);
+			Point(960, 540);
+			Frames(12);
+		}
+
 		private static Deliverable Cargo(string id, Vector2 position)
 		{
 			GameObject cargo = Object.Instantiate(Game.Assets.DroneData.Deliverables.Find(x => x.Id == id).Prefab, Game.CurrentRoom.transform);
@@ -40,13 +59,13 @@ namespace Melnelin.Tests
 		public void DroneCallIsRefusedIndoorsInSpaceAndWithoutSignal()
 		{
 			Knots("drone_no_signal");
-			Game.Drones.Call();
+			Page();
 			Assert.Contains("Call the drones from outside", Status);
 			Game.CurrentRoom.Space = true;
-			Game.Drones.Call();
+			Page();
 			Assert.Contains("No drone signal here", Status);
 			Game.State.SetToken("NoDroneSignal");
-			Game.Drones.Call();
+			Page();
 			Frames(2);
 			Assert.True(Ran("drone_no_signal") && !Game.UI.Message.Visible);
 		}
@@ -64,7 +83,7 @@ namespace Melnelin.Tests
 			Game.State.SetToken("storedpump");
 			Game.State.SetToken("storedbarrel");
 			Choose("Bye");
-			Game.Drones.Call();
+			Page();
 			Choose("Deliver");
 			Assert.True(Game.UI.Message.Visible);
 			Assert.Equal(new[] { "Deliver crate", "Deliver pump", "Deliver barrel", "Never mind" }, Options);
@@ -77,23 +96,22 @@ namespace Melnelin.Tests
 			Outdoors();
 			Place<CircleCollider2D>("rock", Game.Player.transform.position, c => c.radius = 0.5f);
 			Game.State.SetToken("storedcrate");
-			Game.Drones.Call();
+			Page();
 			Choose("Deliver crate");
 			Assert.True(Game.UI.AreaSelector.Visible && !Game.Player.ControlsEnabled);
 			Press("Action");
 			Assert.Contains("You can't drop it there", Status);
 			MoveArea(60);
 			Press("Action");
-			Frames(15);
-			Game.Drones.Call();
+			Frames(48);
+			Page();
 			Assert.Contains("A delivery is on its way", Status);
-			Frames(30);
 			Deliverable crate = Game.CurrentRoom.GetComponentsInChildren<Deliverable>().Single();
 			Assert.True(Ran("drone_delivered_crate") && crate.transform.parent == Game.CurrentRoom.transform);
 			Assert.Equal(18.5f, crate.transform.position.x, 2);
 			Assert.True(crate.GetComponent<Animation>()["delivered"].enabled);
 			Frames(30);
-			Game.Drones.Call();
+			Page();
 			Frames();
 			Assert.Equal(new[] { "Pick up", "Bye" }, Options);
 		}
@@ -108,12 +126,12 @@ namespace Melnelin.Tests
 			Frames();
 			Game.Player.transform.position = camp.transform.position;
 			Game.State.SetToken("storedpump");
-			Game.Drones.Call();
+			Page();
 			Choose("Deliver pump");
 			Assert.True(Ran("drone_no_drop_point"));
 			RadarPoint socket = Place<RadarPoint>("PumpSocket", camp.transform.position + Vector3.right * 6f, null, camp.transform);
 			Frames();
-			Game.Drones.Call();
+			Page();
 			Choose("Deliver pump");
 			Press("Action");
 			Frames(2);
@@ -126,7 +144,7 @@ namespace Melnelin.Tests
 			Frames(95);
 			Assert.False(Game.UI.AreaSelector.Visible);
 			Game.State.SetToken("pumpPathClear");
-			Game.Drones.Call();
+			Page();
 			Choose("Deliver pump");
 			MoveArea(15);
 			Press("Action");
@@ -144,7 +162,7 @@ namespace Melnelin.Tests
 			Deliverable statue = Cargo("statue", new Vector2(0f, 4f)), crate = Cargo("crate", new Vector2(12f, 0f));
 			Drivable digbot = Vehicle("Digbot", new Vector2(-12f, 0f), typeof(Steering), typeof(Digging));
 			Frames();
-			Game.Drones.Call();
+			Page();
 			var markers = Game.UI.SceneHUD.GetComponentsInChildren<UIDeliverableMarker>();
 			Assert.Equal(new[] { "statue", "crate" }, markers.Take(2).Select(x => x.Label.text));
 			Assert.Equal(new[] { crate.transform.position, digbot.transform.position }, markers.Skip(1).Select(x => x.Fixture.WorldPosition));
@@ -152,7 +170,7 @@ namespace Melnelin.Tests
 			Press("Cancel");
 			Assert.True(!Game.UI.AreaSelector.Visible && Game.Player.ControlsEnabled);
 			Assert.Empty(Game.UI.SceneHUD.GetComponentsInChildren<UIDeliverableMarker>());
-			Game.Drones.Call();
+			Page();
 			Choose("Pick up");
 			Press("Action");
 			Assert.Contains("Nothing to pick up there", Status);
@@ -182,7 +200,7 @@ namespace Melnelin.Tests
 			Frames(2);
 			Assert.True(dropped == null);
 			Assert.Contains("The crate went back to storage", Status);
-			Game.Drones.Call();
+			Page();
 			Frames();
 			Assert.Contains("Deliver crate", Options);
 		}
@@ -209,13 +227,13 @@ namespace Melnelin.Tests
 			Game.State.SetToken("taxi");
 			Game.State.SetToken("visitedloc31");
 			Frames();
-			Game.Drones.Call();
+			Page();
 			Choose("Taxi");
 			Assert.Equal(3, Options.Count);
 			Choose(Options[1]);
 			Assert.True(Ran("drone_taxi_locked"));
 			Game.State.SetToken("visitedloc32");
-			Game.Drones.Call();
+			Page();
 			Choose("Taxi");
 			Assert.Equal(new[] { "My ship", "Dune Camp", "Scrap Yard", "Never mind" }, Options.Select(x => x.Replace("<color=#ff9900ff>", "").Replace("</color>", "")));
 			Choose(Options[2]);
@@ -224,7 +242,7 @@ namespace Melnelin.Tests
 			Assert.True(Ran("after_taxi") && Game.Player.ControlsEnabled);
 			Place<Floor>("deck", Game.Player.transform.position, f => f.gameObject.AddComponent<BoxCollider2D>().isTrigger = true).transform.localScale = Vector3.one * 10f;
 			Frames(90);
-			Game.Drones.Call();
+			Page();
 			Choose("Taxi");
 			Assert.True(Ran("drone_taxi_interior"));
 		}
@@ -251,17 +269,13 @@ namespace Melnelin.Tests
 			Assert.Contains("5 fixes left", Status);
 			Assert.Contains(RuntimeManager.Played, x => x.Path == "event:/vehicles/radio/radio_crackle");
 			Assert.NotNull(GameObject.Find("RadioOutAnimation(Clone)"));
-			var stash = Place<ResourceContainer>("stash", Vector2.one);
-			Frames();
-			stash.Interact();
-			Frames(90);
+			ActOn(Reachable<ResourceContainer>(Game.CurrentRoom.transform, "stash", Vector2.one));
+			Frames(70);
 			Assert.Equal(1, Game.State.DailyLootCount);
 			Assert.Contains("9 stashes left", Status);
 			Game.State.SetToken("ambushesOff");
-			stash = Place<ResourceContainer>("stash2", Vector2.one);
-			Frames();
-			stash.Interact();
-			Frames(90);
+			ActOn(Reachable<ResourceContainer>(Game.CurrentRoom.transform, "stash2", Vector2.one * 3f));
+			Frames(70);
 			Assert.Equal(1, Game.State.DailyLootCount);
 			Assert.Equal((1, 2), (Steamworks.SteamUserStats.Stats["STAT_WILD_JOBS"], Steamworks.SteamUserStats.Stats["STAT_STASHES_LOOTED"]));
 		}
@@ -368,12 +382,9 @@ namespace Melnelin.Tests
 		public void RadioResetsTheChosenDailyCounter()
 		{
 			Knots("radio_ambush_off_order");
-			var radio = Place<Radio>("radio", Vector2.zero);
 			Game.State.DailyLootCount = 4;
 			Game.State.DailyFixCount = 2;
-			Frames();
-			radio.Interact();
-			Frames();
+			ActOn(Reachable<Radio>(Game.CurrentRoom.transform, "radio", Vector2.zero));
 			Assert.Equal(new[] { "Pirate Wave (reset)", "Order FM (reset)", "Never mind" }, Plain);
 			Choose(Options[0]);
 			Assert.Equal((0, 2), (Game.State.DailyLootCount, Game.State.DailyFixCount));

@@ -93,7 +93,7 @@ namespace Melnelin.Tests
 			switch (reason)
 			{
 				case "debug": DebugMenu.Visible = true; break;
-				case "inventory": Game.UI.Inventory.Show(); break;
+				case "inventory": Press("Inventory"); break;
 				case "pause": Press("Pause"); break;
 				case "sequence": Story("=== talk ===\nHello.\n"); Game.Trigger("talk"); break;
 				case "ambush": Set(Game.Ambushes, "AmbushInProgress", true); break;
@@ -139,7 +139,7 @@ namespace Melnelin.Tests
 			Press("Inventory");
 			Assert.Equal(!off, Game.UI.Inventory.Visible);
 			Frames(12);
-			Game.UI.Inventory.Hide();
+			Press("Inventory");
 			Frames(12);
 			Press("QuitDream");
 			Assert.True(Game.UI.Message.Visible);
@@ -152,13 +152,12 @@ namespace Melnelin.Tests
 		public void InteractiveRunsItsTriggerAndNamesItsLabel(string label, string trigger, string shown, string knot)
 		{
 			Knots(knot);
-			var box = Place<Interactive>("box", Vector2.one * 5f);
+			var box = Reachable<Interactive>(Game.CurrentRoom.transform, "box", Vector2.one * 5f);
 			box.Label = label;
 			box.Trigger = trigger;
 			bool called = false;
 			box.OnInteractCallback = () => called = true;
-			box.Interact();
-			Frames(1);
+			ActOn(box);
 			Assert.Equal(shown, box.GetLabel());
 			Assert.True(Ran(knot) && called);
 		}
@@ -202,9 +201,7 @@ namespace Melnelin.Tests
 		{
 			Knots("control_Car");
 			Drivable car = Vehicle("Car", new Vector2(3f, 0f), typeof(Steering));
-			Frames(1);
-			car.Interact();
-			Frames(1);
+			ActOn(car);
 			Assert.Same(car.gameObject, P.Controlled);
 			Assert.Same(car, P.Controllable);
 			Assert.True(P.IsDriving && Ran("control_Car"));
@@ -264,7 +261,7 @@ namespace Melnelin.Tests
 			if (hold == "cooldown")
 				zone.StartCooldown();
 			if (hold == "inventory")
-				Game.UI.Inventory.Show();
+				Press("Inventory");
 			if (hold == "climb")
 				P.SwitchState(Player.State.CLIMB);
 			P.Teleport(new Vector2(50f, 0f));
@@ -651,10 +648,10 @@ namespace Melnelin.Tests
 			P.Teleport(new Vector2(50f, 20f));
 			cam.AfterPlayerTeleported();
 			Assert.All(cam.StateCamera.ChildCameras, c => Assert.Equal(new Vector2(50f, 20f), (Vector2)c.transform.position));
-			Game.UI.Inventory.Show();
+			Press("Inventory");
 			Frames(12);
 			Assert.False(cam.SceneCamera.enabled || cam.ShadowsCamera.enabled);
-			Game.UI.Inventory.Hide();
+			Press("Inventory");
 			Frames(12);
 			Assert.True(cam.SceneCamera.enabled);
 		}
