@@ -89,12 +89,13 @@ namespace Melnelin.Tests
 
 		protected static void Click(Component c) => Click(c.gameObject);
 
-		/// <summary>Once the shown message's options take input, points at the one whose text, rich-text tags left out, is <paramref name="text"/> and presses Action.</summary>
+		/// <summary>Once the shown message's options take input, points at the one whose text is <paramref name="text"/> (rich-text tags left out) and presses Action.</summary>
 		protected static void Choose(string text)
 		{
+			Func<string, string> plain = t => System.Text.RegularExpressions.Regex.Replace(t, "<[^>]+>", "");
 			Frames(30);
 			EventTrigger option = Game.UI.Message.OptionsPanel.GetComponentsInChildren<EventTrigger>()
-				.First(o => System.Text.RegularExpressions.Regex.Replace(o.GetComponentInChildren<TMPro.TMP_Text>().text, "<[^>]+>", "") == text);
+				.First(o => plain(o.GetComponentInChildren<TMPro.TMP_Text>().text) == plain(text));
 			Hover(option.gameObject);
 			Press();
 			Frames(5);
