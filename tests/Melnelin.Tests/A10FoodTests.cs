@@ -107,12 +107,8 @@ namespace Melnelin.Tests
 			FoodPoint stall = Stall("mealticketR1");
 			Game.Player.AddItem("mealticketR1", false);
 			ActOn(stall);
-			Frames(15);
-			Click(Game.UI.Inventory.GetComponentsInChildren<ItemUI>()[0].gameObject);
-			Point(960, 1080);
-			Frames(3);
-			Point(960, 540);
-			Frames(30);
+			FromBag("mealticketR1");
+			Frames(18);
 			Assert.False(Game.Player.HasItem("mealticketR1"));
 			Assert.True(Game.UI.Food.Visible);
 			Game.UI.Food.Hide();

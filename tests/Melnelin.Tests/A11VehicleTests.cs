@@ -655,12 +655,7 @@ namespace Melnelin.Tests
 			{
 				P.AddItem("battery", false);
 				ActOn(Get<UsePoint>(a.Station, "_activationPanel"));
-				Frames(10);
-				Click(Game.UI.Inventory.GetComponentsInChildren<ItemUI>().First(x => x.Data.id == "battery").gameObject);
-				Point(960, 1080);
-				Frames(3);
-				Point(960, 540);
-				Frames(12);
+				FromBag("battery");
 			}
 			Frames(1);
 			Assert.Equal(c != "offline", Ran("zip_station_activated") && Saved(a.Station) == "1");

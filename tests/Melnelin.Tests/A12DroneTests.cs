@@ -38,13 +38,7 @@ namespace Melnelin.Tests
 				Press(GameInput.CallDrones);
 				return;
 			}
-			Press(GameInput.Inventory);
-			Frames(15);
-			Click(Game.UI.Inventory.GetComponentsInChildren<ItemUI>().First(x => x.Data.id == "dronePager"));
-			Point(960, 1080);
-			Frames(3);
-			Point(960, 540);
-			Frames(12);
+			FromBag("dronePager");
 		}
 
 		private static Deliverable Cargo(string id, Vector2 position)

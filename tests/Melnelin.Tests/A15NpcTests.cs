@@ -433,16 +433,6 @@ namespace Melnelin.Tests
 			Assert.True(Game.Player.ControlsEnabled);
 		}
 
-		/// <summary>Picks up the item in the inventory shown and drags it to the top of the screen.</summary>
-		private static void Pick(string id)
-		{
-			Click(Game.UI.Inventory.GetComponentsInChildren<ItemUI>().First(x => x.Data.id == id));
-			Point(960, 1080);
-			Frames(3);
-			Point(960, 540);
-			Frames(12);
-		}
-
 		[Fact]
 		public void OracleTakesDonationsAndThanksWhenTheBagCloses()
 		{
@@ -454,7 +444,7 @@ namespace Melnelin.Tests
 			Choose("Donate");
 			Frames(30);
 			Assert.True(Game.UI.Inventory.Visible);
-			Pick("spring");
+			FromBag("spring");
 			Frames(30);
 			Assert.Equal(new[] { "bolt" }, Game.State.inventory.Select(i => i.id));
 			Assert.True(Game.UI.Inventory.Visible);
@@ -507,7 +497,7 @@ namespace Melnelin.Tests
 			Assert.Equal(new[] { "Trade an item", "Stashes of Region one ", "About", "Bye" }, Options());
 			Choose("Trade an item");
 			Frames(30);
-			Pick("cube");
+			FromBag("cube");
 			Assert.Equal(new[] { "Spring", "Sticker", "Cube", "cog", "screwdriver", "spare coil", "Bye" }, Options());
 			Choose("Spring");
 			Frames(2);
@@ -536,7 +526,7 @@ namespace Melnelin.Tests
 			ActOn(trader);
 			Choose("Trade an item");
 			Frames(30);
-			Pick("cube");
+			FromBag("cube");
 			Choose(wanted);
 			Frames(2);
 			Assert.Equal(said, Said);

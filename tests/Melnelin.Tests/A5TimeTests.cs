@@ -17,18 +17,6 @@ namespace Melnelin.Tests
 		private static string OptionTexts => string.Join(",", Options.Select(o => o.text));
 
 		/// <summary>Opens the bag unless it shows, picks the item up and drags it to the top of the screen.</summary>
-		private static void FromBag(string id)
-		{
-			if (!Game.UI.Inventory.Visible)
-				Press(GameInput.Inventory);
-			Frames(15);
-			Click(Game.UI.Inventory.GetComponentsInChildren<ItemUI>().First(x => x.Data.id == id));
-			Point(960, 1080);
-			Frames(3);
-			Point(960, 540);
-			Frames(12);
-		}
-
 		/// <summary>Uses a bedroll from the bag.</summary>
 		private static void Bedroll()
 		{

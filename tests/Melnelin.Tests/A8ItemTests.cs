@@ -39,19 +39,6 @@ namespace Melnelin.Tests
 				Game.Player.AddItem(id, false);
 		}
 
-		/// <summary>Opens the bag with the Inventory key (unless open), picks up the item and drags it to the top of the screen.</summary>
-		private static void DragToTop(string id)
-		{
-			if (!Inv.Visible)
-				Press(GameInput.Inventory);
-			Frames(15);
-			Click(Icon(id).gameObject);
-			Point(960, 1080);
-			Frames(3);
-			Point(960, 540);
-			Frames(12);
-		}
-
 		[Fact]
 		public void NewTieredItemWearsOutWithUse()
 		{
@@ -149,7 +136,7 @@ namespace Melnelin.Tests
 			Give("lamp", "cube");
 			Item picked = null;
 			Inv.Show("Insert:#glow", x => picked = x);
-			DragToTop("lamp");
+			FromBag("lamp");
 			Assert.Same(Mine("lamp"), picked);
 			Assert.False(Inv.Visible);
 		}
@@ -162,7 +149,7 @@ namespace Melnelin.Tests
 			Game.UI.Food.Show("noodles");
 			Frames(30);
 			Inv.Show();
-			DragToTop("spring");
+			FromBag("spring");
 			Assert.True(Ran("try_use_unidentified") && Inv.Visible);
 		}
 
@@ -171,10 +158,10 @@ namespace Melnelin.Tests
 		{
 			Knots("edibles_not_allowed", "use_cookie");
 			Give("cookie");
-			DragToTop("cookie");
+			FromBag("cookie");
 			Assert.True(Ran("edibles_not_allowed") && Has("cookie"));
 			Give("bedroll");
-			DragToTop("cookie");
+			FromBag("cookie");
 			Assert.True(Ran("use_cookie") && !Has("cookie"));
 			Assert.True(Played("food/chewGulp"));
 		}
@@ -185,7 +172,7 @@ namespace Melnelin.Tests
 			Knots("equipped");
 			Game.State.SetToken("triggerEquippedItem", "equipped");
 			Give("locator");
-			DragToTop("locator");
+			FromBag("locator");
 			Assert.Equal("locator", Game.State.EquippedItem);
 			Assert.True(Ran("equipped"));
 			Frames(2);
@@ -371,7 +358,7 @@ namespace Melnelin.Tests
 			ActOn(vending);
 			Assert.True(Ran("interact_vending_introduce"));
 			ActOn(vending);
-			DragToTop("spring");
+			FromBag("spring");
 			Frames(60);
 			Assert.False(Has("spring"));
 			Assert.Equal(1, Bag.Single().data.DropTier);
@@ -400,7 +387,7 @@ namespace Melnelin.Tests
 			Assert.True(Ran("interact_dip_source"));
 			Game.State.SetToken("dipFix");
 			ActOn(source);
-			DragToTop("spring");
+			FromBag("spring");
 			Frames(31);
 			Assert.Equal(new[] { "dipketchup" }, Mine("spring").tags);
 			Assert.True(Game.Player.ControlsEnabled);
@@ -420,7 +407,7 @@ namespace Melnelin.Tests
 			socket.OnItemUsed = x => used = x;
 			Give("spring");
 			ActOn(socket);
-			DragToTop("spring");
+			FromBag("spring");
 			Assert.Equal("spring", used);
 			Assert.Equal((specific, !specific), (Ran("use_spring_on_socket"), Ran("use_item_on_socket")));
 			Assert.False(Has("spring"));
@@ -434,7 +421,7 @@ namespace Melnelin.Tests
 			Give("spring");
 			Frames();
 			ActOn(door);
-			DragToTop("spring");
+			FromBag("spring");
 			Assert.True(door.Open);
 			Assert.False(door.ShowPrompt());
 			Assert.Equal(0.01f, door.m_DoorCollider.transform.localScale.x);
@@ -466,7 +453,7 @@ namespace Melnelin.Tests
 			Give("cube");
 			Frames();
 			ActOn(door);
-			DragToTop("cube");
+			FromBag("cube");
 			Assert.True(Ran("use_item_on_shed") && !door.Open && Has("cube"));
 		}
 
@@ -628,7 +615,7 @@ namespace Melnelin.Tests
 			Frames();
 			Assert.True(gate.transform.GetChild(0).gameObject.activeSelf && !ladder.transform.GetChild(0).gameObject.activeSelf);
 			ActOn(point);
-			DragToTop("mindcartPullbot");
+			FromBag("mindcartPullbot");
 			Assert.True(Game.State.HasToken("_junkyard1unlocked") && Ran("open_junkyard_gate"));
 			Assert.True(!gate.transform.GetChild(0).gameObject.activeSelf && ladder.transform.GetChild(0).gameObject.activeSelf);
 			Game.Player.transform.position = yard.transform.position;

@@ -69,21 +69,8 @@ namespace Melnelin.Tests
 		{
 			Game.State.SetToken("idef" + item);
 			Game.Player.AddItem(item, false);
-			Drag(item);
+			FromBag(item);
 		}
-
-		private static void Drag(string item)
-		{
-			if (!Game.UI.Inventory.Visible)
-				Press(GameInput.Inventory);
-			Frames(15);
-			Click(Game.UI.Inventory.GetComponentsInChildren<ItemUI>().First(x => x.Data.id == item));
-			Point(960, 1080);
-			Frames(3);
-			Point(960, 540);
-			Frames(12);
-		}
-
 		[Fact]
 		public void ABrokenFixableOpensItsJobAndTheFixScreen()
 		{
@@ -110,7 +97,7 @@ namespace Melnelin.Tests
 			Item cart = Game.Player.AddItem("mindcart", false);
 			ActOn(f);
 			Assert.True(Game.UI.Inventory.Visible);
-			Drag("mindcart");
+			FromBag("mindcart");
 			Assert.False(Game.Player.HasItem(cart));
 			Assert.True(Ran("after_nocart_online"));
 			Assert.False(Ran("after_radio_online"));

@@ -101,6 +101,19 @@ namespace Melnelin.Tests
 			Frames(5);
 		}
 
+		/// <summary>Opens the bag if it is hidden, clicks the item <paramref name="id"/> and drags it up off the bag to the top of the screen, as the player takes an item out.</summary>
+		protected static void FromBag(string id)
+		{
+			if (!Game.UI.Inventory.Visible)
+				Press(GameInput.Inventory);
+			Frames(15);
+			Click(Game.UI.Inventory.GetComponentsInChildren<ItemUI>().First(x => x.Data.id == id));
+			Point(960, 1080);
+			Frames(3);
+			Point(960, 540);
+			Frames(12);
+		}
+
 		/// <summary>Walks the player onto <paramref name="target"/> (an Interactive with its collider), presses Action and waits out the interaction's turn and animation.</summary>
 		protected static void ActOn(Component target)
 		{
