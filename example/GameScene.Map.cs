@@ -2,7 +2,7 @@
 // panel), the HUD's minimap (whose
 // zone map saves what the player uncovered), their point icons (hovering an icon's button tells its map), the world
 // pointer's arrow with its particles,
-// distance label and flash clips, the fog that covers unexplored places, and a sign post as its prefab is made.
+// distance label and flash clips, and the fog that covers unexplored places.
 using Melnelin;
 using UnityEngine;
 
@@ -33,10 +33,6 @@ namespace Example
 			fog.AddComponent<SpriteRenderer>();
 			game.m_IconData.m_FogOfWarPrefab = fog;
 		}
-
-		/// <summary>A sign post under <paramref name="parent"/>, with the trigger that the player reaches.</summary>
-		public static SignPost SignPost(Transform parent, Vector2 position) =>
-			Place<SignPost>("SignPost", position, s => s.gameObject.AddComponent<BoxCollider2D>().isTrigger = true, parent);
 
 		/// <summary>A data text panel: its title, its picture in a frame and the paragraph and tag rows it copies.</summary>
 		private static DataTextRenderer Notes(Transform parent)

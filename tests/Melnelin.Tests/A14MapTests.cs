@@ -299,7 +299,7 @@ namespace Melnelin.Tests
 		public void ASignPostIsOnTheMapAndPointsToThreeLocations()
 		{
 			Room room = Region();
-			SignPost sign = Example.GameScene.SignPost(room.Grid.Locations[0].transform, new Vector2(1000, 1000));
+			SignPost sign = Example.GameScene.Place<SignPost>("SignPost", new Vector2(1000, 1000), null, room.Grid.Locations[0].transform);
 			Frames();
 			Assert.Equal("Sign post", sign.GetComponent<MapPoint>().Data.Name);
 			ActOn(sign);
