@@ -40,9 +40,9 @@ namespace Example
 			row.StepRight.AddComponent<Button>().onClick.AddPersistentListener<int>(row.OnStepClicked, 1);
 			row.SliderVolume.onValueChanged.AddPersistentListener(row.OnSliderValueChanged);
 			UIInputBinding binding = Get<UIInputBinding>(settings.InputItemInstance, "Binding");
-			binding.gameObject.AddComponent<Button>().onClick.AddPersistentListener(binding.OnClicked);
+			Joined(binding.gameObject, binding.OnClicked);
 			On(binding.gameObject, EventTriggerType.PointerEnter).AddPersistentListener(binding.OnHovered);
-			Wiring.Child(settings.transform, "Back").AddComponent<Button>().onClick.AddPersistentListener(settings.OnBackClicked);
+			Joined(Wiring.Child(settings.transform, "Back"), settings.OnBackClicked);
 
 		}
 	}

@@ -33,24 +33,30 @@ namespace Example
 
 		private static void Languages(Game game)
 		{
-			List<LanguageData> languages = Get<LanguageList>(game._TextStrings, "_languages").languages;
-			LanguageData english = languages[0];
-			LanguageData czech = languages.Count > 1 ? languages[1] : Asset<LanguageData>("Czech");
-			if (languages.Count == 1)
-			{
-				List<LanguageData.Table> given = czech.StringTables;
-				czech.StringTables = new List<LanguageData.Table>();
-				foreach (LanguageData.Table table in english.StringTables)
-					czech.PushStringTable(table.name, table.lines.ConvertAll(l => new LanguageData.ParsedEntry
-					{
-						key = l.key,
-						text = l.text,
-						translations = new[] { given.Find(t => t.name == table.name)?.lines.Find(x => x.key == l.key)?.text ?? "" }
-					}));
-				languages.Add(czech);
-			}
-
 			game.m_TextData = Asset<TextData>("TextData");
+			TMP_Text toast = game.ui.m_Status.NotificationPrefab.GetComponentInChildren<TMP_Text>(true);
+			toast.font = Font("Pixel");
+			UpdateBySettings size = toast.gameObject.AddComponent<UpdateBySettings>();
+			size.ApplySettings(Settings.Id.TextSize, UpdateBySettings.ActionKind.SetFontSize);
+			Set(size, "Values", new[] { 18f, 22f, 26f });
+			toast.gameObject.AddComponent<UpdateBySettings>().ApplySettings(Settings.Id.Font, UpdateBySettings.ActionKind.SetFontFace);
+
+			List<LanguageData> languages = Get<LanguageList>(game._TextStrings, "_languages").languages;
+			if (languages.Count > 1)
+				return; // the text asset of an earlier scene holds the languages already
+			LanguageData english = languages[0];
+			LanguageData czech = Asset<LanguageData>("Czech");
+			List<LanguageData.Table> given = czech.StringTables;
+			czech.StringTables = new List<LanguageData.Table>();
+			foreach (LanguageData.Table table in english.StringTables)
+				czech.PushStringTable(table.name, table.lines.ConvertAll(l => new LanguageData.ParsedEntry
+				{
+					key = l.key,
+					text = l.text,
+					translations = new[] { given.Find(t => t.name == table.name)?.lines.Find(x => x.key == l.key)?.text ?? "" }
+				}));
+			languages.Add(czech);
+
 			var dialogue = JsonConvert.DeserializeObject<DialogueSheets>(File.ReadAllText(Path.Combine(DataFolder, "TextData.json")));
 			foreach (LanguageData language in languages)
 			{
@@ -61,17 +67,10 @@ namespace Example
 
 			Set(english, "_nickGenerator", Asset<NickGeneratorEnglish>("NickGeneratorEnglish"));
 			Set(czech, "_nickGenerator", Asset<NickGeneratorCzech>("NickGeneratorCzech"));
-			TMP_FontAsset pixel = Font("Pixel"), dyslexic = Font("OpenDyslexic");
+			TMP_FontAsset dyslexic = Font("OpenDyslexic");
 			english.fontDyslexic = czech.fontDyslexic = dyslexic;
 			czech.fontPixel = Font("PixelLatinExt");
 			czech.localizedItems = new List<Sprite> { Sprite.Placeholder("wrench") };
-
-			TMP_Text toast = game.ui.m_Status.NotificationPrefab.GetComponentInChildren<TMP_Text>(true);
-			toast.font = pixel;
-			UpdateBySettings size = toast.gameObject.AddComponent<UpdateBySettings>();
-			size.ApplySettings(Settings.Id.TextSize, UpdateBySettings.ActionKind.SetFontSize);
-			Set(size, "Values", new[] { 18f, 22f, 26f });
-			toast.gameObject.AddComponent<UpdateBySettings>().ApplySettings(Settings.Id.Font, UpdateBySettings.ActionKind.SetFontFace);
 		}
 	}
 }
