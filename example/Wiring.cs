@@ -23,7 +23,7 @@ namespace Example
 		public static readonly HashSet<string> Skip = new HashSet<string> { "Room.SpaceCamLimit", "Tunnel._roomTarget", "ContentDistributor.m_IgnoreCollider", "RoomTrigger.Target" };
 
 		/// <summary>Fields ("Type.field") whose object the scene holds hidden until a script shows it.</summary>
-		public static readonly HashSet<string> Hidden = new HashSet<string> { "SceneHUD.PopupContainer" };
+		public static readonly HashSet<string> Hidden = new HashSet<string> { "SceneHUD.PopupContainer", "Cassette.Focus", "Cassette.ReadOnly" };
 
 		private static readonly Dictionary<Type, Type> Concrete = new Dictionary<Type, Type>
 		{

@@ -120,7 +120,7 @@ namespace Melnelin
                 ButtonData data = _buttonData[i];
                 if (data.labelEntry != null)
                 {
-                    b.GetComponentInChildren<TMP_Text>().SetText(data.labelEntry.Get(TextStrings.Language.UNDEFINED, false));
+                    b.GetComponentInChildren<TMP_Text>(true).SetText(data.labelEntry.Get(TextStrings.Language.UNDEFINED, false));
                 }
             }
         }

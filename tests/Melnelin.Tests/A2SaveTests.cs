@@ -451,6 +451,17 @@ namespace Melnelin.Tests
 			c.SetDisabled();
 			Hover(null);
 			Assert.True(Get<GameObject>(c, "Focus").activeSelf);
+			G.SaveAuto();
+			G.SaveToNewSlot();
+			Press(GameInput.Pause);
+			Click(Button(Game.UI.PauseMenu, 1));
+			Cassette auto = Tapes[0], plain = Tapes[1];
+			bool Shown(Cassette tape, string part) => Get<GameObject>(tape, part).activeSelf;
+			Assert.Equal((false, true, false, false), (Shown(auto, "Focus"), Shown(auto, "ReadOnly"), Shown(plain, "Focus"), Shown(plain, "ReadOnly")));
+			Hover(Case(plain));
+			Assert.True(Shown(plain, "Focus"));
+			Hover(Case(auto));
+			Assert.False(Shown(plain, "Focus") || Shown(auto, "Focus"));
 		}
 
 		// A2.16

@@ -351,7 +351,10 @@ namespace Melnelin.Tests
 			Assert.Equal(buttons, string.Join(",", group.Buttons.Select(b => b.buttonRoot.GetComponentInChildren<TMPro.TMP_Text>().text)));
 			if (saved)
 			{
-				Down();
+				string log = Log(() => { Click(group.Buttons[2].buttonRoot); Click(Game.UI.Settings.transform.Find("Back")); });
+				Assert.False(Game.UI.Settings.Visible);
+				Assert.DoesNotContain("Exception", log);
+				Tilt(GameInput.UIVertical, 1f);
 				Press(GameInput.UISubmit);
 				Assert.True(Game.UI.ModalWindow.Visible && !Game.UI.SaveLoad.Visible);
 				Click(Button(Game.UI.ModalWindow, 1));
