@@ -351,7 +351,7 @@ namespace Melnelin.Tests
 			Assert.Equal(buttons, string.Join(",", group.Buttons.Select(b => b.buttonRoot.GetComponentInChildren<TMPro.TMP_Text>().text)));
 			if (saved)
 			{
-				string log = Log(() => { Click(group.Buttons[2].buttonRoot); Click(Game.UI.Settings.transform.Find("Back")); });
+				string log = Log(() => { Click(Button(menu, 2)); Click(Game.UI.Settings.transform.Find("Back")); });
 				Assert.False(Game.UI.Settings.Visible);
 				Assert.DoesNotContain("Exception", log);
 				Tilt(GameInput.UIVertical, 1f);
