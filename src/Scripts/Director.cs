@@ -228,7 +228,7 @@ namespace Melnelin
 				var id = queuedTriggers[0];
 				queuedTriggers.RemoveAt( 0 );
 				Debug.Log( "running queued " + id );
-				Trigger( id );
+				Trigger( id, null, false, onTriggerRead );
 			}
 			else if ( currentSequence == null && onTriggerRead != null )
 			{
@@ -481,7 +481,10 @@ namespace Melnelin
         {
 	        GameObject entity = getEntity( entityName );
 	        if ( entity == null )
+	        {
 		        Debug.LogError("MISSING WALK ENTITY " + entityName + " tgt " + targets + " anims " + anims );
+		        return;
+	        }
 	        
 	        var steer = entity.GetComponent<Steering>();
 	        if ( steer != null )

@@ -105,13 +105,16 @@ namespace Melnelin.Tests
 			var vars = new List<List<string>> { new List<string> { "i_n", "7" } };
 			var names = new List<List<string>> { new List<string> { "NAME", "Bob" } };
 			Assert.True(Game.Trigger("a", vars, replacements: names));
-			Assert.False(Game.Trigger("b", queue: true));
+			bool read = false;
+			Assert.False(Game.Trigger("b", queue: true, onRead: () => read = true));
 			Frames(2);
 			Assert.Equal("A 7 Bob", Shown);
 			Next();
 			Assert.Equal("B line", Shown);
-			bool read = false;
+			Assert.False(read);
 			Next();
+			Assert.True(read);
+			read = false;
 			Game.Trigger("a", onRead: () => read = true);
 			Frames(2);
 			Assert.False(read);
@@ -457,7 +460,7 @@ namespace Melnelin.Tests
 			Assert.Null(walker.GetComponent<MoveObject>());
 			Game.Director.look("Walker", "0_A");
 			Assert.Equal(180f, walker.transform.eulerAngles.z, 0);
-			string log = Log(() => Assert.Throws<NullReferenceException>(() => Game.Director.walk("Ghost", "A", "run")));
+			string log = Log(() => Game.Director.walk("Ghost", "A", "run"));
 			Assert.Contains("MISSING WALK ENTITY Ghost", log);
 		}
 
