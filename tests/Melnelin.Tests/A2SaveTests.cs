@@ -306,6 +306,7 @@ namespace Melnelin.Tests
 			Assert.Equal("Saved 0 min ago", SaveGame.GetAgoString(SaveGame.Autosave.Date));
 			G.DeleteSave();
 			Assert.False(File.Exists(SavePath("autosave.sav")));
+			Assert.False(G.HasAnySave() || G.HasAutoSave());
 		}
 
 		[Theory]

@@ -239,6 +239,7 @@ namespace Melnelin
 			newSlot.FileName = filename;
 			newSlot.Title = title;
 			newSlot.SaveVersion = CurrentSaveVersion;
+			Slots.RemoveAll(x => x.FileName == filename);
 			Slots.Add(newSlot);
 			SaveToSlot(newSlot);
 		}
@@ -356,6 +357,7 @@ namespace Melnelin
 			if (HasAutoSave())
 			{
 				File.Delete(Path.Combine(Game.SavePath, "autosave.sav"));
+				Autosave.NextScene = null;
 			}
 		}
 
