@@ -125,9 +125,9 @@ namespace Melnelin
             }
             else
             {
-                if (RemoveItemAfterUse) { Game.Player.RemoveItem(item); }
                 if (item.id == required)
                 {
+                    if (RemoveItemAfterUse) { Game.Player.RemoveItem(item); }
                     locked = false;
                     if (Automatic) NoInteraction = true;
                     if (!Open) SetOpen(true);

@@ -455,6 +455,12 @@ namespace Melnelin.Tests
 			ActOn(door);
 			FromBag("cube");
 			Assert.True(Ran("use_item_on_shed") && !door.Open && Has("cube"));
+			door = Place<Door>("crate", new Vector2(4f, 0f), d => { d.m_LockedItem = "Insert:#glowpurple"; Set(d, "RemoveItemAfterUse", true); });
+			Mine("cube").tags.Add("glowpurple");
+			Frames();
+			ActOn(door);
+			FromBag("cube");
+			Assert.True(!door.Open && Has("cube"));
 		}
 
 		[Fact]
