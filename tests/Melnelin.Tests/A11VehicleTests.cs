@@ -148,6 +148,16 @@ namespace Melnelin.Tests
 			Assert.True(lens.m_Lens.OrthographicSize < widest);
 		}
 
+		[Fact]
+		public void VehicleWithoutSteeringDrivesZoomedOut()
+		{
+			Game.CurrentRoom.Space = true;
+			Drive(Vector2.zero);
+			Frames(90);
+			Assert.Equal(Player.State.DRIVE, P.CurrentState);
+			Assert.Equal(36f, Game.Camera.DriveCamera.m_Lens.OrthographicSize);
+		}
+
 		[Theory]
 		[InlineData(true, false, true)]
 		[InlineData(true, true, false)]
@@ -262,6 +272,7 @@ namespace Melnelin.Tests
 		{
 			Knots("drilled_Rock");
 			var rock = Place<Drillable>("Rock", V(0f, 2f), 20f);
+			rock.transform.position = new Vector3(0f, 2f, 1f);
 			Set(rock, "_steps", 2);
 			Set(rock, "_stepContents", new[] { new GameObject("s0"), new GameObject("s1"), new GameObject("s2") });
 			Drivable car = Drive(Vector2.zero, typeof(Steering), typeof(Drilling));
@@ -441,8 +452,11 @@ namespace Melnelin.Tests
 		[InlineData("NoBeeperSignal")]
 		[InlineData("floor")]
 		[InlineData("blocked")]
+		[InlineData("de-DE")]
 		public void BeeperCallsTheSpeederBesideThePlayer(string c)
 		{
+			if (c == "de-DE")
+				(System.Globalization.CultureInfo.CurrentCulture, c) = (new System.Globalization.CultureInfo(c), ""); // a comma locale, else as ""
 			Knots("beeper_no_signal", "beeper_not_outside", "beeper_more_space", "speeder_here");
 			Outdoors();
 			P.AddItem("scooterBeeper", false);

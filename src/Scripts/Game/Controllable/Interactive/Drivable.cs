@@ -278,7 +278,7 @@ namespace Melnelin
 
         private void UpdateCameraZoom()
         {
-            bool zoomedOut = steering.driveRunning;
+            bool zoomedOut = !steering || steering.driveRunning;
             if (zoomedOut != _zoomedOut)
             {
                 _zoomSwitchTimer += Time.deltaTime;
