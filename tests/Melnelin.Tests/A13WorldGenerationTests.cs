@@ -241,7 +241,7 @@ namespace Melnelin.Tests
 		}
 
 		[Fact]
-		public void TheObstacleSpawnerNeverSpawns()
+		public void TheObstacleSpawnerSpawnsAheadOfTheMovingPlayerOnly()
 		{
 			ObstacleSpawner spawner = Thing<ObstacleSpawner>("spawner", Vector3.zero);
 			spawner.m_Template = Make<Transform>(spawner.transform).gameObject;
@@ -250,6 +250,11 @@ namespace Melnelin.Tests
 			Frames(200);
 			Assert.Equal(1, spawner.transform.childCount);
 			Assert.False(spawner.m_Template.activeSelf);
+			Rewired.ReInput.players.GetPlayer(0).SetAxis("Move Horizontal", 1f);
+			Frames(70);
+			Transform spawned = spawner.transform.GetChild(1);
+			Assert.True(spawned.gameObject.activeSelf);
+			Assert.InRange(spawned.position.x - 100f, 1f, Game.Player.transform.position.x);
 		}
 
 		[Fact]

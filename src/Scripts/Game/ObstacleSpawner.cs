@@ -43,7 +43,7 @@ namespace Melnelin
             m_SpawnTimer = m_SpawnRetry;
 
 
-            var position = Vector2.zero;
+            var position = Game.Player.Controlled.GetComponentInParent<Rigidbody2D>().velocity;
             if(position.magnitude < 2)
                 return;
 
