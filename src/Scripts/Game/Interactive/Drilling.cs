@@ -58,7 +58,7 @@ namespace Melnelin
             float alignRotateSpeed = 90f; // In degrees per second
             float alignMoveSpeed = 3f; // World units per second
             float botTargetDistance = 11f;  // This is the distance in world units from Drillable at which bot will stop to drill.
-            Vector2 botTargetDir = (transform.position - drillable.transform.position).normalized; // This is the normalized vector from Drillable to Bot
+            Vector2 botTargetDir = ((Vector2)(transform.position - drillable.transform.position)).normalized; // This is the normalized vector from Drillable to Bot
             var botTargetPosition = drillable.transform.position + (Vector3)botTargetDir * botTargetDistance;
             var rigidBody = GetComponent<Rigidbody2D>();
 
@@ -66,7 +66,7 @@ namespace Melnelin
 
             float botTargetAngle = Vector2.SignedAngle(Vector2.up, botTargetDir);
 
-            while (Vector3.Distance(rigidBody.position, botTargetPosition) > 0.01f
+            while (Vector2.Distance(rigidBody.position, botTargetPosition) > 0.01f
                 || Mathf.Abs(Mathf.DeltaAngle(rigidBody.rotation, botTargetAngle)) > 0.01f)
             {
                 var newWorldPosition2 = Vector2.MoveTowards(rigidBody.position, botTargetPosition, Time.deltaTime * alignMoveSpeed);
