@@ -298,7 +298,8 @@ namespace Melnelin.Tests
 			Place<Honkable>("near", new Vector2(2f, 0f)).HonkedTrigger = "honk_near";
 			Place<Honkable>("far", new Vector2(6f, 0f)).HonkedTrigger = "honk_far";
 			S.SetToken("cast");
-			S.SetToken("castReach", "4");
+			S.SetToken("castReach", "4.5");
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
 			Frames(1);
 			Assert.True(Get<Collider2D>(P, "CastTrigger").gameObject.activeSelf);
 			Press("Action");

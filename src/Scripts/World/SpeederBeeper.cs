@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using UnityEngine;
 
 namespace Melnelin
@@ -53,7 +54,7 @@ namespace Melnelin
             yield return new WaitForSeconds(1f);
             Game.State.RemoveToken("NO_Speeder");
             var machineRoomName = Game.CurrentRoom.GetSceneRoomName();
-            Persistent speeder = Game.CurrentRoom.LoadPersistent("Speeder", $"{spawnPosition.x},{spawnPosition.y},{Random.Range(0, 360)},{machineRoomName}", Game.CurrentRoom.transform);
+            Persistent speeder = Game.CurrentRoom.LoadPersistent("Speeder", string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", spawnPosition.x, spawnPosition.y, Random.Range(0, 360), machineRoomName), Game.CurrentRoom.transform);
             speeder.transform.SetParent(Game.CurrentRoom.transform);
             speeder.Save(false);
             Game.UI.FadeBlackOut(1f);

@@ -278,7 +278,7 @@ namespace Melnelin
 		public static float FloatParse(string s)
 		{
 			s = s.Replace(',', '.');
-			return float.Parse(s);
+			return float.Parse(s, CultureInfo.InvariantCulture);
 		}
 
 		public const string WishlistLink = "https://store.steampowered.com/app/YOUR_APP_ID?utm_source=demo";

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace Melnelin{
@@ -148,7 +149,7 @@ namespace Melnelin{
 				roomName = floor.name;
 			}
 
-			return string.Format("{0},{1},{2},{3}", 
+			return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", 
 				v2.x,
 				v2.y,
 				z, 

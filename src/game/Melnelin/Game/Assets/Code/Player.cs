@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using NaughtyAttributes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -999,7 +1000,7 @@ namespace Melnelin
                 float scale = 1;
                 if (Game.State.HasToken(TokenCastReach))
                 {
-                    scale = float.Parse(Game.State.GetToken(TokenCastReach));
+                    scale = float.Parse(Game.State.GetToken(TokenCastReach), CultureInfo.InvariantCulture);
                 }
 
                 Game.Audio.PlaySound("scenes/MainMenu/star");
