@@ -39,13 +39,13 @@ void Awake()
 }
 
 void Start() {
+	_hasJustLanded = Game.State.HasToken("landing");
 	UpdateLandingPosition();
 	if (!Game.CurrentRoom.Space && AirlockParticles.activeSelf) {
 		AirlockParticles.SetActive(false);
 	}
 	NavInteractive.OnInteractCallback = OnNavInteracted;
 	if (Game.State.HasToken("landing")) {
-		_hasJustLanded = true;
 		Game.State.SetToken("landing", null);
 		StartCoroutine(Land());
 	}
@@ -248,6 +248,7 @@ private IEnumerator Land() {
 		}
 	}
 	ShipRoofAnimated.Play("shipRoofDisappear");
+	_hasJustLanded = false;
 
 }
 

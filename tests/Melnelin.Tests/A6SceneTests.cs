@@ -574,10 +574,15 @@ namespace Melnelin.Tests
 			MelnelinShip ship = GameScene.Ship(Vector2.zero);
 			Frames();
 			Assert.Equal(new Vector3(20f, 5f, 0f), ship.transform.position);
+			Vector3 landed = GameScene.Get<Transform>(ship, "PlayerLandingPosition").position;
+			Assert.Equal(landed, Game.Player.transform.position);
 			Assert.True(Game.State.HasToken("NO_Speeder") && !Game.State.HasToken("landing"));
 			Assert.False(Game.Player.ControlsEnabled);
 			Seconds(2.1f);
 			Assert.True(Ran("launch_land") && Game.Player.ControlsEnabled);
+			new GameObject("Dock").transform.position = new Vector3(-20f, 5f, 0f);
+			Game.State.SetToken("shipLanding1", "Dock");
+			Assert.Equal(landed, Game.Player.transform.position);
 		}
 
 		[Fact]
