@@ -129,7 +129,7 @@ namespace Melnelin
                     {
                         running = true;
 
-                        float multiplier = Mathf.Lerp(0f, 2f, Game.Player.Stamina);
+                        float multiplier = Mathf.Lerp(0f, 2f, Game.Player.Stamina / 100f);
                         vel *= multiplier;
                         volume *= multiplier;
                     }

@@ -258,7 +258,7 @@ namespace Melnelin
 
             if (Panel)
             {
-                Panel.NoInteraction = !Accept && !Active;
+                Panel.NoInteraction = !Accept && (!Active || DockCooldown > 0);
             }
         }
 

@@ -120,7 +120,7 @@ namespace Melnelin
 		{
 			bool hitTriggers = Physics2D.queriesHitTriggers;
 			Physics2D.queriesHitTriggers = false;
-			Collider2D hit = Physics2D.OverlapCircleAll(center, radius).FirstOrDefault(c => !c.transform.IsChildOf(Game.Player.Controlled.transform));
+			Collider2D hit = Physics2D.OverlapCircleAll(center, radius).Where(c => !c.transform.IsChildOf(Game.Player.Controlled.transform)).OrderBy(c => Vector2.Distance(c.ClosestPoint(center), center)).FirstOrDefault();
 			Physics2D.queriesHitTriggers = hitTriggers;
 			point = hit != null ? (Vector3)hit.ClosestPoint(center) : Vector3.zero;
 			return hit != null;

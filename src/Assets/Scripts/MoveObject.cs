@@ -51,6 +51,7 @@ namespace Melnelin
             }
 
             m_Targets = ts2.ToArray();
+            m_TargetIndex = 0;
 
             float time = 1f;
             List<string> a2;

@@ -223,7 +223,7 @@ namespace Melnelin
 							_selectedPickable = Utils.GetNearest(areaPosition, itemsNear);
 							blocked = _selectedPickable == null;
 
-							CollisionMarker.gameObject.SetActive(true);
+							CollisionMarker.gameObject.SetActive(false);
 							CollisionMarker.WorldPosition = collisionPoint;
 							break;
 					}

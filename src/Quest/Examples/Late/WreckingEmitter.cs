@@ -32,7 +32,8 @@ namespace Melnelin
 			Pullable.OnPullStarted += OnPullStarted;
 			Pullable.OnAfterPulled += AfterPulled;
 
-			CMCamera.transform.position = _location.transform.position + new Vector3(0,0,-50);
+			if (_location != null)
+				CMCamera.transform.position = _location.transform.position + new Vector3(0,0,-50);
 			CMCamera.transform.rotation = Quaternion.identity;
 		}
 

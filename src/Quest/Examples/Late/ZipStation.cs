@@ -189,7 +189,7 @@ namespace Melnelin
             }
             else
             {
-				var targets = this.Posts.FindAll(x => x.IsWorking()).ConvertAll(x => "    *" + x.Other.Location.DisplayName + "*");
+				var targets = this.Posts.FindAll(x => x.IsWorking() && x.Other.IsWorking()).ConvertAll(x => "    *" + x.Other.Location.DisplayName + "*");
 				if (targets.Count == 0)
 				{
 					list.Add(T.Fn("fn_zip_nostation"));

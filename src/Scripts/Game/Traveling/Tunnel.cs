@@ -141,7 +141,7 @@ namespace Melnelin
 			
 			// Control player
 			Vector3 targetPos = transform.position + direction * distance;
-			Vector3 movement = Vector3.zero;	
+			Vector3 movement = targetPos - Game.Player.Controlled.transform.position;	
 			Game.Player.Teleport(targetPos);
 			Game.Camera.CurrentCamera.OnTargetObjectWarped(Game.Player.Controlled.transform, movement);
 			

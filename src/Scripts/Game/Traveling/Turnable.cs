@@ -43,7 +43,7 @@ namespace Melnelin
 		{
 			float currentAngle = transform.eulerAngles.z;
 			float targetAngle = currentAngle + (cw ? -1 : 1) * Step;
-			bool blocked = (!cw && Mathf.Abs(Mathf.DeltaAngle(currentAngle, AngleMax)) < 5f) || (cw && Mathf.Abs(Mathf.DeltaAngle(currentAngle, AngleMin)) < 5f);
+			bool blocked = (!cw && AngleMax < 10000f && Mathf.Abs(Mathf.DeltaAngle(currentAngle, AngleMax)) < 5f) || (cw && AngleMin > -10000f && Mathf.Abs(Mathf.DeltaAngle(currentAngle, AngleMin)) < 5f);
 			if (blocked)
 				StartCoroutine(TurningBlocked(cw));
 			else

@@ -36,6 +36,7 @@ namespace Melnelin{
 			}
 			_fixables.RemoveAll( x => x.State == Fixable.FixableState.Online);
 			_fixables.RemoveAll( x => x.Rewards.Count == 0);
+			_fixables.RemoveAll( x => Game.State.HasJob(x));
 			_fixables.Sort( (a,b) => Vector3.Distance(a.transform.position, this.transform.position).CompareTo(Vector3.Distance(b.transform.position, this.transform.position)));
 		}
 

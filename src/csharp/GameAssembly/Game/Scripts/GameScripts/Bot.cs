@@ -676,7 +676,7 @@ Game.UI.Pointer.Point(bot.transform, 0.5f, 1f);
 public bool IsTopicAskable(string topic)
 {
 bool result = true;
-if (this.TopicLocRe.Match(topic).Success && (this._location == null || !topic.Contains(string.Format("_loc{0}", this._location.ID))))
+if (this.TopicLocRe.Match(topic).Success && (this._location == null || this.TopicLocRe.Match(topic).Value != string.Format("_loc{0}", this._location.ID)))
 {
 result = false;
 }
