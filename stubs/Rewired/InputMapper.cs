@@ -1,6 +1,8 @@
 // Stand-in for Rewired's InputMapper (remapping): while listening, the next element the host or a test
 // supplies is mapped into the context's controller map. An element already used in that map raises
-// ConflictFoundEvent and its element maps are then replaced; then InputMappedEvent, then the mapper stops.
+// ConflictFoundEvent and the mapper waits for its handler's response (Replace: its element maps are replaced;
+// Add: kept; Cancel: the mapper stops; Ignore: it listens on); with no handler they are replaced. Once mapped,
+// InputMappedEvent, then the mapper stops.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -61,13 +63,28 @@ namespace Rewired
 			ControllerMap map = c.controllerMap;
 			ActionElementMap aem = c.actionElementMapToReplace?.controllerMap == map ? c.actionElementMapToReplace : null;
 			List<ActionElementMap> conflicts = map.m_ElementMaps.Where(a => a != aem && a.SameElement(name, key)).ToList();
-			if (conflicts.Count > 0)
+			if (conflicts.Count > 0 && ConflictFoundEvent != null)
 			{
-				ConflictFoundEvent?.Invoke(new ConflictFoundEventData(conflicts));
-				if (m_Context != c)
-					return;
-				map.m_ElementMaps.RemoveAll(conflicts.Contains);
+				bool answered = false;
+				ConflictFoundEvent(new ConflictFoundEventData(conflicts, response =>
+				{
+					if (answered || m_Context != c)
+						return;
+					answered = true;
+					if (response == ConflictResponse.Cancel)
+						Stop();
+					else if (response != ConflictResponse.Ignore)
+						Assign(c, aem, response == ConflictResponse.Replace ? conflicts : new List<ActionElementMap>(), name, key, elementId);
+				}));
+				return;
 			}
+			Assign(c, aem, conflicts, name, key, elementId);
+		}
+
+		private void Assign(Context c, ActionElementMap aem, List<ActionElementMap> replaced, string name, KeyCode key, int elementId)
+		{
+			ControllerMap map = c.controllerMap;
+			map.m_ElementMaps.RemoveAll(replaced.Contains);
 			Pole pole = c.actionRange == AxisRange.Negative ? Pole.Negative : Pole.Positive;
 			if (aem == null)
 				aem = map.Add(new ActionElementMap(c.actionId, pole, name, key, elementId));
@@ -106,14 +123,24 @@ namespace Rewired
 
 		public class StoppedEventData { }
 
+		public enum ConflictResponse
+		{
+			Cancel,
+			Replace,
+			Add,
+			Ignore
+		}
+
 		public class ConflictFoundEventData
 		{
-			internal ConflictFoundEventData(List<ActionElementMap> conflicts)
+			internal ConflictFoundEventData(List<ActionElementMap> conflicts, Action<ConflictResponse> responseCallback)
 			{
 				this.conflicts = conflicts.Select(a => new ElementAssignmentConflictInfo(a)).ToArray();
+				this.responseCallback = responseCallback;
 			}
 
 			public bool isProtected => false;
+			public Action<ConflictResponse> responseCallback { get; }
 			public IList<ElementAssignmentConflictInfo> conflicts { get; }
 		}
 	}

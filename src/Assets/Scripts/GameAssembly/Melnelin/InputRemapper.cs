@@ -218,6 +218,8 @@ namespace Melnelin
             {
                 Debug.Log($"conflict {conflict.isConflict} element {conflict.elementDisplayName} mapcateg {conflict.controllerMap.categoryId} maplayout {conflict.controllerMap.layoutId}");
             }
+
+            data.responseCallback(InputMapper.ConflictResponse.Replace);
         }
 
         private void ForceTooltipsUpdate()
