@@ -231,6 +231,8 @@ namespace Melnelin.Tests
 			Assert.False(point.Visible);
 			Teleport(well.transform.position);
 			Assert.True(point.Visible && point.Icon.gameObject.activeSelf);
+			Teleport(room.Grid.Locations.First(l => l.ID != 1).transform.position + new Vector3(50, 50), 30);
+			Assert.All(Example.GameScene.Get<PoolGameObjects<UnityEngine.UI.Image>>(Minimap.SubMap, "_fadePool").items.Where(t => t.gameObject.activeSelf), t => Assert.Equal(1f, t.transform.localScale.x));
 			Game.State.SetToken(UIGameMenu.TokenMapDisabled);
 			Frames();
 			Assert.False(Minimap.m_MapContainer.gameObject.activeSelf);

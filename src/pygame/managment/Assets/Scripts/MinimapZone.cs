@@ -319,6 +319,8 @@ namespace Melnelin
                 {
                     tileImage = _fadePool.getItem(index);
                     tileImage.gameObject.SetActive(true);
+                    tileImage.transform.DOKill();
+                    tileImage.transform.localScale = FadeTileTemplate.transform.localScale;
 
                     position = _fadeOrigin + new Vector2(x, y) * _fadeTileSizeWorld;
                     tileImage.rectTransform.anchoredPosition = WorldToUI(position);
