@@ -58,7 +58,7 @@ namespace Melnelin
             float width = _textfield.GetPreferredValues().x;
             bool squash = width > _defaultWidth || _textfield.textInfo.lineCount > 1; ;
 
-            if (_isSquashed != squash)
+            if (_isSquashed != squash || squash)
             {
                 _isSquashed = squash;
 

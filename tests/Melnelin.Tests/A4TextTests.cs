@@ -202,6 +202,9 @@ namespace Melnelin.Tests
 			label.text = "A label far too long for its box";
 			Frames(1);
 			Assert.Equal(100f / label.GetPreferredValues().x, label.transform.localScale.x, 3);
+			label.text = "A label far, far longer still than its box can hold";
+			Frames(1);
+			Assert.Equal(100f / label.GetPreferredValues().x, label.transform.localScale.x, 3);
 			label.text = "Short";
 			Frames(1);
 			Assert.Equal(1f, label.transform.localScale.x);
