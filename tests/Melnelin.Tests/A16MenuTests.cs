@@ -81,9 +81,14 @@ namespace Melnelin.Tests
 		public void TabButtonsAndHeaderClicksStepOverHiddenTabs()
 		{
 			Frames(1);
+			Press("Map");
+			Frames(10);
+			Press("Menu");
+			Frames(10);
 			Game.State.SetToken(UIGameMenu.TokenMapDisabled);
 			Press("Menu");
 			Assert.Equal("Jobs Data Log", Headers());
+			Assert.Equal(0, Tab);
 			Press("TabNext");
 			Assert.Equal(2, Tab);
 			Press("TabPrevious");
@@ -99,6 +104,10 @@ namespace Melnelin.Tests
 			Game.State.SetToken("playingTape", "tape1");
 			UnityEngine.SceneManagement.SceneManager.Load("Dream");
 			Frames(1);
+			Press("Map");
+			Frames(10);
+			Press("Menu");
+			Frames(10);
 			Press("Menu");
 			Assert.Equal("Data Log", Headers());
 			Assert.Equal(3, Tab);
@@ -211,7 +220,7 @@ namespace Melnelin.Tests
 		{
 			Frames(1);
 			Known();
-			Story("=== set_filter_glow\n>>> SET filtered\n");
+			Story("=== set_filter_glow\n>>> SET filtered\n=== select_tools\n>>> SET selectToolsCategory\n");
 			Open(UIGameMenu.Tab.Data);
 			GameObject popup = Get<GameObject>(Data, "AddFilterPopup");
 			Click(Get<GameObject>(Data, "AddFilterButton"));
@@ -231,6 +240,9 @@ namespace Melnelin.Tests
 			Filter("Dream tape");
 			Assert.Equal("", Catalogue());
 			Assert.Equal("No matches", Get<TMP_Text>(Data, "FilterMessage").text);
+			Game.Trigger("select_tools");
+			Frames(2);
+			Assert.True(Game.State.HasToken("selectToolsCategory"));
 		}
 
 		[Fact]

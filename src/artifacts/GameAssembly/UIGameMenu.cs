@@ -130,7 +130,7 @@ namespace Melnelin
                 disabledLabels.Add(textMap);
 
                 // We can fix the tab we want to open right away
-                if (tab == Tab.Todo)
+                if (tab == Tab.Todo || tab == Tab.Map)
                     tab = Tab.Log;
             }
 
@@ -316,6 +316,8 @@ namespace Melnelin
                 )
             {
                 Tab menuTabOpen = (Tab)currentTabIndex;
+                if (menuTabOpen == Tab.Map && Game.State.HasToken(TokenMapDisabled))
+                    menuTabOpen = Tab.Todo;
                 this.Show(menuTabOpen);
             }
             // Standalone showing of the map screen

@@ -95,7 +95,7 @@ namespace Melnelin
 			{
 				_displayedCategories.Find((DataCategoryView x) => {
 						return x.Data.Id == "tools";
-					}).Points[0].Select();
+					})?.Points[0].Select();
 			}
 		}
 		
