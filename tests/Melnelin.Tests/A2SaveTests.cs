@@ -573,8 +573,10 @@ namespace Melnelin.Tests
 			DebugMenu.LOCALIZATION_ENABLED = false;
 			Ui.SettingsData.Items.Find(x => x.id == Id.Pronoun).values += "|x";
 			Game.Settings.SetSettingInt(Id.Pronoun, 3);
+			Game.Settings.Values.Remove(Id.DominantHand);
 			Assert.Contains("UI Setting item skipped", Log(OpenSettings));
-			Assert.Equal(new[] { "Dominant hand", "Text speed", "Auto-progress text" }, Texts<UISettingsItem>(x => x.Label).Take(3));
+			Assert.Equal(new[] { "Pronoun", "Text speed", "Auto-progress text" }, Texts<UISettingsItem>(x => x.Label).Take(3));
+			Assert.Equal("X", Row(Id.Pronoun).EnumLabel.text);
 			Press(GameInput.TabNext);
 			Press(GameInput.TabNext);
 			Assert.Equal(new[] { "Fullscreen", "V-sync", "Frame rate" }, Texts<UISettingsItem>(x => x.Label));
@@ -619,6 +621,15 @@ namespace Melnelin.Tests
 			for (int i = 0; i < 11; i++)
 				Click(cursor.StepLeft);
 			Assert.Equal(-10, Value(Id.CursorSensitivity));
+			Rewired.Controller pad = Rewired.ReInput.controllers.AddJoystick("Pad");
+			Click(Row(Id.PreferredInput).StepRight);
+			Press(GameInput.TabPrevious);
+			Press(GameInput.TabNext);
+			for (int i = 0; i < 8; i++)
+				Tilt(GameInput.UIVertical, -1f);
+			Rewired.ReInput.controllers.RemoveJoystick(pad);
+			Tilt(GameInput.UIHorizontal, 1f);
+			Assert.True(Ui.ControllerWarning.gameObject.activeSelf);
 		}
 
 		[Fact]

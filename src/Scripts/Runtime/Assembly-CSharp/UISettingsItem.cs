@@ -264,7 +264,10 @@ namespace Melnelin
                         {
                             Debug.LogWarning(string.Format("Wrong index {0} from values {1} of {2}", _value, valuesStr, _itemData.id.ToString()));
                         }
-                        v = values[_value];
+                        else
+                        {
+                            v = values[_value];
+                        }
                     }
 
                     string value = T.Capitalize(v);

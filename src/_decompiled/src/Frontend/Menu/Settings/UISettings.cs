@@ -108,7 +108,7 @@ namespace Melnelin
 
 		private void RefreshGamepadTab()
 		{
-			if (_categories[_currentTabIndex] == SettingsPanelSO.SettingsCategory.Controls && Game.Settings.GetSettingInt(Settings.Id.PreferredInput) == 1)
+			if (Visible && _categories[_currentTabIndex] == SettingsPanelSO.SettingsCategory.Controls && Game.Settings.GetSettingInt(Settings.Id.PreferredInput) == 1)
 			{
 				ShowCategory(_currentTabIndex);
 			}
@@ -278,7 +278,10 @@ namespace Melnelin
 
 		private void StepValue(int step)
 		{
-			_items[_currentItemIndex].OnStepClicked(step);
+			if (_currentItemIndex < _items.Count)
+			{
+				_items[_currentItemIndex].OnStepClicked(step);
+			}
 		}
 
 		private void StepItem(int step)
