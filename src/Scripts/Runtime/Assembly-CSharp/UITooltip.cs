@@ -23,7 +23,7 @@ namespace Melnelin
 
             if (stringCategory != TextStrings.Category.UNDEFINED && !string.IsNullOrEmpty(action))
             {
-                _entry = Game.Text.Get(action, TextStrings.Category.UNDEFINED);
+                _entry = Game.Text.Get(action, stringCategory);
             }
 
             UpdateText();
