@@ -56,7 +56,7 @@ namespace Melnelin
             RegionMap currentMap = Game.RoomList.CurrentRoom.Map;
 
             // Switch to nearest filtering mode for low-resolution dirt tilemaps.
-            if (m_MapTexture.width != currentMap.width)
+            if (m_MapTexture.width != currentMap.width || m_MapTexture.height != currentMap.height)
             {
                 m_MapTexture.Resize(currentMap.width, currentMap.height, TextureFormat.ARGB32, false);
                 m_MapTexture.filterMode = FilterMode.Point;
