@@ -147,6 +147,11 @@ namespace Melnelin
             {
                 transform.localPosition = Vector3.zero;
                 FrontCover.SetActive(false);
+
+                if (onCompleted != null)
+                {
+                    onCompleted();
+                }
             }
         }
 
