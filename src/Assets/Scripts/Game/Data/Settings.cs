@@ -133,6 +133,7 @@ namespace Melnelin
                         
                     }
 
+                    settings.AddDefaults();
                     settings.UpdateGameFromSetings(true);
                 }
                 catch (Exception e)
