@@ -118,7 +118,7 @@ namespace Melnelin
             symbols.Add(new InputSymbol("PS4_Dpad_Down", "360_Dpad_Down", 21));
             symbols.Add(new InputSymbol("PS4_Dpad_Left", "360_Dpad_Left", 22));
             symbols.Add(new InputSymbol("PS4_Dpad_Right", "360_Dpad_Right", 20));
-            symbols.Add(new InputSymbol("PS4_Touch_Pad", "360_Back"));
+            symbols.Add(new InputSymbol("PS4_Touch_Pad", "360_Back", 14));
             symbols.Add(new InputSymbol("PS4_Options", "360_Start_Alt", 15));
 
             // mouse
