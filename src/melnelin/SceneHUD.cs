@@ -138,7 +138,7 @@ namespace Melnelin
             PopupPortrait.gameObject.SetActive(true);
             PopupPortrait.Play(animation, 0);
             yield return new WaitForSeconds(0.5f);
-            while (PopupPortrait.GetCurrentAnimatorStateInfo(0).length > PopupPortrait.GetCurrentAnimatorStateInfo(0).normalizedTime)
+            while (PopupPortrait.GetCurrentAnimatorStateInfo(0).normalizedTime < 1f)
             {
                 yield return new WaitForEndOfFrame();
             }
