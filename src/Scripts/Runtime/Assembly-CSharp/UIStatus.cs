@@ -36,6 +36,9 @@ namespace Melnelin
 
         public void Show(string status, StatusType statusType = StatusType.Info, bool allowRepeat = false)
         {
+            if (!allowRepeat && statusList.Exists(x => x.text == status))
+                return;
+
             Status statusItem = new Status()
             {
                 text = status,
