@@ -19,6 +19,7 @@ namespace Melnelin
                 if (_renderTexture != null)
                 {
                     _renderTexture.Release();
+                    Destroy(_renderTexture);
                 }
                 _zone = zone;
                 _renderTexture = new RenderTexture(_RTwidth, _RTheight, 24, RenderTextureFormat.ARGB32);
