@@ -212,7 +212,7 @@ namespace Melnelin
 			{
 				if (tags.Exists(x => x.StartsWith("speed")))
 				{
-					float messageSpeed = float.Parse(tags.Find(x => x.StartsWith("speed")).Replace("speed", ""));
+					float messageSpeed = float.Parse(tags.Find(x => x.StartsWith("speed")).Replace("speed", ""), System.Globalization.CultureInfo.InvariantCulture);
 					message = $"<speed={messageSpeed}>{message}";
 				} 
 			}

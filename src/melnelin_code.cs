@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Events;
 using DG.Tweening;
@@ -483,7 +484,7 @@ namespace Melnelin {
                     }
                     break;
                 case "WAIT": {
-                        float waitTime = float.Parse(data);
+                        float waitTime = float.Parse(data, CultureInfo.InvariantCulture);
                         Game.Director.wait(waitTime);
                         m_CutscenePendingPass = true;
                     }
@@ -518,7 +519,7 @@ namespace Melnelin {
                     break;
                 case "JUMPTOHOURS":
                     {
-                        float hours = float.Parse(data);
+                        float hours = float.Parse(data, CultureInfo.InvariantCulture);
                         Game.Time.jumpToHours(hours);
                         Game.CurrentRoom.Daylight.FinishTransition();
                     }
@@ -539,7 +540,7 @@ namespace Melnelin {
                     var paramValues = new Dictionary<string, float>();
                     for (int i = 0; i < paramTokens.Length; ++i) {
                         var t = paramTokens[i].Split('=');
-                        var v = float.Parse(t[1]);
+                        var v = float.Parse(t[1], CultureInfo.InvariantCulture);
                         paramValues.Add(t[0], v);
                     }
 
@@ -568,10 +569,10 @@ namespace Melnelin {
                     var orbiting = Game.Director.getEntity(orbitTokens[0]).GetComponentInChildren<Orbiting>();
                     orbiting.SetTarget(orbitTokens[1]);
                     if (orbitTokens.Length > 2) {
-                        orbiting.AngularSpeed = float.Parse(orbitTokens[2]);
+                        orbiting.AngularSpeed = float.Parse(orbitTokens[2], CultureInfo.InvariantCulture);
                     }
                     if (orbitTokens.Length > 3) {
-                        orbiting.OrbitDistance = float.Parse(orbitTokens[3]);
+                        orbiting.OrbitDistance = float.Parse(orbitTokens[3], CultureInfo.InvariantCulture);
                     }
                     break;
                 case "SOUND":
@@ -585,7 +586,7 @@ namespace Melnelin {
                         if (pitchToken == "random") {
                             pitch = UnityEngine.Random.value;
                         } else {
-                            pitch = float.Parse(pitchToken);
+                            pitch = float.Parse(pitchToken, CultureInfo.InvariantCulture);
                         }
                         Game.Audio.PlaySound(soundId, new Dictionary<string, float> { { "pitch", pitch } });
                     } else {
