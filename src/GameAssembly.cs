@@ -105,7 +105,7 @@ namespace Melnelin
                 Location location = GetComponentInParent<Location>();
                 int x = Mathf.RoundToInt(transform.position.x);
                 int y = Mathf.RoundToInt(transform.position.y);
-                return string.Format("{0}_{1}_{2}_{3}_{4}", Game.Time.Day, name, location.name, x, y);
+                return string.Format("{0}_{1}_{2}_{3}_{4}", Game.Time.Day, name, location != null ? location.name : string.Empty, x, y);
             }
         }
 

@@ -195,10 +195,12 @@ namespace Melnelin
                         }
 
                     case "all_works":
-                        return Game.UI.Fix.AllWorks();
+                        if (!Game.UI.Fix.AllWorks()) return false;
+                        break;
 
                     case "power_on":
-                        return Fix.IsPowerOn();
+                        if (!Fix.IsPowerOn()) return false;
+                        break;
 
                     case "auto_off":
                         return false;
@@ -240,7 +242,7 @@ namespace Melnelin
         void checkStateConditions()
         {
             State valid = null;
-            if (currentState.name.EndsWith("_")) return;
+            if (currentStateName.EndsWith("_")) return;
             for (int i = 0; i < m_States.Count; i++)
             {
                 if (isValid(m_States[i]))
@@ -267,7 +269,7 @@ namespace Melnelin
 
             if (m_AutoSwitch && parentPart != null)
             {
-                if (m_CurrentState == null || m_CurrentState?.conditions != "auto_off")
+                if (m_CurrentState == null || !m_CurrentState.conditions.Contains("auto_off"))
                 {
                     checkStateConditions();
                 }

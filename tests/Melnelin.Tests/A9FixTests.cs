@@ -76,6 +76,7 @@ namespace Melnelin.Tests
 		{
 			Knots("fix_kettle_open");
 			Fixable f = Machine("kettle");
+			f.Category = Fixable.JobCategory.Generic;
 			Assert.Equal("kettle", f.Seed);
 			Assert.InRange(int.Parse(f.Variant), 0, 999);
 			ActOn(f);
@@ -222,6 +223,7 @@ namespace Melnelin.Tests
 			Assert.Equal("open", State("left/pump(Clone)/valve"));
 			Assert.Equal("burnt_", State("right/heater(Clone)/coil"));
 			Assert.Equal("loose_", State("right/heater(Clone)/screw"));
+			Assert.Equal("loose_", State("left/pump(Clone)/screw"));
 		}
 
 		[Fact]
@@ -258,6 +260,7 @@ namespace Melnelin.Tests
 			Knots("fix_kettle_finished");
 			Fixable f = Open("kettle", parts: "pump|heater");
 			Hold("screwdriver");
+			Click("left/pump(Clone)/screw");
 			Click("right/heater(Clone)/screw");
 			Assert.Equal("tight", State("right/heater(Clone)/screw"));
 			Assert.Contains(RuntimeManager.Played, e => e.Path == "event:/ui/fix_part" && e.Parameters["parts_left"] == 1f);
@@ -310,6 +313,11 @@ namespace Melnelin.Tests
 		public void BitsSwitchStatesByTheirConditions()
 		{
 			Open("kettle", parts: P);
+			FixBit lamp = Object.Instantiate(Bit("left/power(Clone)/lamp").gameObject, Bit("left/power(Clone)/lamp").transform.parent).GetComponent<FixBit>();
+			lamp.parentPart = Bit("left/power(Clone)/lamp").parentPart;
+			lamp.transform.Find("dark").gameObject.SetActive(false);
+			Frames();
+			Assert.Equal("dark", lamp.currentStateName);
 			Assert.Equal(new[] { "dark", "down", "red", "ringing" }, new[] { "left/power(Clone)/lamp", "right/casing(Clone)/socketA/gauge(Clone)/needle", "right/casing(Clone)/status", "right/casing(Clone)/alarm" }.Select(State));
 			Click(Switch);
 			Hold("screwdriver");
@@ -368,6 +376,7 @@ namespace Melnelin.Tests
 		[Fact]
 		public void TheTunerScreenTurningSlotsAndShuffledBitsFollowTheirPartsSeeds()
 		{
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
 			Fixable f = Open("fridge", parts: "screen:6|casing|slots|panel:4");
 			Assert.Equal(new[] { "b", "c", "c" }, Enumerable.Range(0, 3).Select(i => State("left/screen(Clone)/knob" + i)));
 			Material screen = Fix.PartsContainer.GetComponentInChildren<UnityEngine.UI.Image>().material;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -17,6 +18,7 @@ namespace Melnelin
         FixPart _part;
         bool _broken;
         List<int> _knobStateOffsets = new List<int>();
+        Material _material;
 
         public void SetBroken()
         {
@@ -25,7 +27,7 @@ namespace Melnelin
 
         void Start()
         {
-            _screen.material = new Material(_screen.material);
+            _screen.material = _material = new Material(_screen.material);
 
             TextType.CharacterAudio charAudio;
             Sprite sprite = Game.IconData.GetSimpleSprite(Game.UI.Fix.Fixable.GetNick(), out charAudio, new List<string>() { "fixable" });
@@ -91,6 +93,11 @@ namespace Melnelin
             UpdateTuner();
         }
 
+        void OnDestroy()
+        {
+            Destroy(_material);
+        }
+
         public void UpdateTuner()
         {
             for (int i = 0; i < _knobs.Count; i++)
@@ -111,7 +118,7 @@ namespace Melnelin
             {
                 string[] pair = s.Split('=');
                 string paramName = pair[0];
-                float value = float.Parse(pair[1]);
+                float value = float.Parse(pair[1], CultureInfo.InvariantCulture);
                 _screen.material.SetFloat(paramName, value);
             }
         }

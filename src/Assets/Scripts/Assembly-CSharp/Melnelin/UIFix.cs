@@ -245,7 +245,7 @@ namespace Melnelin
         return;
       if (breakableList3.Count > 0)
         breakable1 = Utils.randomItem<UIFix.Breakable>(breakableList3);
-      for (int index = 0; index < num2 - 1; ++index)
+      for (int index = 0; index < num2; ++index)
       {
         if (breakable1 == null)
           breakable1 = Utils.randomItem<UIFix.Breakable>(breakableList2);
@@ -455,10 +455,9 @@ namespace Melnelin
         ++this.seedmod;
         this.Generate();
       }
-      if (DebugMenu.DEBUG_KEYS && Input.GetKeyDown(KeyCode.R))
+      if (DebugMenu.DEBUG_KEYS && Input.GetKeyDown(KeyCode.R) && Input.GetKey(KeyCode.RightShift))
       {
-        ++this.seedmod;
-        this.Generate();
+        this.StartCoroutine(this.RegenCoroutine());
       }
       if (DebugMenu.DEBUG_KEYS && Input.GetKeyDown(KeyCode.K))
       {
@@ -583,7 +582,7 @@ namespace Melnelin
         timer += num1;
         GameObject go = Utils.duplicate(Utils.randomItem<GameObject>(this.FixHelpAnimations), fixEffect.transform, true);
         go.transform.eulerAngles = Vector3.forward * (float) UnityEngine.Random.Range(0, 360);
-        Vector2 vector2 = new Vector2((float) UnityEngine.Random.Range(-1, 1), (float) UnityEngine.Random.Range(-1, 1)) * 60f;
+        Vector2 vector2 = new Vector2((float) UnityEngine.Random.Range(-1, 2), (float) UnityEngine.Random.Range(-1, 2)) * 60f;
         ((RectTransform) go.transform).anchoredPosition += vector2;
         UnityEngine.Object.Destroy((UnityEngine.Object) go, 1.2f);
         yield return (object) new WaitForSeconds(num1);
