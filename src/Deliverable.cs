@@ -105,6 +105,11 @@ namespace Melnelin
             Destroy(gameObject);
         }
 
+		private void OnDestroy()
+		{
+			Game.RoomList.OnBeforeRoomChanged -= Despawn;
+		}
+
 		public string GetSaveData(Transform parent)
 		{
 			return "1";

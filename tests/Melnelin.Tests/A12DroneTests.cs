@@ -197,6 +197,11 @@ namespace Melnelin.Tests
 			Page();
 			Frames();
 			Assert.Contains("Deliver crate", Options);
+			Game.State.SetToken("storedstatue");
+			Game.State.Save(Cargo("statue", Vector2.up));
+			Deliverable statue = Cargo("statue", Vector2.up);
+			Frames();
+			Assert.True(statue == null && Game.RoomList.OnBeforeRoomChanged == null);
 		}
 
 		[Fact]

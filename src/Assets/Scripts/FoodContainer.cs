@@ -75,7 +75,7 @@ namespace Melnelin
                         float rotation;
                         if (m_ContentAlignedRotation)
                         {
-                            rotation = (float)UnityEngine.Random.Range(0, 3) * 90;
+                            rotation = (float)UnityEngine.Random.Range(0, 4) * 90;
                         }
                         else
                         {
@@ -199,6 +199,7 @@ namespace Melnelin
                 _foodItems[m_Steps].gameObject.SetActive(true);
             }
             m_Steps++;
+            UpdateContent();
         }
 
         bool tryAccept(string acceptItem, string draggedName, FoodItem provideItemTemplate, string audioUse)
@@ -223,7 +224,7 @@ namespace Melnelin
             {
                 m_Steps--;
                 Debug.Log(name + " STEPS " + m_Steps);
-                if (_foodItems.Count > 0)
+                if (m_Steps < _foodItems.Count)
                 {
                     _foodItems[m_Steps].gameObject.SetActive(false);
                 }

@@ -325,7 +325,7 @@ namespace Melnelin
 
 			if(eatenAll)
 			{
-				if(!isDraggingFoodOrItem || !dragged.m_Consumable)
+				if(!isDraggingFood || !dragged.m_Consumable)
 				{
 					if(!pendingClose)
 					{
@@ -432,7 +432,7 @@ namespace Melnelin
 				Game.UI.Message.SetRead();
 			}
 
-			if(isDraggingFoodOrItem)
+			if(isDraggingFood)
 			{
 				while(true)
 				{
