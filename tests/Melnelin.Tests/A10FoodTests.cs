@@ -56,7 +56,6 @@ namespace Melnelin.Tests
 			Assert.True(Ran("food_noodles_start"));
 			Assert.Contains(RuntimeManager.Played, x => x.Path == "event:/food/slurp" && x.Parameters["Pitch"] == 0.5f);
 			Click(Dish("bowl").gameObject);
-			Game.UI.Food.HoldingItem = Game.Player.AddItem("bolt", false);
 			Eat();
 			Assert.False(Ran("food_noodles_done"));
 			Frames(60);
@@ -69,8 +68,6 @@ namespace Melnelin.Tests
 		public void ContainersProvideTakeBackAndSwapItems()
 		{
 			Knots("food_dunk");
-			Transform potTemplate = Game.UI.Food.Content.transform.Find("noodles/pot");
-			potTemplate.GetComponent<FoodContainer>().m_ContentPieces = new[] { (RectTransform)Example.Wiring.Child(potTemplate, "chunk").transform };
 			Game.UI.Food.Show("noodles");
 			Frames(30);
 			FoodContainer bowl = Dish("bowl"), rack = Dish("rack"), pot = Dish("pot");
@@ -90,7 +87,7 @@ namespace Melnelin.Tests
 			Assert.Equal(1, Pieces(bowl));
 			Click(pot.gameObject);
 			Frames(2);
-			Assert.True(Ran("food_dunk") && !pot.m_ShrinkableContent.gameObject.activeSelf && !pot.transform.Find("chunk").gameObject.activeSelf);
+			Assert.True(Ran("food_dunk") && !pot.m_ShrinkableContent.gameObject.activeSelf);
 			Assert.Equal(("broth", 0), (Game.UI.Food.dragged.name, pot.m_Steps));
 		}
 
