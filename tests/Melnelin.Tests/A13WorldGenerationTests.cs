@@ -186,6 +186,7 @@ namespace Melnelin.Tests
 				Assert.Equal(6, trees.Length);
 				Assert.Equal(name + " (6)", grove.name);
 				Assert.All(trees, t => Assert.True(grove.GetComponent<BoxCollider2D>().bounds.Contains(new Vector3(t.position.x, t.position.y))));
+				Assert.DoesNotContain(trees, t => new[] { 290f, 299f, 309f }.Contains(t.position.x) || new[] { 295f, 304f }.Contains(t.position.y)); // jittered both ways, none pinned to its lowest corner
 				Assert.InRange(selector.transform.childCount, 2, 3);
 				Color c = sprite.GetComponent<SpriteRenderer>().color;
 				Assert.True(c.r == c.g && c.g == c.b && c.r < 1f);

@@ -60,7 +60,10 @@ namespace Melnelin.Tests
 			}).ToList();
 			Assert.Equal(9, cells.Distinct().Count());
 			Assert.Equal("we are the old ones who sleep below sand", string.Join(" ", Words(crypt).Select(w => w.Word)));
-			Assert.Throws<ArgumentOutOfRangeException>(() => crypt.ShowMessage("one two three four five six seven eight nine ten", null));
+			crypt.ShowMessage("one two three four five six seven eight nine ten", null);
+			message = crypt.GetComponentsInChildren<CryptMessage>().Last();
+			var ten = Get<System.Collections.Generic.List<CryptWord>>(message, "_words");
+			Assert.Equal(("one two three four five six seven eight nine ten", 10), (string.Join(" ", ten.Select(w => w.Word)), ten.Count(w => ((Vector2)(w.transform.position - message.transform.position)).magnitude < 25f)));
 		}
 
 		[Fact]

@@ -70,7 +70,7 @@ namespace Melnelin
             var pos = Vector2.Lerp(transform.localPosition, m_JitterTarget, Time.deltaTime * m_JitterSpeed);
             if (Vector2.Distance(pos, m_JitterTarget) < 0.06f)
                 m_JitterTarget = m_OriginPosition + new Vector2((Random.value-0.5f)*2f*m_MaxJitter, (Random.value - 0.5f) * 2f * m_MaxJitter);
-            transform.localPosition = pos;
+            transform.localPosition = new Vector3(pos.x, pos.y, transform.localPosition.z);
         }
     }
 }

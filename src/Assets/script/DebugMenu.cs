@@ -312,7 +312,8 @@ public class DebugMenu : MonoBehaviour
 		if (Game.State != null)
 		{
 			GUILayout.Label("World Seed");
-			Game.State.WorldSeed = int.Parse(GUILayout.TextField(Game.State.WorldSeed.ToString()));
+			if (int.TryParse(GUILayout.TextField(Game.State.WorldSeed.ToString()), out int worldSeed))
+				Game.State.WorldSeed = worldSeed;
 		}
 
 		GUILayout.EndHorizontal();
@@ -653,17 +654,17 @@ public class DebugMenu : MonoBehaviour
 			{
 				string id = itemIDs[i];
 				Item item = Game.Player.AddItem(id, false);
-				if (UnityEngine.Random.value > 0.3f)
+				if (itemGlow > 0 && UnityEngine.Random.value > 0.3f)
 				{
 					item.tags.Add("glow" + itemGlowOptions[itemGlow]);
 				}
 
-				if (UnityEngine.Random.value > 0.3f)
+				if (itemDip > 0 && UnityEngine.Random.value > 0.3f)
 				{
 					item.tags.Add("dip" + itemDipOptions[itemDip]);
 				}
 
-				if (UnityEngine.Random.value > 0.3f)
+				if (itemScent > 0 && UnityEngine.Random.value > 0.3f)
 				{
 					item.tags.Add("scent" + itemScentOptions[itemScent]);
 				}

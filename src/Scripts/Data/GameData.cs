@@ -340,7 +340,7 @@ namespace Melnelin {
                     if (string.IsNullOrEmpty(baseString)) {
                         return string.Empty;
                     }
-                    if (baseString.Contains("?")) {
+                    if (baseString.Contains("?") && NodeNameConditionalRE.IsMatch(baseString)) {
                         var match = NodeNameConditionalRE.Match(baseString);
                         string conditionFlag = match.Groups[1].Value;
                         if (Game.State.HasData(conditionFlag)) {

@@ -153,7 +153,7 @@ namespace Melnelin {
             int lineIndex = 0;
             List<string> lines = new List<string>();
             foreach (var entry in table.lines) {
-                var matches = checkRE.Matches(entry.text);
+                var matches = checkRE.Matches(entry.text ?? "");
                 foreach (System.Text.RegularExpressions.Match trueMatch in matches) {
                     if (trueMatch.Success && !entry.text.Substring(0, trueMatch.Index).Contains("s/")) {
                         string line = string.Format("{0} Line {1} (key {2}): {3} | {4} | {5}", table.name, lineIndex, entry.key, trueMatch.Groups[1].Value, trueMatch.Groups[2].Value, trueMatch.Groups[3].Value);
@@ -184,7 +184,7 @@ namespace Melnelin {
                     if (compareEntry == null) {
                         Debug.Log("missing compare " + table.name + " key " + currentEntry.key);
                     } else {
-                        if (!currentEntry.text.Equals(compareEntry.text)) {
+                        if (!string.Equals(currentEntry.text, compareEntry.text)) {
                             if (!string.IsNullOrEmpty(compareEntry.text)) {
                                 diffLines.Add(table.name + "|" + currentEntry.key + "|" + compareEntry.text);
                             } else {

@@ -119,7 +119,7 @@ namespace Melnelin
                 for (int p = 0; p < EncounterPointContainer.childCount; p++)
                     pickedPoints.Add(EncounterPointContainer.GetChild(p));
                 pickedPoints = Utils.Shuffle<Transform>(pickedPoints);
-                for(int g = 0; g < count; g++)
+                for(int g = 0; g < count && g < pickedPoints.Count; g++)
                     SpawnEncounter(encounters[g],pickedPoints[g]);
             }
         }

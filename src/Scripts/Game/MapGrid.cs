@@ -77,7 +77,7 @@ namespace Melnelin
 
             if(NeighbourLocations.Count > 0 && Game.State.WorldSeed == 0)
             {
-                int quadSlot = UnityEngine.Random.Range(0,3);
+                int quadSlot = UnityEngine.Random.Range(0,4);
                 CentralT.ForceFlip(quadSlot);
                 int slot = quadSlot;
                 int slotIndex = CentralTiles[slot];

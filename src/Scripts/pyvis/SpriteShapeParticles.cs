@@ -63,6 +63,11 @@ namespace Melnelin
                 PolyCollider.enabled = false;
             }
         }
+
+        void OnDestroy()
+        {
+            Destroy(mesh);
+        }
     }
 
 }

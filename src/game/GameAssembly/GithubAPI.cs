@@ -33,7 +33,7 @@ namespace Melnelin
 			while (!post.IsCompleted)
 				yield return null;
 			bool success = post.Status == TaskStatus.RanToCompletion && post.Result.IsSuccessStatusCode;
-			Debug.Log(success ? "Report sent" : "Report not sent: " + (post.Exception?.InnerException?.Message ?? post.Result.StatusCode.ToString()));
+			Debug.Log(success ? "Report sent" : "Report not sent: " + (post.Exception?.InnerException?.Message ?? (post.IsCanceled ? "timed out" : post.Result.StatusCode.ToString())));
 			done(success);
 		}
 	}

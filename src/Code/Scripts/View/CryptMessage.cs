@@ -87,7 +87,7 @@ namespace Melnelin
 			
 			for (int i = 0; i < _words.Count; i++)
 			{
-				Vector2 wordPos = selectedPositions[i];
+				Vector2 wordPos = selectedPositions[i % selectedPositions.Count];
 				wordPos += new Vector2(UnityEngine.Random.Range(-1.0f, 1.0f), UnityEngine.Random.Range(-1.0f, 1.0f)) * variation;
 
 				wordPos.x = Mathf.Clamp(wordPos.x, startPos.x, endPos.x);

@@ -95,7 +95,7 @@ namespace Melnelin {
 			Vector3 pos = Vector3.zero;
 
 
-			Utils.setRandomSeed(name + transform.position.x + transform.position.y + seedMod);
+			Utils.setRandomSeed(baseName + transform.position.x + transform.position.y + seedMod);
 			List<RandomData> data = new List<RandomData>();
 			for (int i = 0; i < CountX * CountY; i++) {
 				RandomData d = new RandomData {
@@ -161,8 +161,8 @@ namespace Melnelin {
 					max.y = Mathf.Clamp(max.y, minB.y, maxB.y);
 
 
-					pos.x = Mathf.Lerp(min.x, max.x, d.x);
-					pos.y = Mathf.Lerp(min.y, max.y, d.y);
+					pos.x = Mathf.Lerp(min.x, max.x, (d.x + 1f) / 2f);
+					pos.y = Mathf.Lerp(min.y, max.y, (d.y + 1f) / 2f);
 					obj.transform.position = pos;
 
 					// add map tile

@@ -27,7 +27,7 @@ namespace Melnelin
 
             string[] vowels =
             {
-                "ㅔ","ㅏ","ㅣ","ㅜ","ㅡ","ㅣ","ㅐ","ㅓ"
+                "ㅔ","ㅏ","ㅣ","ㅜ","ㅡ","ㅗ","ㅐ","ㅓ","ㅕ"
             };
             float[] vowelsProb =
             {
