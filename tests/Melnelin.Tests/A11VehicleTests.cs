@@ -456,7 +456,10 @@ namespace Melnelin.Tests
 		public void BeeperCallsTheSpeederBesideThePlayer(string c)
 		{
 			if (c == "de-DE")
-				(System.Globalization.CultureInfo.CurrentCulture, c) = (new System.Globalization.CultureInfo(c), ""); // a comma locale, else as ""
+			{
+				CommaDecimalLocale(); // otherwise as ""
+				c = "";
+			}
 			Knots("beeper_no_signal", "beeper_not_outside", "beeper_more_space", "speeder_here");
 			Outdoors();
 			P.AddItem("scooterBeeper", false);

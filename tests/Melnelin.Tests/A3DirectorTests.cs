@@ -131,7 +131,7 @@ namespace Melnelin.Tests
 			Story("=== go\n>>> SET met, mood=happy\n>>> CLEAR met\n>>> MUSIC calm\n>>> SOUND ui/ping,pitch=0.5\n>>> CONTROLS 0\n>>> TELEPORT Spot\n"
 				+ ">>> TRACK_EVENT opened\n>>> WISHLIST_LINK\n>>> ACHIEVEMENT FIRST_FIX\n>>> SETTING Pronoun=0\n>>> TRIGGER_QUEUE later\n>>> WAIT 1\nAfter wait\n=== later\nLater line\n>>> BOGUS 1\n");
 			Frames(1);
-			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE"); // a comma locale
+			CommaDecimalLocale();
 			Game.Trigger("go");
 			Frames(2);
 			Assert.Equal("happy", Game.State.GetToken("mood"));

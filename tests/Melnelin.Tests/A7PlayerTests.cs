@@ -299,7 +299,7 @@ namespace Melnelin.Tests
 			Place<Honkable>("far", new Vector2(6f, 0f)).HonkedTrigger = "honk_far";
 			S.SetToken("cast");
 			S.SetToken("castReach", "4.5");
-			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			CommaDecimalLocale();
 			Frames(1);
 			Assert.True(Get<Collider2D>(P, "CastTrigger").gameObject.activeSelf);
 			Press("Action");

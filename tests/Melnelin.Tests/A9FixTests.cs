@@ -376,7 +376,7 @@ namespace Melnelin.Tests
 		[Fact]
 		public void TheTunerScreenTurningSlotsAndShuffledBitsFollowTheirPartsSeeds()
 		{
-			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			CommaDecimalLocale();
 			Fixable f = Open("fridge", parts: "screen:6|casing|slots|panel:4");
 			Assert.Equal(new[] { "b", "c", "c" }, Enumerable.Range(0, 3).Select(i => State("left/screen(Clone)/knob" + i)));
 			Material screen = Fix.PartsContainer.GetComponentInChildren<UnityEngine.UI.Image>().material;

@@ -38,6 +38,9 @@ namespace Melnelin.Tests
 
 		protected static bool Played(string path) => FMODUnity.RuntimeManager.Played.Exists(e => e.Path == "event:/" + path);
 
+		/// <summary>Runs the rest of the test on a system locale whose decimal separator is a comma (the game sets en-us only at its start).</summary>
+		protected static void CommaDecimalLocale() => System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+
 		/// <summary>Holds the input action down for a frame (on the keyboard unless <paramref name="source"/> says), then lets it go for a frame.</summary>
 		protected static void Press(string action = GameInput.Action, Rewired.ControllerType source = Rewired.ControllerType.Keyboard)
 		{
