@@ -117,8 +117,8 @@ namespace Melnelin {
 
             Game.Audio.PlaySound("ui/sfx/hahaha");
 
-            foreach (var something in GetComponentsInChildren<ParticleSystem>()) {
-                something.Stop();
+            foreach (var particles in GetComponentsInChildren<ParticleSystem>()) {
+                particles.Stop();
             }
             RevealParticles.SetActive(true);
             _textComponent.DOFade(0.2f, 0.5f);

@@ -291,9 +291,9 @@ namespace Melnelin
                 List<Transform> deliverPoints =
                     Game.CurrentRoom.RadarPoints.FindAll(x => x != null && x.name == deliverable.DeliveryPointId && x.gameObject.activeInHierarchy)
                     .ConvertAll(x => x.transform);
-                Transform yetAnotherDeliveryPoint = Utils.GetNearest(Game.Player.Controlled.transform.position, deliverPoints);
-                dronePosition = yetAnotherDeliveryPoint.position;
-                deliverPoint = yetAnotherDeliveryPoint;
+                Transform nearestDeliverPoint = Utils.GetNearest(Game.Player.Controlled.transform.position, deliverPoints);
+                dronePosition = nearestDeliverPoint.position;
+                deliverPoint = nearestDeliverPoint;
 
                 if (!string.IsNullOrEmpty(deliverable.DeliveryObstructedUnlessToken) && !Game.State.HasToken(deliverable.DeliveryObstructedUnlessToken))
                 {

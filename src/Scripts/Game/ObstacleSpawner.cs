@@ -43,11 +43,11 @@ namespace Melnelin
             m_SpawnTimer = m_SpawnRetry;
 
 
-            var position = Game.Player.Controlled.GetComponentInParent<Rigidbody2D>().velocity;
-            if(position.magnitude < 2)
+            var velocity = Game.Player.Controlled.GetComponentInParent<Rigidbody2D>().velocity;
+            if(velocity.magnitude < 2)
                 return;
 
-            Vector3     dir    = position.normalized;
+            Vector3     dir    = velocity.normalized;
             float       length = 100.0f;
             Vector3     pos    = Game.Player.transform.position + (length*dir);
             if (Utils.OverlapCircle(pos, m_TestRadius) != null )
@@ -61,7 +61,7 @@ namespace Melnelin
             m_CurrentSpawn.transform.position = pos;
             if (m_OrientTowardsPlayer)
             {
-                float angle = Utils.Vector2Angle(-position);
+                float angle = Utils.Vector2Angle(-velocity);
                 angle = Mathf.RoundToInt(angle / 45.0f) * 45.0f;
                 m_CurrentSpawn.transform.eulerAngles = new Vector3(0, 0, -angle);
             }

@@ -59,10 +59,10 @@ namespace Melnelin
             float m = 10;
             CamBounds.size += new Vector3(m,m,0)*2;
 
-            var collider = BoxCollider.bounds;
-            collider.size += new Vector3(0, 0, 1000);
+            var bounds = BoxCollider.bounds;
+            bounds.size += new Vector3(0, 0, 1000);
 
-            var newOffscreen = !CamBounds.Intersects(collider);
+            var newOffscreen = !CamBounds.Intersects(bounds);
             Offscreen = newOffscreen && !FORCE_ACTIVE;
         }
 

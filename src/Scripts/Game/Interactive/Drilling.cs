@@ -69,8 +69,8 @@ namespace Melnelin
             while (Vector2.Distance(rigidBody.position, botTargetPosition) > 0.01f
                 || Mathf.Abs(Mathf.DeltaAngle(rigidBody.rotation, botTargetAngle)) > 0.01f)
             {
-                var newWorldPosition2 = Vector2.MoveTowards(rigidBody.position, botTargetPosition, Time.deltaTime * alignMoveSpeed);
-                rigidBody.MovePosition(newWorldPosition2);
+                var newWorldPosition = Vector2.MoveTowards(rigidBody.position, botTargetPosition, Time.deltaTime * alignMoveSpeed);
+                rigidBody.MovePosition(newWorldPosition);
 
                 var newWorldAngle = Mathf.MoveTowardsAngle(rigidBody.rotation, botTargetAngle, Time.deltaTime * alignRotateSpeed);
                 rigidBody.SetRotation(newWorldAngle);

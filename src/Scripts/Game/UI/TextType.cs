@@ -198,17 +198,17 @@ namespace Melnelin
 
 		private void OnCharacterTyped(char c)
 		{
-			Dictionary<string, float> record = new Dictionary<string, float>
+			Dictionary<string, float> parameters = new Dictionary<string, float>
 			{
 				{ "Pitch", 0.5f }
 			};
 			if (_currentAudio != null)
 			{
-				record.Add("CharacterPitch", _currentAudio.Pitch);
-				record.Add("CharacterQuack", _currentAudio.Quack);
+				parameters.Add("CharacterPitch", _currentAudio.Pitch);
+				parameters.Add("CharacterQuack", _currentAudio.Quack);
 			}
-			record["Pitch"] = UnityEngine.Random.value;
-			Game.Audio.PlaySound("ui/letterSound", record);
+			parameters["Pitch"] = UnityEngine.Random.value;
+			Game.Audio.PlaySound("ui/letterSound", parameters);
 		}
 
 		public bool shownFullText()
