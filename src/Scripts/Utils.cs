@@ -76,7 +76,7 @@ namespace Melnelin
 		}
 
 		/// <summary>Wraps <paramref name="value"/> into [min, max), like a modulo.</summary>
-		public static float Clamp(float value, float min, float max) => min + Mathf.Repeat(value - min, max - min);
+		public static float Wrap(float value, float min, float max) => min + Mathf.Repeat(value - min, max - min);
 
 		public static string Capitalize(this string text) => string.IsNullOrEmpty(text) ? text : char.ToUpper(text[0]) + text.Substring(1);
 

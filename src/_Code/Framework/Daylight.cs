@@ -139,7 +139,7 @@ namespace Melnelin {
 		}
 
 		float GetAzimuth() {
-			return Utils.Clamp(-GetHours() / 24 * 360, -180, 180);
+			return Utils.Wrap(-GetHours() / 24 * 360, -180, 180);
 		}
 
 		private void OnDisable() {

@@ -119,7 +119,7 @@ namespace Melnelin
 			}
 		}
 
-		public float hours => Utils.Clamp(time, 0f, 24f);
+		public float hours => Utils.Wrap(time, 0f, 24f);
 
 		public void SetTime(float time)
 		{
