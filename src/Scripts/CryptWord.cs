@@ -67,7 +67,7 @@ namespace Melnelin {
                 if (Jitter) {
                     _jitter += new Vector2(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f)) * JitterStep;
                     _jitter = Vector2.ClampMagnitude(_jitter, JitterMax);
-                    transform.position = (Vector2)_origin + _jitter;
+                    transform.position = _origin + _jitter;
                 }
             }
         }

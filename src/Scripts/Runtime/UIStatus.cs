@@ -77,7 +77,7 @@ namespace Melnelin
             var TF_Status = item.GetComponentInChildren<TextMeshProUGUI>();
             status = UITooltips.ParseInputs(status, UITooltips.InputColor);
             status = TextType.GetRichText(status);
-            foreach (var updater in ((Component)TF_Status).GetComponentsInChildren<UpdateBySettings>())
+            foreach (var updater in TF_Status.GetComponentsInChildren<UpdateBySettings>())
             {
                 updater.CheckUpdate();
             }
@@ -91,10 +91,10 @@ namespace Melnelin
             size.x = Mathf.Max(width, minWidth + 10f);
             rt.sizeDelta = size;
 
-            ((Graphic)TF_Status).color = color;
+            TF_Status.color = color;
             Image image = item.GetComponentInChildren<Image>();
-            Color spareColor = ((Graphic)image).color;
-            ((Graphic)image).color = color;
+            Color spareColor = image.color;
+            image.color = color;
 
             item.transform.DOScale(1f, 0.15f).From(0.1f, true).SetUpdate(true);
             image.DOColor(spareColor, 0.5f).SetDelay(0.35f).SetUpdate(true);
