@@ -41,7 +41,7 @@ public class Stalk : MonoBehaviour
 	}
 	
 	void Update () {
-		m_Angle += Time.deltaTime * 3.1415927f * m_AngleSpeed;
+		m_Angle += Time.deltaTime * Mathf.PI * m_AngleSpeed;
 		m_Amplitude = Vector2.MoveTowards(m_Amplitude, Vector2.zero, Time.deltaTime * m_Damp);
 		
 		

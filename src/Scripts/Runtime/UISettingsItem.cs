@@ -197,14 +197,14 @@ namespace Melnelin
                     _languages = Game.Text.languages.FindAll(x => x != null).ConvertAll(x => x.language);
                     if(!DebugMenu.DEBUG_KEYS)
                     {
-                        _languages = _languages.FindAll(x => (int)x < 1000);
+                        _languages = _languages.FindAll(x => x < TextStrings.Language.X_TEST);
                     }
                     _values = new string[_languages.Count];
                     for (int i = 0; i < _languages.Count; i++)
                     {
                         TextStrings.Language lang = _languages[i];
                         string str = lang.ToString();
-                        if ((int)lang < 1000)
+                        if (lang < TextStrings.Language.X_TEST)
                         {
                             var entry = Game.Text.Get("ui_settings_lng_self", TextStrings.Category.UI, false);
                             if (entry != null)
