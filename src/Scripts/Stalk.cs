@@ -46,9 +46,7 @@ public class Stalk : MonoBehaviour
 		
 		
 		
-		Vector2 Pos = new Vector2(Mathf.Sin (m_Angle) * m_Amplitude.x * m_MoveSpeed, Mathf.Cos(m_Angle) * m_Amplitude.y * m_MoveSpeed);
-		
-		m_Offset = Pos;
+		m_Offset = new Vector2(Mathf.Sin (m_Angle) * m_Amplitude.x * m_MoveSpeed, Mathf.Cos(m_Angle) * m_Amplitude.y * m_MoveSpeed);
 		
 		m_High.transform.localPosition = m_Offset * 4;
 		m_Mid.transform.localPosition = m_Offset * 2;

@@ -42,7 +42,6 @@ namespace Melnelin
 		public void OnTurnClicked(bool cw)
 		{
 			float currentAngle = transform.eulerAngles.z;
-			float targetAngle = currentAngle + (cw ? -1 : 1) * Step;
 			bool blocked = (!cw && AngleMax < 10000f && Mathf.Abs(Mathf.DeltaAngle(currentAngle, AngleMax)) < 5f) || (cw && AngleMin > -10000f && Mathf.Abs(Mathf.DeltaAngle(currentAngle, AngleMin)) < 5f);
 			if (blocked)
 				StartCoroutine(TurningBlocked(cw));
