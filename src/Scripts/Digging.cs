@@ -68,7 +68,7 @@ namespace Melnelin
             Rigidbody2D rigidBody = GetComponent<Rigidbody2D>();
             rigidBody.isKinematic = true;
 
-            float pullbotTargetAngle = Vector2.SignedAngle(Vector2.up, (Vector2)(diggablePosition - transform.position));
+            float pullbotTargetAngle = Vector2.SignedAngle(Vector2.up, diggablePosition - transform.position);
 
             while(Mathf.Abs(Mathf.DeltaAngle(rigidBody.rotation, pullbotTargetAngle)) > 0.01f)
             {
