@@ -169,7 +169,6 @@ namespace Melnelin
 
         public bool isValid(string conditions)
         {
-            bool isV = true;
             string[] items = conditions.Split(';');
             foreach (var item in items)
             {
@@ -208,7 +207,7 @@ namespace Melnelin
 
 
             }
-            return isV;
+            return true;
         }
 
         public int GetBrokenCount()
