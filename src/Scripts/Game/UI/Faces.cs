@@ -109,8 +109,8 @@ namespace Melnelin
         private bool IsCollectionMatch(string name)
         {
             string shortname = GetShortname(name);
-            string shortname2 = GetShortname(this.name);
-            return shortname.Equals(shortname2, System.StringComparison.OrdinalIgnoreCase);
+            string collectionShortname = GetShortname(this.name);
+            return shortname.Equals(collectionShortname, System.StringComparison.OrdinalIgnoreCase);
         }
 
         public GameObject GetFacePrefab(string characterName, List<string> tags)
