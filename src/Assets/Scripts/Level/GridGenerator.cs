@@ -99,7 +99,7 @@ namespace Melnelin
 			GameObject gameObject = Utils.randomItem(m_TileTemplatesGameObject, m_TileTemplatesWeight);
 			GameObject gameObject2 = Utils.duplicate(gameObject, base.transform, keepLocal: false);
 			gameObject2.name = gameObject.name + "_" + x + "_" + y;
-			gameObject2.transform.position = new Vector3((float)x * m_TileSize, (float)y * m_TileSize, gameObject2.transform.position.z);
+			gameObject2.transform.position = new Vector3(x * m_TileSize, y * m_TileSize, gameObject2.transform.position.z);
 			TileInfo item = new TileInfo
 			{
 				position = new Vector2Int(x, y),

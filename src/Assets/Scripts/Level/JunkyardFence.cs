@@ -38,7 +38,7 @@ namespace Melnelin
 			{
 				UsePoint obj = GateUsepoints[i];
 				obj.UseItem = useItem + ":" + requiredItem;
-				obj.OnItemUsed = (System.Action<string>)System.Delegate.Combine(obj.OnItemUsed, new System.Action<string>(OnMindcartUsed));
+				obj.OnItemUsed += OnMindcartUsed;
 			}
 			for (int j = 0; j < GateDoorSwitches.Length; j++)
 			{
@@ -68,7 +68,7 @@ namespace Melnelin
 
 		private void Update()
 		{
-			if ((bool)Game.Player.CurrentZone && (bool)Game.Player.CurrentZone.Location && Game.Player.CurrentZone.Location == _location)
+			if (Game.Player.CurrentZone && Game.Player.CurrentZone.Location && Game.Player.CurrentZone.Location == _location)
 			{
 				bool isJumbot = Game.Player.Controllable is Drivable && ((Drivable)Game.Player.Controllable).Jumbot;
 				_musicParams["jumbot"] = (isJumbot ? 1 : 0);

@@ -71,7 +71,7 @@ namespace Melnelin
       this.PredefinedParts = new List<string>();
       this.currentPartNames = new List<string>();
       this.fixDotClips = new PoolGameObjects<Animation>(this.FixDotTemplate);
-      Debug.Log((object) "LOAD FIX DB");
+      Debug.Log("LOAD FIX DB");
       Utils.loadSceneAdditive("DatabaseFix");
     }
 
@@ -105,38 +105,38 @@ namespace Melnelin
       this.visible = true;
       this.brokenPartCount = 0;
       this.debugInstaFix = false;
-      Game.UI.Inventory.HoldingItem = (Item) null;
+      Game.UI.Inventory.HoldingItem = null;
       this.seedmod = 0;
       this.blockedInputTimer = 0.0f;
       this._orderHelp = Game.State.HasToken("orderHelp");
       this._fixTouchTrigger = Game.State.GetToken("fixTouchTrigger");
       this.FixTouchBlocker.SetActive(!string.IsNullOrEmpty(this._fixTouchTrigger));
-      Game.UI.Tooltips.ShowTransition(new Action(this.ShowContent), (Action) null, true);
+      Game.UI.Tooltips.ShowTransition(new Action(this.ShowContent), null, true);
     }
 
     private void ShowContent()
     {
       this.Content.SetActive(true);
       this.Generate();
-      this.ToolGradeLabel.text = string.Format("T{0}", (object) this.Fixable.Level);
-      if ((UnityEngine.Object) this.Fixable != (UnityEngine.Object) null)
+      this.ToolGradeLabel.text = string.Format("T{0}", this.Fixable.Level);
+      if (this.Fixable != null)
       {
         this.SaveDict = this.Fixable.SaveDataDict;
         this.LoadState();
         this.FixableFace.gameObject.SetActive(true);
-        TextType.CharacterAudio audio = (TextType.CharacterAudio) null;
+        TextType.CharacterAudio audio = null;
         this.FixableFace.buildFace(this.Fixable.GetNick(), out audio, new List<string>()
         {
           "fixable"
         });
       }
       this.UpdatePartStatusCount(true);
-      Game.Trigger("fix_" + this.Fixable.name + "_open", (List<List<string>>) null, false, (Action) null);
+      Game.Trigger("fix_" + this.Fixable.name + "_open", null, false, null);
     }
 
     public void Hide()
     {
-      Game.UI.Tooltips.ShowTransition(new Action(this.HideContent), (Action) null, false);
+      Game.UI.Tooltips.ShowTransition(new Action(this.HideContent), null, false);
     }
 
     private void HideContent()
@@ -164,43 +164,43 @@ namespace Melnelin
         this.partTags.Clear();
         this.currentPartNames.Clear();
         if (!string.IsNullOrEmpty(this.Fixable.Tags))
-          this.partTags.AddRange((IEnumerable<string>) this.Fixable.Tags.Split(','));
+          this.partTags.AddRange(this.Fixable.Tags.Split(','));
         string seed = "";
         if (!string.IsNullOrEmpty(this.Fixable.Seed))
           seed = this.Fixable.Seed;
         string str = seed + this.seedmod.ToString();
         Utils.setRandomSeed(str);
-        Debug.Log((object) string.Format("FIX GENERATE ----- Fixable {0} level {1} GEN ROUND {2} seedmod {3} SEED {4}", (object) this.Fixable.name, (object) this.Level, (object) index, (object) this.seedmod, (object) str));
+        Debug.Log(string.Format("FIX GENERATE ----- Fixable {0} level {1} GEN ROUND {2} seedmod {3} SEED {4}", this.Fixable.name, this.Level, index, this.seedmod, str));
         this.PredefinedParts.Clear();
         bool flag = !string.IsNullOrEmpty(this.Fixable.PredefinedParts);
         if (flag)
-          this.PredefinedParts.AddRange((IEnumerable<string>) new List<string>((IEnumerable<string>) this.Fixable.PredefinedParts.Split('|')));
+          this.PredefinedParts.AddRange(new List<string>(this.Fixable.PredefinedParts.Split('|')));
         this.PartsContainer.Generate(0, 0);
         this.parts.Clear();
-        this.parts.AddRange((IEnumerable<FixPart>) this.PartsContainer.GetComponentsInChildren<FixPart>());
-        this.parts = this.parts.FindAll((Predicate<FixPart>) (x =>
+        this.parts.AddRange(this.PartsContainer.GetComponentsInChildren<FixPart>());
+        this.parts = this.parts.FindAll(x =>
         {
-          if ((UnityEngine.Object) x != (UnityEngine.Object) null)
-            return (UnityEngine.Object) x.gameObject != (UnityEngine.Object) null;
+          if (x != null)
+            return x.gameObject != null;
           return false;
-        }));
+        });
         this.parts.Remove(this.PartsContainer);
         bool flag2 = false;
         UIFix.SolutionStats stats = new UIFix.SolutionStats();
         this.BreakParts(stats);
-        this.powerPart = this.parts.Find((Predicate<FixPart>) (p => p.name.Contains("power")));
+        this.powerPart = this.parts.Find(p => p.name.Contains("power"));
         if (!flag && stats.HighestBrokenTier < this.Fixable.Level)
         {
           flag2 = true;
         }
         if (flag2)
         {
-          Debug.Log((object) ("REQUIRED " + this.Fixable.Level.ToString() + " GOT " + stats.HighestBrokenTier.ToString() + " REGEN *******************"));
+          Debug.Log("REQUIRED " + this.Fixable.Level.ToString() + " GOT " + stats.HighestBrokenTier.ToString() + " REGEN *******************");
           ++this.seedmod;
         }
         else
         {
-          Debug.Log((object) ("REQUIRED " + this.Fixable.Level.ToString() + " GOT " + stats.HighestBrokenTier.ToString() + " OK *******************"));
+          Debug.Log("REQUIRED " + this.Fixable.Level.ToString() + " GOT " + stats.HighestBrokenTier.ToString() + " OK *******************");
           return;
         }
       }
@@ -224,23 +224,23 @@ namespace Melnelin
           });
         FixBit[] componentsInChildren = part.GetComponentsInChildren<FixBit>();
         for (int index1 = 0; index1 < componentsInChildren.Length; ++index1)
-          breakableList1.AddRange((IEnumerable<UIFix.Breakable>) componentsInChildren[index1].m_Breakables.ConvertAll<UIFix.Breakable>((Converter<string, UIFix.Breakable>) (x => new UIFix.Breakable()
+          breakableList1.AddRange(componentsInChildren[index1].m_Breakables.ConvertAll<UIFix.Breakable>(x => new UIFix.Breakable()
           {
             part = part,
             bit = componentsInChildren[index1],
             commands = x,
             requiresItem = componentsInChildren[index1].RequireItem
-          })));
+          }));
       }
-      List<UIFix.Breakable> breakableList2 = breakableList1.FindAll((Predicate<UIFix.Breakable>) (x => this.isBreakableAllowed(x.commands)));
+      List<UIFix.Breakable> breakableList2 = breakableList1.FindAll(x => this.isBreakableAllowed(x.commands));
       float num1 = 0.5f;
-      int num2 = Mathf.CeilToInt(UnityEngine.Random.Range(0.8f, 1f) * num1 * (float) breakableList2.Count);
+      int num2 = Mathf.CeilToInt(UnityEngine.Random.Range(0.8f, 1f) * num1 * breakableList2.Count);
       if (flag1)
         num2 = breakableList2.Count;
-      Debug.Log((object) (this.name + " BREAK COUNT ====== " + num2.ToString() + " of " + breakableList2.Count.ToString()));
-      UIFix.Breakable breakable1 = (UIFix.Breakable) null;
-      FixPart fixPart = (FixPart) null;
-      List<UIFix.Breakable> breakableList3 = breakableList2.FindAll((Predicate<UIFix.Breakable>) (x => this.IsTrueBreakable(x)));
+      Debug.Log(this.name + " BREAK COUNT ====== " + num2.ToString() + " of " + breakableList2.Count.ToString());
+      UIFix.Breakable breakable1 = null;
+      FixPart fixPart = null;
+      List<UIFix.Breakable> breakableList3 = breakableList2.FindAll(x => this.IsTrueBreakable(x));
       if (!flag1 && breakableList3.Count == 0)
         return;
       if (breakableList3.Count > 0)
@@ -257,16 +257,16 @@ namespace Melnelin
           stats.HighestBrokenTier = breakable1.part.m_Level;
           fixPart = breakable1.part;
         }
-        breakable1 = (UIFix.Breakable) null;
+        breakable1 = null;
       }
       this._brokenPartCountDefault = num2;
-      Debug.Log((object) ("HIGHEST BROKEN TIER " + stats.HighestBrokenTier.ToString() + " part " + (object) fixPart));
+      Debug.Log("HIGHEST BROKEN TIER " + stats.HighestBrokenTier.ToString() + " part " + fixPart);
     }
 
     private bool IsTrueBreakable(UIFix.Breakable breakable)
     {
       if (breakable.requiresItem)
-        return (UnityEngine.Object) breakable.bit == (UnityEngine.Object) null || breakable.bit.HasAnyNonWorkingState();
+        return breakable.bit == null || breakable.bit.HasAnyNonWorkingState();
       return false;
     }
 
@@ -279,12 +279,12 @@ namespace Melnelin
 
     public bool AllWorks()
     {
-      if (this.parts.TrueForAll((Predicate<FixPart>) (p =>
+      if (this.parts.TrueForAll(p =>
       {
         if (p.IsLeaf())
           return p.GetBrokenCount(true) == 0;
         return true;
-      })))
+      }))
         return true;
       return false;
     }
@@ -311,7 +311,7 @@ namespace Melnelin
       int brokenPartCount = this.brokenPartCount;
       this.brokenPartCount = this.PartsContainer.GetBrokenCount(true);
       bool flag2 = this.brokenPartCount < brokenPartCount;
-      if (this.brokenPartCount != brokenPartCount && (UnityEngine.Object) this.Fixable != (UnityEngine.Object) null)
+      if (this.brokenPartCount != brokenPartCount && this.Fixable != null)
       {
         int fix_start_broken_count = this._brokenPartCountDefault - this.brokenPartCount;
         this.Fixable.SetPartsFixed(fix_start_broken_count);
@@ -323,7 +323,7 @@ namespace Melnelin
         {
           {
             "parts_left",
-            (float) num
+            num
           }
         });
       }
@@ -353,14 +353,14 @@ namespace Melnelin
 
     private void OnFixDotBrokenClicked(GuiSelectable selectable)
     {
-      Game.Trigger("inspect_fix_point_broken", (List<List<string>>) null, false, (Action) null);
+      Game.Trigger("inspect_fix_point_broken", null, false, null);
     }
 
     public void RemoveItem(string itemID)
     {
       if (this.HoldingItem != null && this.HoldingItem.id == itemID)
       {
-        Game.UI.Inventory.HoldingItem = (Item) null;
+        Game.UI.Inventory.HoldingItem = null;
         Game.UI.Cursor.ClearHoldingItem();
       }
       Game.Player.RemoveItem(itemID);
@@ -368,9 +368,9 @@ namespace Melnelin
 
     public void RemoveItem(Item item)
     {
-      if (this.HoldingItem != null && (object) this.HoldingItem == (object) item)
+      if (this.HoldingItem != null && this.HoldingItem == item)
       {
-        Game.UI.Inventory.HoldingItem = (Item) null;
+        Game.UI.Inventory.HoldingItem = null;
         Game.UI.Cursor.ClearHoldingItem();
       }
       Game.Player.RemoveItem(item);
@@ -394,7 +394,7 @@ namespace Melnelin
       get
       {
         if (!Game.UI.Inventory.Visible && !Game.UI.Message.Visible && !Game.Director.IsSequenceRunning && Game.Player.ControlsEnabled && !this._fixHelpInProgress)
-          return (double) this.blockedInputTimer <= 0.0;
+          return this.blockedInputTimer <= 0.0;
         return false;
       }
     }
@@ -416,18 +416,18 @@ namespace Melnelin
           this.Fixable.GetNick()
         }
       };
-      Game.Trigger(key, vars, false, (Action) null);
+      Game.Trigger(key, vars, false, null);
     }
 
     public void ToolgradeClicked()
     {
-      Game.Trigger("toolgrade_mark_" + this.Fixable.Level.ToString(), (List<List<string>>) null, false, (Action) null);
+      Game.Trigger("toolgrade_mark_" + this.Fixable.Level.ToString(), null, false, null);
       if (this.Fixable.Level <= 2)
         return;
       string str = "region_R3";
       if (Game.State.HasToken(str))
         return;
-      Game.Trigger("region_not_yet_visited", (List<List<string>>) null, true, (Action) null);
+      Game.Trigger("region_not_yet_visited", null, true, null);
     }
 
     public void ExitClicked()
@@ -437,7 +437,7 @@ namespace Melnelin
       string token = Game.State.GetToken(TokenClosingFixTrigger);
       if (!string.IsNullOrEmpty(token))
       {
-        Game.Trigger(token, (List<List<string>>) null, false, (Action) null);
+        Game.Trigger(token, null, false, null);
         return;
       }
       this.Fixable.SaveState();
@@ -448,7 +448,7 @@ namespace Melnelin
     {
       if (!this.IsContentVisible || Game.UI.Tooltips.IsTransitionRunning)
         return;
-      if ((double) this.blockedInputTimer > 0.0)
+      if (this.blockedInputTimer > 0.0)
         this.blockedInputTimer = Mathf.MoveTowards(this.blockedInputTimer, 0.0f, Time.deltaTime);
       if (DebugMenu.DEBUG_KEYS && Input.GetKeyDown(KeyCode.R) && !Input.GetKey(KeyCode.RightShift))
       {
@@ -462,14 +462,14 @@ namespace Melnelin
       if (DebugMenu.DEBUG_KEYS && Input.GetKeyDown(KeyCode.K))
       {
         Transform broken = this.PartsContainer.GetBroken();
-        if ((UnityEngine.Object) broken != (UnityEngine.Object) null)
+        if (broken != null)
         {
           FixBit component = broken.GetComponent<FixBit>();
-          if ((UnityEngine.Object) component != (UnityEngine.Object) null)
+          if (component != null)
           {
-            string name = component.m_States.Find((Predicate<FixBit.State>) (x => x.working)).name;
+            string name = component.m_States.Find(x => x.working).name;
             component.setState(name, true);
-            Debug.Log((object) ("AUTOFIXING " + (object) component + " TO " + name));
+            Debug.Log("AUTOFIXING " + component + " TO " + name);
           }
         }
       }
@@ -511,7 +511,7 @@ namespace Melnelin
       {
         if (!Game.Player.HasItem(this.HoldingItem))
           Game.Player.AddItem(this.HoldingItem, false, false);
-        Game.UI.Inventory.HoldingItem = (Item) null;
+        Game.UI.Inventory.HoldingItem = null;
         Game.UI.Cursor.ClearHoldingItem();
         Game.Audio.PlaySound("items/put_down");
       }
@@ -521,30 +521,30 @@ namespace Melnelin
         if (this.HoldingItem.IsCompletelyBroken)
         {
           Item holdingItem = this.HoldingItem;
-          Debug.Log((object) ("BROKEN " + holdingItem.id));
-          Game.UI.Inventory.HoldingItem = (Item) null;
+          Debug.Log("BROKEN " + holdingItem.id);
+          Game.UI.Inventory.HoldingItem = null;
           Game.UI.Cursor.ClearHoldingItem();
           Game.Player.RemoveItem(holdingItem);
           string message = T.Fn("fn_fix_itembroken").Replace("_ITEM_", holdingItem.data.Caption);
           Game.UI.Status.Show(message, UIStatus.StatusType.Warning, false);
           this.PlayItemBreak();
-          Game.Trigger("item_destroyed", (List<List<string>>) null, false, (Action) null);
+          Game.Trigger("item_destroyed", null, false, null);
         }
       }
     }
 
     private void JustFinished(bool manual = true)
     {
-      Game.Trigger("fix_" + this.Fixable.name + "_finished", (List<List<string>>) null, false, (Action) null);
+      Game.Trigger("fix_" + this.Fixable.name + "_finished", null, false, null);
       this.Fixable.OnJustFixed(manual);
     }
 
     public void PlayItemBreak()
     {
-      GameObject gameObject = Utils.duplicate(this.ItemBreakEffect, (Transform) null, false);
+      GameObject gameObject = Utils.duplicate(this.ItemBreakEffect, null, false);
       gameObject.transform.position = Game.UI.Cursor.Cursor.transform.position;
       Game.Audio.PlaySound("items/item_destroyed");
-      UnityEngine.Object.Destroy((UnityEngine.Object) gameObject, 3f);
+      UnityEngine.Object.Destroy(gameObject, 3f);
     }
 
     private void CallRepair()
@@ -555,20 +555,20 @@ namespace Melnelin
       options.Add(new UIMessage.Option()
       {
         text = T.Fn("fn_fix_repairmenu_fixit"),
-        action = (Action) (() =>
+        action = () =>
         {
           if (joined)
-            Game.Trigger("repair_start_joined", (List<List<string>>) null, false, (Action) (() => this.StartCoroutine(this.FixHelp(true))));
+            Game.Trigger("repair_start_joined", null, false, () => this.StartCoroutine(this.FixHelp(true)));
           else
-            Game.Trigger("repair_start", (List<List<string>>) null, false, (Action) (() => this.StartCoroutine(this.FixHelp(false))));
-        })
+            Game.Trigger("repair_start", null, false, () => this.StartCoroutine(this.FixHelp(false)));
+        }
       });
       options.Add(new UIMessage.Option()
       {
         text = T.Fn("fn_fix_repairmenu_nevermind"),
-        action = (Action) (() => Game.Director.music(""))
+        action = () => Game.Director.music("")
       });
-      Game.UI.Message.Show("Abbot bot: " + T.Fn("fn_fix_repairmenu_prompt"), (string) null, (List<string>) null, (Action) null, false, options, true);
+      Game.UI.Message.Show("Abbot bot: " + T.Fn("fn_fix_repairmenu_prompt"), null, null, null, false, options, true);
     }
 
     private IEnumerator FixHelp(bool factionsJoined = false)
@@ -576,19 +576,19 @@ namespace Melnelin
       this._fixHelpInProgress = true;
       GameObject fixEffect = Utils.duplicate(this.FixHelpEffect, this.FixHelpContainer.transform, true);
       float timer = 0.0f;
-      while ((double) timer < 3.0)
+      while (timer < 3.0)
       {
         float num1 = UnityEngine.Random.Range(0.2f, 0.5f);
         timer += num1;
         GameObject go = Utils.duplicate(Utils.randomItem<GameObject>(this.FixHelpAnimations), fixEffect.transform, true);
-        go.transform.eulerAngles = Vector3.forward * (float) UnityEngine.Random.Range(0, 360);
-        Vector2 vector2 = new Vector2((float) UnityEngine.Random.Range(-1, 2), (float) UnityEngine.Random.Range(-1, 2)) * 60f;
+        go.transform.eulerAngles = Vector3.forward * UnityEngine.Random.Range(0, 360);
+        Vector2 vector2 = new Vector2(UnityEngine.Random.Range(-1, 2), UnityEngine.Random.Range(-1, 2)) * 60f;
         ((RectTransform) go.transform).anchoredPosition += vector2;
-        UnityEngine.Object.Destroy((UnityEngine.Object) go, 1.2f);
-        yield return (object) new WaitForSeconds(num1);
+        UnityEngine.Object.Destroy(go, 1.2f);
+        yield return new WaitForSeconds(num1);
       }
       Game.Director.music("");
-      UnityEngine.Object.Destroy((UnityEngine.Object) fixEffect);
+      UnityEngine.Object.Destroy(fixEffect);
       this.JustFinished(false);
       this._fixHelpInProgress = false;
     }
@@ -613,25 +613,25 @@ namespace Melnelin
         }
         catch (Exception ex)
         {
-          Debug.Log((object) ("Fixable load exception: " + ex.ToString()));
+          Debug.Log("Fixable load exception: " + ex.ToString());
         }
       }
     }
 
     private void LoadElementState(string path, string state)
     {
-      Debug.Log((object) ("LOAD " + path + " " + state));
+      Debug.Log("LOAD " + path + " " + state);
       string[] names = path.Split('/');
       Transform byPath = Utils.GetByPath(names, this.PartsContainer.transform);
       FixBit component1 = byPath.GetComponent<FixBit>();
-      if ((UnityEngine.Object) component1 != (UnityEngine.Object) null)
+      if (component1 != null)
       {
         component1.loadState(state);
       }
       else
       {
         FixTurningSlots component2 = byPath.GetComponent<FixTurningSlots>();
-        if (!((UnityEngine.Object) component2 != (UnityEngine.Object) null))
+        if (!(component2 != null))
           return;
         component2.LoadState(state);
       }
@@ -650,22 +650,22 @@ namespace Melnelin
 
     public bool IsPowerOn()
     {
-      if ((UnityEngine.Object) this.powerPart != (UnityEngine.Object) null)
+      if (this.powerPart != null)
         return this.powerPart.GetBrokenCount(false) == 0;
       return false;
     }
 
     public void ShowParticles(FixBit fixBit, string effectName)
     {
-      GameObject go = Utils.duplicate(this.Effects.Find((Predicate<GameObject>) (x => x.name == effectName)), this.transform, false);
+      GameObject go = Utils.duplicate(this.Effects.Find(x => x.name == effectName), this.transform, false);
       go.transform.position = fixBit.transform.position;
       go.SetActive(true);
-      UnityEngine.Object.Destroy((UnityEngine.Object) go, 6f);
+      UnityEngine.Object.Destroy(go, 6f);
     }
 
     public void OnFixBlockerTouched()
     {
-      Game.Trigger(this._fixTouchTrigger, (List<List<string>>) null, false, (Action) null);
+      Game.Trigger(this._fixTouchTrigger, null, false, null);
     }
 
     private IEnumerator RegenCoroutine()
@@ -674,10 +674,10 @@ namespace Melnelin
       {
         ++this.seedmod;
         this.Generate();
-        yield return (object) new WaitForSeconds(0.12f);
+        yield return new WaitForSeconds(0.12f);
       }
       while (this.brokenPartCount != 0);
-      Debug.LogError((object) "ERROR !!!! NO BROKEN");
+      Debug.LogError("ERROR !!!! NO BROKEN");
     }
 
     [Serializable]

@@ -143,7 +143,7 @@ namespace Melnelin
 		{
 			int num = Mathf.FloorToInt(hours);
 			num = Mathf.Clamp(num, 0, 23);
-			int num2 = Mathf.FloorToInt((hours - (float)Mathf.FloorToInt(hours)) * 60f);
+			int num2 = Mathf.FloorToInt((hours - Mathf.FloorToInt(hours)) * 60f);
 			num2 = Mathf.Clamp(num2, 0, 59);
 			return $"{num.ToString().PadLeft(2, '0')}:{num2.ToString().PadLeft(2, '0')}";
 		}
