@@ -34,14 +34,14 @@ namespace Melnelin
 			{
 				_boostDirections = new Vector2(_boostValue, 1f);
 			}
-			float y = base.transform.localScale.y;
+			float scaleY = base.transform.localScale.y;
 			for (int i = 0; i < ArrowSprites.Length; i++)
 			{
 				Vector3 localScale = ArrowSprites[i].transform.localScale;
-				localScale.y /= y;
+				localScale.y /= scaleY;
 				ArrowSprites[i].transform.localScale = localScale;
 				Vector2 size = ArrowSprites[i].size;
-				size.y *= y;
+				size.y *= scaleY;
 				ArrowSprites[i].size = size;
 			}
 		}
@@ -54,26 +54,26 @@ namespace Melnelin
 		private void Update()
 		{
 			_runDirection = Vector2.MoveTowards(_runDirection, Vector2.zero, 50f * Time.deltaTime);
-			bool flag = false;
-			bool flag2 = false;
-			float num = Vector2.Dot(base.transform.up.normalized, _runDirection.normalized);
+			bool runningAgainst = false;
+			bool runningAlong = false;
+			float alignment = Vector2.Dot(base.transform.up.normalized, _runDirection.normalized);
 			if (!(_runDirection.magnitude < 0.1f))
 			{
-				if (num < -0.5f)
+				if (alignment < -0.5f)
 				{
-					flag = true;
+					runningAgainst = true;
 				}
-				else if (num > 0.5f)
+				else if (alignment > 0.5f)
 				{
-					flag2 = true;
+					runningAlong = true;
 				}
 			}
 			for (int i = 0; i < ArrowSprites.Length; i++)
 			{
 				Material material = LaneStop;
-				if ((flag2 && i < 2) || (flag && i > 0))
+				if ((runningAlong && i < 2) || (runningAgainst && i > 0))
 				{
-					if (flag)
+					if (runningAgainst)
 					{
 						material = LaneForward;
 					}

@@ -17,23 +17,23 @@ namespace Melnelin
 		{
 			m_GlowSprites = new List<SpriteRenderer>();
 			m_AlphaOriginal = new List<float>();
-			SpriteRenderer[] componentsInChildren = GetComponentsInChildren<SpriteRenderer>();
-			int num = LayerMask.NameToLayer("LightAmbient");
-			int num2 = LayerMask.NameToLayer("LightAdditive");
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			SpriteRenderer[] sprites = GetComponentsInChildren<SpriteRenderer>();
+			int ambientLayer = LayerMask.NameToLayer("LightAmbient");
+			int additiveLayer = LayerMask.NameToLayer("LightAdditive");
+			for (int i = 0; i < sprites.Length; i++)
 			{
-				if (componentsInChildren[i].gameObject.layer == num2 || componentsInChildren[i].gameObject.layer == num)
+				if (sprites[i].gameObject.layer == additiveLayer || sprites[i].gameObject.layer == ambientLayer)
 				{
-					m_GlowSprites.Add(componentsInChildren[i]);
-					m_AlphaOriginal.Add(componentsInChildren[i].color.a);
+					m_GlowSprites.Add(sprites[i]);
+					m_AlphaOriginal.Add(sprites[i].color.a);
 				}
 			}
-			Collider2D[] componentsInChildren2 = GetComponentsInChildren<Collider2D>();
-			for (int j = 0; j < componentsInChildren2.Length; j++)
+			Collider2D[] colliders = GetComponentsInChildren<Collider2D>();
+			for (int j = 0; j < colliders.Length; j++)
 			{
-				if (!componentsInChildren2[j].isTrigger)
+				if (!colliders[j].isTrigger)
 				{
-					componentsInChildren2[j].gameObject.AddComponent<PhysicsListener>().OnCollisionEnter = OnCollisionEnterCallback;
+					colliders[j].gameObject.AddComponent<PhysicsListener>().OnCollisionEnter = OnCollisionEnterCallback;
 				}
 			}
 		}
@@ -44,24 +44,24 @@ namespace Melnelin
 			{
 				m_Cooldown = Mathf.MoveTowards(m_Cooldown, 0f, Time.deltaTime);
 			}
-			float num = 0f;
+			float targetAlpha = 0f;
 			switch (Game.Time.currentPeriod)
 			{
 			case GameTime.Period.MORNING:
 			case GameTime.Period.EVENING:
-				num = 0.2f;
+				targetAlpha = 0.2f;
 				break;
 			case GameTime.Period.NIGHT:
-				num = 1f;
+				targetAlpha = 1f;
 				break;
 			}
 			if (m_Cooldown > 0f)
 			{
-				num = 0.2f;
+				targetAlpha = 0.2f;
 			}
-			if (num != m_Alpha)
+			if (targetAlpha != m_Alpha)
 			{
-				m_Alpha = Mathf.MoveTowards(m_Alpha, num, Time.deltaTime * 0.2f);
+				m_Alpha = Mathf.MoveTowards(m_Alpha, targetAlpha, Time.deltaTime * 0.2f);
 				for (int i = 0; i < m_GlowSprites.Count; i++)
 				{
 					Color color = m_GlowSprites[i].color;
@@ -75,9 +75,9 @@ namespace Melnelin
 		{
 			if (m_Alpha >= 1f && m_Cooldown == 0f && collision.collider.gameObject == Game.Player.Controlled)
 			{
-				GameObject gameObject = Utils.duplicate(Game.IconData.m_GlowplantParticles, base.transform, keepLocal: false);
-				gameObject.transform.localPosition = Vector3.zero;
-				Object.Destroy(gameObject, 8f);
+				GameObject particles = Utils.duplicate(Game.IconData.m_GlowplantParticles, base.transform, keepLocal: false);
+				particles.transform.localPosition = Vector3.zero;
+				Object.Destroy(particles, 8f);
 				m_Cooldown = 60f;
 			}
 		}

@@ -53,9 +53,9 @@ namespace Melnelin
 		{
 			cameraWorldBottomLeft -= new Vector3(1f, 1f, 0f) * OffscreenEdge;
 			cameraWorldTopRight += new Vector3(1f, 1f, 0f) * OffscreenEdge;
-			Vector2Int vector2Int = new Vector2Int(Mathf.FloorToInt(cameraWorldBottomLeft.x / m_TileSize), Mathf.FloorToInt(cameraWorldBottomLeft.y / m_TileSize));
-			Vector2Int vector2Int2 = new Vector2Int(Mathf.FloorToInt(cameraWorldTopRight.x / m_TileSize), Mathf.FloorToInt(cameraWorldTopRight.y / m_TileSize));
-			if (vector2Int == m_LastBottomLeft && vector2Int2 == m_LastTopRight)
+			Vector2Int bottomLeft = new Vector2Int(Mathf.FloorToInt(cameraWorldBottomLeft.x / m_TileSize), Mathf.FloorToInt(cameraWorldBottomLeft.y / m_TileSize));
+			Vector2Int topRight = new Vector2Int(Mathf.FloorToInt(cameraWorldTopRight.x / m_TileSize), Mathf.FloorToInt(cameraWorldTopRight.y / m_TileSize));
+			if (bottomLeft == m_LastBottomLeft && topRight == m_LastTopRight)
 			{
 				return;
 			}
@@ -63,18 +63,18 @@ namespace Melnelin
 			{
 				m_AvoidArea.enabled = true;
 			}
-			m_LastBottomLeft = vector2Int;
-			m_LastTopRight = vector2Int2;
-			List<TileInfo> list = new List<TileInfo>(m_Tiles);
+			m_LastBottomLeft = bottomLeft;
+			m_LastTopRight = topRight;
+			List<TileInfo> oldTiles = new List<TileInfo>(m_Tiles);
 			m_Tiles.Clear();
-			for (int i = vector2Int.y; i < vector2Int2.y + 1; i++)
+			for (int i = bottomLeft.y; i < topRight.y + 1; i++)
 			{
-				for (int j = vector2Int.x; j < vector2Int2.x + 1; j++)
+				for (int j = bottomLeft.x; j < topRight.x + 1; j++)
 				{
-					TileInfo tileInfo = list.Find((TileInfo t) => t.position.x == j && t.position.y == i);
+					TileInfo tileInfo = oldTiles.Find((TileInfo t) => t.position.x == j && t.position.y == i);
 					if (tileInfo != null)
 					{
-						list.Remove(tileInfo);
+						oldTiles.Remove(tileInfo);
 						m_Tiles.Add(tileInfo);
 					}
 					else
@@ -83,9 +83,9 @@ namespace Melnelin
 					}
 				}
 			}
-			for (int k = 0; k < list.Count; k++)
+			for (int k = 0; k < oldTiles.Count; k++)
 			{
-				destroyTile(list[k]);
+				destroyTile(oldTiles[k]);
 			}
 			if (m_AvoidArea != null)
 			{
@@ -96,21 +96,21 @@ namespace Melnelin
 		private void createTile(int x, int y)
 		{
 			Utils.setRandomSeed(base.name + "x" + x + "x" + y);
-			GameObject gameObject = Utils.randomItem(m_TileTemplatesGameObject, m_TileTemplatesWeight);
-			GameObject gameObject2 = Utils.duplicate(gameObject, base.transform, keepLocal: false);
-			gameObject2.name = gameObject.name + "_" + x + "_" + y;
-			gameObject2.transform.position = new Vector3(x * m_TileSize, y * m_TileSize, gameObject2.transform.position.z);
+			GameObject template = Utils.randomItem(m_TileTemplatesGameObject, m_TileTemplatesWeight);
+			GameObject tileObject = Utils.duplicate(template, base.transform, keepLocal: false);
+			tileObject.name = template.name + "_" + x + "_" + y;
+			tileObject.transform.position = new Vector3(x * m_TileSize, y * m_TileSize, tileObject.transform.position.z);
 			TileInfo item = new TileInfo
 			{
 				position = new Vector2Int(x, y),
-				tile = gameObject2
+				tile = tileObject
 			};
 			m_Tiles.Add(item);
-			ProceduralSeed.Add(gameObject2, gameObject2.name);
-			ContentDistributor[] componentsInChildren = gameObject2.GetComponentsInChildren<ContentDistributor>();
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			ProceduralSeed.Add(tileObject, tileObject.name);
+			ContentDistributor[] distributors = tileObject.GetComponentsInChildren<ContentDistributor>();
+			for (int i = 0; i < distributors.Length; i++)
 			{
-				componentsInChildren[i].Create(m_TileSize, m_TileSize);
+				distributors[i].Create(m_TileSize, m_TileSize);
 			}
 		}
 

@@ -32,13 +32,13 @@ namespace Melnelin
 			_unlockTopic = $"_junkyard{_location.ID}unlocked";
 			string jumbotName = GetJumbotName(Game.RoomList.RegionID);
 			string requiredItem = "mindcart" + jumbotName;
-			string text = T.Fn("fn_junk_cart_region" + Game.RoomList.RegionID);
-			string useItem = T.Fn("fn_junk_fenceprompt").Replace("_JUMBOTNAME_", text);
+			string jumbotCaption = T.Fn("fn_junk_cart_region" + Game.RoomList.RegionID);
+			string useItem = T.Fn("fn_junk_fenceprompt").Replace("_JUMBOTNAME_", jumbotCaption);
 			for (int i = 0; i < GateUsepoints.Length; i++)
 			{
-				UsePoint obj = GateUsepoints[i];
-				obj.UseItem = useItem + ":" + requiredItem;
-				obj.OnItemUsed += OnMindcartUsed;
+				UsePoint usePoint = GateUsepoints[i];
+				usePoint.UseItem = useItem + ":" + requiredItem;
+				usePoint.OnItemUsed += OnMindcartUsed;
 			}
 			for (int j = 0; j < GateDoorSwitches.Length; j++)
 			{
@@ -50,8 +50,8 @@ namespace Melnelin
 				GateLadders[k].Tokens[0] = _unlockTopic;
 				GateLadders[k].OnTokensUpdated();
 			}
-			bool flag = Game.State.HasToken(_unlockTopic) || DebugUnlocked;
-			CoverAnimation.gameObject.SetActive(!flag);
+			bool unlocked = Game.State.HasToken(_unlockTopic) || DebugUnlocked;
+			CoverAnimation.gameObject.SetActive(!unlocked);
 		}
 
 		private void OnMindcartUsed(string itemID)

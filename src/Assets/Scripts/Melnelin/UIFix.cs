@@ -168,12 +168,12 @@ namespace Melnelin
         string seed = "";
         if (!string.IsNullOrEmpty(this.Fixable.Seed))
           seed = this.Fixable.Seed;
-        string str = seed + this.seedmod.ToString();
-        Utils.setRandomSeed(str);
-        Debug.Log(string.Format("FIX GENERATE ----- Fixable {0} level {1} GEN ROUND {2} seedmod {3} SEED {4}", this.Fixable.name, this.Level, index, this.seedmod, str));
+        string fullSeed = seed + this.seedmod.ToString();
+        Utils.setRandomSeed(fullSeed);
+        Debug.Log(string.Format("FIX GENERATE ----- Fixable {0} level {1} GEN ROUND {2} seedmod {3} SEED {4}", this.Fixable.name, this.Level, index, this.seedmod, fullSeed));
         this.PredefinedParts.Clear();
-        bool flag = !string.IsNullOrEmpty(this.Fixable.PredefinedParts);
-        if (flag)
+        bool hasPredefinedParts = !string.IsNullOrEmpty(this.Fixable.PredefinedParts);
+        if (hasPredefinedParts)
           this.PredefinedParts.AddRange(new List<string>(this.Fixable.PredefinedParts.Split('|')));
         this.PartsContainer.Generate(0, 0);
         this.parts.Clear();
@@ -185,15 +185,15 @@ namespace Melnelin
           return false;
         });
         this.parts.Remove(this.PartsContainer);
-        bool flag2 = false;
+        bool regenerate = false;
         UIFix.SolutionStats stats = new UIFix.SolutionStats();
         this.BreakParts(stats);
         this.powerPart = this.parts.Find(p => p.name.Contains("power"));
-        if (!flag && stats.HighestBrokenTier < this.Fixable.Level)
+        if (!hasPredefinedParts && stats.HighestBrokenTier < this.Fixable.Level)
         {
-          flag2 = true;
+          regenerate = true;
         }
-        if (flag2)
+        if (regenerate)
         {
           Debug.Log("REQUIRED " + this.Fixable.Level.ToString() + " GOT " + stats.HighestBrokenTier.ToString() + " REGEN *******************");
           ++this.seedmod;
@@ -210,57 +210,57 @@ namespace Melnelin
     {
       stats.HighestBrokenTier = -1;
       this._brokenPartCountDefault = 0;
-      bool flag1 = !string.IsNullOrEmpty(this.Fixable.PredefinedParts);
-      List<UIFix.Breakable> breakableList1 = new List<UIFix.Breakable>();
+      bool hasPredefinedParts = !string.IsNullOrEmpty(this.Fixable.PredefinedParts);
+      List<UIFix.Breakable> breakables = new List<UIFix.Breakable>();
       for (int index = 0; index < this.parts.Count; ++index)
       {
         FixPart part = this.parts[index];
         for (int m = 0; m < part.m_Breakables.Count; ++m)
-          breakableList1.Add(new UIFix.Breakable()
+          breakables.Add(new UIFix.Breakable()
           {
             part = part,
             commands = part.m_Breakables[m],
             requiresItem = part.RequireItem
           });
-        FixBit[] componentsInChildren = part.GetComponentsInChildren<FixBit>();
-        for (int index1 = 0; index1 < componentsInChildren.Length; ++index1)
-          breakableList1.AddRange(componentsInChildren[index1].m_Breakables.ConvertAll<UIFix.Breakable>(x => new UIFix.Breakable()
+        FixBit[] bits = part.GetComponentsInChildren<FixBit>();
+        for (int index1 = 0; index1 < bits.Length; ++index1)
+          breakables.AddRange(bits[index1].m_Breakables.ConvertAll<UIFix.Breakable>(x => new UIFix.Breakable()
           {
             part = part,
-            bit = componentsInChildren[index1],
+            bit = bits[index1],
             commands = x,
-            requiresItem = componentsInChildren[index1].RequireItem
+            requiresItem = bits[index1].RequireItem
           }));
       }
-      List<UIFix.Breakable> breakableList2 = breakableList1.FindAll(x => this.isBreakableAllowed(x.commands));
-      float num1 = 0.5f;
-      int num2 = Mathf.CeilToInt(UnityEngine.Random.Range(0.8f, 1f) * num1 * breakableList2.Count);
-      if (flag1)
-        num2 = breakableList2.Count;
-      Debug.Log(this.name + " BREAK COUNT ====== " + num2.ToString() + " of " + breakableList2.Count.ToString());
-      UIFix.Breakable breakable1 = null;
-      FixPart fixPart = null;
-      List<UIFix.Breakable> breakableList3 = breakableList2.FindAll(x => this.IsTrueBreakable(x));
-      if (!flag1 && breakableList3.Count == 0)
+      List<UIFix.Breakable> allowedBreakables = breakables.FindAll(x => this.isBreakableAllowed(x.commands));
+      float breakRatio = 0.5f;
+      int breakCount = Mathf.CeilToInt(UnityEngine.Random.Range(0.8f, 1f) * breakRatio * allowedBreakables.Count);
+      if (hasPredefinedParts)
+        breakCount = allowedBreakables.Count;
+      Debug.Log(this.name + " BREAK COUNT ====== " + breakCount.ToString() + " of " + allowedBreakables.Count.ToString());
+      UIFix.Breakable breakable = null;
+      FixPart highestPart = null;
+      List<UIFix.Breakable> trueBreakables = allowedBreakables.FindAll(x => this.IsTrueBreakable(x));
+      if (!hasPredefinedParts && trueBreakables.Count == 0)
         return;
-      if (breakableList3.Count > 0)
-        breakable1 = Utils.randomItem<UIFix.Breakable>(breakableList3);
-      for (int index = 0; index < num2; ++index)
+      if (trueBreakables.Count > 0)
+        breakable = Utils.randomItem<UIFix.Breakable>(trueBreakables);
+      for (int index = 0; index < breakCount; ++index)
       {
-        if (breakable1 == null)
-          breakable1 = Utils.randomItem<UIFix.Breakable>(breakableList2);
-        breakableList2.Remove(breakable1);
-        breakable1.part.ApplyBreakable(breakable1);
-        this.broken.Add(breakable1);
-        if (breakable1.part.m_Level > stats.HighestBrokenTier && this.IsTrueBreakable(breakable1))
+        if (breakable == null)
+          breakable = Utils.randomItem<UIFix.Breakable>(allowedBreakables);
+        allowedBreakables.Remove(breakable);
+        breakable.part.ApplyBreakable(breakable);
+        this.broken.Add(breakable);
+        if (breakable.part.m_Level > stats.HighestBrokenTier && this.IsTrueBreakable(breakable))
         {
-          stats.HighestBrokenTier = breakable1.part.m_Level;
-          fixPart = breakable1.part;
+          stats.HighestBrokenTier = breakable.part.m_Level;
+          highestPart = breakable.part;
         }
-        breakable1 = null;
+        breakable = null;
       }
-      this._brokenPartCountDefault = num2;
-      Debug.Log("HIGHEST BROKEN TIER " + stats.HighestBrokenTier.ToString() + " part " + fixPart);
+      this._brokenPartCountDefault = breakCount;
+      Debug.Log("HIGHEST BROKEN TIER " + stats.HighestBrokenTier.ToString() + " part " + highestPart);
     }
 
     private bool IsTrueBreakable(UIFix.Breakable breakable)
@@ -307,30 +307,30 @@ namespace Melnelin
 
     private void UpdatePartStatusCount(bool forceRedraw = false)
     {
-      bool flag1 = this.brokenPartCount == 0;
-      int brokenPartCount = this.brokenPartCount;
+      bool wasFixed = this.brokenPartCount == 0;
+      int previousCount = this.brokenPartCount;
       this.brokenPartCount = this.PartsContainer.GetBrokenCount(true);
-      bool flag2 = this.brokenPartCount < brokenPartCount;
-      if (this.brokenPartCount != brokenPartCount && this.Fixable != null)
+      bool partFixed = this.brokenPartCount < previousCount;
+      if (this.brokenPartCount != previousCount && this.Fixable != null)
       {
-        int fix_start_broken_count = this._brokenPartCountDefault - this.brokenPartCount;
-        this.Fixable.SetPartsFixed(fix_start_broken_count);
+        int partsFixed = this._brokenPartCountDefault - this.brokenPartCount;
+        this.Fixable.SetPartsFixed(partsFixed);
       }
-      if (flag2)
+      if (partFixed)
       {
-        int num = Mathf.Clamp(this.brokenPartCount, 0, 7);
+        int partsLeft = Mathf.Clamp(this.brokenPartCount, 0, 7);
         Game.Audio.PlaySound("event:/ui/fix_part", new Dictionary<string, float>()
         {
           {
             "parts_left",
-            num
+            partsLeft
           }
         });
       }
-      bool flag3 = this.brokenPartCount == 0;
-      if (flag1 != flag3 && flag3)
+      bool isFixed = this.brokenPartCount == 0;
+      if (wasFixed != isFixed && isFixed)
         this.JustFinished(true);
-      if (brokenPartCount == this.brokenPartCount && !forceRedraw)
+      if (previousCount == this.brokenPartCount && !forceRedraw)
         return;
       this.UpdateFixMeter();
     }
@@ -340,13 +340,13 @@ namespace Melnelin
       int brokenPartCount = this.brokenPartCount;
       for (int index = 0; index < brokenPartCount; ++index)
       {
-        Animation item = this.fixDotClips.getItem(index);
-        item.gameObject.SetActive(true);
-        GuiSelectable componentInChildren = item.GetComponentInChildren<GuiSelectable>();
-        componentInChildren.dataIndex = index;
-        componentInChildren.m_Caption = "fn_fix_meter_hint";
-        item.Play("fixDotBroken");
-        componentInChildren.onClicked = new GuiSelectable.DelegateOnAction(this.OnFixDotBrokenClicked);
+        Animation dot = this.fixDotClips.getItem(index);
+        dot.gameObject.SetActive(true);
+        GuiSelectable selectable = dot.GetComponentInChildren<GuiSelectable>();
+        selectable.dataIndex = index;
+        selectable.m_Caption = "fn_fix_meter_hint";
+        dot.Play("fixDotBroken");
+        selectable.onClicked = new GuiSelectable.DelegateOnAction(this.OnFixDotBrokenClicked);
       }
       this.fixDotClips.hideAll(brokenPartCount);
     }
@@ -401,11 +401,11 @@ namespace Melnelin
 
     public void StatusClicked()
     {
-      bool flag = this.brokenPartCount == 0;
+      bool isFixed = this.brokenPartCount == 0;
       string str = "mindstatus_fixed";
       if (this.Fixable.WasMindcartMissing())
         str = "missing_mindcart";
-      else if (!flag)
+      else if (!isFixed)
         str = "mindstatus_broken";
       string key = str;
       List<List<string>> vars = new List<List<string>>()
@@ -464,12 +464,12 @@ namespace Melnelin
         Transform broken = this.PartsContainer.GetBroken();
         if (broken != null)
         {
-          FixBit component = broken.GetComponent<FixBit>();
-          if (component != null)
+          FixBit bit = broken.GetComponent<FixBit>();
+          if (bit != null)
           {
-            string name = component.m_States.Find(x => x.working).name;
-            component.setState(name, true);
-            Debug.Log("AUTOFIXING " + component + " TO " + name);
+            string name = bit.m_States.Find(x => x.working).name;
+            bit.setState(name, true);
+            Debug.Log("AUTOFIXING " + bit + " TO " + name);
           }
         }
       }
@@ -490,9 +490,9 @@ namespace Melnelin
       if (this.IsInputActive && !Game.UI.Inventory.Visible && GameInput.GetButtonDown("Inventory"))
         Game.UI.Inventory.Show();
       this.UpdatePartStatusCount(false);
-      bool flag1 = this.brokenPartCount == 0;
+      bool isFixed = this.brokenPartCount == 0;
       string anim = "statusFaceFixed";
-      if (!flag1)
+      if (!isFixed)
         anim = "statusFaceBroken";
       if (this.currentFaceAnimation != anim)
       {
@@ -541,10 +541,10 @@ namespace Melnelin
 
     public void PlayItemBreak()
     {
-      GameObject gameObject = Utils.duplicate(this.ItemBreakEffect, null, false);
-      gameObject.transform.position = Game.UI.Cursor.Cursor.transform.position;
+      GameObject effect = Utils.duplicate(this.ItemBreakEffect, null, false);
+      effect.transform.position = Game.UI.Cursor.Cursor.transform.position;
       Game.Audio.PlaySound("items/item_destroyed");
-      UnityEngine.Object.Destroy(gameObject, 3f);
+      UnityEngine.Object.Destroy(effect, 3f);
     }
 
     private void CallRepair()
@@ -578,14 +578,14 @@ namespace Melnelin
       float timer = 0.0f;
       while (timer < 3.0)
       {
-        float num1 = UnityEngine.Random.Range(0.2f, 0.5f);
-        timer += num1;
+        float delay = UnityEngine.Random.Range(0.2f, 0.5f);
+        timer += delay;
         GameObject go = Utils.duplicate(Utils.randomItem<GameObject>(this.FixHelpAnimations), fixEffect.transform, true);
         go.transform.eulerAngles = Vector3.forward * UnityEngine.Random.Range(0, 360);
-        Vector2 vector2 = new Vector2(UnityEngine.Random.Range(-1, 2), UnityEngine.Random.Range(-1, 2)) * 60f;
-        ((RectTransform) go.transform).anchoredPosition += vector2;
+        Vector2 offset = new Vector2(UnityEngine.Random.Range(-1, 2), UnityEngine.Random.Range(-1, 2)) * 60f;
+        ((RectTransform) go.transform).anchoredPosition += offset;
         UnityEngine.Object.Destroy(go, 1.2f);
-        yield return new WaitForSeconds(num1);
+        yield return new WaitForSeconds(delay);
       }
       Game.Director.music("");
       UnityEngine.Object.Destroy(fixEffect);
@@ -623,17 +623,17 @@ namespace Melnelin
       Debug.Log("LOAD " + path + " " + state);
       string[] names = path.Split('/');
       Transform byPath = Utils.GetByPath(names, this.PartsContainer.transform);
-      FixBit component1 = byPath.GetComponent<FixBit>();
-      if (component1 != null)
+      FixBit bit = byPath.GetComponent<FixBit>();
+      if (bit != null)
       {
-        component1.loadState(state);
+        bit.loadState(state);
       }
       else
       {
-        FixTurningSlots component2 = byPath.GetComponent<FixTurningSlots>();
-        if (!(component2 != null))
+        FixTurningSlots turningSlots = byPath.GetComponent<FixTurningSlots>();
+        if (!(turningSlots != null))
           return;
-        component2.LoadState(state);
+        turningSlots.LoadState(state);
       }
     }
 

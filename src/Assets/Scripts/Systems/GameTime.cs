@@ -23,14 +23,14 @@ namespace Melnelin
 
 		public void jumpToHours(float targetHours)
 		{
-			float num = Mathf.FloorToInt(time / 24f) * 24f;
+			float dayStart = Mathf.FloorToInt(time / 24f) * 24f;
 			if (targetHours < hours)
 			{
-				SetTime(num + 24f + targetHours);
+				SetTime(dayStart + 24f + targetHours);
 			}
 			else
 			{
-				SetTime(num + targetHours);
+				SetTime(dayStart + targetHours);
 			}
 		}
 
@@ -71,26 +71,26 @@ namespace Melnelin
 
 		public void jumpToPeriod(Period targetPeriod)
 		{
-			float num = Mathf.FloorToInt(time / 24f) * 24f;
+			float dayStart = Mathf.FloorToInt(time / 24f) * 24f;
 			Period period = currentPeriod;
-			if (num + 4f + (float)targetPeriod * 6f <= time)
+			if (dayStart + 4f + (float)targetPeriod * 6f <= time)
 			{
-				SetTime(num + 24f + 4f + (float)targetPeriod * 6f);
+				SetTime(dayStart + 24f + 4f + (float)targetPeriod * 6f);
 			}
 			else
 			{
-				SetTime(num + 4f + (float)targetPeriod * 6f);
+				SetTime(dayStart + 4f + (float)targetPeriod * 6f);
 			}
 		}
 
 		private void Update()
 		{
-			float num = m_DefaultSpeed;
+			float speed = m_DefaultSpeed;
 			if (Game.State.HasToken("timestop") || !Game.Player.ControlsMovementEnabled)
 			{
-				num = 0f;
+				speed = 0f;
 			}
-			SetTime(time + Time.deltaTime * num);
+			SetTime(time + Time.deltaTime * speed);
 			Period period = currentPeriod;
 			if (_lastTokenPeriod != period)
 			{
@@ -141,11 +141,11 @@ namespace Melnelin
 
 		public string GetTimeFormatted()
 		{
-			int num = Mathf.FloorToInt(hours);
-			num = Mathf.Clamp(num, 0, 23);
-			int num2 = Mathf.FloorToInt((hours - Mathf.FloorToInt(hours)) * 60f);
-			num2 = Mathf.Clamp(num2, 0, 59);
-			return $"{num.ToString().PadLeft(2, '0')}:{num2.ToString().PadLeft(2, '0')}";
+			int hour = Mathf.FloorToInt(hours);
+			hour = Mathf.Clamp(hour, 0, 23);
+			int minute = Mathf.FloorToInt((hours - Mathf.FloorToInt(hours)) * 60f);
+			minute = Mathf.Clamp(minute, 0, 59);
+			return $"{hour.ToString().PadLeft(2, '0')}:{minute.ToString().PadLeft(2, '0')}";
 		}
 	}
 }

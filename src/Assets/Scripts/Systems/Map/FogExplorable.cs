@@ -31,12 +31,12 @@ namespace Melnelin
 		private void Start()
 		{
 			started = true;
-			GameObject obj = Object.Instantiate(Game.IconData.m_FogOfWarPrefab, base.transform.position, base.transform.rotation, base.transform);
-			BoxCollider2D component = GetComponent<BoxCollider2D>();
-			m_Sprite = obj.GetComponent<SpriteRenderer>();
-			obj.transform.position = base.transform.TransformPoint(component.offset);
-			float num = 1.3f;
-			m_Sprite.size = component.size + new Vector2(num, num);
+			GameObject fog = Object.Instantiate(Game.IconData.m_FogOfWarPrefab, base.transform.position, base.transform.rotation, base.transform);
+			BoxCollider2D box = GetComponent<BoxCollider2D>();
+			m_Sprite = fog.GetComponent<SpriteRenderer>();
+			fog.transform.position = base.transform.TransformPoint(box.offset);
+			float margin = 1.3f;
+			m_Sprite.size = box.size + new Vector2(margin, margin);
 			m_DefaultAlphaLights = new float[m_Lights.Length];
 			for (int i = 0; i < m_Lights.Length; i++)
 			{
@@ -50,9 +50,9 @@ namespace Melnelin
 		{
 			if (collider.gameObject == Game.Player.Controlled)
 			{
-				bool explored = Explored;
+				bool wasExplored = Explored;
 				Explored = true;
-				if (!explored)
+				if (!wasExplored)
 				{
 					Game.Audio.PlaySound("ui/reveal");
 					Game.State.Save(this, _id);
@@ -86,19 +86,19 @@ namespace Melnelin
 			}
 			for (int i = 0; i < m_Lights.Length; i++)
 			{
-				Color color2 = m_Lights[i].color;
-				float num = (1f - target) * m_DefaultAlphaLights[i];
-				if (color2.a != num)
+				Color lightColor = m_Lights[i].color;
+				float lightAlpha = (1f - target) * m_DefaultAlphaLights[i];
+				if (lightColor.a != lightAlpha)
 				{
 					if (instant)
 					{
-						color2.a = num;
+						lightColor.a = lightAlpha;
 					}
 					else
 					{
-						color2.a = Mathf.MoveTowards(color2.a, num, Time.deltaTime * 3f);
+						lightColor.a = Mathf.MoveTowards(lightColor.a, lightAlpha, Time.deltaTime * 3f);
 					}
-					m_Lights[i].color = color2;
+					m_Lights[i].color = lightColor;
 				}
 			}
 		}

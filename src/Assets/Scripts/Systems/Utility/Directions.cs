@@ -41,9 +41,9 @@ namespace Melnelin
 				return T.Fn("fn_direction_unknown").Replace("_TARGET_", targetName);
 			}
 			location = source.GetComponentInParent<Location>();
-			Location componentInParent = transform.GetComponentInParent<Location>();
-			string text = GetCardinalDirection(transform, source.transform);
-			return T.Fn((location == componentInParent) ? "fn_bot_directionslocal" : "fn_bot_directionsremote").Replace("_DIRECTION_", text).Replace("_TARGET_", targetName)
+			Location currentLocation = transform.GetComponentInParent<Location>();
+			string direction = GetCardinalDirection(transform, source.transform);
+			return T.Fn((location == currentLocation) ? "fn_bot_directionslocal" : "fn_bot_directionsremote").Replace("_DIRECTION_", direction).Replace("_TARGET_", targetName)
 				.Replace("_LOCATION_", location.DisplayName);
 		}
 
@@ -58,11 +58,11 @@ namespace Melnelin
 			System.Collections.Generic.List<Location> nearLocations = Game.CurrentRoom.Grid.GetNearLocations(3, transform);
 			Utils.setRandomSeed(hash + " location");
 			nearLocations = Utils.Shuffle(nearLocations);
-			string text = T.Fn("fn_sign_caption");
+			string lineTemplate = T.Fn("fn_sign_caption");
 			for (int i = 0; i < count; i++)
 			{
 				GetLocationDirection(hash + i, transform, nearLocations[i], out var locationName, out var direction);
-				results.Add(FormatDirectionLine(text, locationName, direction));
+				results.Add(FormatDirectionLine(lineTemplate, locationName, direction));
 			}
 			return results;
 		}
@@ -70,16 +70,16 @@ namespace Melnelin
 		private static void GetLocationDirection(string hash, Transform transform, Location location, out string locationName, out int direction)
 		{
 			Utils.setRandomSeed(hash + " location");
-			float f = Utils.Vector2Angle(location.transform.position - transform.position);
-			direction = (Mathf.RoundToInt(f / 45f) + 8) % 8;
+			float angle = Utils.Vector2Angle(location.transform.position - transform.position);
+			direction = (Mathf.RoundToInt(angle / 45f) + 8) % 8;
 			Utils.setRandomSeed(hash + " skew");
 			locationName = location.DisplayName;
 		}
 
 		private static int GetDirection(Vector3 origin, Vector3 target)
 		{
-			float f = Utils.Vector2Angle(target - origin);
-			return (Mathf.RoundToInt(f / 45f) + 8) % 8;
+			float angle = Utils.Vector2Angle(target - origin);
+			return (Mathf.RoundToInt(angle / 45f) + 8) % 8;
 		}
 
 		private static string FormatDirectionLine(string lineTemplate, string location, int direction)
