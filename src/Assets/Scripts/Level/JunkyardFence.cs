@@ -57,12 +57,9 @@ namespace Melnelin
 		private void OnMindcartUsed(string itemID)
 		{
 			Game.State.SetToken(_unlockTopic);
-			string trigger = "open_junkyard_gate";
-			bool ignoreHover = false;
-			List<List<string>> list = new List<List<string>>();
-			List<List<string>> variants = list;
+			List<List<string>> variants = new List<List<string>>();
 			variants.Add(new List<string> { "_LOCATION_", _location.DisplayName });
-			Game.Trigger(trigger, null, ignoreHover, null, variants);
+			Game.Trigger("open_junkyard_gate", null, false, null, variants);
 			CoverAnimation.Play();
 		}
 

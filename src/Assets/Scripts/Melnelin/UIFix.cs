@@ -402,12 +402,11 @@ namespace Melnelin
     public void StatusClicked()
     {
       bool isFixed = this.brokenPartCount == 0;
-      string str = "mindstatus_fixed";
+      string trigger = "mindstatus_fixed";
       if (this.Fixable.WasMindcartMissing())
-        str = "missing_mindcart";
+        trigger = "missing_mindcart";
       else if (!isFixed)
-        str = "mindstatus_broken";
-      string key = str;
+        trigger = "mindstatus_broken";
       List<List<string>> vars = new List<List<string>>()
       {
         new List<string>()
@@ -416,7 +415,7 @@ namespace Melnelin
           this.Fixable.GetNick()
         }
       };
-      Game.Trigger(key, vars, false, null);
+      Game.Trigger(trigger, vars, false, null);
     }
 
     public void ToolgradeClicked()
@@ -424,8 +423,7 @@ namespace Melnelin
       Game.Trigger("toolgrade_mark_" + this.Fixable.Level.ToString(), null, false, null);
       if (this.Fixable.Level <= 2)
         return;
-      string str = "region_R3";
-      if (Game.State.HasToken(str))
+      if (Game.State.HasToken("region_R3"))
         return;
       Game.Trigger("region_not_yet_visited", null, true, null);
     }

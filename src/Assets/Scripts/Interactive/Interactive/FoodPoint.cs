@@ -19,9 +19,8 @@ namespace Melnelin
         private void Start()
         {
             InteractAnimation = AnimationType.Touch;
-            var lines = new List<string>();
-            lines.Add(T.Fn("fn_map_food_label").Replace("_FOOD_", Foods[0]));
-            var desc = lines;
+            var desc = new List<string>();
+            desc.Add(T.Fn("fn_map_food_label").Replace("_FOOD_", Foods[0]));
             if (!string.IsNullOrEmpty(RequireItem))
             {
                 var name = Game.Data.GetItemData(RequireItem).Caption;
