@@ -271,11 +271,11 @@ namespace Melnelin
 
                 if (mapCursor != null)
                 {
-                    bool r = IsUsingGamepad || isOnMenu;
+                    bool cursorMapEnabled = IsUsingGamepad || isOnMenu;
 
-                    if (mapCursor.enabled != r)
+                    if (mapCursor.enabled != cursorMapEnabled)
                     {
-                        mapCursor.enabled = r;
+                        mapCursor.enabled = cursorMapEnabled;
                     }
 
                 }

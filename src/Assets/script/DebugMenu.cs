@@ -297,10 +297,10 @@ public class DebugMenu : MonoBehaviour
 			GUILayout.BeginHorizontal();
 			GUILayout.Label("Language: ");
 			langIndex = Array.IndexOf(langOptions, TextStrings.CurrentLanguage);
-			int i2 = GUILayout.SelectionGrid(langIndex, langOptionStrings, 10);
-			if (i2 != langIndex)
+			int selectedLang = GUILayout.SelectionGrid(langIndex, langOptionStrings, 10);
+			if (selectedLang != langIndex)
 			{
-				TextStrings.Instance.SetCurrentLanguage(langOptions[i2]);
+				TextStrings.Instance.SetCurrentLanguage(langOptions[selectedLang]);
 			}
 
 			GUILayout.EndHorizontal();

@@ -52,7 +52,7 @@ namespace Melnelin
                 }
 
                 // regular paragraph
-                string paragraphsText2 = paragraphText;
+                string text = paragraphText;
 
                 GameObject template = DataParagraphTemplate;
 
@@ -62,14 +62,14 @@ namespace Melnelin
                     string[] splitted = paragraphText.Split('|');
                     playKnot = splitted[0].Substring(5);
                     template = DataParagraphPlayTemplate;
-                    paragraphsText2 = splitted[1];
+                    text = splitted[1];
                 }
 
                 var paragraph = Utils.duplicate(template);
-                paragraphsText2 = UITooltips.ParseInputs(paragraphsText2, UITooltips.InputColor);
-                paragraphsText2 = TextType.GetRichText(paragraphsText2);
+                text = UITooltips.ParseInputs(text, UITooltips.InputColor);
+                text = TextType.GetRichText(text);
 
-                paragraph.GetComponentInChildren<TMP_Text>().SetText(paragraphsText2);
+                paragraph.GetComponentInChildren<TMP_Text>().SetText(text);
 
                 _paragraphs.Add(paragraph);
 

@@ -83,22 +83,22 @@ namespace Melnelin
 
             // find the other mapping for the same action
             ControllerMap replaceMap = null;
-            ControllerMap replaceMap2 = null;
-            ControllerMap replaceMap3 = null;
+            ControllerMap keyOrPadMap = null;
+            ControllerMap mouseMap = null;
             int id = _row.aem.id;
 
             if (_row.keyboardMouse)
             {
-                replaceMap2 = player.controllers.maps.GetMap(ControllerType.Keyboard, 0, category, layout);
-                replaceMap3 = player.controllers.maps.GetMap(ControllerType.Mouse, 0, category, layout);
+                keyOrPadMap = player.controllers.maps.GetMap(ControllerType.Keyboard, 0, category, layout);
+                mouseMap = player.controllers.maps.GetMap(ControllerType.Mouse, 0, category, layout);
 
-                if (replaceMap2.ContainsElementMap(id)) replaceMap = replaceMap2;
-                else if (replaceMap3.ContainsElementMap(id)) replaceMap = replaceMap3;
+                if (keyOrPadMap.ContainsElementMap(id)) replaceMap = keyOrPadMap;
+                else if (mouseMap.ContainsElementMap(id)) replaceMap = mouseMap;
             }
             else
             {
-                replaceMap2 = player.controllers.maps.GetMap(ControllerType.Joystick, 0, category, layout);
-                if (replaceMap2.ContainsElementMap(id)) replaceMap = replaceMap2;
+                keyOrPadMap = player.controllers.maps.GetMap(ControllerType.Joystick, 0, category, layout);
+                if (keyOrPadMap.ContainsElementMap(id)) replaceMap = keyOrPadMap;
             }
 
             _replaceTargetMapping= new TargetMapping() { actionElementMapId = id, controllerMap = replaceMap };
@@ -123,9 +123,9 @@ namespace Melnelin
             _inputMapper.Start(new InputMapper.Context()
             {
                 actionId = _row.action.id,
-                controllerMap = replaceMap2,
+                controllerMap = keyOrPadMap,
                 actionRange = _row.range, // this is axis part range - limits what axis sides can be mapped
-                actionElementMapToReplace = replaceMap2.GetElementMap(id)
+                actionElementMapToReplace = keyOrPadMap.GetElementMap(id)
             });
 
             if (_row.keyboardMouse)
@@ -133,9 +133,9 @@ namespace Melnelin
                 _inputMapperMouse.Start(new InputMapper.Context()
                 {
                     actionId = _row.action.id,
-                    controllerMap = replaceMap3,
+                    controllerMap = mouseMap,
                     actionRange = _row.range,
-                    actionElementMapToReplace = replaceMap3.GetElementMap(id),
+                    actionElementMapToReplace = mouseMap.GetElementMap(id),
                 });
             }
 

@@ -185,8 +185,8 @@ namespace Melnelin
                 Game.State.DailyFixCount = 0;
                 Game.State.OrderAmbushes++;
             }
-            string fractionSuffix = (pirate ? "pirates" : "order");
-            if (Game.Trigger("ambush_" + fractionSuffix + "_" + Game.RoomList.SceneName))
+            string factionSuffix = (pirate ? "pirates" : "order");
+            if (Game.Trigger("ambush_" + factionSuffix + "_" + Game.RoomList.SceneName))
             {
                 yield break;
             }
@@ -196,7 +196,7 @@ namespace Melnelin
             GameObject prefab = pirate ? PirateAmbushPrefab : OrderAmbushPrefab;
             Debug.Log("STARTING AMBUSH " + prefab.name);
 
-            Game.Trigger("ambush_start_" + fractionSuffix);
+            Game.Trigger("ambush_start_" + factionSuffix);
             while (Game.Director.currentSequence != null)
             {
                 yield return new WaitForSeconds(0.5f);
@@ -214,7 +214,7 @@ namespace Melnelin
             GameInput.Vibrate(0.5f, 2);
             yield return new WaitForSeconds(3.5f);
 
-            Game.Trigger("ambush_arrived_" + fractionSuffix);
+            Game.Trigger("ambush_arrived_" + factionSuffix);
             while (Game.Director.currentSequence != null)
             {
                 yield return new WaitForSeconds(0.5f);
@@ -229,7 +229,7 @@ namespace Melnelin
 
             string bribeTag = pirate ? "sticker" : "puzzle";
             Item bribe = Game.State.inventory.Find(x => !x.data.IsQuest && x.data.TagList.Contains(bribeTag));
-            int s = UnityEngine.Random.Range(1, 4);
+            int maxTaken = UnityEngine.Random.Range(1, 4);
 
             List<Item> confiscatingItems;
 
@@ -237,7 +237,7 @@ namespace Melnelin
             {
                 confiscatingItems = new List<Item>() { bribe };
 
-                Game.Trigger("ambush_bribe_" + fractionSuffix);
+                Game.Trigger("ambush_bribe_" + factionSuffix);
                 while (Game.Director.currentSequence != null)
                 {
                     yield return new WaitForSeconds(0.5f);
@@ -248,15 +248,15 @@ namespace Melnelin
                 confiscatingItems = Game.State.inventory.FindAll(x => !x.data.IsQuest);
                 confiscatingItems = Utils.Shuffle<Item>(confiscatingItems);
 
-                if (confiscatingItems.Count > s)
+                if (confiscatingItems.Count > maxTaken)
                 {
-                    confiscatingItems = confiscatingItems.GetRange(0, s);
+                    confiscatingItems = confiscatingItems.GetRange(0, maxTaken);
                 }
             }
 
             if (confiscatingItems.Count == 0)
             {
-                Game.Trigger("ambush_nothing_taken_" + fractionSuffix);
+                Game.Trigger("ambush_nothing_taken_" + factionSuffix);
                 while (Game.Director.currentSequence != null)
                 {
                     yield return new WaitForSeconds(0.5f);
@@ -304,11 +304,11 @@ namespace Melnelin
 
             if (bribe == null)
             {
-                Game.Trigger("ambush_depart_" + fractionSuffix);
+                Game.Trigger("ambush_depart_" + factionSuffix);
             }
             else
             {
-                Game.Trigger("ambush_bribe_depart_" + fractionSuffix);
+                Game.Trigger("ambush_bribe_depart_" + factionSuffix);
             }
             while (Game.Director.currentSequence != null)
             {
@@ -332,7 +332,7 @@ namespace Melnelin
             Game.Player.ControlsEnabled = true;
             AmbushInProgress = false;
 
-            Game.Trigger("after_ambush_" + fractionSuffix);
+            Game.Trigger("after_ambush_" + factionSuffix);
         }
 
         public void SupplyItem(string id)
