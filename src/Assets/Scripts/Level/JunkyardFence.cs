@@ -32,13 +32,13 @@ namespace Melnelin
 			_unlockTopic = $"_junkyard{_location.ID}unlocked";
 			string jumbotName = GetJumbotName(Game.RoomList.RegionID);
 			string requiredItem = "mindcart" + jumbotName;
-			string text = T.Fn("fn_junk_cart_region" + Game.RoomList.RegionID);
-			string useItem = T.Fn("fn_junk_fenceprompt").Replace("_JUMBOTNAME_", text);
+			string jumbotCaption = T.Fn("fn_junk_cart_region" + Game.RoomList.RegionID);
+			string useItem = T.Fn("fn_junk_fenceprompt").Replace("_JUMBOTNAME_", jumbotCaption);
 			for (int i = 0; i < GateUsepoints.Length; i++)
 			{
-				UsePoint obj = GateUsepoints[i];
-				obj.UseItem = useItem + ":" + requiredItem;
-				obj.OnItemUsed = (System.Action<string>)System.Delegate.Combine(obj.OnItemUsed, new System.Action<string>(OnMindcartUsed));
+				UsePoint usePoint = GateUsepoints[i];
+				usePoint.UseItem = useItem + ":" + requiredItem;
+				usePoint.OnItemUsed += OnMindcartUsed;
 			}
 			for (int j = 0; j < GateDoorSwitches.Length; j++)
 			{
@@ -50,25 +50,22 @@ namespace Melnelin
 				GateLadders[k].Tokens[0] = _unlockTopic;
 				GateLadders[k].OnTokensUpdated();
 			}
-			bool flag = Game.State.HasToken(_unlockTopic) || DebugUnlocked;
-			CoverAnimation.gameObject.SetActive(!flag);
+			bool unlocked = Game.State.HasToken(_unlockTopic) || DebugUnlocked;
+			CoverAnimation.gameObject.SetActive(!unlocked);
 		}
 
 		private void OnMindcartUsed(string itemID)
 		{
 			Game.State.SetToken(_unlockTopic);
-			string trigger = "open_junkyard_gate";
-			bool ignoreHover = false;
-			List<List<string>> list = new List<List<string>>();
-			List<List<string>> variants = list;
+			List<List<string>> variants = new List<List<string>>();
 			variants.Add(new List<string> { "_LOCATION_", _location.DisplayName });
-			Game.Trigger(trigger, null, ignoreHover, null, variants);
+			Game.Trigger("open_junkyard_gate", null, false, null, variants);
 			CoverAnimation.Play();
 		}
 
 		private void Update()
 		{
-			if ((bool)Game.Player.CurrentZone && (bool)Game.Player.CurrentZone.Location && Game.Player.CurrentZone.Location == _location)
+			if (Game.Player.CurrentZone && Game.Player.CurrentZone.Location && Game.Player.CurrentZone.Location == _location)
 			{
 				bool isJumbot = Game.Player.Controllable is Drivable && ((Drivable)Game.Player.Controllable).Jumbot;
 				_musicParams["jumbot"] = (isJumbot ? 1 : 0);
