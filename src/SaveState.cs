@@ -281,7 +281,7 @@ namespace Melnelin
 
         public void ChangeWorldSeed(int seedAdd)
         {
-            Game.State.SetToken("previousWorldSeed", Game.State.WorldSeed.ToString());
+            Game.State.SetToken(RegionMap.TokenPreviousWorldSeed, Game.State.WorldSeed.ToString());
             Game.State.WorldSeed = UnityEngine.Random.Range(1, 100);
             Debug.Log("SWITCHED SEED TO " + Game.State.WorldSeed);
         }
@@ -353,7 +353,7 @@ namespace Melnelin
 
         public bool IsItemIdentified(string itemID)
         {
-            return Game.State.HasToken("idef" + itemID);
+            return Game.State.HasToken(Oracle.TokenPrefixIdef + itemID);
         }
 
         public int GetItemCount(string itemID)
@@ -638,7 +638,7 @@ namespace Melnelin
 
         public void AddData(string guid)
         {
-            var token = "data" + guid;
+            var token = UIData.TokenPrefixData + guid;
             if (!HasToken(token))
             {
                 var originalDataPoint = Game.Data.Data.Points.Find(x => x.guid == guid);
@@ -662,7 +662,7 @@ namespace Melnelin
 
         public bool HasData(string guid)
         {
-            var token = "data" + guid;
+            var token = UIData.TokenPrefixData + guid;
             return HasToken(token);
         }
 

@@ -61,8 +61,8 @@ namespace Melnelin
 		{
 			string value = ((int)Mathf.FloorToInt(playTime)).ToString();
 			string value2 = gameDays.ToString("0.0");
-			CrashReportHandler.SetUserMetadata("game_days", value2);
-			CrashReportHandler.SetUserMetadata("play_time", value);
+			CrashReportHandler.SetUserMetadata(CrashReportMetaGameDays, value2);
+			CrashReportHandler.SetUserMetadata(CrashReportMetaPlayTime, value);
 		}
 
 		public static GameData Data => Instance.m_Data;
@@ -117,7 +117,7 @@ namespace Melnelin
 
 		public static bool IsReportButtonVisible => Report.transform.parent.gameObject.activeSelf;
 
-		public static string PreviousScene => State.GetToken("previousScene");
+		public static string PreviousScene => State.GetToken(TokenPreviousScene);
 
 		public static bool IsReportFormShown
 		{
@@ -233,7 +233,7 @@ namespace Melnelin
 			if (!CrashReportInited)
 			{
 				CrashReportInited = true;
-				CrashReportHandler.SetUserMetadata("build_version", BUILD_VERSION);
+				CrashReportHandler.SetUserMetadata(CrashReportMetaBuildVersion, BUILD_VERSION);
 			}
 			if (State == null)
 			{
@@ -251,7 +251,7 @@ namespace Melnelin
 				Settings = Melnelin.Settings.Load();
 			}
 			State.Version = BUILD_VERSION;
-			State.SaveVersion = "3";
+			State.SaveVersion = SaveState.CurrentSaveVersion;
 			Application.targetFrameRate = 30;
 		}
 

@@ -39,7 +39,7 @@ namespace Melnelin
 
 		public void StartCooldown()
 		{
-			DisplayCooldown = 60f;
+			DisplayCooldown = ZoneTimeCooldown;
 			if ((bool)_location)
 			{
 				_location.OnZoneEntered?.Invoke();
@@ -51,7 +51,7 @@ namespace Melnelin
 			if (DisplayCooldown > 0f)
 			{
 				DisplayCooldown = Mathf.MoveTowards(DisplayCooldown, 0f, Time.deltaTime);
-				if (Vector2.Distance(Game.Player.transform.position, base.transform.position) > 500f)
+				if (Vector2.Distance(Game.Player.transform.position, base.transform.position) > ZoneDistanceCooldown)
 				{
 					DisplayCooldown = 0f;
 				}

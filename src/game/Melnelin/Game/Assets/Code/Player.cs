@@ -114,7 +114,7 @@ namespace Melnelin
         void Start()
         {
             bool wakeupCamp = Camp.IsWakeUpCamp();
-            if (!Game.State.HasToken("scrambling") && !wakeupCamp)
+            if (!Game.State.HasToken(RoomList.TokenScrambling) && !wakeupCamp)
             {
                 ControlsEnabled = true;
             }
@@ -138,7 +138,7 @@ namespace Melnelin
             // set everything to done for fixables with items in inventory
             foreach (var item in Game.State.inventory)
             {
-                string token = "got" + item.id;
+                string token = SaveState.TokenPrefixGot + item.id;
                 if (!Game.State.HasToken(token))
                 {
                     Game.State.SetToken(token);
@@ -279,7 +279,7 @@ namespace Melnelin
             Game.UI.FadeBlackOut(1, null);
             Game.Player.ControlsEnabled = true;
 
-            Game.State.RemoveToken("camping");
+            Game.State.RemoveToken(Camp.TokenCamping);
 
             CurrentCamp.gameObject.SetActive(false);
             Destroy(CurrentCamp.gameObject);
@@ -780,7 +780,7 @@ namespace Melnelin
                 Game.UI.Status.Show(text);
             }
 
-            var token = "got"+item.id;
+            var token = SaveState.TokenPrefixGot+item.id;
             if (!Game.State.HasToken(token))
             {
                 Game.State.SetToken(token);
