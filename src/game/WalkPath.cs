@@ -128,7 +128,7 @@ namespace Melnelin
 					float num2 = pathNode.Radius - pathNode2.Radius;
 					if (!(num < Mathf.Abs(num2)))
 					{
-						float z = Mathf.Acos(num2 / num) * 57.29578f;
+						float z = Mathf.Acos(num2 / num) * Mathf.Rad2Deg;
 						Vector3 vector3 = vector2 - vector;
 						Vector3 normalized = (Quaternion.Euler(0f, 0f, z) * vector3).normalized;
 						Gizmos.DrawLine(vector + normalized * pathNode.Radius, vector2 + normalized * pathNode2.Radius);
