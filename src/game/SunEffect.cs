@@ -35,7 +35,7 @@ namespace Melnelin
 			Camera sceneCamera = Game.Camera.SceneCamera;
 			float num2 = sceneCamera.orthographicSize * 2f;
 			float num3 = num2 * num;
-			float num4 = (sceneCamera.transform.eulerAngles.z - z) * ((float)Mathf.PI / 180f);
+			float num4 = (sceneCamera.transform.eulerAngles.z - z) * Mathf.Deg2Rad;
 			Vector2 vector = new Vector2(num3 * Mathf.Sin(num4), num3 * Mathf.Cos(num4));
 			if (Mathf.Abs(vector.x) > num3 / 2f || Mathf.Abs(vector.y) > num2 / 2f)
 			{
