@@ -98,7 +98,7 @@ namespace Melnelin
 		        }
 			}
 			
-			m_MaxBotCount = Mathf.CeilToInt((float)m_LocalPositions.Count * m_Density);
+			m_MaxBotCount = Mathf.CeilToInt(m_LocalPositions.Count * m_Density);
 			
 			_bots = new List<Bot>();
 		}
@@ -185,7 +185,7 @@ namespace Melnelin
 					m.Walk.Following = groupLeader.Walk;
 
 					Vector3 posOffset = groupLeader.transform.position - m.transform.position;
-					posOffset = (Vector3)Vector2.ClampMagnitude(posOffset, 1.5f);
+					posOffset = Vector2.ClampMagnitude(posOffset, 1.5f);
 					m.Walk.FollowOffset = posOffset;
 				}
 			}

@@ -59,7 +59,7 @@ namespace Melnelin
 
 		public static void SetCrashReportTimes(float gameDays, float playTime)
 		{
-			string value = ((int)Mathf.FloorToInt(playTime)).ToString();
+			string value = Mathf.FloorToInt(playTime).ToString();
 			string value2 = gameDays.ToString("0.0");
 			CrashReportHandler.SetUserMetadata(CrashReportMetaGameDays, value2);
 			CrashReportHandler.SetUserMetadata(CrashReportMetaPlayTime, value);

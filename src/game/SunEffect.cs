@@ -31,7 +31,7 @@ namespace Melnelin
 			startColor.colorMax = colorMin;
 			main.startColor = startColor;
 			bool flag = true;
-			float num = (float)Screen.width / (float)Screen.height;
+			float num = (float)Screen.width / Screen.height;
 			Camera sceneCamera = Game.Camera.SceneCamera;
 			float num2 = sceneCamera.orthographicSize * 2f;
 			float num3 = num2 * num;

@@ -24,7 +24,7 @@ namespace Melnelin
 
 		private void Start()
 		{
-			m_Origin = (Vector2)base.transform.position;
+			m_Origin = base.transform.position;
 			_DefaultScale = base.transform.localScale;
 		}
 

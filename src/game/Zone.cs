@@ -26,7 +26,7 @@ namespace Melnelin
 		{
 			_collider = GetComponent<Collider2D>();
 			_location = GetComponentInParent<Location>();
-			if ((bool)_location)
+			if (_location)
 			{
 				_location.Zone = this;
 			}
@@ -40,7 +40,7 @@ namespace Melnelin
 		public void StartCooldown()
 		{
 			DisplayCooldown = ZoneTimeCooldown;
-			if ((bool)_location)
+			if (_location)
 			{
 				_location.OnZoneEntered?.Invoke();
 			}

@@ -410,7 +410,7 @@ namespace Melnelin
 				m_Dragged.m_EatParticles.Play();
 			}
 			_foodStepsCurrent++;
-			float progress =  (float)_foodStepsCurrent / (float)_foodStepsTotal;
+			float progress =  (float)_foodStepsCurrent / _foodStepsTotal;
 			Game.Audio.PlaySound(m_Dragged.m_EatSound, new Dictionary<string, float>(){{"Pitch", progress}});
 			UpdateHungerMeter();
 

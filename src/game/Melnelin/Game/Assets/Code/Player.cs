@@ -563,7 +563,7 @@ namespace Melnelin
             // hud
             UpdateShadow();
 
-            if (ControlsMovementEnabled && CurrentState == State.WALK && (bool)NearInteractive)
+            if (ControlsMovementEnabled && CurrentState == State.WALK && NearInteractive)
             {
                 Game.UI.SceneHUD.MarkObject = NearInteractive.gameObject;
 
