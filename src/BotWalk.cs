@@ -40,10 +40,10 @@ namespace Melnelin
 			_path = GetComponentInParent<WalkPath>();
             _bot = GetComponent<Bot>();
 			_walkSpeed = Random.Range(1f, 4f);
-			NPCFidget nPCFidget = GetComponentInChildren<NPCFidget>();
-			if (nPCFidget != null)
+			NPCFidget fidget = GetComponentInChildren<NPCFidget>();
+			if (fidget != null)
 			{
-                nPCFidget.enabled = false;
+                fidget.enabled = false;
 			}
             _animator = GetComponent<Bot>().HandFeetAnimator;
 			_lastTarget = _path.GetNearestNode(transform.position);

@@ -98,8 +98,8 @@ namespace Melnelin
 			{
 				for (int i = 0; i < list.Count; i++)
 				{
-					Carriable b = list[i];
-					if (b == null)
+					Carriable carriable = list[i];
+					if (carriable == null)
 					{
 						continue;
 					}
@@ -107,16 +107,16 @@ namespace Melnelin
 					// skip if different floor
 					Floor floor = GetComponentInParent<Floor>();
 					bool space = Game.CurrentRoom.Space;
-					if (space && SameFloorOnly && b.GetComponentInParent<Floor>() != floor)
+					if (space && SameFloorOnly && carriable.GetComponentInParent<Floor>() != floor)
 					{
 						continue;
 					}
 
-					float d = Vector2.Distance(transform.position, b.transform.position);
+					float d = Vector2.Distance(transform.position, carriable.transform.position);
 					if (d < minDistance)
 					{
 						minDistance = d;
-						nearest = b;
+						nearest = carriable;
 					}
 				}
 			}

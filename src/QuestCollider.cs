@@ -61,10 +61,10 @@ namespace Melnelin
             }
             if (Game.Camera.SpaceCamera.Active && TargetName == "spacecam")
             {
-                bool b = IsSpaceCamOverlap();
-                if (_spaceCamOverlap != b)
+                bool overlap = IsSpaceCamOverlap();
+                if (_spaceCamOverlap != overlap)
                 {
-                    _spaceCamOverlap = b;
+                    _spaceCamOverlap = overlap;
                     if (_spaceCamOverlap)
                         Game.Trigger(m_Trigger);
                 }

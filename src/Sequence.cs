@@ -485,8 +485,8 @@ namespace Melnelin {
             if (foodTalk && tags != null) {
                 string secret_tag = tags.Find(x => x.StartsWith("secret"));
                 if (secret_tag != null) {
-                    int intereval = int.Parse(secret_tag.Substring(6));
-                    Game.UI.Food.SetPendingSecretInterval(intereval);
+                    int interval = int.Parse(secret_tag.Substring(6));
+                    Game.UI.Food.SetPendingSecretInterval(interval);
                 }
             }
 

@@ -59,10 +59,10 @@ namespace Melnelin
 
 		public static void SetCrashReportTimes(float gameDays, float playTime)
 		{
-			string value = Mathf.FloorToInt(playTime).ToString();
-			string value2 = gameDays.ToString("0.0");
-			CrashReportHandler.SetUserMetadata(CrashReportMetaGameDays, value2);
-			CrashReportHandler.SetUserMetadata(CrashReportMetaPlayTime, value);
+			string playTimeText = Mathf.FloorToInt(playTime).ToString();
+			string gameDaysText = gameDays.ToString("0.0");
+			CrashReportHandler.SetUserMetadata(CrashReportMetaGameDays, gameDaysText);
+			CrashReportHandler.SetUserMetadata(CrashReportMetaPlayTime, playTimeText);
 		}
 
 		public static GameData Data => Instance.m_Data;

@@ -16,8 +16,8 @@ namespace Melnelin
 
 		private void LateUpdate()
 		{
-			Vector2 vector = (Vector2)Game.Camera.SceneCamera.transform.position - (Vector2)base.transform.position;
-			_particles.transform.eulerAngles = new Vector3((0f - vector.y) * _Ratio, vector.x * _Ratio, 0f);
+			Vector2 offset = (Vector2)Game.Camera.SceneCamera.transform.position - (Vector2)base.transform.position;
+			_particles.transform.eulerAngles = new Vector3((0f - offset.y) * _Ratio, offset.x * _Ratio, 0f);
 		}
 	}
 }

@@ -14,23 +14,23 @@ namespace Melnelin
 		public static string Fetch(GameObject lookupGameObject, bool applyWorldPosition = false)
 		{
 			string text = "";
-			ProceduralSeed componentInParent = lookupGameObject.GetComponentInParent<ProceduralSeed>();
-			if (componentInParent != null)
+			ProceduralSeed parentSeed = lookupGameObject.GetComponentInParent<ProceduralSeed>();
+			if (parentSeed != null)
 			{
-				text = componentInParent.seed;
+				text = parentSeed.seed;
 			}
 			else
 			{
 				text = lookupGameObject.name;
 				if (applyWorldPosition)
 				{
-					Location componentInParent2 = lookupGameObject.transform.GetComponentInParent<Location>();
-					Vector3 vector = lookupGameObject.transform.position;
-					if (componentInParent2 != null)
+					Location location = lookupGameObject.transform.GetComponentInParent<Location>();
+					Vector3 position = lookupGameObject.transform.position;
+					if (location != null)
 					{
-						vector = componentInParent2.transform.InverseTransformPoint(vector);
+						position = location.transform.InverseTransformPoint(position);
 					}
-					text = $"{text}_{(int)vector.x}_{(int)vector.y}";
+					text = $"{text}_{(int)position.x}_{(int)position.y}";
 				}
 			}
 			return text;
@@ -39,10 +39,10 @@ namespace Melnelin
 		public static string Apply(GameObject lookupGameObject)
 		{
 			string text = $"{lookupGameObject.name}_{Mathf.FloorToInt(lookupGameObject.transform.position.x)}_{Mathf.FloorToInt(lookupGameObject.transform.position.y)}";
-			ProceduralSeed componentInParent = lookupGameObject.GetComponentInParent<ProceduralSeed>();
-			if (componentInParent != null)
+			ProceduralSeed parentSeed = lookupGameObject.GetComponentInParent<ProceduralSeed>();
+			if (parentSeed != null)
 			{
-				text += componentInParent.seed;
+				text += parentSeed.seed;
 			}
 			Utils.setRandomSeed(text);
 			return text;

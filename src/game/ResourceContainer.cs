@@ -150,10 +150,10 @@ namespace Melnelin
 			}
 			if (SkinTouched != null && touched)
 			{
-				SpriteRenderer componentInChildren = GetComponentInChildren<SpriteRenderer>();
-				if (componentInChildren != null)
+				SpriteRenderer childSprite = GetComponentInChildren<SpriteRenderer>();
+				if (childSprite != null)
 				{
-					componentInChildren.sprite = SkinTouched;
+					childSprite.sprite = SkinTouched;
 				}
 			}
 		}

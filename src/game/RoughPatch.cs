@@ -24,10 +24,10 @@ namespace Melnelin
 
 		private void setLimit(GameObject other, float limit)
 		{
-			Steering component = other.gameObject.GetComponent<Steering>();
-			if (component != null)
+			Steering steering = other.gameObject.GetComponent<Steering>();
+			if (steering != null)
 			{
-				component.maxSpeedLimit = limit;
+				steering.maxSpeedLimit = limit;
 				Debug.Log("LIMIT " + other.name + " " + limit);
 			}
 		}

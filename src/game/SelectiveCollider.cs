@@ -26,26 +26,26 @@ namespace Melnelin
 
 		private void Update()
 		{
-			bool flag = false;
+			bool colliderEnabled = false;
 			if (PlayerDriving != null && PlayerDriving.Length != 0 && Game.Player.IsDriving)
 			{
-				string name = Game.Player.Controlled.name;
+				string controlledName = Game.Player.Controlled.name;
 				for (int i = 0; i < PlayerDriving.Length; i++)
 				{
-					if (name.Equals(PlayerDriving[i]))
+					if (controlledName.Equals(PlayerDriving[i]))
 					{
-						flag = true;
+						colliderEnabled = true;
 						break;
 					}
 				}
 			}
 			if (Inverted)
 			{
-				flag = !flag;
+				colliderEnabled = !colliderEnabled;
 			}
-			if (flag != _collider.enabled)
+			if (colliderEnabled != _collider.enabled)
 			{
-				_collider.enabled = flag;
+				_collider.enabled = colliderEnabled;
 			}
 		}
 	}

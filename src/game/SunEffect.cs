@@ -23,29 +23,29 @@ namespace Melnelin
 			float z = 0f;
 			ParticleSystem.MainModule main = m_Particles.main;
 			ParticleSystem.MinMaxGradient startColor = main.startColor;
-			Color colorMin = startColor.colorMin;
-			colorMin.a = alpha;
-			startColor.colorMin = colorMin;
-			colorMin = startColor.colorMax;
-			colorMin.a = alpha;
-			startColor.colorMax = colorMin;
+			Color color = startColor.colorMin;
+			color.a = alpha;
+			startColor.colorMin = color;
+			color = startColor.colorMax;
+			color.a = alpha;
+			startColor.colorMax = color;
 			main.startColor = startColor;
-			bool flag = true;
-			float num = (float)Screen.width / Screen.height;
+			bool raysActive = true;
+			float aspect = (float)Screen.width / Screen.height;
 			Camera sceneCamera = Game.Camera.SceneCamera;
-			float num2 = sceneCamera.orthographicSize * 2f;
-			float num3 = num2 * num;
-			float num4 = (sceneCamera.transform.eulerAngles.z - z) * Mathf.Deg2Rad;
-			Vector2 vector = new Vector2(num3 * Mathf.Sin(num4), num3 * Mathf.Cos(num4));
-			if (Mathf.Abs(vector.x) > num3 / 2f || Mathf.Abs(vector.y) > num2 / 2f)
+			float viewHeight = sceneCamera.orthographicSize * 2f;
+			float viewWidth = viewHeight * aspect;
+			float angle = (sceneCamera.transform.eulerAngles.z - z) * Mathf.Deg2Rad;
+			Vector2 raysPosition = new Vector2(viewWidth * Mathf.Sin(angle), viewWidth * Mathf.Cos(angle));
+			if (Mathf.Abs(raysPosition.x) > viewWidth / 2f || Mathf.Abs(raysPosition.y) > viewHeight / 2f)
 			{
-				float num5 = ((!(Mathf.Abs(vector.x) < Mathf.Abs(vector.y) * num)) ? (num3 / 2f / Mathf.Abs(vector.x)) : (num2 / 2f / Mathf.Abs(vector.y)));
-				vector *= num5;
+				float scale = ((!(Mathf.Abs(raysPosition.x) < Mathf.Abs(raysPosition.y) * aspect)) ? (viewWidth / 2f / Mathf.Abs(raysPosition.x)) : (viewHeight / 2f / Mathf.Abs(raysPosition.y)));
+				raysPosition *= scale;
 			}
-			vector = sceneCamera.transform.TransformPoint(vector);
-			m_Rays.transform.position = vector;
+			raysPosition = sceneCamera.transform.TransformPoint(raysPosition);
+			m_Rays.transform.position = raysPosition;
 			m_Rays.localEulerAngles = new Vector3(0f, 0f, z);
-			m_Rays.gameObject.SetActive(flag);
+			m_Rays.gameObject.SetActive(raysActive);
 		}
 	}
 }

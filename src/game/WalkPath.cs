@@ -75,21 +75,21 @@ namespace Melnelin
 
 		public List<PathNode> FindPath(PathNode from, PathNode to)
 		{
-			int from2 = Nodes.IndexOf(from);
-			int to2 = Nodes.IndexOf(to);
-			return Pathfinding.FindPath(PathfindingNodes[from2], PathfindingNodes[to2]).ConvertAll((INode x) => Nodes[x.id]);
+			int fromIndex = Nodes.IndexOf(from);
+			int toIndex = Nodes.IndexOf(to);
+			return Pathfinding.FindPath(PathfindingNodes[fromIndex], PathfindingNodes[toIndex]).ConvertAll((INode x) => Nodes[x.id]);
 		}
 
 		public PathNode GetNearestNode(Vector3 position)
 		{
-			float num = float.PositiveInfinity;
+			float minDistance = float.PositiveInfinity;
 			PathNode result = null;
 			for (int i = 0; i < Nodes.Count; i++)
 			{
-				float num2 = Vector3.Distance(position, base.transform.TransformPoint(Nodes[i].Position));
-				if (num2 < num)
+				float distance = Vector3.Distance(position, base.transform.TransformPoint(Nodes[i].Position));
+				if (distance < minDistance)
 				{
-					num = num2;
+					minDistance = distance;
 					result = Nodes[i];
 				}
 			}
@@ -98,40 +98,40 @@ namespace Melnelin
 
 		private void OnDrawGizmos()
 		{
-			Color color = new Color(1f, 0f, 1f, 1f);
-			Color color2 = new Color(1f, 0f, 0.5f, 1f);
+			Color nodeColor = new Color(1f, 0f, 1f, 1f);
+			Color targetColor = new Color(1f, 0f, 0.5f, 1f);
 			for (int i = 0; i < Nodes.Count; i++)
 			{
 				PathNode pathNode = Nodes[i];
-				Vector3 vector = base.transform.TransformPoint(pathNode.Position);
+				Vector3 position = base.transform.TransformPoint(pathNode.Position);
 				if (pathNode.Target)
 				{
-					Gizmos.color = color2;
-					Gizmos.DrawWireSphere(vector, pathNode.Radius + 0.3f);
+					Gizmos.color = targetColor;
+					Gizmos.DrawWireSphere(position, pathNode.Radius + 0.3f);
 					Matrix4x4 matrix = Gizmos.matrix;
-					Matrix4x4 matrix4x = Matrix4x4.TRS(vector, Quaternion.Euler(0f, 0f, 45f), base.transform.localScale);
-					Gizmos.matrix *= matrix4x;
+					Matrix4x4 targetMatrix = Matrix4x4.TRS(position, Quaternion.Euler(0f, 0f, 45f), base.transform.localScale);
+					Gizmos.matrix *= targetMatrix;
 					Gizmos.DrawWireCube(Vector3.zero, pathNode.Radius * 1.45f * Vector3.one);
 					Gizmos.matrix = matrix;
 				}
-				Gizmos.color = color;
-				Gizmos.DrawWireSphere(vector, pathNode.Radius);
+				Gizmos.color = nodeColor;
+				Gizmos.DrawWireSphere(position, pathNode.Radius);
 				for (int j = 0; j < pathNode.Links.Count; j++)
 				{
 					if (Nodes.Count <= pathNode.Links[j])
 					{
 						continue;
 					}
-					PathNode pathNode2 = Nodes[pathNode.Links[j]];
-					Vector3 vector2 = base.transform.TransformPoint(pathNode2.Position);
-					float num = Vector2.Distance(vector2, vector);
-					float num2 = pathNode.Radius - pathNode2.Radius;
-					if (!(num < Mathf.Abs(num2)))
+					PathNode linkedNode = Nodes[pathNode.Links[j]];
+					Vector3 linkedPosition = base.transform.TransformPoint(linkedNode.Position);
+					float distance = Vector2.Distance(linkedPosition, position);
+					float radiusDifference = pathNode.Radius - linkedNode.Radius;
+					if (!(distance < Mathf.Abs(radiusDifference)))
 					{
-						float z = Mathf.Acos(num2 / num) * Mathf.Rad2Deg;
-						Vector3 vector3 = vector2 - vector;
-						Vector3 normalized = (Quaternion.Euler(0f, 0f, z) * vector3).normalized;
-						Gizmos.DrawLine(vector + normalized * pathNode.Radius, vector2 + normalized * pathNode2.Radius);
+						float angle = Mathf.Acos(radiusDifference / distance) * Mathf.Rad2Deg;
+						Vector3 direction = linkedPosition - position;
+						Vector3 normalized = (Quaternion.Euler(0f, 0f, angle) * direction).normalized;
+						Gizmos.DrawLine(position + normalized * pathNode.Radius, linkedPosition + normalized * linkedNode.Radius);
 					}
 				}
 			}

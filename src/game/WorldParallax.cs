@@ -30,23 +30,23 @@ namespace Melnelin
 
 		private void LateUpdate()
 		{
-			Vector2 vector = Game.Camera.SceneCamera.transform.position;
-			Vector2 vector2 = (vector - m_Origin) * (1f - m_MovementRatio);
+			Vector2 cameraPosition = Game.Camera.SceneCamera.transform.position;
+			Vector2 offset = (cameraPosition - m_Origin) * (1f - m_MovementRatio);
 			if (_Wind && Game.CurrentRoom.HasWind)
 			{
-				vector2 += Game.CurrentRoom.Wind * (1f - m_MovementRatio);
+				offset += Game.CurrentRoom.Wind * (1f - m_MovementRatio);
 			}
 			if (_FixToCamera)
 			{
-				m_Origin = vector;
-				vector2 = Vector2.zero;
+				m_Origin = cameraPosition;
+				offset = Vector2.zero;
 			}
-			base.transform.position = new Vector3(m_Origin.x + vector2.x, m_Origin.y + vector2.y, base.transform.position.z);
+			base.transform.position = new Vector3(m_Origin.x + offset.x, m_Origin.y + offset.y, base.transform.position.z);
 			if (_DefaultCamSize > 0f)
 			{
-				float num = Game.Camera.SceneCamera.orthographicSize / _DefaultCamSize;
-				num = Mathf.Lerp(num, 1f, _ScaleRatio);
-				base.transform.localScale = _DefaultScale * num;
+				float scale = Game.Camera.SceneCamera.orthographicSize / _DefaultCamSize;
+				scale = Mathf.Lerp(scale, 1f, _ScaleRatio);
+				base.transform.localScale = _DefaultScale * scale;
 			}
 		}
 	}

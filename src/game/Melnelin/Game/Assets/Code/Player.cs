@@ -901,7 +901,7 @@ namespace Melnelin
             if (GetDressName() != "datavix" && ControlsMovementEnabled && Controlled == gameObject)
             {
                 // always hit triggers for hit detection, you may want to make it only when player is looking for something to interact with?
-                bool bol = Physics2D.queriesHitTriggers;
+                bool queriesHitTriggers = Physics2D.queriesHitTriggers;
                 Physics2D.queriesHitTriggers = true;
 
                 ContactFilter2D filter = new ContactFilter2D();
@@ -909,7 +909,7 @@ namespace Melnelin
 
                 int hits = Physics2D.OverlapCollider(interactionCollider, filter, hitResults);
 
-                Physics2D.queriesHitTriggers = bol;
+                Physics2D.queriesHitTriggers = queriesHitTriggers;
 
                 Interactive comp = null;
                 float minDistance = Mathf.Infinity;
