@@ -26,8 +26,7 @@ namespace Melnelin
 
         void Start()
         {
-            var data = CreditsData.text;
-            CreditRoll.SetText(data);
+            CreditRoll.SetText(CreditsData.text);
         }
 
         private void Update()

@@ -386,8 +386,7 @@ namespace Melnelin
 
         private void ReceiveReward(string itemId)
         {
-            string trigger = "generic_reward";
-            Game.Trigger(trigger, new List<List<string>>
+            Game.Trigger("generic_reward", new List<List<string>>
             {
                 new List<string>(){ "A", Owner.name },
                 new List<string>(){ "REWARD", itemId },
@@ -504,8 +503,7 @@ namespace Melnelin
             }
             else if (dict.ContainsKey("state"))
             {
-                FixableState state = (FixableState)int.Parse(dict["state"]);
-                State = state;
+                State = (FixableState)int.Parse(dict["state"]);
             }
         }
     }

@@ -293,9 +293,8 @@ namespace Melnelin
 					{
 						text = optionTagMatch.Groups[1].Value;
 						string tagKey = optionTagMatch.Groups[2].Value;
-						List<string> tagList = new List<string>();
-						tagList.Add(tagKey);
-						tagsList = tagList;
+						tagsList = new List<string>();
+						tagsList.Add(tagKey);
 					}
 					text = Game.TextData.LocalizeLine(text, tagsList);
 					text = Game.Director.ReplaceInkVars(text);

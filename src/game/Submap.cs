@@ -14,8 +14,7 @@ namespace Melnelin
 
 		private void Start()
 		{
-			Mesh mesh = _collider.CreateMesh(useBodyPosition: true, useBodyRotation: true);
-			_meshFilter.mesh = mesh;
+			_meshFilter.mesh = _collider.CreateMesh(useBodyPosition: true, useBodyRotation: true);
 		}
 
 		private void Update()
