@@ -102,7 +102,7 @@ namespace Melnelin
                     
                     float curRot = Game.Player.RotationPivot.eulerAngles.z;
 
-                    float targetRot = (Mathf.Atan2(vel.y, vel.x) * (180 / Mathf.PI)) - 90;
+                    float targetRot = (Mathf.Atan2(vel.y, vel.x) * Mathf.Rad2Deg) - 90;
 
                     curRot = Mathf.MoveTowardsAngle(curRot, targetRot, Time.deltaTime * 360f * (0.5f + vel.magnitude));
                     
