@@ -129,10 +129,10 @@ namespace Melnelin
 
 		private GameObject buildBot(Vector2 localPosition, string nick = null)
 		{
-            GameObject c = UnityEngine.Object.Instantiate(m_BotPrefab.gameObject);
-            c.SetActive(true);
-            c.transform.parent = transform;
-			c.transform.localPosition = localPosition +
+            GameObject botObject = UnityEngine.Object.Instantiate(m_BotPrefab.gameObject);
+            botObject.SetActive(true);
+            botObject.transform.parent = transform;
+			botObject.transform.localPosition = localPosition +
 				m_JitterDistance * new Vector2(
 					Random.value * 2 - 1f,
 					Random.value * 2 - 1f);
@@ -140,13 +140,13 @@ namespace Melnelin
 			float angle = Random.value * 360f;
 			if (m_LookAt != null)
 			{
-				angle = Utils.Vector2Angle(m_LookAt.position - c.transform.position);
+				angle = Utils.Vector2Angle(m_LookAt.position - botObject.transform.position);
 				angle += m_LookTolerance * (Random.value * 2f - 1f);
 			}
 			
-			c.transform.eulerAngles = new Vector3(0f, 0f, -angle);
+			botObject.transform.eulerAngles = new Vector3(0f, 0f, -angle);
 			
-			Bot bot = c.GetComponent<Bot>();
+			Bot bot = botObject.GetComponent<Bot>();
 			bot.m_Randomized = true;
 			
             if (!string.IsNullOrEmpty(TopicKey))
@@ -159,7 +159,7 @@ namespace Melnelin
                 bot.Trigger = TalkTrigger;
             }
 
-			return c;
+			return botObject;
 		}
 
 		private void CreateGroups()
