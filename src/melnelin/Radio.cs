@@ -23,11 +23,11 @@ namespace Melnelin
         {
             var options = new List<UIMessage.Option>();
 
-            int remainsFix = Game.State.DailyLootCount;
-            int remainsPirate = Game.State.DailyFixCount;
+            int dailyLootCount = Game.State.DailyLootCount;
+            int dailyFixCount = Game.State.DailyFixCount;
 
             string str = "*" + T.Fn("fn_radio_pirates") + "*";
-            if (remainsFix > 0) { str += " *(" + T.Fn("fn_radio_reset") + ")*"; }
+            if (dailyLootCount > 0) { str += " *(" + T.Fn("fn_radio_reset") + ")*"; }
             options.Add(new UIMessage.Option
                 {
                     text = str,
@@ -36,7 +36,7 @@ namespace Melnelin
             );
 
             str = "*" + T.Fn("fn_radio_order") + "*";
-            if (remainsPirate > 0) { str += " *(" + T.Fn("fn_radio_reset") + ")*"; }
+            if (dailyFixCount > 0) { str += " *(" + T.Fn("fn_radio_reset") + ")*"; }
             options.Add(new UIMessage.Option
                 {
                     text = str,
