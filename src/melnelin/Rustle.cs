@@ -38,8 +38,7 @@ namespace Melnelin
 			{
 				var Force = -m_Offset * (m_Offset.magnitude / m_MaxOffset) * m_Spring * Time.deltaTime;
 				m_Velocity += Force;
-				var Velocity = m_Velocity;
-				m_Offset += Velocity * Time.deltaTime;
+				m_Offset += m_Velocity * Time.deltaTime;
 
 				// Limit the offset
 				m_Offset = Vector2.ClampMagnitude(m_Offset, m_MaxOffset);
