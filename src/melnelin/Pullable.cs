@@ -121,12 +121,12 @@ namespace Melnelin
             Gizmos.DrawWireSphere(pos1, unlockRadius);
 
             int ghosts = 3;
-            Color ritionColor = new Color(1f, 0.5f, 0f, 1f);
+            Color ghostColor = new Color(1f, 0.5f, 0f, 1f);
             for (int i = 0; i < ghosts; i++)
             {
-                Gizmos.color = ritionColor;
+                Gizmos.color = ghostColor;
                 Gizmos.DrawWireSphere(pos1 + ((Vector3)pullDirection * ((i+1) * PullDistance)), unlockRadius);
-                ritionColor.a -= 0.3f;
+                ghostColor.a -= 0.3f;
             }
         }
     }
