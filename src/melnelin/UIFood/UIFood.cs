@@ -151,7 +151,7 @@ namespace Melnelin
 			{
 				GameObject newItem = GameObject.Instantiate(item.gameObject);
 				
-				(newItem as Object).name = (item as Object).name;
+				newItem.name = item.name;
 				item = newItem.GetComponent<FoodItem>();
 				newItem.SetActive(true);
 			}
