@@ -344,8 +344,7 @@ namespace Melnelin
 
 		public void SetPendingSecretInterval(int interval)
 		{
-			int steps = Random.Range(0, interval);
-			pendingSecretSteps = steps;
+			pendingSecretSteps = Random.Range(0, interval);
 		}
 
 		void OnFoodStarted()
