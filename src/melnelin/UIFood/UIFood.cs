@@ -151,7 +151,7 @@ namespace Melnelin
 			{
 				GameObject newItem = GameObject.Instantiate(item.gameObject);
 				
-				(newItem as Object).name = (item as Object).name;
+				newItem.name = item.name;
 				item = newItem.GetComponent<FoodItem>();
 				newItem.SetActive(true);
 			}
@@ -344,8 +344,7 @@ namespace Melnelin
 
 		public void SetPendingSecretInterval(int interval)
 		{
-			int steps = Random.Range(0, interval);
-			pendingSecretSteps = steps;
+			pendingSecretSteps = Random.Range(0, interval);
 		}
 
 		void OnFoodStarted()
@@ -410,7 +409,7 @@ namespace Melnelin
 				m_Dragged.m_EatParticles.Play();
 			}
 			_foodStepsCurrent++;
-			float progress =  (float)_foodStepsCurrent / (float)_foodStepsTotal;
+			float progress =  (float)_foodStepsCurrent / _foodStepsTotal;
 			Game.Audio.PlaySound(m_Dragged.m_EatSound, new Dictionary<string, float>(){{"Pitch", progress}});
 			UpdateHungerMeter();
 

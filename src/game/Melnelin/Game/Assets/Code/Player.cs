@@ -114,7 +114,7 @@ namespace Melnelin
         void Start()
         {
             bool wakeupCamp = Camp.IsWakeUpCamp();
-            if (!Game.State.HasToken("scrambling") && !wakeupCamp)
+            if (!Game.State.HasToken(RoomList.TokenScrambling) && !wakeupCamp)
             {
                 ControlsEnabled = true;
             }
@@ -138,7 +138,7 @@ namespace Melnelin
             // set everything to done for fixables with items in inventory
             foreach (var item in Game.State.inventory)
             {
-                string token = "got" + item.id;
+                string token = SaveState.TokenPrefixGot + item.id;
                 if (!Game.State.HasToken(token))
                 {
                     Game.State.SetToken(token);
@@ -279,7 +279,7 @@ namespace Melnelin
             Game.UI.FadeBlackOut(1, null);
             Game.Player.ControlsEnabled = true;
 
-            Game.State.RemoveToken("camping");
+            Game.State.RemoveToken(Camp.TokenCamping);
 
             CurrentCamp.gameObject.SetActive(false);
             Destroy(CurrentCamp.gameObject);
@@ -563,7 +563,7 @@ namespace Melnelin
             // hud
             UpdateShadow();
 
-            if (ControlsMovementEnabled && CurrentState == State.WALK && (bool)NearInteractive)
+            if (ControlsMovementEnabled && CurrentState == State.WALK && NearInteractive)
             {
                 Game.UI.SceneHUD.MarkObject = NearInteractive.gameObject;
 
@@ -780,7 +780,7 @@ namespace Melnelin
                 Game.UI.Status.Show(text);
             }
 
-            var token = "got"+item.id;
+            var token = SaveState.TokenPrefixGot+item.id;
             if (!Game.State.HasToken(token))
             {
                 Game.State.SetToken(token);
@@ -901,7 +901,7 @@ namespace Melnelin
             if (GetDressName() != "datavix" && ControlsMovementEnabled && Controlled == gameObject)
             {
                 // always hit triggers for hit detection, you may want to make it only when player is looking for something to interact with?
-                bool bol = Physics2D.queriesHitTriggers;
+                bool queriesHitTriggers = Physics2D.queriesHitTriggers;
                 Physics2D.queriesHitTriggers = true;
 
                 ContactFilter2D filter = new ContactFilter2D();
@@ -909,7 +909,7 @@ namespace Melnelin
 
                 int hits = Physics2D.OverlapCollider(interactionCollider, filter, hitResults);
 
-                Physics2D.queriesHitTriggers = bol;
+                Physics2D.queriesHitTriggers = queriesHitTriggers;
 
                 Interactive comp = null;
                 float minDistance = Mathf.Infinity;

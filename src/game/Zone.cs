@@ -26,7 +26,7 @@ namespace Melnelin
 		{
 			_collider = GetComponent<Collider2D>();
 			_location = GetComponentInParent<Location>();
-			if ((bool)_location)
+			if (_location)
 			{
 				_location.Zone = this;
 			}
@@ -39,8 +39,8 @@ namespace Melnelin
 
 		public void StartCooldown()
 		{
-			DisplayCooldown = 60f;
-			if ((bool)_location)
+			DisplayCooldown = ZoneTimeCooldown;
+			if (_location)
 			{
 				_location.OnZoneEntered?.Invoke();
 			}
@@ -51,7 +51,7 @@ namespace Melnelin
 			if (DisplayCooldown > 0f)
 			{
 				DisplayCooldown = Mathf.MoveTowards(DisplayCooldown, 0f, Time.deltaTime);
-				if (Vector2.Distance(Game.Player.transform.position, base.transform.position) > 500f)
+				if (Vector2.Distance(Game.Player.transform.position, base.transform.position) > ZoneDistanceCooldown)
 				{
 					DisplayCooldown = 0f;
 				}
