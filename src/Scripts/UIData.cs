@@ -224,14 +224,14 @@ namespace Melnelin
 	    
 	    private void AfterNotificationCleared()
 	    {
-		    int num = -1;
+		    int remaining = -1;
 		    for (int i = 0; i < this._displayedCategories.Count; i++)
 		    {
 			    int count = _displayedCategories[i].Points.FindAll((DataPointView x) => x.Notification.Active).Count;
-			    num += count;
+			    remaining += count;
 		    }
 		    
-		    if(num == 0)
+		    if(remaining == 0)
 		    {
 			    Game.State.ClearAllNotifications();
 		    }

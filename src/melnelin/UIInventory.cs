@@ -136,10 +136,10 @@ namespace Melnelin
 
 		private void ClearAllDecks()
 		{
-			foreach (UIItemDeck uiitemDeck in this._decks)
+			foreach (UIItemDeck deck in this._decks)
 			{
-				uiitemDeck.gameObject.SetActive(false);
-				UnityEngine.Object.Destroy(uiitemDeck.gameObject);
+				deck.gameObject.SetActive(false);
+				UnityEngine.Object.Destroy(deck.gameObject);
 			}
 			this._decks.Clear();
 		}
@@ -159,12 +159,12 @@ namespace Melnelin
 			}
 			for (int i = 0; i < decks; i++)
 			{
-				UIItemDeck component = Utils.duplicate(this.deckTemplate.gameObject, this.deckContainer, false).GetComponent<UIItemDeck>();
-				component.name = string.Format("Deck_{0}", i + this._leftmostDeckIndex);
-				this._decks.Add(component);
-				((RectTransform)component.transform).anchoredPosition = (this._leftmostDeckIndex + i) * this.DeckStride * Vector2.right;
-				component.IsItemUntouchableCallback = new UIItemDeck.IsItemTouchableDelegate(this.IsItemUntouchable);
-				component.ShowItems(i + this._leftmostDeckIndex);
+				UIItemDeck deck = Utils.duplicate(this.deckTemplate.gameObject, this.deckContainer, false).GetComponent<UIItemDeck>();
+				deck.name = string.Format("Deck_{0}", i + this._leftmostDeckIndex);
+				this._decks.Add(deck);
+				((RectTransform)deck.transform).anchoredPosition = (this._leftmostDeckIndex + i) * this.DeckStride * Vector2.right;
+				deck.IsItemUntouchableCallback = new UIItemDeck.IsItemTouchableDelegate(this.IsItemUntouchable);
+				deck.ShowItems(i + this._leftmostDeckIndex);
 			}
 			this.DropArea.gameObject.SetActive(this.HoldingItem != null);
 		}
@@ -186,8 +186,8 @@ namespace Melnelin
 
 		public bool IsScrollingDecks()
 		{
-			float d = -this._currentDeckIndex * this.DeckStride;
-			return Mathf.Abs(this.deckContainer.anchoredPosition.x - d) > 0.1f;
+			float target = -this._currentDeckIndex * this.DeckStride;
+			return Mathf.Abs(this.deckContainer.anchoredPosition.x - target) > 0.1f;
 		}
 
 		public bool ItemMoveTowardsTop(Item item, float delta)
@@ -202,15 +202,15 @@ namespace Melnelin
 				return true;
 			}
 			itemUI.transform.SetAsLastSibling();
-			Vector2 vector = new Vector2(0f, 400f);
-			itemUI.RectTransform.anchoredPosition = Vector2.MoveTowards(itemUI.RectTransform.anchoredPosition, vector, delta);
+			Vector2 top = new Vector2(0f, 400f);
+			itemUI.RectTransform.anchoredPosition = Vector2.MoveTowards(itemUI.RectTransform.anchoredPosition, top, delta);
 			itemUI.ShadowVisible = false;
 			if (!this.TractorBeamItem.activeSelf)
 			{
 				this.TractorBeamItem.SetActive(true);
 			}
 			this.TractorBeamItem.transform.position = itemUI.transform.position;
-			return Vector2.Distance(itemUI.RectTransform.anchoredPosition, vector) < 5f;
+			return Vector2.Distance(itemUI.RectTransform.anchoredPosition, top) < 5f;
 		}
 
 		private void UpdateDeckScroll()
@@ -223,11 +223,11 @@ namespace Melnelin
 
 		private void UpdateScrollTooltips()
 		{
-			bool flag = !Game.Director.IsSequenceRunning && Game.Player.ControlsEnabled && !Game.UI.Message.Visible;
-			bool state = flag && this._currentDeckIndex > this._leftmostDeckIndex;
-			bool state2 = flag && this._currentDeckIndex < this._leftmostDeckIndex + this._decks.Count - 1;
-			this.scrollTooltipLeft.SetActive(state);
-			this.scrollTooltipRight.SetActive(state2);
+			bool controlsFree = !Game.Director.IsSequenceRunning && Game.Player.ControlsEnabled && !Game.UI.Message.Visible;
+			bool canScrollLeft = controlsFree && this._currentDeckIndex > this._leftmostDeckIndex;
+			bool canScrollRight = controlsFree && this._currentDeckIndex < this._leftmostDeckIndex + this._decks.Count - 1;
+			this.scrollTooltipLeft.SetActive(canScrollLeft);
+			this.scrollTooltipRight.SetActive(canScrollRight);
 		}
 
 		private void Update()
@@ -270,27 +270,27 @@ namespace Melnelin
 				}
 			}
 			Game.UI.Cursor.HandOrItem = true;
-			bool flag = false;
-			bool flag2 = false;
-			bool flag3 = false;
-			float num = 10f;
+			bool atTopEdge = false;
+			bool atLeftEdge = false;
+			bool atRightEdge = false;
+			float edgeMargin = 10f;
 			if (this.HoldingItem != null && !this.TransitionInProgress)
 			{
-				if (Game.UI.Cursor.ScreenPosition.y > (float)Screen.height - num)
+				if (Game.UI.Cursor.ScreenPosition.y > (float)Screen.height - edgeMargin)
 				{
-					flag = true;
+					atTopEdge = true;
 				}
-				if (Game.UI.Cursor.ScreenPosition.x < num)
+				if (Game.UI.Cursor.ScreenPosition.x < edgeMargin)
 				{
-					flag2 = true;
+					atLeftEdge = true;
 				}
-				if (Game.UI.Cursor.ScreenPosition.x > (float)Screen.width - num)
+				if (Game.UI.Cursor.ScreenPosition.x > (float)Screen.width - edgeMargin)
 				{
-					flag3 = true;
+					atRightEdge = true;
 				}
 			}
-			bool flag4 = false;
-			if (flag2 && !this._leftEdgePageBlocked)
+			bool closed = false;
+			if (atLeftEdge && !this._leftEdgePageBlocked)
 			{
 				this._leftEdgePageBlocked = true;
 				base.StartCoroutine(this.DelayedCall(delegate()
@@ -299,7 +299,7 @@ namespace Melnelin
 				}, 0.5f));
 				this.StepDeck(-1);
 			}
-			if (flag3 && !this._rightEdgePageBlocked)
+			if (atRightEdge && !this._rightEdgePageBlocked)
 			{
 				this._rightEdgePageBlocked = true;
 				base.StartCoroutine(this.DelayedCall(delegate()
@@ -308,7 +308,7 @@ namespace Melnelin
 				}, 0.5f));
 				this.StepDeck(1);
 			}
-			if (flag && !Game.Director.IsSequenceRunning && !this.TransitionInProgress && !flag4 && this.Visible)
+			if (atTopEdge && !Game.Director.IsSequenceRunning && !this.TransitionInProgress && !closed && this.Visible)
 			{
 				if (this.UnderActive && this.HoldingItem.IsMissingIdentification())
 				{
@@ -323,13 +323,13 @@ namespace Melnelin
 					{
 						this.OnItemSelected(this.HoldingItem);
 					}
-					flag4 = true;
+					closed = true;
 					this.Hide();
 				}
 				else if (this.IsHoldingUsableItem() && this.OnItemSelected == null)
 				{
 					Game.Player.UseItem(this.HoldingItem);
-					flag4 = true;
+					closed = true;
 					this.Hide();
 				}
 				else if (this.IsHoldingEquipableItem() && this.OnItemSelected == null)
@@ -339,11 +339,11 @@ namespace Melnelin
 					{
 						Game.Trigger(Game.State.GetToken(UIInventory.TriggerEquippedItemToken), null, false, null, null);
 					}
-					flag4 = true;
+					closed = true;
 					this.Hide();
 				}
 			}
-			if (this.TransitionInProgress || flag4 || !this.Visible)
+			if (this.TransitionInProgress || closed || !this.Visible)
 			{
 				return;
 			}
@@ -362,7 +362,7 @@ namespace Melnelin
 					Game.Trigger("try_use_unidentified", null, false, null, null);
 					return;
 				}
-				flag4 = true;
+				closed = true;
 				this.Hide();
 				if (this.OnManualClosed != null)
 				{
@@ -371,7 +371,7 @@ namespace Melnelin
 			}
 			else if (this.HoldingItem == null)
 			{
-				flag4 = true;
+				closed = true;
 				this.Hide();
 				if (this.OnManualClosed != null)
 				{
@@ -407,15 +407,15 @@ namespace Melnelin
 
 		private void UpdateUseArea()
 		{
-			bool flag = this.Visible && !string.IsNullOrEmpty(this.selectItemFilter);
-			bool flag2 = this.IsHoldingUsableItem();
-			bool flag3 = this.IsHoldingEquipableItem();
+			bool selecting = this.Visible && !string.IsNullOrEmpty(this.selectItemFilter);
+			bool holdingUsable = this.IsHoldingUsableItem();
+			bool holdingEquipable = this.IsHoldingEquipableItem();
 			EdgeLabelType type = EdgeLabelType.None;
 			string text = this._useCaption;
-			if (flag2 || flag || this.UnderActive || flag3)
+			if (holdingUsable || selecting || this.UnderActive || holdingEquipable)
 			{
 				type = EdgeLabelType.Caption;
-				if (flag)
+				if (selecting)
 				{
 					if (this.HoldingItem != null)
 					{
@@ -446,12 +446,12 @@ namespace Melnelin
 						text = this._hintItemSelect;
 					}
 				}
-				else if (flag2)
+				else if (holdingUsable)
 				{
 					text = this._hintItemUse.Replace("_ITEM_", this.HoldingItem.data.Caption.ToUpper());
 					type = EdgeLabelType.Insert;
 				}
-				else if (flag3)
+				else if (holdingEquipable)
 				{
 					text = this._hintItemEquip.Replace("_ITEM_", this.HoldingItem.data.Caption.ToUpper());
 					type = EdgeLabelType.Insert;
@@ -478,13 +478,13 @@ namespace Melnelin
 			{
 				return true;
 			}
-			string[] array = this.selectItemFilter.Split(new char[]
+			string[] tags = this.selectItemFilter.Split(new char[]
 			{
 				','
 			});
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < tags.Length; i++)
 			{
-				if (!item.HasTag(array[i].Substring(1)))
+				if (!item.HasTag(tags[i].Substring(1)))
 				{
 					return true;
 				}
@@ -581,17 +581,17 @@ namespace Melnelin
 			bool hasToken = Game.State.HasToken("factionsJoined");
 			Game.Director.music(hasToken ? "order_pirates" : "pirates");
 			int tier = Game.RoomList.LootTier + 1;
-			List<GameData.Item> list = Game.Data.Data.Items.FindAll((GameData.Item x) => x.DropTier == tier);
+			List<GameData.Item> items = Game.Data.Data.Items.FindAll((GameData.Item x) => x.DropTier == tier);
 			string token = Game.State.GetToken("extraSupply");
 			if (!string.IsNullOrEmpty(token))
 			{
-				list.Insert(0, Game.Data.GetItemData(token));
+				items.Insert(0, Game.Data.GetItemData(token));
 			}
-			List<UIMessage.Option> list2 = new List<UIMessage.Option>();
-			foreach (GameData.Item item in list)
+			List<UIMessage.Option> itemOptions = new List<UIMessage.Option>();
+			foreach (GameData.Item item in items)
 			{
 				string id = item.id;
-				list2.Add(new UIMessage.Option
+				itemOptions.Add(new UIMessage.Option
 				{
 					text = T.Fn("fn_inventory_supply_getitem").Replace("_ITEM_", item.Caption),
 					action = delegate()
@@ -601,14 +601,14 @@ namespace Melnelin
 					}
 				});
 			}
-			List<UIMessage.Option> list3 = new List<UIMessage.Option>();
-			int num = 5;
+			List<UIMessage.Option> options = new List<UIMessage.Option>();
+			int itemsPerPage = 5;
 			if (Game.Settings.GetSettingInt(Settings.Id.TextSize) == 2)
 			{
-				num = 3;
+				itemsPerPage = 3;
 			}
-			list3.AddRange(UIOptPaging.ShowPagedOptions(list2, page, new Action<int>(this.CallSupply), num, false));
-			list3.Add(new UIMessage.Option
+			options.AddRange(UIOptPaging.ShowPagedOptions(itemOptions, page, new Action<int>(this.CallSupply), itemsPerPage, false));
+			options.Add(new UIMessage.Option
 			{
 				text = T.Fn("fn_supply_nevermind"),
 				action = delegate()
@@ -619,7 +619,7 @@ namespace Melnelin
 			string regionName = Game.RoomList.GetRegionName();
 			string text = "Pirate Captain: " + T.Fn("fn_supply_prompt");
 			text = text.Replace("_REGION_", regionName);
-			Game.UI.Message.Show(text, null, null, null, false, list3, true);
+			Game.UI.Message.Show(text, null, null, null, false, options, true);
 		}
 
 		private const string TriggerEquippedItemToken = "triggerEquippedItem";

@@ -136,12 +136,12 @@ namespace Melnelin
 
         private void Update()
         {
-            bool flag = !Game.State.HasToken("mapShipOff");
-            bool flag2 = Game.State.HasToken("_playerVisible");
-            if (Game.Player.gameObject.activeSelf != flag2)
+            bool shipOn = !Game.State.HasToken("mapShipOff");
+            bool playerVisible = Game.State.HasToken("_playerVisible");
+            if (Game.Player.gameObject.activeSelf != playerVisible)
             {
-                Game.Player.gameObject.SetActive(flag2);
-                if (flag2)
+                Game.Player.gameObject.SetActive(playerVisible);
+                if (playerVisible)
                 {
                     Game.Player.transform.SetParent(Game.CurrentRoom.transform);
                 }
@@ -152,12 +152,12 @@ namespace Melnelin
                 }
             }
 
-            if (Ship.gameObject.activeSelf != flag)
+            if (Ship.gameObject.activeSelf != shipOn)
             {
-                Ship.gameObject.SetActive(flag);
+                Ship.gameObject.SetActive(shipOn);
             }
 
-            if (flag)
+            if (shipOn)
             {
                 UpdateShipMovement();
             }
@@ -165,15 +165,15 @@ namespace Melnelin
 
         private void UpdateShipMovement()
         {
-            bool flag = !landing && Game.Player.ControlsMovementEnabled && Game.RoomTime > 1f;
-            Vector2 vector = Vector2.zero;
-            if (flag)
+            bool canMove = !landing && Game.Player.ControlsMovementEnabled && Game.RoomTime > 1f;
+            Vector2 movement = Vector2.zero;
+            if (canMove)
             {
-                vector = GameInput.GetMovement();
+                movement = GameInput.GetMovement();
             }
-            if (vector.magnitude > 0.2f)
+            if (movement.magnitude > 0.2f)
             {
-                ShipSpeed += vector * ShipAcceleration * Time.deltaTime;
+                ShipSpeed += movement * ShipAcceleration * Time.deltaTime;
                 ShipSpeed = Vector3.ClampMagnitude(ShipSpeed, ShipMaxSpeed);
                 float target = -Utils.Vector2Angle(ShipSpeed);
                 ShipBody.transform.eulerAngles = Vector3.forward * Mathf.MoveTowardsAngle(ShipBody.transform.eulerAngles.z, target, Time.deltaTime * ShipRotationSpeed);
@@ -185,21 +185,21 @@ namespace Melnelin
             Ship.velocity = ShipSpeed;
             travelledDistance += Ship.velocity.magnitude * Time.deltaTime;
             ShipShadow.transform.rotation = ShipBody.transform.rotation;
-            float num = 1f;
+            float landingDistance = 1f;
             NearPoint = null;
             NearPointPosition = null;
             if (Game.RoomTime > 1f)
             {
                 for (int i = 0; i < Points.Count; i++)
                 {
-                    if (Points[i].gameObject.activeSelf && Vector3.Distance(Ship.transform.position, Points[i].transform.position) < num)
+                    if (Points[i].gameObject.activeSelf && Vector3.Distance(Ship.transform.position, Points[i].transform.position) < landingDistance)
                     {
                         NearPointPosition = Points[i];
                         NearPoint = Game.Assets.RegionData.Regions.Find((RegionData x) => x.Id == NearPointPosition.name);
                         break;
                     }
                 }
-                if (flag)
+                if (canMove)
                 {
                     if (!_navigationTutorial)
                     {

@@ -198,12 +198,12 @@ namespace Melnelin
                     music = "event:/music/mountains";
                     break;
             }
-            bool flag = Game.Time.currentPeriod == GameTime.Period.EVENING || Game.Time.currentPeriod == GameTime.Period.NIGHT;
+            bool night = Game.Time.currentPeriod == GameTime.Period.EVENING || Game.Time.currentPeriod == GameTime.Period.NIGHT;
             string result = string.Empty;
-            if (Game.Player.Travelling || flag)
+            if (Game.Player.Travelling || night)
             {
                 result = music;
-                if (flag)
+                if (night)
                 {
                     switch (Game.RoomList.RegionID)
                     {
@@ -236,9 +236,9 @@ namespace Melnelin
             else if (Game.UI.Fix.Visible)
             {
                 string text = Game.UI.Fix.Fixable.Level >= 3 ? "music/fix_hard" : "music/fix";
-                int valueToClamp = Game.UI.Fix.Fixable.PartsFixed;
-                valueToClamp = Mathf.Clamp(valueToClamp, 0, 2);
-                text += string.Format(",fixed_parts={0}", valueToClamp);
+                int partsFixed = Game.UI.Fix.Fixable.PartsFixed;
+                partsFixed = Mathf.Clamp(partsFixed, 0, 2);
+                text += string.Format(",fixed_parts={0}", partsFixed);
                 Game.Audio.SetMusic(text, 5);
             }
             else if (!Space && Game.Player.CurrentFloor != null && !string.IsNullOrEmpty(Game.Player.CurrentFloor.Music) && (!Game.Player.CurrentFloor.MusicRegionsOnly || Game.CurrentRoom.Grid != null))
@@ -284,13 +284,13 @@ namespace Melnelin
 
         private void UpdateWind()
         {
-            float num = 0.6f;
-            _windDirection += new Vector2(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f)) * num * Time.deltaTime;
+            float directionDrift = 0.6f;
+            _windDirection += new Vector2(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f)) * directionDrift * Time.deltaTime;
             _windDirection = Vector2.ClampMagnitude(_windDirection, 1f);
             _windForce += maxWindForce * UnityEngine.Random.Range(-1f, 1f) * Time.deltaTime * windForceSpeed;
             _windForce = Mathf.Clamp(_windForce, -maxWindForce / 2f, maxWindForce);
-            Vector2 vector = _windDirection * Mathf.Max(0f, _windForce);
-            _wind = Vector2.MoveTowards(_wind, vector, Time.deltaTime * windLerpSpeed);
+            Vector2 targetWind = _windDirection * Mathf.Max(0f, _windForce);
+            _wind = Vector2.MoveTowards(_wind, targetWind, Time.deltaTime * windLerpSpeed);
         }
     }
 }

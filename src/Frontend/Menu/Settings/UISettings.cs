@@ -123,29 +123,29 @@ namespace Melnelin
 		private void UpdateTabs()
 		{
 			_categoryHeaders.hideAll();
-			UITabHeader uITabHeader = null;
+			UITabHeader tabHeader = null;
 			int siblingIndex = CategoryHeaderInstance.transform.GetSiblingIndex();
 			for (int i = 0; i < _categories.Count; i++)
 			{
-				uITabHeader = _categoryHeaders.getItem(i);
-				uITabHeader.transform.SetSiblingIndex(siblingIndex + i + 1);
-				uITabHeader.gameObject.SetActive(true);
-				string text = "ui_settings_category_" + _categories[i].ToString().ToLower();
-				string text2 = T.UI(text);
-				uITabHeader.label.GetComponent<UITooltip>().action = text;
-				uITabHeader.labelInactive.GetComponent<UITooltip>().action = text;
-				uITabHeader.label.SetText(text2);
-				uITabHeader.labelInactive.SetText(text2);
-				uITabHeader.Index = i;
-				uITabHeader.Button.onClick.RemoveAllListeners();
+				tabHeader = _categoryHeaders.getItem(i);
+				tabHeader.transform.SetSiblingIndex(siblingIndex + i + 1);
+				tabHeader.gameObject.SetActive(true);
+				string textKey = "ui_settings_category_" + _categories[i].ToString().ToLower();
+				string caption = T.UI(textKey);
+				tabHeader.label.GetComponent<UITooltip>().action = textKey;
+				tabHeader.labelInactive.GetComponent<UITooltip>().action = textKey;
+				tabHeader.label.SetText(caption);
+				tabHeader.labelInactive.SetText(caption);
+				tabHeader.Index = i;
+				tabHeader.Button.onClick.RemoveAllListeners();
 				int tabIndex = i;
-				uITabHeader.Button.onClick.AddListener(delegate
+				tabHeader.Button.onClick.AddListener(delegate
 				{
 					OnTabClicked(tabIndex);
 				});
-				uITabHeader.Notification.gameObject.SetActive(false);
+				tabHeader.Notification.gameObject.SetActive(false);
 			}
-			LayoutRebuilder.ForceRebuildLayoutImmediate((RectTransform)uITabHeader.transform.parent);
+			LayoutRebuilder.ForceRebuildLayoutImmediate((RectTransform)tabHeader.transform.parent);
 			ShowTab(0);
 		}
 
@@ -160,10 +160,10 @@ namespace Melnelin
 			_currentTabIndex = index;
 			for (int i = 0; i < _categories.Count; i++)
 			{
-				bool flag = index == i;
-				UITabHeader item = _categoryHeaders.getItem(i);
-				item.TabActive.gameObject.SetActive(flag);
-				item.TabInactive.gameObject.SetActive(!flag);
+				bool active = index == i;
+				UITabHeader tabHeader = _categoryHeaders.getItem(i);
+				tabHeader.TabActive.gameObject.SetActive(active);
+				tabHeader.TabInactive.gameObject.SetActive(!active);
 			}
 			_currentItemIndex = 0;
 			ShowCategory(index, autofocus: false);
@@ -184,55 +184,55 @@ namespace Melnelin
 		{
 			Game.UI.Cursor.SetNoSnap();
 			Game.UI.Cursor.HandOrItem = true;
-			bool flag = Time.unscaledTime - InputRemapper.TimeHidden < 0.3f;
-			if (!Game.UI.ModalWindow.Visible && !flag)
+			bool remapperJustHidden = Time.unscaledTime - InputRemapper.TimeHidden < 0.3f;
+			if (!Game.UI.ModalWindow.Visible && !remapperJustHidden)
 			{
 				if (GameInput.GetButtonDown("UI Screen Close"))
 				{
 					Hide();
 				}
-				int num = 0;
+				int tabStep = 0;
 				if (GameInput.GetButtonRepeating("TabPrevious"))
 				{
-					num = -1;
+					tabStep = -1;
 				}
 				if (GameInput.GetButtonRepeating("TabNext"))
 				{
-					num = 1;
+					tabStep = 1;
 				}
-				if (num != 0)
+				if (tabStep != 0)
 				{
-					StepTabs(num);
+					StepTabs(tabStep);
 				}
-				int num2 = 0;
+				int valueStep = 0;
 				if (GameInput.GetAxisRepeating("UIHorizontal", positive: false, ref _pressTimeHorizontal))
 				{
-					num2 = -1;
+					valueStep = -1;
 				}
 				if (GameInput.GetAxisRepeating("UIHorizontal", positive: true, ref _pressTimeHorizontal))
 				{
-					num2 = 1;
+					valueStep = 1;
 				}
-				if (num2 != 0)
+				if (valueStep != 0)
 				{
-					StepValue(num2);
+					StepValue(valueStep);
 				}
 				if (GameInput.GetButtonDown("UISubmit") && _items != null && _currentItemIndex < _items.Count)
 				{
 					_items[_currentItemIndex].OnSubmitPressed();
 				}
-				int num3 = 0;
+				int itemStep = 0;
 				if (GameInput.GetAxisRepeating("UIVertical", positive: true, ref _pressTimeVertical))
 				{
-					num3 = -1;
+					itemStep = -1;
 				}
 				if (GameInput.GetAxisRepeating("UIVertical", positive: false, ref _pressTimeVertical))
 				{
-					num3 = 1;
+					itemStep = 1;
 				}
-				if (num3 != 0)
+				if (itemStep != 0)
 				{
-					StepItem(num3);
+					StepItem(itemStep);
 				}
 				if (_categories != null && _currentTabIndex < _categories.Count && _categories[_currentTabIndex] == SettingsPanelSO.SettingsCategory.Controls)
 				{
@@ -242,12 +242,12 @@ namespace Melnelin
 						Game.UI.Captions.AddControlHint(_inputResetHint);
 						if (GameInput.GetButtonDown("ResetDefaults"))
 						{
-							string text = "ui_input_reset_keyboardmouse";
+							string textKey = "ui_input_reset_keyboardmouse";
 							if (!keyboardMouse)
 							{
-								text = "ui_input_reset_gamepad";
+								textKey = "ui_input_reset_gamepad";
 							}
-							Game.UI.ModalWindow.Show(T.UI(text), T.UI("ui_settings_input_reset"), T.UI("ui_settings_input_reset_no"), delegate
+							Game.UI.ModalWindow.Show(T.UI(textKey), T.UI("ui_settings_input_reset"), T.UI("ui_settings_input_reset_no"), delegate
 							{
 								ResetControls(keyboardMouse);
 							});
@@ -268,11 +268,11 @@ namespace Melnelin
 		private void StepTabs(int step)
 		{
 			Game.Audio.PlayUIHover();
-			int num = _currentTabIndex + step;
-			num = Mathf.Clamp(num, 0, _categories.Count - 1);
-			if (num != _currentTabIndex)
+			int nextIndex = _currentTabIndex + step;
+			nextIndex = Mathf.Clamp(nextIndex, 0, _categories.Count - 1);
+			if (nextIndex != _currentTabIndex)
 			{
-				ShowTab(num);
+				ShowTab(nextIndex);
 			}
 		}
 
@@ -286,10 +286,10 @@ namespace Melnelin
 
 		private void StepItem(int step)
 		{
-			int num = Mathf.Clamp(_currentItemIndex + step, 0, _items.Count - 1);
-			if (num != _currentItemIndex)
+			int nextIndex = Mathf.Clamp(_currentItemIndex + step, 0, _items.Count - 1);
+			if (nextIndex != _currentItemIndex)
 			{
-				FocusItem(num);
+				FocusItem(nextIndex);
 			}
 		}
 
@@ -302,15 +302,15 @@ namespace Melnelin
 			_currentItemIndex = index;
 			for (int i = 0; i < _items.Count; i++)
 			{
-				bool flag = index == i;
-				_items[i].SetFocusActive(flag);
-				if (flag)
+				bool focused = index == i;
+				_items[i].SetFocusActive(focused);
+				if (focused)
 				{
-					Vector2 vector = Utils.ScrollContentToView(ScrollRect, (RectTransform)_items[i].transform, FocusScrollMargin);
-					ScrollRect.content.anchoredPosition += vector;
+					Vector2 scrollOffset = Utils.ScrollContentToView(ScrollRect, (RectTransform)_items[i].transform, FocusScrollMargin);
+					ScrollRect.content.anchoredPosition += scrollOffset;
 					if (autofocus)
 					{
-						if (vector.magnitude > Mathf.Epsilon)
+						if (scrollOffset.magnitude > Mathf.Epsilon)
 						{
 							Canvas.ForceUpdateCanvases();
 						}
@@ -331,16 +331,16 @@ namespace Melnelin
 			{
 				CategoryDecors[i].SetActive(i == index);
 			}
-			List<SettingsPanelSO.SettingsItem> list = SettingsData.Items.FindAll((SettingsPanelSO.SettingsItem x) => x.category == _categories[index]);
+			List<SettingsPanelSO.SettingsItem> items = SettingsData.Items.FindAll((SettingsPanelSO.SettingsItem x) => x.category == _categories[index]);
 			ControllerWarning.gameObject.SetActive(false);
 			if (_categories[index] == SettingsPanelSO.SettingsCategory.Controls && Game.Settings.GetSettingInt(Settings.Id.PreferredInput) == 0)
 			{
-				list.RemoveAll((SettingsPanelSO.SettingsItem x) => x.id == Settings.Id.Vibration);
+				items.RemoveAll((SettingsPanelSO.SettingsItem x) => x.id == Settings.Id.Vibration);
 			}
-			int num = 0;
-			for (int j = 0; j < list.Count; j++)
+			int itemCount = 0;
+			for (int j = 0; j < items.Count; j++)
 			{
-				SettingsPanelSO.SettingsItem item = list[j];
+				SettingsPanelSO.SettingsItem item = items[j];
 				if (!IsItemVisible(item))
 				{
 					continue;
@@ -350,10 +350,10 @@ namespace Melnelin
 				{
 					settingItem = _settingItems.GetNextItem();
 					settingItem.gameObject.SetActive(true);
-					string text = "ui_settings_" + item.id.ToString().ToLower();
-					settingItem.Label.GetComponent<UITooltip>().action = text;
-					settingItem.Label.SetText(T.UI(text));
-					int currentItemIndex = num;
+					string textKey = "ui_settings_" + item.id.ToString().ToLower();
+					settingItem.Label.GetComponent<UITooltip>().action = textKey;
+					settingItem.Label.SetText(T.UI(textKey));
+					int currentItemIndex = itemCount;
 					settingItem.SetKind(item);
 					settingItem.OnHoverListener = delegate
 					{
@@ -376,7 +376,7 @@ namespace Melnelin
 					}
 					settingItem.transform.SetAsLastSibling();
 					_items.Add(settingItem);
-					num++;
+					itemCount++;
 				}
 				catch (Exception ex)
 				{
@@ -391,8 +391,8 @@ namespace Melnelin
 			{
 				_inputResetHint = T.UI("ui_input_reset");
 				_inputResetHint += " _INPUT_ResetDefaults_";
-				bool flag = Game.Settings.GetSettingInt(Settings.Id.PreferredInput) == 0;
-				ShowInputItems(flag);
+				bool keyboardMouse = Game.Settings.GetSettingInt(Settings.Id.PreferredInput) == 0;
+				ShowInputItems(keyboardMouse);
 			}
 			FocusItem(_currentItemIndex, sound: false, autofocus && GameInput.IsUsingGamepad);
 		}
@@ -427,68 +427,68 @@ namespace Melnelin
 			}
 			Rewired.Player player = GameInput.Instance.rewiredPlayer;
 			ReInput.players.GetPlayer(0);
-			List<ControllerMap> list = new List<ControllerMap>();
+			List<ControllerMap> maps = new List<ControllerMap>();
 			if (keyboardMouse)
 			{
-				list.Add(player.controllers.maps.GetFirstMapInCategory(ControllerType.Mouse, 0, "Default"));
-				list.Add(player.controllers.maps.GetFirstMapInCategory(ControllerType.Keyboard, 0, "Default"));
+				maps.Add(player.controllers.maps.GetFirstMapInCategory(ControllerType.Mouse, 0, "Default"));
+				maps.Add(player.controllers.maps.GetFirstMapInCategory(ControllerType.Keyboard, 0, "Default"));
 			}
 			else
 			{
-				list.Add(player.controllers.maps.GetFirstMapInCategory(ControllerType.Joystick, 0, "Default"));
+				maps.Add(player.controllers.maps.GetFirstMapInCategory(ControllerType.Joystick, 0, "Default"));
 			}
-			List<ActionElementMap> list2 = new List<ActionElementMap>();
-			for (int i = 0; i < list.Count; i++)
+			List<ActionElementMap> actionMaps = new List<ActionElementMap>();
+			for (int i = 0; i < maps.Count; i++)
 			{
-				list2.AddRange(list[i].AllMaps);
+				actionMaps.AddRange(maps[i].AllMaps);
 			}
-			list2.Sort((ActionElementMap x, ActionElementMap y) => x.actionId.CompareTo(y.actionId));
+			actionMaps.Sort((ActionElementMap x, ActionElementMap y) => x.actionId.CompareTo(y.actionId));
 			foreach (InputCategory userAssignableActionCategory in ReInput.mapping.UserAssignableActionCategories)
 			{
 				if (userAssignableActionCategory.name.Equals("Debug"))
 				{
 					continue;
 				}
-				RectTransform nextItem = _groupHeaders.GetNextItem();
-				nextItem.gameObject.SetActive(true);
-				string text = T.UI("ui_input_" + userAssignableActionCategory.name.ToLowerInvariant());
-				nextItem.GetComponentInChildren<TMP_Text>().SetText(text);
-				nextItem.transform.SetAsLastSibling();
+				RectTransform groupHeader = _groupHeaders.GetNextItem();
+				groupHeader.gameObject.SetActive(true);
+				string caption = T.UI("ui_input_" + userAssignableActionCategory.name.ToLowerInvariant());
+				groupHeader.GetComponentInChildren<TMP_Text>().SetText(caption);
+				groupHeader.transform.SetAsLastSibling();
 				List<InputAction> categoryActions = new List<InputAction>(ReInput.mapping.UserAssignableActionsInCategory(userAssignableActionCategory.id));
-				List<ActionElementMap> list3 = list2.FindAll((ActionElementMap x) => categoryActions.Exists((InputAction a) => a.id == x.actionId));
-				for (int j = 0; j < list3.Count; j++)
+				List<ActionElementMap> categoryMaps = actionMaps.FindAll((ActionElementMap x) => categoryActions.Exists((InputAction a) => a.id == x.actionId));
+				for (int j = 0; j < categoryMaps.Count; j++)
 				{
-					ActionElementMap aem = list3[j];
+					ActionElementMap aem = categoryMaps[j];
 					InputAction action = categoryActions.Find((InputAction x) => x.id == aem.actionId);
 					if (!action.userAssignable)
 					{
 						continue;
 					}
 					AxisRange range;
-					string text2;
-					string text3;
+					string descriptiveName;
+					string textKey;
 					if (action.type == InputActionType.Axis)
 					{
 						if (aem.axisContribution == Pole.Positive)
 						{
 							range = AxisRange.Positive;
-							text2 = action.positiveDescriptiveName;
+							descriptiveName = action.positiveDescriptiveName;
 						}
 						else
 						{
 							range = AxisRange.Negative;
-							text2 = action.negativeDescriptiveName;
+							descriptiveName = action.negativeDescriptiveName;
 						}
-						text3 = text2;
+						textKey = descriptiveName;
 					}
 					else
 					{
 						range = AxisRange.Positive;
-						text2 = action.descriptiveName;
-						text3 = action.name;
+						descriptiveName = action.descriptiveName;
+						textKey = action.name;
 					}
-					text3 = "ui_input_" + text3.ToLowerInvariant().Replace(" ", "");
-					string label = T.UI(text3);
+					textKey = "ui_input_" + textKey.ToLowerInvariant().Replace(" ", "");
+					string label = T.UI(textKey);
 					CreateInputItem(action, range, label, keyboardMouse);
 				}
 			}
@@ -522,9 +522,9 @@ namespace Melnelin
 			if (Scrollbar.gameObject.activeSelf)
 			{
 				Game.UI.Captions.AddControlHint(T.UI("ui_scroll", "UI Scroll", ref _scrollHint));
-				float num = GameInput.GetScroll() * ScrollSpeed * Time.unscaledDeltaTime;
-				float num2 = Scrollbar.value + num * 1f * Scrollbar.size;
-				Scrollbar.value = Mathf.Clamp01(num2);
+				float scrollDelta = GameInput.GetScroll() * ScrollSpeed * Time.unscaledDeltaTime;
+				float nextValue = Scrollbar.value + scrollDelta * 1f * Scrollbar.size;
+				Scrollbar.value = Mathf.Clamp01(nextValue);
 			}
 		}
 	}

@@ -82,12 +82,12 @@ namespace Melnelin
 
 		private void UpdateJobs()
 		{
-			List<SaveState.FixJob> list = Game.State.fixjobs.FindAll((SaveState.FixJob x) => x.Category == Fixable.JobCategory.Quest);
-			string text = T.UI("ui_jobs_mainjobs");
-			UpdateJobList(list, text, JobsMain, wildJobs: false);
-			List<SaveState.FixJob> list2 = Game.State.fixjobs.FindAll((SaveState.FixJob x) => x.Category == Fixable.JobCategory.Generic);
+			List<SaveState.FixJob> mainJobs = Game.State.fixjobs.FindAll((SaveState.FixJob x) => x.Category == Fixable.JobCategory.Quest);
+			string mainTitle = T.UI("ui_jobs_mainjobs");
+			UpdateJobList(mainJobs, mainTitle, JobsMain, wildJobs: false);
+			List<SaveState.FixJob> wildJobList = Game.State.fixjobs.FindAll((SaveState.FixJob x) => x.Category == Fixable.JobCategory.Generic);
 			string title = T.UI("ui_jobs_wildjobs");
-			UpdateJobList(list2, title, JobsWild, wildJobs: true);
+			UpdateJobList(wildJobList, title, JobsWild, wildJobs: true);
 			_markedPoint = null;
 			HideJobDetail();
 			if (JobsMain.Points.Count > 0)
@@ -110,36 +110,36 @@ namespace Melnelin
 
 		private void UpdateTasks()
 		{
-			List<TaskData> list = new List<TaskData>();
+			List<TaskData> tasks = new List<TaskData>();
 			for (int i = 0; i < Game.State.tasks.Count; i++)
 			{
-				string text = Game.State.tasks[i];
+				string entry = Game.State.tasks[i];
 				string taskId = null;
-				string task = text;
-				TaskData taskData = null;
-				if (text.Contains("|"))
+				string task = entry;
+				TaskData parentTask = null;
+				if (entry.Contains("|"))
 				{
-					string[] array = text.Split(new char[1] { '|' });
-					task = array[0];
-					taskId = array[1];
-					taskData = list.Find((TaskData x) => taskId.StartsWith(x.Id));
+					string[] parts = entry.Split(new char[1] { '|' });
+					task = parts[0];
+					taskId = parts[1];
+					parentTask = tasks.Find((TaskData x) => taskId.StartsWith(x.Id));
 				}
 				if (string.IsNullOrEmpty(taskId))
 				{
 					continue;
 				}
-				TaskData taskData2 = new TaskData
+				TaskData newTask = new TaskData
 				{
 					Task = task,
 					Id = taskId
 				};
-				if (taskData != null)
+				if (parentTask != null)
 				{
-					taskData.Subtasks.Add(taskData2);
+					parentTask.Subtasks.Add(newTask);
 				}
 				else
 				{
-					list.Add(taskData2);
+					tasks.Add(newTask);
 				}
 			}
 			for (int j = 0; j < _tasks.Count; j++)
@@ -148,18 +148,18 @@ namespace Melnelin
 				UnityEngine.Object.Destroy(_tasks[j]);
 			}
 			_tasks.Clear();
-			DrawTasks(list);
-			UpdateBySettings[] componentsInChildren = TaskContainer.GetComponentsInChildren<UpdateBySettings>();
-			for (int k = 0; k < componentsInChildren.Length; k++)
+			DrawTasks(tasks);
+			UpdateBySettings[] updaters = TaskContainer.GetComponentsInChildren<UpdateBySettings>();
+			for (int k = 0; k < updaters.Length; k++)
 			{
-				componentsInChildren[k].CheckUpdate();
+				updaters[k].CheckUpdate();
 			}
 			for (int l = 0; l < TaskContainer.childCount; l++)
 			{
 				Transform child = TaskContainer.GetChild(l);
-				TMP_Text componentInChildren = child.GetComponentInChildren<TMP_Text>();
-				componentInChildren.ForceMeshUpdate();
-				Vector2 preferredValues = componentInChildren.GetPreferredValues();
+				TMP_Text label = child.GetComponentInChildren<TMP_Text>();
+				label.ForceMeshUpdate();
+				Vector2 preferredValues = label.GetPreferredValues();
 				RectTransform rectTransform = (RectTransform)child.transform;
 				Vector2 sizeDelta = rectTransform.sizeDelta;
 				sizeDelta.y = Mathf.Max(25f, preferredValues.y);
@@ -174,24 +174,24 @@ namespace Melnelin
 			for (int i = 0; i < tasks.Count; i++)
 			{
 				TaskData taskData = tasks[i];
-				GameObject gameObject = TaskTemplate;
-				bool flag = taskData.Task.StartsWith("_");
-				if ((level == 0 && flag) || (level > 0 && flag && i + 1 < tasks.Count && tasks[i + 1].Task.StartsWith("_")))
+				GameObject template = TaskTemplate;
+				bool done = taskData.Task.StartsWith("_");
+				if ((level == 0 && done) || (level > 0 && done && i + 1 < tasks.Count && tasks[i + 1].Task.StartsWith("_")))
 				{
 					continue;
 				}
 				if (level > 0)
 				{
-					gameObject = ((!flag) ? SubtaskTemplate : SubtaskDoneTemplate);
+					template = ((!done) ? SubtaskTemplate : SubtaskDoneTemplate);
 				}
-				if (gameObject == null)
+				if (template == null)
 				{
 					Debug.Log("!!! NO PREFAB " + taskData.Id);
 					continue;
 				}
-				GameObject gameObject2 = Utils.duplicate(gameObject);
-				gameObject2.GetComponent<UITask>().SetData(taskData);
-				_tasks.Add(gameObject2.gameObject);
+				GameObject taskObject = Utils.duplicate(template);
+				taskObject.GetComponent<UITask>().SetData(taskData);
+				_tasks.Add(taskObject.gameObject);
 				if (taskData.Subtasks.Count > 0)
 				{
 					DrawTasks(taskData.Subtasks, level + 1);
@@ -207,7 +207,7 @@ namespace Melnelin
 			{
 				return;
 			}
-			UIData.Category category2 = new UIData.Category
+			UIData.Category content = new UIData.Category
 			{
 				Points = new List<UIData.Point>(),
 				DisplayName = title
@@ -235,9 +235,9 @@ namespace Melnelin
 						OnJobCloseClicked(jobPoint, jobData);
 					};
 				}
-				category2.Points.Add(jobPoint);
+				content.Points.Add(jobPoint);
 			}
-			category.SetContent(category2);
+			category.SetContent(content);
 		}
 
 		private void OnJobClicked(UIData.Point jobPoint, SaveState.FixJob jobData)
@@ -288,23 +288,23 @@ namespace Melnelin
 			DetailContainer.SetActive(true);
 			DataPointView view = jobPoint.View;
 			SetMarker(view);
-			List<string> list = new List<string>();
-			list.Add(T.UI("ui_jobs_location") + " " + jobData.LocationName + ", " + jobData.RegionName + "\n");
+			List<string> paragraphs = new List<string>();
+			paragraphs.Add(T.UI("ui_jobs_location") + " " + jobData.LocationName + ", " + jobData.RegionName + "\n");
 			if (jobData.Rewards.Count > 0)
 			{
 				string formattedItemList = Fixable.GetFormattedItemList(jobData.Rewards);
-				list.Add(T.UI("ui_jobs_reward") + " " + formattedItemList + "\n");
+				paragraphs.Add(T.UI("ui_jobs_reward") + " " + formattedItemList + "\n");
 			}
 			if (jobData.Requirements.Count > 0)
 			{
-				list.Add(T.UI("ui_jobs_requirements"));
-				list.Add("tags:" + string.Join(",", jobData.Requirements));
+				paragraphs.Add(T.UI("ui_jobs_requirements"));
+				paragraphs.Add("tags:" + string.Join(",", jobData.Requirements));
 			}
 			else
 			{
-				list.Add(T.UI("ui_jobs_norequirements"));
+				paragraphs.Add(T.UI("ui_jobs_norequirements"));
 			}
-			DataRenderer.ShowText(jobPoint.HoverName, jobPoint.Icon, list);
+			DataRenderer.ShowText(jobPoint.HoverName, jobPoint.Icon, paragraphs);
 		}
 	}
 }

@@ -17,20 +17,20 @@ namespace Melnelin {
 				max++;
 			}
 
-			int num = UnityEngine.Random.Range(m_Min, max);
-			List<int> list = new List<int>();
+			int count = UnityEngine.Random.Range(m_Min, max);
+			List<int> indices = new List<int>();
 			for (int i = 0; i < m_Content.Length; i++) {
-				list.Add(i);
+				indices.Add(i);
 			}
-			List<int> list2 = new List<int>();
-			for (int j = 0; j < num; j++) {
-				int num2 = Utils.randomItem(list);
-				list.Remove(num2);
-				list2.Add(num2);
+			List<int> chosen = new List<int>();
+			for (int j = 0; j < count; j++) {
+				int index = Utils.randomItem(indices);
+				indices.Remove(index);
+				chosen.Add(index);
 			}
 			for (int k = 0; k < m_Content.Length; k++) {
 				if (m_Content[k] != null) {
-					bool active = list2.Contains(k);
+					bool active = chosen.Contains(k);
 					m_Content[k].gameObject.SetActive(active);
 					if (!active)
 						GameObject.Destroy(m_Content[k].gameObject);

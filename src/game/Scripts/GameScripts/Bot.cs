@@ -186,10 +186,10 @@ this._botIndex = UnityEngine.Random.Range(0, 100);
 }
 this._tokenTalked = "talked" + base.name;
 this._tokenMark = "mark" + base.name;
-Shadow componentInChildren = base.GetComponentInChildren<Shadow>();
-if (base.GetComponentInParent<Floor>() != null && componentInChildren != null)
+Shadow shadow = base.GetComponentInChildren<Shadow>();
+if (base.GetComponentInParent<Floor>() != null && shadow != null)
 {
-componentInChildren.gameObject.SetActive(false);
+shadow.gameObject.SetActive(false);
 }
 string characterNameKey = TextData.GetCharacterNameKey(base.name);
 this._nameEntry = T.NaE(characterNameKey);
@@ -211,23 +211,23 @@ this.timerIdle = UnityEngine.Random.Range(6f, 14f);
 this.HandFeetAnimator.Play(Utils.randomItem<string>(this.m_IdleAnimations));
 }
 }
-bool flag = false;
+bool showMarker = false;
 if (this.Backer)
 {
-flag = true;
+showMarker = true;
 }
 else if (!this.m_Randomized)
 {
-bool flag2 = Game.State.HasToken(this._tokenTalked);
-bool flag3 = Game.State.HasToken(this._tokenMark);
-flag = (!flag2 || flag3);
+bool talked = Game.State.HasToken(this._tokenTalked);
+bool marked = Game.State.HasToken(this._tokenMark);
+showMarker = (!talked || marked);
 }
-if (flag && this._talkMarker == null)
+if (showMarker && this._talkMarker == null)
 {
-GameObject original = (!this.Backer) ? Game.IconData.TalkMarkerPrefab : Game.IconData.TalkMarkerBackerPrefab;
-this._talkMarker = Utils.duplicate(original, base.transform, true);
+GameObject markerPrefab = (!this.Backer) ? Game.IconData.TalkMarkerPrefab : Game.IconData.TalkMarkerBackerPrefab;
+this._talkMarker = Utils.duplicate(markerPrefab, base.transform, true);
 }
-else if (!flag && this._talkMarker != null)
+else if (!showMarker && this._talkMarker != null)
 {
 UnityEngine.Object.Destroy(this._talkMarker);
 this._talkMarker = null;
@@ -296,8 +296,8 @@ private void StartTalkToPlayer()
 {
 this._talking = true;
 this._preTalkAngle = base.transform.eulerAngles.z;
-float d = -Utils.Vector2Angle(Game.Player.transform.position - base.transform.position);
-base.transform.DORotate(new Vector3(0f, 0f, d), 0.6f, RotateMode.Fast);
+float angle = -Utils.Vector2Angle(Game.Player.transform.position - base.transform.position);
+base.transform.DORotate(new Vector3(0f, 0f, angle), 0.6f, RotateMode.Fast);
 }
 private void StopTalk()
 {
@@ -318,13 +318,13 @@ Game.Camera.TalkCamera.gameObject.SetActive(true);
 }
 Utils.setRandomSeed(base.name);
 this._chatVariantCurrent = this._chatVariantBase + Game.Time.Day;
-List<UIMessage.Option> list = new List<UIMessage.Option>();
-List<string> list2 = Game.Text.GetAll("fn_bot_greeting", TextStrings.Category.Fn).ConvertAll<string>((TextStrings.Entry x) => x.Get(TextStrings.Language.UNDEFINED, false));
-string prompt = list2[this._chatVariantCurrent % list2.Count];
-list.AddRange(this.GetTopicOptions());
+List<UIMessage.Option> options = new List<UIMessage.Option>();
+List<string> greetings = Game.Text.GetAll("fn_bot_greeting", TextStrings.Category.Fn).ConvertAll<string>((TextStrings.Entry x) => x.Get(TextStrings.Language.UNDEFINED, false));
+string prompt = greetings[this._chatVariantCurrent % greetings.Count];
+options.AddRange(this.GetTopicOptions());
 if (Game.CurrentRoom.IsOutdoors())
 {
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = T.Fn("fn_bot_where_is"),
 action = new Action(this.DirectionsMenu)
@@ -332,18 +332,18 @@ action = new Action(this.DirectionsMenu)
 }
 if (this.Help)
 {
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = T.Fn("fn_bot_help"),
 action = new Action(this.HelpMenu)
 });
 }
-this.AddRumours(list);
-list.Add(new UIMessage.Option
+this.AddRumours(options);
+options.Add(new UIMessage.Option
 {
 text = T.Fn("fn_bot_bye")
 });
-Game.UI.Message.Show(base.name + ": " + prompt, null, null, null, false, list, true);
+Game.UI.Message.Show(base.name + ": " + prompt, null, null, null, false, options, true);
 }
 private void DirectionsMenu()
 {
@@ -351,11 +351,11 @@ this.DirectionsMenu(0);
 }
 private void DirectionsMenu(int page)
 {
-List<UIMessage.Option> list = new List<UIMessage.Option>();
-list.AddRange(this.GetLocationOptions());
+List<UIMessage.Option> options = new List<UIMessage.Option>();
+options.AddRange(this.GetLocationOptions());
 if (Game.State.HasToken("glowFix"))
 {
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = T.Fn("fn_bot_glow"),
 action = delegate()
@@ -366,7 +366,7 @@ this.EffectMenu(Bot.GlowData);
 }
 if (Game.State.HasToken("dipFix"))
 {
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = T.Fn("fn_bot_dip"),
 action = delegate()
@@ -377,7 +377,7 @@ this.EffectMenu(Bot.DipData);
 }
 if (Game.State.HasToken("scentFix"))
 {
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = T.Fn("fn_bot_scent"),
 action = delegate()
@@ -386,7 +386,7 @@ this.EffectMenu(Bot.ScentData);
 }
 });
 }
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = Utils.Capitalize(T.Fn("fn_bot_jobboard")),
 action = delegate()
@@ -394,7 +394,7 @@ action = delegate()
 this.PointNearest<NoticeBoard>(T.Fn("fn_bot_jobboard"));
 }
 });
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = Utils.Capitalize(T.Fn("fn_bot_oracle")),
 action = delegate()
@@ -402,7 +402,7 @@ action = delegate()
 this.PointNearest<Oracle>(T.Fn("fn_bot_oracle"));
 }
 });
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = Utils.Capitalize(T.Fn("fn_bot_radio")),
 action = delegate()
@@ -410,7 +410,7 @@ action = delegate()
 this.PointNearest<Radio>(T.Fn("fn_bot_radio"));
 }
 });
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = Utils.Capitalize(T.Fn("fn_bot_trader")),
 action = delegate()
@@ -420,7 +420,7 @@ this.PointNearest<Trader>(T.Fn("fn_bot_trader"));
 });
 if (Game.Player.HasItem("coathanger"))
 {
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = Utils.Capitalize(T.Fn("fn_bot_zip")),
 action = delegate()
@@ -429,45 +429,45 @@ this.PointNearest<ZipStation>(T.Fn("fn_bot_zip"));
 }
 });
 }
-List<UIMessage.Option> list2 = new List<UIMessage.Option>();
-int num = 5;
+List<UIMessage.Option> pagedOptions = new List<UIMessage.Option>();
+int itemsPerPage = 5;
 if (Game.Settings.GetSettingInt(Settings.Id.TextSize) == 2)
 {
-num = 3;
+itemsPerPage = 3;
 }
-list2.AddRange(UIOptPaging.ShowPagedOptions(list, page, new Action<int>(this.DirectionsMenu), num, false));
-list2.Add(new UIMessage.Option
+pagedOptions.AddRange(UIOptPaging.ShowPagedOptions(options, page, new Action<int>(this.DirectionsMenu), itemsPerPage, false));
+pagedOptions.Add(new UIMessage.Option
 {
 text = T.Fn("fn_bot_back"),
 action = new Action(this.ShowMenu)
 });
-Game.UI.Message.Show(base.name + ": " + T.Fn("fn_bot_directions"), null, null, null, false, list2, false);
+Game.UI.Message.Show(base.name + ": " + T.Fn("fn_bot_directions"), null, null, null, false, pagedOptions, false);
 }
 private void PointNearest<TT>(string targetName) where TT : MonoBehaviour
 {
-List<TT> list = new List<TT>(UnityEngine.Object.FindObjectsOfType<TT>());
-TT target = Utils.GetNearest<TT>(base.transform.position, list);
+List<TT> candidates = new List<TT>(UnityEngine.Object.FindObjectsOfType<TT>());
+TT target = Utils.GetNearest<TT>(base.transform.position, candidates);
 if (target == null)
 {
 string prompt = T.Fn("fn_bot_notarget").Replace("_TARGET_", targetName);
 Game.UI.Message.Show(base.name + ": " + prompt, null, null, new Action(this.DirectionsMenu), false, null, true);
 return;
 }
-Location componentInParent = target.GetComponentInParent<Location>();
-Location componentInParent2 = base.transform.GetComponentInParent<Location>();
-if (componentInParent == null)
+Location targetLocation = target.GetComponentInParent<Location>();
+Location ownLocation = base.transform.GetComponentInParent<Location>();
+if (targetLocation == null)
 {
 return;
 }
 string cardinalDirection = Directions.GetCardinalDirection(base.transform, target.transform);
-string b = T.Fn((componentInParent == componentInParent2) ? "fn_bot_directionslocal" : "fn_bot_directionsremote");
-b = b.Replace("_DIRECTION_", cardinalDirection);
-b = b.Replace("_TARGET_", targetName);
-b = b.Replace("_LOCATION_", componentInParent.DisplayName);
-string a = string.Format("loc{0}", componentInParent.ID);
-Game.UI.Message.Show(base.name + ": " + b, null, new List<string>
+string message = T.Fn((targetLocation == ownLocation) ? "fn_bot_directionslocal" : "fn_bot_directionsremote");
+message = message.Replace("_DIRECTION_", cardinalDirection);
+message = message.Replace("_TARGET_", targetName);
+message = message.Replace("_LOCATION_", targetLocation.DisplayName);
+string locationToken = string.Format("loc{0}", targetLocation.ID);
+Game.UI.Message.Show(base.name + ": " + message, null, new List<string>
 {
-a
+locationToken
 }, delegate()
 {
 if (target != null)
@@ -480,16 +480,16 @@ private void EffectMenu(Bot.EffectData data)
 {
 if (Game.RoomList.RegionID != data.region)
 {
-string a = T.Fn(data.targetName);
-string prompt = T.Fn("fn_bot_notarget").Replace("_TARGET_", a);
+string target = T.Fn(data.targetName);
+string prompt = T.Fn("fn_bot_notarget").Replace("_TARGET_", target);
 Game.UI.Message.Show(base.name + ": " + prompt, null, null, null, false, null, true);
 return;
 }
-List<UIMessage.Option> list = new List<UIMessage.Option>();
+List<UIMessage.Option> options = new List<UIMessage.Option>();
 for (int i = 0; i < data.options.Count; i++)
 {
 List<string> option = data.options[i];
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = T.Fn(option[0]),
 action = delegate()
@@ -498,34 +498,34 @@ this.ShowItemEffectTag(option[1], T.Fn(option[2]));
 }
 });
 }
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = T.Fn("fn_bot_back"),
 action = new Action(this.DirectionsMenu)
 });
 string message = T.Fn("fn_bot_effectdirections").Replace("_EFFECT_", T.Fn(data.effectName));
-Game.UI.Message.Show(message, null, null, null, false, list, false);
+Game.UI.Message.Show(message, null, null, null, false, options, false);
 }
 private void AddRumours(List<UIMessage.Option> options)
 {
 List<string> rumorLines = new List<string>();
-Location componentInParent = base.GetComponentInParent<Location>();
-if (componentInParent != null)
+Location location = base.GetComponentInParent<Location>();
+if (location != null)
 {
-List<string> locationRumours = this.GetLocationRumours(componentInParent.ID);
+List<string> locationRumours = this.GetLocationRumours(location.ID);
 if (locationRumours.Count > 0)
 {
-int num = this._chatVariantCurrent % locationRumours.Count;
-string arg = locationRumours[num];
-rumorLines.Add(base.name + ": " + arg);
+int locationIndex = this._chatVariantCurrent % locationRumours.Count;
+string locationRumour = locationRumours[locationIndex];
+rumorLines.Add(base.name + ": " + locationRumour);
 }
 }
 List<string> regionRumours = this.GetRegionRumours(Game.RoomList.RegionID);
 if (regionRumours.Count > 0)
 {
-int num2 = this._chatVariantCurrent % regionRumours.Count;
-string arg2 = regionRumours[num2];
-rumorLines.Add(base.name + ": " + arg2);
+int regionIndex = this._chatVariantCurrent % regionRumours.Count;
+string regionRumour = regionRumours[regionIndex];
+rumorLines.Add(base.name + ": " + regionRumour);
 }
 if (rumorLines.Count > 0)
 {
@@ -549,8 +549,8 @@ return Game.Text.GetTable(TextStrings.Category.Locations).lines.FindAll((TextStr
 }
 private void HelpMenu()
 {
-List<UIMessage.Option> list = new List<UIMessage.Option>();
-list.Add(new UIMessage.Option
+List<UIMessage.Option> options = new List<UIMessage.Option>();
+options.Add(new UIMessage.Option
 {
 text = Utils.Capitalize(T.Fn("fn_bot_items")),
 action = delegate()
@@ -558,7 +558,7 @@ action = delegate()
 this.SayTip("tip_items");
 }
 });
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = Utils.Capitalize(T.Fn("fn_bot_night")),
 action = delegate()
@@ -566,7 +566,7 @@ action = delegate()
 this.SayTip("tip_night");
 }
 });
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = Utils.Capitalize(T.Fn("fn_bot_radio")),
 action = delegate()
@@ -574,7 +574,7 @@ action = delegate()
 this.SayTip("tip_radio");
 }
 });
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = Utils.Capitalize(T.Fn("fn_bot_stashes")),
 action = delegate()
@@ -582,7 +582,7 @@ action = delegate()
 this.SayTip("tip_stashes");
 }
 });
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = Utils.Capitalize(T.Fn("fn_bot_rewards")),
 action = delegate()
@@ -590,7 +590,7 @@ action = delegate()
 this.SayTip("tip_rewards");
 }
 });
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = Utils.Capitalize(T.Fn("fn_bot_traders")),
 action = delegate()
@@ -598,7 +598,7 @@ action = delegate()
 this.SayTip("tip_traders");
 }
 });
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = Utils.Capitalize(T.Fn("fn_bot_oracles")),
 action = delegate()
@@ -606,12 +606,12 @@ action = delegate()
 this.SayTip("tip_oracles");
 }
 });
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = T.Fn("fn_bot_back"),
 action = new Action(this.ShowMenu)
 });
-Game.UI.Message.Show(base.name + ": " + T.Fn("fn_bot_helpprompt"), null, null, null, false, list, false);
+Game.UI.Message.Show(base.name + ": " + T.Fn("fn_bot_helpprompt"), null, null, null, false, options, false);
 }
 private void SayTip(string topic)
 {
@@ -631,13 +631,13 @@ private void ShowItemEffectTag(string itemEffectTag, string targetName)
 Location location = null;
 ItemEffectSource itemEffectSource;
 string directionToItemEffectSource = Directions.GetDirectionToItemEffectSource(base.name, itemEffectTag, targetName, base.transform, out location, out itemEffectSource);
-string text = null;
+string locationToken = null;
 if (location != null)
 {
-text = string.Format("loc{0}", location.ID);
+locationToken = string.Format("loc{0}", location.ID);
 Game.UI.Message.Show(base.name + ": " + directionToItemEffectSource, null, new List<string>
 {
-text
+locationToken
 }, delegate()
 {
 Game.UI.Pointer.Point(itemEffectSource.transform, 0.5f, 1f);
@@ -694,25 +694,25 @@ if (match.Success && (string.IsNullOrEmpty(this.TopicKey) || !this.TopicKey.Equa
 {
 return false;
 }
-int num = 2;
-Match match2 = this.TopicQuantityRe.Match(topic);
-if (match2.Success)
+int groupCount = 2;
+Match quantityMatch = this.TopicQuantityRe.Match(topic);
+if (quantityMatch.Success)
 {
-num = int.Parse(match2.Groups[1].Value);
+groupCount = int.Parse(quantityMatch.Groups[1].Value);
 }
-int num2 = 0;
-Match match3 = this.TopicGroupRe.Match(topic);
-if (match3.Success)
+int group = 0;
+Match groupMatch = this.TopicGroupRe.Match(topic);
+if (groupMatch.Success)
 {
-num2 = int.Parse(match3.Groups[1].Value);
+group = int.Parse(groupMatch.Groups[1].Value);
 }
 else
 {
-Match match4 = this.TopicBodyRe.Match(topic);
-Utils.setRandomSeed(match4.Groups[1].Value ?? "");
-num2 = UnityEngine.Random.Range(0, num);
+Match bodyMatch = this.TopicBodyRe.Match(topic);
+Utils.setRandomSeed(bodyMatch.Groups[1].Value ?? "");
+group = UnityEngine.Random.Range(0, groupCount);
 }
-return this._botIndex % num == num2;
+return this._botIndex % groupCount == group;
 }
 public bool CanTalkTopics()
 {
@@ -723,28 +723,28 @@ public Bot FindBot(Predicate<Bot> predicate, string hash)
 if (this._location != null)
 {
 this._location.Bots.RemoveAll((Bot x) => x == null || x.gameObject == null);
-List<Bot> list = this._location.Bots.FindAll((Bot x) => x.CanTalkTopics() && predicate(x));
-list.Remove(this);
-if (list.Count > 0)
+List<Bot> bots = this._location.Bots.FindAll((Bot x) => x.CanTalkTopics() && predicate(x));
+bots.Remove(this);
+if (bots.Count > 0)
 {
 Utils.setRandomSeed(hash);
-int index = UnityEngine.Random.Range(0, list.Count);
-return list[index];
+int index = UnityEngine.Random.Range(0, bots.Count);
+return bots[index];
 }
 }
 return null;
 }
 private void SayTopic(string topic)
 {
-string argv = this.TopicTriggerRe.Match(topic).Groups[1].Value;
-if (!this.SayTrigger("topic_" + argv + "_" + base.name, null))
+string topicName = this.TopicTriggerRe.Match(topic).Groups[1].Value;
+if (!this.SayTrigger("topic_" + topicName + "_" + base.name, null))
 {
-this.SayTrigger("topic_" + argv, null);
+this.SayTrigger("topic_" + topicName, null);
 }
 }
 private List<UIMessage.Option> GetTopicOptions()
 {
-List<UIMessage.Option> list = new List<UIMessage.Option>();
+List<UIMessage.Option> options = new List<UIMessage.Option>();
 foreach (string topic in Game.State.tokens.FindAll("topic").ConvertAll<string>((string x) => x.Replace("topic", "")).FindAll((string x) => this.IsTopicAskable(x)))
 {
 string text = Game.State.GetToken("topic" + topic);
@@ -754,7 +754,7 @@ if (entry != null)
 text = entry.Get(TextStrings.Language.UNDEFINED, false);
 }
 string topicString = topic;
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = "*" + text + "* ?",
 action = delegate()
@@ -763,7 +763,7 @@ this.RespondTopic(topicString);
 }
 });
 }
-return list;
+return options;
 }
 private void SayLocation(Location location)
 {
@@ -778,10 +778,10 @@ Game.UI.Pointer.Point(location.transform, 0.5f, 1f);
 }
 private List<UIMessage.Option> GetLocationOptions()
 {
-List<UIMessage.Option> list = new List<UIMessage.Option>();
+List<UIMessage.Option> options = new List<UIMessage.Option>();
 if (Game.CurrentRoom.Grid == null)
 {
-return list;
+return options;
 }
 List<Location> locations = Game.CurrentRoom.Grid.Locations;
 using (List<string>.Enumerator enumerator = Game.State.tokens.FindAll("loc").GetEnumerator())
@@ -793,7 +793,7 @@ Location location = locations.Find((Location x) => loc == string.Format("loc{0}"
 if (!(location == null) && !Game.State.HasToken("visited" + loc))
 {
 string locString = loc;
-list.Add(new UIMessage.Option
+options.Add(new UIMessage.Option
 {
 text = "*" + location.DisplayName + "*",
 action = delegate()
@@ -804,7 +804,7 @@ this.RespondLocTopic(locString, location);
 }
 }
 }
-return list;
+return options;
 }
 private void RespondLocTopic(string loc, Location location)
 {
