@@ -85,8 +85,7 @@ namespace Melnelin
 	    
 		private void Start()
 		{
-			Director director = Game.Director;
-			director.OnTokenSet = (Action<string>)Delegate.Combine(director.OnTokenSet, new Action<string>(OnTokenSet));
+			Game.Director.OnTokenSet += OnTokenSet;
 		}
 
 		private void OnTokenSet(string token)
@@ -117,7 +116,7 @@ namespace Melnelin
 		    });
 
 		    List<string> toolIDs = new List<string>() {"hammer", "screwdriver", "tape" };
-		    List<GameData.Item> toolItems = Game.Data.Data.Items.FindAll((GameData.Item x) => toolIDs.Contains((string)x.id));
+		    List<GameData.Item> toolItems = Game.Data.Data.Items.FindAll((GameData.Item x) => toolIDs.Contains(x.id));
 		    allItems.RemoveAll((GameData.Item x) => toolItems.Contains(x));
 		    categories.Add(GetItemsCategory("tools", toolItems));
 

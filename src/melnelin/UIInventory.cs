@@ -31,8 +31,7 @@ namespace Melnelin
 
 		private void Start()
 		{
-			Director director = Game.Director;
-			director.OnTokenSet = (Action<string>)Delegate.Combine(director.OnTokenSet, new Action<string>(this.OnTokenSet));
+			Game.Director.OnTokenSet += this.OnTokenSet;
 		}
 
 		private void OnTokenSet(string tokenName)
@@ -45,8 +44,7 @@ namespace Melnelin
 					{
 						return;
 					}
-					int currentDeckIndex = int.Parse(Game.State.GetToken("inventoryDeck"));
-					this._currentDeckIndex = currentDeckIndex;
+					this._currentDeckIndex = int.Parse(Game.State.GetToken("inventoryDeck"));
 					return;
 				}
 				else
@@ -276,7 +274,7 @@ namespace Melnelin
 			float edgeMargin = 10f;
 			if (this.HoldingItem != null && !this.TransitionInProgress)
 			{
-				if (Game.UI.Cursor.ScreenPosition.y > (float)Screen.height - edgeMargin)
+				if (Game.UI.Cursor.ScreenPosition.y > Screen.height - edgeMargin)
 				{
 					atTopEdge = true;
 				}
@@ -284,7 +282,7 @@ namespace Melnelin
 				{
 					atLeftEdge = true;
 				}
-				if (Game.UI.Cursor.ScreenPosition.x > (float)Screen.width - edgeMargin)
+				if (Game.UI.Cursor.ScreenPosition.x > Screen.width - edgeMargin)
 				{
 					atRightEdge = true;
 				}

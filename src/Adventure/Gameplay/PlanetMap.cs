@@ -72,8 +72,7 @@ namespace Melnelin
         private void Start()
         {
             Game.Camera.Shake(3, 10);
-            Director director = Game.Director;
-            director.OnTokenSet = (Action<string>)Delegate.Combine(director.OnTokenSet, new Action<string>(OnTokenSet));
+            Game.Director.OnTokenSet += OnTokenSet;
             _navigationTutorial = Game.State.HasToken("_movedShip");
             if (!string.IsNullOrEmpty(Game.PreviousScene))
             {

@@ -61,8 +61,7 @@ namespace Melnelin
 
 		private void Start()
 		{
-			Director director = Game.Director;
-			director.OnTokenSet = (Action<string>)Delegate.Combine(director.OnTokenSet, new Action<string>(OnTokenSet));
+			Game.Director.OnTokenSet += OnTokenSet;
 		}
 
 		private void OnTokenSet(string token)

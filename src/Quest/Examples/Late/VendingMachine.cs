@@ -24,8 +24,7 @@ namespace Melnelin
 		public override void Interact()
 		{
 			base.Interact();
-			var process = Game.Director.IsSequenceRunning;
-			if (process) return;
+			if (Game.Director.IsSequenceRunning) return;
 
 			if (!Game.State.HasToken(TokenMetVending))
 			{

@@ -51,7 +51,6 @@ namespace Melnelin
 			if (this._rigidBody != null)
 			{
 				float curr = _rigidBody.velocity.magnitude;
-				var dir = _rigidBody.velocity;
 				if (Mathf.Abs(_rigidBody.velocity.x) > Mathf.Abs(_rigidBody.velocity.y))
                 {
 					_rigidBody.velocity = Mathf.Sign(_rigidBody.velocity.x)*Vector2.right*curr;

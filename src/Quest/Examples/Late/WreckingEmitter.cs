@@ -72,7 +72,6 @@ namespace Melnelin
 			_ball.StartDirection = SpawnPosition.up;
 			
 			Game.Audio.PlaySound("scenes/Junkyard/ball_release");
-			var rigidBody = _ball.GetComponent<Rigidbody2D>();
 
 			_ball.Shoot();
 

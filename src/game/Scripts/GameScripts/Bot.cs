@@ -149,7 +149,7 @@ new List<string>
 private void Start()
 {
 Utils.setRandomSeed(string.Format("{0}_{1}", Mathf.RoundToInt(base.transform.position.x), Mathf.RoundToInt(base.transform.position.y)));
-this.timerIdle = (float)UnityEngine.Random.Range(1, 12);
+this.timerIdle = UnityEngine.Random.Range(1, 12);
 this._chatVariantBase = UnityEngine.Random.Range(0, 1000);
 if (this.Backer)
 {
@@ -615,7 +615,6 @@ Game.UI.Message.Show(base.name + ": " + T.Fn("fn_bot_helpprompt"), null, null, n
 }
 private void SayTip(string topic)
 {
-string trigger = topic;
 List<List<string>> argv = new List<List<string>>
 {
 new List<string>
@@ -624,7 +623,7 @@ new List<string>
 base.name
 }
 };
-Game.Trigger(trigger, argv, false, null, null);
+Game.Trigger(topic, argv, false, null, null);
 }
 private void ShowItemEffectTag(string itemEffectTag, string targetName)
 {
@@ -648,8 +647,7 @@ Game.UI.Message.Show(base.name + ": " + directionToItemEffectSource, null, null,
 }
 private bool SayTrigger(string trigger, Action onRead = null)
 {
-string argv = trigger;
-List<List<string>> argv2 = new List<List<string>>
+List<List<string>> argv = new List<List<string>>
 {
 new List<string>
 {
@@ -662,7 +660,7 @@ new List<string>
 this._botIndex.ToString()
 }
 };
-return Game.Trigger(argv, argv2, false, null, null);
+return Game.Trigger(trigger, argv, false, null, null);
 }
 private void ReferBot(Bot bot)
 {
