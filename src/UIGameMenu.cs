@@ -72,8 +72,8 @@ namespace Melnelin
             this.tabHeaders = new PoolGameObjects<UITabHeader>(this.tabHeaderInstance);
 
             // Have to get tabs manually
-            this.Map = tabs[1].GetComponent<UIMap>();
-            _Data = tabs[2].GetComponent<UIData>();
+            this.Map = tabs[(int)Tab.Map].GetComponent<UIMap>();
+            _Data = tabs[(int)Tab.Data].GetComponent<UIData>();
 
             Game.UI.Settings.OnHideEvent += OnSettingsHide;
         }
@@ -297,7 +297,7 @@ namespace Melnelin
                     Game.UI.Cursor.HandOrItem = true;
                 }
                 // but menu commands can still move them around, so we update here
-                if (currentTabIndex != 2)
+                if (currentTabIndex != (int)Tab.Data)
                 {
                     Game.UI.Cursor.UpdateSelection();
                 }

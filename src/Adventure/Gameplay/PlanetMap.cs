@@ -73,7 +73,7 @@ namespace Melnelin
         {
             Game.Camera.Shake(3, 10);
             Game.Director.OnTokenSet += OnTokenSet;
-            _navigationTutorial = Game.State.HasToken("_movedShip");
+            _navigationTutorial = Game.State.HasToken(TokenMovedShip);
             if (!string.IsNullOrEmpty(Game.PreviousScene))
             {
                 RegionData regionData = Game.Assets.RegionData.Regions.Find((RegionData x) => x.Scene.StartsWith( Game.PreviousScene));
@@ -94,7 +94,7 @@ namespace Melnelin
             {
                 var regionPoint = GetPointPosition(region.Id);
                 string text = T.Fn("fn_planetmap_" + region.Id.ToLower());
-                if (Game.State.HasToken("visited" + region.Scene) || UIData.AllData || region.AlwaysVisible || UIData.AllData)
+                if (Game.State.HasToken(TokenPrefixVisited + region.Scene) || UIData.AllData || region.AlwaysVisible || UIData.AllData)
                 {
                     regionPoint.Find("Unknown").gameObject.SetActive(false);
                 }
@@ -103,7 +103,7 @@ namespace Melnelin
                     text = "???";
                 }
                 regionPoint.GetComponentInChildren<TMP_Text>().SetText(text);
-                if (!region.AlwaysVisible && !Game.State.HasToken("enabled" + region.Id))
+                if (!region.AlwaysVisible && !Game.State.HasToken(TokenPrefixEnabled + region.Id))
                 {
                     GetPointPosition(region.Id).gameObject.SetActive(false);
                 }
@@ -135,8 +135,8 @@ namespace Melnelin
 
         private void Update()
         {
-            bool shipOn = !Game.State.HasToken("mapShipOff");
-            bool playerVisible = Game.State.HasToken("_playerVisible");
+            bool shipOn = !Game.State.HasToken(TokenMapShipOff);
+            bool playerVisible = Game.State.HasToken(TokenPlayerVisible);
             if (Game.Player.gameObject.activeSelf != playerVisible)
             {
                 Game.Player.gameObject.SetActive(playerVisible);
@@ -215,7 +215,7 @@ namespace Melnelin
                         }
                         else
                         {
-                            Game.State.SetToken("_movedShip");
+                            Game.State.SetToken(TokenMovedShip);
                             _navigationTutorial = true;
                         }
                     }
@@ -223,7 +223,7 @@ namespace Melnelin
                     {
                         Game.UI.Captions.AddControlHint(T.Fn("fn_planetmap_land_hint", "Action", ref _hintLand));
                         Game.UI.SceneHUD.MarkObject = NearPointPosition.gameObject;
-                        if (GameInput.GetButtonDown("Action") && !Game.Trigger("map_entering_" + NearPoint.Id))
+                        if (GameInput.GetButtonDown("Action") && !Game.Trigger(TokenPrefixEntering + NearPoint.Id))
                         {
                             StartCoroutine(Land(NearPoint, NearPointPosition));
                         }
@@ -260,7 +260,7 @@ namespace Melnelin
             {
                 DetailCamera.SetActive(true);
                 ShipAnimation.Play("planetMapShipLand");
-                Game.State.SetToken("landing");
+                Game.State.SetToken(TokenLanding);
             }
             for (float f = 0f; f < 1f; f += Time.deltaTime)
             {

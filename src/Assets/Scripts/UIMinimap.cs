@@ -31,7 +31,7 @@ namespace Melnelin
         {
             Mode newMode = Mode.Hidden;
 
-            bool displayAllowed = !Game.UI.Menu.Visible && !Game.State.HasToken("mapDisabled") && !Game.UI.Message.Visible &&
+            bool displayAllowed = !Game.UI.Menu.Visible && !Game.State.HasToken(UIGameMenu.TokenMapDisabled) && !Game.UI.Message.Visible &&
                                   !Game.Director.IsSequenceRunning && Game.Player.ControlsMovementEnabled;
 
             bool roomHasGrid = Game.CurrentRoom.Grid != null;
