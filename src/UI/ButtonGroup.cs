@@ -123,16 +123,16 @@ namespace Melnelin
                 return;
             }
 
-            string aName = Vertical ? "UIVertical" : "UIHorizontal";
+            string axisName = Vertical ? "UIVertical" : "UIHorizontal";
 
             int dir = Vertical ? 1 : -1;
 
             int step = 0;
-            if (GameInput.GetAxisRepeating(aName, true, ref _pressTime))
+            if (GameInput.GetAxisRepeating(axisName, true, ref _pressTime))
             {
                 step = -dir;
             }
-            if (GameInput.GetAxisRepeating(aName, false, ref _pressTime))
+            if (GameInput.GetAxisRepeating(axisName, false, ref _pressTime))
             {
                 step = dir;
             }

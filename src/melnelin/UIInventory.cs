@@ -161,7 +161,7 @@ namespace Melnelin
 				deck.name = string.Format("Deck_{0}", i + this._leftmostDeckIndex);
 				this._decks.Add(deck);
 				((RectTransform)deck.transform).anchoredPosition = (this._leftmostDeckIndex + i) * this.DeckStride * Vector2.right;
-				deck.IsItemUntouchableCallback = new UIItemDeck.IsItemTouchableDelegate(this.IsItemUntouchable);
+				deck.IsItemUntouchableCallback = new UIItemDeck.IsItemUntouchableDelegate(this.IsItemUntouchable);
 				deck.ShowItems(i + this._leftmostDeckIndex);
 			}
 			this.DropArea.gameObject.SetActive(this.HoldingItem != null);

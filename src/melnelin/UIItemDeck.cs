@@ -9,9 +9,9 @@ namespace Melnelin
 	/// </summary>
 	public class UIItemDeck : MonoBehaviour
 	{
-		public delegate bool IsItemTouchableDelegate(Item item);
+		public delegate bool IsItemUntouchableDelegate(Item item);
 
-		public IsItemTouchableDelegate IsItemUntouchableCallback;
+		public IsItemUntouchableDelegate IsItemUntouchableCallback;
 
 		public List<ItemUI> Items = new List<ItemUI>();
 
