@@ -601,7 +601,7 @@ namespace Melnelin
 			}
 			List<UIMessage.Option> options = new List<UIMessage.Option>();
 			int itemsPerPage = 5;
-			if (Game.Settings.GetSettingInt(Settings.Id.TextSize) == 2)
+			if (Game.Settings.GetSettingInt(Settings.Id.TextSize) == (int)UIData.TextSize.Large)
 			{
 				itemsPerPage = 3;
 			}

@@ -431,7 +431,7 @@ this.PointNearest<ZipStation>(T.Fn("fn_bot_zip"));
 }
 List<UIMessage.Option> pagedOptions = new List<UIMessage.Option>();
 int itemsPerPage = 5;
-if (Game.Settings.GetSettingInt(Settings.Id.TextSize) == 2)
+if (Game.Settings.GetSettingInt(Settings.Id.TextSize) == (int)UIData.TextSize.Large)
 {
 itemsPerPage = 3;
 }
