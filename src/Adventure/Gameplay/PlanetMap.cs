@@ -72,9 +72,8 @@ namespace Melnelin
         private void Start()
         {
             Game.Camera.Shake(3, 10);
-            Director director = Game.Director;
-            director.OnTokenSet = (Action<string>)Delegate.Combine(director.OnTokenSet, new Action<string>(OnTokenSet));
-            _navigationTutorial = Game.State.HasToken("_movedShip");
+            Game.Director.OnTokenSet += OnTokenSet;
+            _navigationTutorial = Game.State.HasToken(TokenMovedShip);
             if (!string.IsNullOrEmpty(Game.PreviousScene))
             {
                 RegionData regionData = Game.Assets.RegionData.Regions.Find((RegionData x) => x.Scene.StartsWith( Game.PreviousScene));
@@ -95,7 +94,7 @@ namespace Melnelin
             {
                 var regionPoint = GetPointPosition(region.Id);
                 string text = T.Fn("fn_planetmap_" + region.Id.ToLower());
-                if (Game.State.HasToken("visited" + region.Scene) || UIData.AllData || region.AlwaysVisible || UIData.AllData)
+                if (Game.State.HasToken(TokenPrefixVisited + region.Scene) || UIData.AllData || region.AlwaysVisible || UIData.AllData)
                 {
                     regionPoint.Find("Unknown").gameObject.SetActive(false);
                 }
@@ -104,7 +103,7 @@ namespace Melnelin
                     text = "???";
                 }
                 regionPoint.GetComponentInChildren<TMP_Text>().SetText(text);
-                if (!region.AlwaysVisible && !Game.State.HasToken("enabled" + region.Id))
+                if (!region.AlwaysVisible && !Game.State.HasToken(TokenPrefixEnabled + region.Id))
                 {
                     GetPointPosition(region.Id).gameObject.SetActive(false);
                 }
@@ -136,12 +135,12 @@ namespace Melnelin
 
         private void Update()
         {
-            bool flag = !Game.State.HasToken("mapShipOff");
-            bool flag2 = Game.State.HasToken("_playerVisible");
-            if (Game.Player.gameObject.activeSelf != flag2)
+            bool shipOn = !Game.State.HasToken(TokenMapShipOff);
+            bool playerVisible = Game.State.HasToken(TokenPlayerVisible);
+            if (Game.Player.gameObject.activeSelf != playerVisible)
             {
-                Game.Player.gameObject.SetActive(flag2);
-                if (flag2)
+                Game.Player.gameObject.SetActive(playerVisible);
+                if (playerVisible)
                 {
                     Game.Player.transform.SetParent(Game.CurrentRoom.transform);
                 }
@@ -152,12 +151,12 @@ namespace Melnelin
                 }
             }
 
-            if (Ship.gameObject.activeSelf != flag)
+            if (Ship.gameObject.activeSelf != shipOn)
             {
-                Ship.gameObject.SetActive(flag);
+                Ship.gameObject.SetActive(shipOn);
             }
 
-            if (flag)
+            if (shipOn)
             {
                 UpdateShipMovement();
             }
@@ -165,15 +164,15 @@ namespace Melnelin
 
         private void UpdateShipMovement()
         {
-            bool flag = !landing && Game.Player.ControlsMovementEnabled && Game.RoomTime > 1f;
-            Vector2 vector = Vector2.zero;
-            if (flag)
+            bool canMove = !landing && Game.Player.ControlsMovementEnabled && Game.RoomTime > 1f;
+            Vector2 movement = Vector2.zero;
+            if (canMove)
             {
-                vector = GameInput.GetMovement();
+                movement = GameInput.GetMovement();
             }
-            if (vector.magnitude > 0.2f)
+            if (movement.magnitude > 0.2f)
             {
-                ShipSpeed += vector * ShipAcceleration * Time.deltaTime;
+                ShipSpeed += movement * ShipAcceleration * Time.deltaTime;
                 ShipSpeed = Vector3.ClampMagnitude(ShipSpeed, ShipMaxSpeed);
                 float target = -Utils.Vector2Angle(ShipSpeed);
                 ShipBody.transform.eulerAngles = Vector3.forward * Mathf.MoveTowardsAngle(ShipBody.transform.eulerAngles.z, target, Time.deltaTime * ShipRotationSpeed);
@@ -185,21 +184,21 @@ namespace Melnelin
             Ship.velocity = ShipSpeed;
             travelledDistance += Ship.velocity.magnitude * Time.deltaTime;
             ShipShadow.transform.rotation = ShipBody.transform.rotation;
-            float num = 1f;
+            float landingDistance = 1f;
             NearPoint = null;
             NearPointPosition = null;
             if (Game.RoomTime > 1f)
             {
                 for (int i = 0; i < Points.Count; i++)
                 {
-                    if (Points[i].gameObject.activeSelf && Vector3.Distance(Ship.transform.position, Points[i].transform.position) < num)
+                    if (Points[i].gameObject.activeSelf && Vector3.Distance(Ship.transform.position, Points[i].transform.position) < landingDistance)
                     {
                         NearPointPosition = Points[i];
                         NearPoint = Game.Assets.RegionData.Regions.Find((RegionData x) => x.Id == NearPointPosition.name);
                         break;
                     }
                 }
-                if (flag)
+                if (canMove)
                 {
                     if (!_navigationTutorial)
                     {
@@ -216,7 +215,7 @@ namespace Melnelin
                         }
                         else
                         {
-                            Game.State.SetToken("_movedShip");
+                            Game.State.SetToken(TokenMovedShip);
                             _navigationTutorial = true;
                         }
                     }
@@ -224,7 +223,7 @@ namespace Melnelin
                     {
                         Game.UI.Captions.AddControlHint(T.Fn("fn_planetmap_land_hint", "Action", ref _hintLand));
                         Game.UI.SceneHUD.MarkObject = NearPointPosition.gameObject;
-                        if (GameInput.GetButtonDown("Action") && !Game.Trigger("map_entering_" + NearPoint.Id))
+                        if (GameInput.GetButtonDown("Action") && !Game.Trigger(TokenPrefixEntering + NearPoint.Id))
                         {
                             StartCoroutine(Land(NearPoint, NearPointPosition));
                         }
@@ -261,7 +260,7 @@ namespace Melnelin
             {
                 DetailCamera.SetActive(true);
                 ShipAnimation.Play("planetMapShipLand");
-                Game.State.SetToken("landing");
+                Game.State.SetToken(TokenLanding);
             }
             for (float f = 0f; f < 1f; f += Time.deltaTime)
             {

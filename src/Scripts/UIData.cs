@@ -85,8 +85,7 @@ namespace Melnelin
 	    
 		private void Start()
 		{
-			Director director = Game.Director;
-			director.OnTokenSet = (Action<string>)Delegate.Combine(director.OnTokenSet, new Action<string>(OnTokenSet));
+			Game.Director.OnTokenSet += OnTokenSet;
 		}
 
 		private void OnTokenSet(string token)
@@ -117,7 +116,7 @@ namespace Melnelin
 		    });
 
 		    List<string> toolIDs = new List<string>() {"hammer", "screwdriver", "tape" };
-		    List<GameData.Item> toolItems = Game.Data.Data.Items.FindAll((GameData.Item x) => toolIDs.Contains((string)x.id));
+		    List<GameData.Item> toolItems = Game.Data.Data.Items.FindAll((GameData.Item x) => toolIDs.Contains(x.id));
 		    allItems.RemoveAll((GameData.Item x) => toolItems.Contains(x));
 		    categories.Add(GetItemsCategory("tools", toolItems));
 
@@ -224,14 +223,14 @@ namespace Melnelin
 	    
 	    private void AfterNotificationCleared()
 	    {
-		    int num = -1;
+		    int remaining = -1;
 		    for (int i = 0; i < this._displayedCategories.Count; i++)
 		    {
 			    int count = _displayedCategories[i].Points.FindAll((DataPointView x) => x.Notification.Active).Count;
-			    num += count;
+			    remaining += count;
 		    }
 		    
-		    if(num == 0)
+		    if(remaining == 0)
 		    {
 			    Game.State.ClearAllNotifications();
 		    }

@@ -10,36 +10,6 @@ using static DG.Tweening.DOTweenModuleUI;
 
 namespace Melnelin
 {
-    public class WorldFixtureUI : MonoBehaviour
-    {
-        public float MaintainScale;
-        public Vector3 WorldPosition;
-
-        private RectTransform _parentRectTransform;
-        private RectTransform _rectTransform;
-
-        private void Awake()
-        {
-            _parentRectTransform = (RectTransform)transform.parent;
-            _rectTransform = (RectTransform)transform;
-        }
-
-        void LateUpdate()
-        {
-            _rectTransform.anchoredPosition = Utils.WorldToUIposition(WorldPosition, _parentRectTransform, Game.Camera.SceneCamera);
-
-            if (MaintainScale > 0)
-            {
-                float ortho = Game.Camera.SceneCamera.orthographicSize / 20;
-                float targetScale = 12 * 2;
-                float scale = 1/ortho * targetScale * MaintainScale;
-
-                transform.localScale = Vector3.one * scale;
-            }
-        }
-    }
-
-
     public class ButtonGroup : MonoBehaviour
     {
         public class ButtonData
@@ -153,16 +123,16 @@ namespace Melnelin
                 return;
             }
 
-            string aName = Vertical ? "UIVertical" : "UIHorizontal";
+            string axisName = Vertical ? "UIVertical" : "UIHorizontal";
 
             int dir = Vertical ? 1 : -1;
 
             int step = 0;
-            if (GameInput.GetAxisRepeating(aName, true, ref _pressTime))
+            if (GameInput.GetAxisRepeating(axisName, true, ref _pressTime))
             {
                 step = -dir;
             }
-            if (GameInput.GetAxisRepeating(aName, false, ref _pressTime))
+            if (GameInput.GetAxisRepeating(axisName, false, ref _pressTime))
             {
                 step = dir;
             }
