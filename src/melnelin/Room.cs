@@ -245,7 +245,7 @@ namespace Melnelin
             {
                 Game.Audio.SetMusic(Game.Player.CurrentFloor.Music, 1);
             }
-            else if (!(Game.Player.CurrentZone != null) || !(Game.Player.CurrentZone.Location != null) || string.IsNullOrEmpty(Game.Player.CurrentZone.Location.Music))
+            else if (Game.Player.CurrentZone == null || Game.Player.CurrentZone.Location == null || string.IsNullOrEmpty(Game.Player.CurrentZone.Location.Music))
             {
                 if (!string.IsNullOrEmpty(regionTravelMusic) && IsOutdoors())
                 {

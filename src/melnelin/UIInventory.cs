@@ -38,9 +38,9 @@ namespace Melnelin
 		{
 			if (tokenName != null)
 			{
-				if (!(tokenName == "inventoryForceOpen"))
+				if (tokenName != "inventoryForceOpen")
 				{
-					if (!(tokenName == "inventoryDeck"))
+					if (tokenName != "inventoryDeck")
 					{
 						return;
 					}
@@ -605,7 +605,7 @@ namespace Melnelin
 			{
 				itemsPerPage = 3;
 			}
-			options.AddRange(UIOptPaging.ShowPagedOptions(itemOptions, page, new Action<int>(this.CallSupply), itemsPerPage, false));
+			options.AddRange(UIOptPaging.ShowPagedOptions(itemOptions, page, CallSupply, itemsPerPage, false));
 			options.Add(new UIMessage.Option
 			{
 				text = T.Fn("fn_supply_nevermind"),

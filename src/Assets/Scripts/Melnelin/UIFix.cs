@@ -111,7 +111,7 @@ namespace Melnelin
       this._orderHelp = Game.State.HasToken("orderHelp");
       this._fixTouchTrigger = Game.State.GetToken("fixTouchTrigger");
       this.FixTouchBlocker.SetActive(!string.IsNullOrEmpty(this._fixTouchTrigger));
-      Game.UI.Tooltips.ShowTransition(new Action(this.ShowContent), null, true);
+      Game.UI.Tooltips.ShowTransition(ShowContent, null, true);
     }
 
     private void ShowContent()
@@ -136,7 +136,7 @@ namespace Melnelin
 
     public void Hide()
     {
-      Game.UI.Tooltips.ShowTransition(new Action(this.HideContent), null, false);
+      Game.UI.Tooltips.ShowTransition(HideContent, null, false);
     }
 
     private void HideContent()
@@ -629,7 +629,7 @@ namespace Melnelin
       else
       {
         FixTurningSlots turningSlots = byPath.GetComponent<FixTurningSlots>();
-        if (!(turningSlots != null))
+        if (turningSlots == null)
           return;
         turningSlots.LoadState(state);
       }

@@ -254,7 +254,7 @@ new List<string>
 "A",
 base.name
 }
-}, false, new Action(this.BackerLeaving), null);
+}, false, BackerLeaving, null);
 return;
 }
 if (!string.IsNullOrEmpty(this.Trigger))
@@ -327,7 +327,7 @@ if (Game.CurrentRoom.IsOutdoors())
 options.Add(new UIMessage.Option
 {
 text = T.Fn("fn_bot_where_is"),
-action = new Action(this.DirectionsMenu)
+action = DirectionsMenu
 });
 }
 if (this.Help)
@@ -335,7 +335,7 @@ if (this.Help)
 options.Add(new UIMessage.Option
 {
 text = T.Fn("fn_bot_help"),
-action = new Action(this.HelpMenu)
+action = HelpMenu
 });
 }
 this.AddRumours(options);
@@ -435,11 +435,11 @@ if (Game.Settings.GetSettingInt(Settings.Id.TextSize) == (int)UIData.TextSize.La
 {
 itemsPerPage = 3;
 }
-pagedOptions.AddRange(UIOptPaging.ShowPagedOptions(options, page, new Action<int>(this.DirectionsMenu), itemsPerPage, false));
+pagedOptions.AddRange(UIOptPaging.ShowPagedOptions(options, page, DirectionsMenu, itemsPerPage, false));
 pagedOptions.Add(new UIMessage.Option
 {
 text = T.Fn("fn_bot_back"),
-action = new Action(this.ShowMenu)
+action = ShowMenu
 });
 Game.UI.Message.Show(base.name + ": " + T.Fn("fn_bot_directions"), null, null, null, false, pagedOptions, false);
 }
@@ -450,7 +450,7 @@ TT target = Utils.GetNearest<TT>(base.transform.position, candidates);
 if (target == null)
 {
 string prompt = T.Fn("fn_bot_notarget").Replace("_TARGET_", targetName);
-Game.UI.Message.Show(base.name + ": " + prompt, null, null, new Action(this.DirectionsMenu), false, null, true);
+Game.UI.Message.Show(base.name + ": " + prompt, null, null, DirectionsMenu, false, null, true);
 return;
 }
 Location targetLocation = target.GetComponentInParent<Location>();
@@ -501,7 +501,7 @@ this.ShowItemEffectTag(option[1], T.Fn(option[2]));
 options.Add(new UIMessage.Option
 {
 text = T.Fn("fn_bot_back"),
-action = new Action(this.DirectionsMenu)
+action = DirectionsMenu
 });
 string message = T.Fn("fn_bot_effectdirections").Replace("_EFFECT_", T.Fn(data.effectName));
 Game.UI.Message.Show(message, null, null, null, false, options, false);
@@ -534,7 +534,7 @@ options.Add(new UIMessage.Option
 text = T.Fn("fn_bot_rumours"),
 action = delegate()
 {
-Game.UI.Message.Show(rumorLines, new Action(this.ShowMenu));
+Game.UI.Message.Show(rumorLines, ShowMenu);
 }
 });
 }
@@ -609,7 +609,7 @@ this.SayTip("tip_oracles");
 options.Add(new UIMessage.Option
 {
 text = T.Fn("fn_bot_back"),
-action = new Action(this.ShowMenu)
+action = ShowMenu
 });
 Game.UI.Message.Show(base.name + ": " + T.Fn("fn_bot_helpprompt"), null, null, null, false, options, false);
 }
@@ -788,7 +788,7 @@ while (enumerator.MoveNext())
 {
 string loc = enumerator.Current;
 Location location = locations.Find((Location x) => loc == string.Format("loc{0}", x.ID));
-if (!(location == null) && !Game.State.HasToken("visited" + loc))
+if (location != null && !Game.State.HasToken("visited" + loc))
 {
 string locString = loc;
 options.Add(new UIMessage.Option
