@@ -223,13 +223,13 @@ namespace Melnelin
             requiresItem = part.RequireItem
           });
         FixBit[] bits = part.GetComponentsInChildren<FixBit>();
-        for (int index1 = 0; index1 < bits.Length; ++index1)
-          breakables.AddRange(bits[index1].m_Breakables.ConvertAll<UIFix.Breakable>(x => new UIFix.Breakable()
+        for (int bitIndex = 0; bitIndex < bits.Length; ++bitIndex)
+          breakables.AddRange(bits[bitIndex].m_Breakables.ConvertAll<UIFix.Breakable>(x => new UIFix.Breakable()
           {
             part = part,
-            bit = bits[index1],
+            bit = bits[bitIndex],
             commands = x,
-            requiresItem = bits[index1].RequireItem
+            requiresItem = bits[bitIndex].RequireItem
           }));
       }
       List<UIFix.Breakable> allowedBreakables = breakables.FindAll(x => this.isBreakableAllowed(x.commands));
