@@ -1,8 +1,4 @@
 using UnityEngine;
-using System.Collections.Generic;
-using System;
-using System.Collections;
-using UnityEngine.SceneManagement;
 
 namespace Melnelin
 {

@@ -1,14 +1,6 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Text.RegularExpressions;
-using System.Globalization;
 using UnityEngine;
-using UnityEngine.Events;
-using DG.Tweening;
-using TMPro;
-using Ink.Runtime;
-using NaughtyAttributes;
 
 namespace Melnelin {
     public class RegionMap : MonoBehaviour {
